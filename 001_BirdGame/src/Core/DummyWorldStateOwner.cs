@@ -1,0 +1,5 @@
+namespace BirdGame.Core;
+
+public partial class DummyWorldStateOwner : WorldStateOwner
+{
+}

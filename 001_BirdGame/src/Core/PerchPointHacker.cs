@@ -1,0 +1,7 @@
+using Godot;
+
+namespace BirdGame.Core;
+
+public partial class PerchPointHacker : Node
+{
+}

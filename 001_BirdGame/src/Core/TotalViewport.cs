@@ -1,0 +1,13 @@
+using BirdGame.Gameplay.Player;
+using Godot;
+using WelteVikGodot.Core;
+using WelteVikGodot.Invoke;
+
+namespace BirdGame.Core;
+
+public partial class TotalViewport : ScreenSizeViewport {
+    public override void _Ready2() {
+        // Makes this viewport reachable through the shared game state.
+        State.SetTotalViewport(this);
+    }
+}

@@ -1,0 +1,7 @@
+using Godot;
+
+namespace BirdGame.Player;
+
+public partial class PlayerVisual : Node3D
+{
+}

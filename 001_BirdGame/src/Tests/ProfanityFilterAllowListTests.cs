@@ -1,0 +1,8 @@
+namespace BirdGame.Tests;
+
+[RuntimeUnitTestClass]
+public class ProfanityFilterAllowListTests {
+	[RuntimeTest]
+	public void ConfirmAllInGameTextIsNotCensorable() {
+	}
+}

@@ -1,0 +1,20 @@
+using WelteVikGodot.Core;
+using Godot;
+
+namespace BirdGame.UI;
+
+public partial class ClickableHyperlinkParent : Node {
+    private readonly CachedAncestor<RichTextLabel> _richTextLabel = new();
+
+    /// <summary>
+    /// Hooks link clicks on the nearest RichTextLabel ancestor. Without one, nothing is hooked.
+    /// </summary>
+    public override void _Ready() {
+        var obj = _richTextLabel.GetOrNull(this);
+        if (obj != null) obj.MetaClicked += OnLinkClicked;
+    }
+
+    private void OnLinkClicked(Variant meta) {
+        OS.ShellOpen(meta.AsString());
+    }
+}

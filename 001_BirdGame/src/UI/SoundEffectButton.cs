@@ -1,0 +1,9 @@
+using Godot;
+
+namespace BirdGame.UI;
+
+[GlobalClass]
+public partial class SoundEffectButton : Button
+{
+	
+}

@@ -1,0 +1,14 @@
+namespace BirdGameData.Serialization;
+
+/// <summary>
+/// None is the default value and means no slot.
+/// </summary>
+public enum ApparelSlot
+{
+    None,
+    Hat,
+    Shirt,
+    Accessory,
+    Camera,
+    Binoculars
+}

@@ -1,0 +1,130 @@
+using System.Collections.Concurrent;
+using Newtonsoft.Json;
+using WelteVik.Generated;
+using WelteVikCore.Core;
+using WelteVikGodot.Core;
+
+namespace BirdGameData.Serialization;
+
+public static class PhotographDb
+{
+	private static int _savesInProgress;
+
+	private static readonly ConcurrentDictionary<string, Photograph?> _photographCache = new();
+
+	public static Photograph GetPhotograph(string fileName)
+	{
+		// A cached null falls through and reloads from disk.
+		if (_photographCache.TryGetValue(fileName, out var photo))
+		{
+			{
+				if (photo != null)
+				{
+					return photo;
+				}
+			}
+		}
+
+		var path = SerializationConstants.PhotoPath(fileName);
+
+		Photograph loadedPhotograph;
+		var fileInfo = new FileInfo(path);
+		// The placeholder for a missing file is cached too, so later calls return it without
+		// checking the disk again. Its name is the full path, not fileName.
+		if (fileInfo.Exists)
+		{
+			var json = File.ReadAllText(path);
+			var serialized = JsonHelpers.DeserializeSafe<SerializedPhotograph>(json);
+			// The file name without its extension becomes DesiredFileName.
+			loadedPhotograph = serialized.CreatePhotograph(fileInfo.Name.RemoveFileExtension());
+		}
+		else
+		{
+			LocalClient.Error("Could not find file " + path);
+			loadedPhotograph = Photograph.CreateEmpty(path);
+		}
+
+		_photographCache[fileName] = loadedPhotograph;
+		return loadedPhotograph;
+	}
+
+	public static void AddPhoto(Photograph photograph)
+	{
+		// The photo is cached first, so GetPhotograph returns it while the write runs. The save is
+		// not awaited here.
+		_photographCache[photograph.DesiredFileName] = photograph;
+		SavePhotoToDisk(photograph);
+	}
+
+	private static async Task SavePhotoToDisk(Photograph photograph)
+	{
+		// Read by Shutdown to delay quitting while writes are pending.
+		_savesInProgress++;
+
+		var fileName = photograph.DesiredFileName;
+		LocalClient.Print("Writing image " + fileName);
+
+		// WebP encoding and JSON serialization run on the thread pool.
+		var json = await Task.Run(() =>
+		{
+			LocalClient.Print("Serializing image " + fileName);
+			var serialized = photograph.ToSerialized();
+			var finalReadyJson = JsonConvert.SerializeObject(serialized, Formatting.Indented);
+			return finalReadyJson;
+		});
+
+		try
+		{
+			await File.WriteAllTextAsync(SerializationConstants.PhotoPath(fileName), json);
+		}
+		catch (Exception e)
+		{
+			// A failed write is only logged. SavePhotoFinished still fires and the counter still
+			// drops.
+			LocalClient.Error($"Photo write failed due to {e}");
+		}
+
+		SavePhotoFinished?.Invoke();
+
+		LocalClient.Print("Done writing image " + fileName);
+		_savesInProgress--;
+	}
+
+	public static event Action? SavePhotoFinished;
+
+	// Called during quit to ensure we finish saving before exiting
+	public static async Task Shutdown()
+	{
+		LocalClient.Print("Shutting down PhotoDB");
+		if (_savesInProgress > 0)
+		{
+			LocalClient.Print("Saving still in progress! Stalling shutdown");
+			await Task.Run(() =>
+			{
+				var gaveUp = 0;
+				// Polls once a second and returns after six sleeps, about six seconds, whether or
+				// not saves have finished.
+				while (_savesInProgress > 0)
+				{
+					Thread.Sleep(1000);
+					LocalClient.Print("Waiting for photos to save...");
+					gaveUp++;
+					if (gaveUp > 5)
+					{
+						LocalClient.Error("Waited too long, giving up!");
+						return;
+					}
+				}
+			});
+		}
+
+		LocalClient.Print("PhotoDB shutdown complete");
+		// The cache is cleared even when the wait gave up.
+		_photographCache.Clear();
+	}
+
+	public static void DebugClearEverything()
+	{
+		_photographCache.Clear();
+	}
+}

@@ -1,0 +1,19 @@
+using WelteVikCore.Core;
+using WelteVikCore.Core.Misc;
+
+namespace BirdGameData.Serialization;
+
+/// <summary>
+/// None is first and is the default value.
+/// </summary>
+public enum SettingsCategoryType
+{
+    None,
+    General,
+    Graphics,
+    Audio,
+    Gamepad,
+    Keybinds,
+    Accessibility,
+    Lobby,
+}

@@ -1,0 +1,18 @@
+// This code is auto-generated, don't manually edit it.
+#pragma warning disable CS1591
+
+using System;
+using Component = WelteVik.Runtime.Component;
+using GodotArray = Godot.Collections.Array;
+namespace WelteVik.Generated
+{
+	/// <summary>
+	/// IdTable is the only table; None, at zero, is the default.
+	/// </summary>
+	public enum LocalizationIdTableEnum : uint
+	{
+		IdTable = 415617831u,
+		None = 0u,
+	}
+}
+#pragma warning restore CS1591
