@@ -63,7 +63,7 @@ public class PlayerAnalytics : BaseAnalytics
 
     [DatabaseColumn("number_of_sessions")] private int SessionCount => _sessions.Count;
 
-    [DatabaseColumn("player_id", isPrimary: true)]
+    [DatabaseColumn("player_id", isPrimaryKey: true)]
     public string PlayerId { get; }
 
     [DatabaseColumn("average_playtime_minutes")]

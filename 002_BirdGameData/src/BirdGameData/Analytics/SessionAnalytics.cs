@@ -71,7 +71,7 @@ public class SessionAnalytics : BaseAnalytics
     [DatabaseColumn("player_id")]
     public string PlayerId { get; }
 
-    [DatabaseColumn("session_id", isPrimary: true)]
+    [DatabaseColumn("session_id", isPrimaryKey: true)]
     public string SessionId { get; }
 
     public TelemetryEventAppStarted? AppStarted { get; set; }

@@ -25,7 +25,7 @@ public class UpgradeAnalytics : BaseAnalytics
         _upgrade = upgrade;
     }
 
-    [DatabaseColumn("upgrade_name", isPrimary: true)]
+    [DatabaseColumn("upgrade_name", isPrimaryKey: true)]
     public string UpgradeName => _upgrade.UidAsEnum().ToString();
 
     /// <summary>

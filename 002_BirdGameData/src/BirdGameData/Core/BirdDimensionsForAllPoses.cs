@@ -39,12 +39,12 @@ public record struct BirdDimensionsForAllPoses(
     public Vector2 GetOffset(BirdEnd birdEnd, BirdPoseType bodyDirection, BirdAnimation animationState)
     {
         var defaultOffset = Vector2.Zero;
-        if (animationState == BirdAnimation.IdleGround &&
+        if (animationState == BirdAnimation.Idle &&
             bodyDirection is BirdPoseType.Left or BirdPoseType.Right)
         {
             defaultOffset = PerchedSide.GetOffset(birdEnd);
         }
-        if (animationState == BirdAnimation.IdleGround &&
+        if (animationState == BirdAnimation.Idle &&
             bodyDirection is BirdPoseType.Towards or BirdPoseType.Away)
         {
             // Front and back poses only set Y, so X stays 0.
@@ -57,13 +57,13 @@ public record struct BirdDimensionsForAllPoses(
             defaultOffset = Sideways.GetOffset(birdEnd);
         }
         
-        if (animationState == BirdAnimation.Flapping)
+        if (animationState == BirdAnimation.Fly)
         {
             defaultOffset = FlyingSide.GetOffset(birdEnd);
         }
         
         // Left mirrors X, except for Nose and Center. Side offset (3,-2) becomes (-3,-2).
-        if (bodyDirection == BirdPoseType.Left && birdEnd is not BirdEnd.Nose and not BirdEnd.Center)
+        if (bodyDirection == BirdPoseType.Left && birdEnd is not BirdEnd.Center)
         {
             defaultOffset.X = -defaultOffset.X;
         }

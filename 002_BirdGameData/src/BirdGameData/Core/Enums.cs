@@ -7,21 +7,25 @@ namespace BirdGameData.Core;
 /// </summary>
 public enum BirdAnimation
 {
-    IdleGround,
-    Flapping,
+    Idle,
+    Fly,
     Soar,
 
     /// <summary>
     /// No extra animation for this bird. Moves along using wings or legs.
     /// </summary>
-    Sideways
+    Sideways,
+
+    Flying = Fly,
+    Soaring = Soar
 }
 
 public enum BirdEnd
 {
     Head,
     Foot,
-    Center
+    Center,
+    Feet = Foot
 }
 
 public enum BirdHangoutAnimation
@@ -33,7 +37,18 @@ public enum BirdHangoutAnimation
     Waddle,
     Swim,
     FlySoarAlongPath,
-    EatSeeds
+    EatSeeds,
+    WalkAlongEdgeOfWater,
+    BirdOfPrey,
+    None,
+    Unknown,
+
+    /// <summary>
+    /// Names the game's code uses for the animations above.
+    /// </summary>
+    Perch = DanceSittingStill,
+    HoverInPlace = Hover,
+    Soar = FlySoarAlongPath
 }
 
 /// <summary>
@@ -68,6 +83,17 @@ public enum PerchPointDescriptorType
 {
     PerchPointTypeResource,
     SeedTypeResource,
+
+    /// <summary>
+    /// Any bird may use it, whatever perch types it supports.
+    /// </summary>
+    Wildcard,
+
+    /// <summary>
+    /// Names the game's code uses for seed hangouts, whose SecretId is the seed type.
+    /// </summary>
+    Seed = SeedTypeResource,
+    SpawnZone = SeedTypeResource,
 }
 
 /// <summary>
@@ -78,5 +104,10 @@ public enum TranslationResult
     Success,
     NoSlug,
     NoTranslationForLocale,
-    Unknown
+    Unknown,
+
+    /// <summary>
+    /// The game's code checks this for a text that could not be found.
+    /// </summary>
+    Failure = NoSlug
 }

@@ -5,7 +5,7 @@ namespace BirdGameData.Core;
 /// </summary>
 /// <param name="Content"></param>
 /// <param name="Result"></param>
-public readonly record struct TranslatedString(string Content, TranslationResult Result)
+public readonly record struct TranslatedString(string Content, TranslationResult Result = TranslationResult.Success)
 {
     /// <summary>
     /// Converting to string drops Result, so a failed translation's content passes through as

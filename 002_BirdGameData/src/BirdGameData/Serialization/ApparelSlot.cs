@@ -10,5 +10,9 @@ public enum ApparelSlot
     Shirt,
     Accessory,
     Camera,
-    Binoculars
+    Binoculars,
+    /// <summary>
+    /// The slot on the player's back, where the camera hangs.
+    /// </summary>
+    Back = Camera
 }

@@ -12,5 +12,15 @@ public enum BirdPoseType
     Towards,
     Right,
     Away,
-    Above
+    Above,
+
+    /// <summary>
+    /// Names the game's bird visuals use for the same views: facing the camera, facing away with
+    /// the head behind the body, and seen from below in flight.
+    /// </summary>
+    BackwardsLookingUp = Towards,
+    BackwardsLookingDown = Away,
+    Sideways = Above,
+    Up = Towards,
+    Down = Away
 }

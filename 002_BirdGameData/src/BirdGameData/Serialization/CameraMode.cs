@@ -10,5 +10,6 @@ public enum CameraMode
     [EnumDescriptiveName("settings.hold_button_mode.hold")]
     Hold,
     [EnumDescriptiveName("settings.hold_button_mode.toggle")]
-    Toggle
+    Toggle,
+    HoldRightClickToOpen = Hold
 }

@@ -14,4 +14,12 @@ public enum GuidebookPose
     PerchFrontView,
     InFlight,
     PerchBehindView,
+
+    /// <summary>
+    /// Short names the game's code uses for the poses above.
+    /// </summary>
+    Side = PerchedSideView,
+    Front = PerchFrontView,
+    Flying = InFlight,
+    Back = PerchBehindView,
 }

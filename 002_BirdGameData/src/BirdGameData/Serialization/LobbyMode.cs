@@ -8,9 +8,19 @@ namespace BirdGameData.Serialization;
 public enum LobbyMode
 {
     [EnumDescriptiveName("settings.lobby_mode.steam_friends_only")]
-    SteamFriendsOnly,
+    FriendsCanJoin,
     [EnumDescriptiveName("settings.lobby_mode.public")]
-    OpenToPublic,
+    AnyoneCanSearch,
     [EnumDescriptiveName("settings.lobby_mode.offline_singleplayer")]
-    OfflineSingleplayer,
+    Offline,
+    /// <summary>
+    /// A Steam lobby that only invited players can join.
+    /// </summary>
+    [EnumDescriptiveName("settings.lobby_mode.private")]
+    Private,
+    /// <summary>
+    /// Hosted over the local network (ENet) instead of Steam.
+    /// </summary>
+    [EnumDescriptiveName("settings.lobby_mode.local_network")]
+    LocalNetwork,
 }

@@ -21,7 +21,7 @@ public record LobbySettings : SettingsBlob
 
 	[JsonProperty("lobby_mode")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__lobby_access, LocalizationTableIds.None)]
-	public LobbyMode LobbyMode { get; set; } = LobbyMode.SteamFriendsOnly;
+	public LobbyMode LobbyMode { get; set; } = LobbyMode.FriendsCanJoin;
 
 	[JsonProperty("voice")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__voice_chat, LocalizationTableIds.None)]

@@ -127,4 +127,57 @@ public static class PhotographDb
 	{
 		_photographCache.Clear();
 	}
+
+	/// <summary>
+	/// The names of every photo file on disk, with their ".json" extension, e.g. "133…-0.json".
+	/// </summary>
+	public static List<string> GetAllPhotoFiles()
+	{
+		return Directory.GetFiles(SerializationConstants.PhotoPathRoot, "*.json")
+			.Select(Path.GetFileName)
+			.OfType<string>()
+			.ToList();
+	}
+
+	/// <summary>
+	/// Photo files that the save file no longer uses anywhere. With shouldDelete false they are only
+	/// listed in the log. Returns how many there are.
+	/// </summary>
+	public static int DeleteExcessPhotos(bool shouldDelete, SaveFile saveFile)
+	{
+		var used = saveFile.GetAllUsedPhotoFileNames().ToHashSet();
+		var excess = GetAllPhotoFiles().Where(a => !used.Contains(a)).ToList();
+		foreach (var fileName in excess)
+		{
+			if (shouldDelete)
+			{
+				File.Delete(Path.Combine(SerializationConstants.PhotoPathRoot, fileName));
+				_photographCache.TryRemove(fileName.RemoveFileExtension(), out _);
+			}
+
+			LocalClient.Print((shouldDelete ? "Deleted unused photo " : "Unused photo ") + fileName);
+		}
+
+		return excess.Count;
+	}
+
+	/// <summary>
+	/// Writes every photo on disk as a PNG image into user://Exports, named after the photo.
+	/// </summary>
+	public static void ExportAllPhotos()
+	{
+		var exportFolder = SerializationConstants.UserPath("Exports");
+		Directory.CreateDirectory(exportFolder);
+		foreach (var fileName in GetAllPhotoFiles())
+		{
+			var photoName = fileName.RemoveFileExtension();
+			var error = GetPhotograph(photoName).Image.SavePng(Path.Combine(exportFolder, photoName + ".png"));
+			if (error != Godot.Error.Ok)
+			{
+				LocalClient.Error($"Failed to export {photoName}: {error}");
+			}
+		}
+
+		LocalClient.Print("Exported photos to " + exportFolder);
+	}
 }

@@ -25,7 +25,7 @@ public class SaveFile
 	public SerializedGuidebook Guidebook { get; set; } = new();
 	
 	[JsonProperty("film")]
-	public SerializedPhotoList SavedFilm { get; set; } = new();
+	public SerializedFilm Film { get; set; } = new();
 
 	[JsonProperty("camera_roll")]
 	public CameraRoll CameraRoll { get; set; } = new();
@@ -60,6 +60,12 @@ public class SaveFile
 	[JsonProperty("progress")]
 	public SerializedProgression Progression { get; set; } = new();
 
+	/// <summary>
+	/// Steam ids of players this player banned from their lobbies.
+	/// </summary>
+	[JsonProperty("banned_ids")]
+	public HashSet<ulong> BannedIds { get; } = new();
+
 	public int FilmCapacity()
 	{
 		// Ten base slots plus five per upgrade level, e.g. level 2 gives 20.
@@ -76,7 +82,7 @@ public class SaveFile
 		{
 			yield return inCameraRoll;
 		}
-		foreach (var inHold in SavedFilm.Content)
+		foreach (var inHold in Film.Content)
 		{
 			yield return inHold;
 		}

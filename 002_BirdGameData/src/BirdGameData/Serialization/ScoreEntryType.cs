@@ -1,14 +1,17 @@
 namespace BirdGameData.Serialization;
 
 /// <summary>
-/// Header is first, so it is the default value.
+/// ScoreCategory (a heading) is first, so it is the default value.
 /// </summary>
 public enum ScoreEntryType
 {
-    Header,
+    ScoreCategory,
     Normal,
     NoScore,
     Total,
-    GuidebookStar,
-    Shiny
+    Trophy,
+    GuidebookShiny,
+    OneTime,
+    Subnote,
+    Rainbow
 }

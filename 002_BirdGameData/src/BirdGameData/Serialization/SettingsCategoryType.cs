@@ -16,4 +16,5 @@ public enum SettingsCategoryType
     Keybinds,
     Accessibility,
     Lobby,
+    CreateLobby = Lobby,
 }

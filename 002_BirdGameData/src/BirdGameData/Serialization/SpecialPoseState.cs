@@ -12,4 +12,6 @@ public enum SpecialPoseState
     RightOnly,
     TowardsOnly, 
     AwayOnly,
+    ForceLeftRightDoNotLookAtCamera = LeftAndRightOnly,
+    ForceSideways = Sideways,
 }

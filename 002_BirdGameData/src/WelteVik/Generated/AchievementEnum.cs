@@ -30,4 +30,17 @@ public enum AchievementEnum : uint
 	SpamWhistle = 3229376517U,
 	TwoBirdsOppositeSex = 3229477897U,
 	TwoBirdsSameSpecies = 1399543896U,
+	/// <summary>
+	/// Names the game's code uses for the achievements above (same uids).
+	/// </summary>
+	Camerahog = SpamPhotos,
+	EarnScreenshot = SavePhoto,
+	PrintPhoto = SavePhoto,
+	Falling = FallDamage,
+	FeedABird = FeedBirds,
+	FirstGuidebookStar = FirstStar,
+	ForYouInMyUnsubscevable = PlayWithFriend,
+	PlayMultiplayer = PlayWithFriend,
+	WhistleAbuse = SpamWhistle,
+	Invalid = None,
 }

@@ -360,6 +360,9 @@ namespace WelteVik.Generated
 		ItemTypeCamera = 2123443225U,
 		ItemTypeSeeds = 1931675675U,
 		ItemTypeWhistle = 1122122102U,
+		ItemTypeSelfieStick = 1944003949U,
+		ItemTypeShinyBell = 3719383372U,
+		ItemTypeWarpTotem = 2405252647U,
 		LevelDemoMap = 2643322065U,
 		LevelGooseLake = 853044554U,
 		LocaleChineseSimplified = 153734008U,
@@ -379,6 +382,10 @@ namespace WelteVik.Generated
 		/// field.
 		/// </summary>
 		None = 0U,
+		/// <summary>
+		/// The config id of an item that has no config of its own beyond its item type.
+		/// </summary>
+		BirdGame_ItemType = None,
 		PerchPointTypeBirdOfPrayHighPoint = 3526737011U,
 		PerchPointTypeBush = 495710309U,
 		PerchPointTypeHopOnGround = 1069283163U,
@@ -389,6 +396,7 @@ namespace WelteVik.Generated
 		PerchPointTypeTrunk = 2512811099U,
 		PerchPointTypeWaddleOnGround = 2192262794U,
 		PerchPointTypeWater = 1424542570U,
+		PerchPointTypeMigrationExit = 3681247147U,
 		PointOfInterestBingBongCave = 3063152928U,
 		PointOfInterestBluffsBirdStatue = 3547966568U,
 		PointOfInterestCrewmate = 2421564705U,

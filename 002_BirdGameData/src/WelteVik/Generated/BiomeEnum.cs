@@ -17,6 +17,7 @@ public enum BiomeEnum : uint
 	/// Zero means no biome and is the default for an unset field.
 	/// </summary>
 	None = 0U,
+	NotSet = None,
 	Snow = 3808529725U,
 	Woodland = 687956942U,
 }

@@ -16,6 +16,10 @@ namespace WelteVik.Generated
 		Camera = 2785997709u,
 		Inventory = 1452796838u,
 		None = 0u,
+		/// <summary>
+		/// The shop's utility counter sells the inventory upgrades.
+		/// </summary>
+		utility = Inventory,
 	}
 }
 #pragma warning restore CS1591

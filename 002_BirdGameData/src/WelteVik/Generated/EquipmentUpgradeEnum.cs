@@ -27,6 +27,17 @@ namespace WelteVik.Generated
 		InventoryIncreaseCapacity = 1529179307u,
 		None = 0u,
 		ScrapbookPage = 4273985996u,
+		/// <summary>
+		/// Names the game's code uses for the upgrades above (same uids).
+		/// </summary>
+		Birding = BinocularsHighlightBirds,
+		Lifer = BinocularsHighlightLifers,
+		PeoplePower = BinocularsHighlightPlayers,
+		ShinyDetector = BinocularsHighlightShinies,
+		CameraBirdPreview = CameraIdentifyBird,
+		CameraMoreNotches = CameraZoomLevel,
+		GuidebookNeighborPreview = CameraShowPoses,
+		StartingGuidebookPages = ScrapbookPage,
 	}
 }
 #pragma warning restore CS1591

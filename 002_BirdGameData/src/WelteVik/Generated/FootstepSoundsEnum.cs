@@ -20,6 +20,7 @@ namespace WelteVik.Generated
 		Stone = 1575378493u,
 		Water = 4013988516u,
 		Wood = 3352858848u,
+		Underwater = Water,
 	}
 }
 #pragma warning restore CS1591

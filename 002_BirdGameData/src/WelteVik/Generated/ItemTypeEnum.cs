@@ -17,6 +17,18 @@ namespace WelteVik.Generated
 		None = 0u,
 		Seeds = 1931675675u,
 		Whistle = 1122122102u,
+		SelfieStick = 1944003949u,
+		ShinyBell = 3719383372u,
+		WarpTotem = 2405252647u,
+		/// <summary>
+		/// Other names the game's code uses for the item types above (same uids).
+		/// </summary>
+		Bird = Whistle,
+		Seed = Seeds,
+		seedSpreader = Seeds,
+		binoculars = Binoculars,
+		camera = Camera,
+		selfieStick = SelfieStick,
 	}
 }
 #pragma warning restore CS1591

@@ -14,6 +14,12 @@ namespace WelteVik.Generated
 		DemoMap = 2643322065u,
 		GooseLake = 853044554u,
 		None = 0u,
+		/// <summary>
+		/// Names the game's code uses: the full game's level, and no level.
+		/// </summary>
+		Forest = GooseLake,
+		TestArea1 = GooseLake,
+		NotSet = None,
 	}
 }
 #pragma warning restore CS1591

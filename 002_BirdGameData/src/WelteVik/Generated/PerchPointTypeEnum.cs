@@ -17,5 +17,10 @@ namespace WelteVik.Generated
     Trunk = 0x95c6745b,
     WaddleOnGround = 0x82ab468a,
     Water = 0x54e8cb6a,
+    /// <summary>
+    /// Where migrating birds leave the map; not a place to perch.
+    /// </summary>
+    MigrationExit = 0xdb6b5fab,
+    _Invalid = None,
     }
 }

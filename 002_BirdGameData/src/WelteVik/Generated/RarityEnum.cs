@@ -10,5 +10,6 @@ namespace WelteVik.Generated
     N3Rare = 0x6b791642,
     N4Epic = 0x24e9139a,
     None = 0x0,
+    NotSet = None,
     }
 }
