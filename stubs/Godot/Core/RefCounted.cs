@@ -1,0 +1,19 @@
+// Stand-in for the Godot engine's C# API: RefCounted, the base of objects freed by the garbage collector.
+namespace Godot;
+
+public partial class RefCounted : GodotObject
+{
+    private int _refCount = 1;
+
+    public bool InitRef() => true;
+
+    public bool Reference()
+    {
+        _refCount++;
+        return true;
+    }
+
+    public bool Unreference() => --_refCount <= 0;
+
+    public int GetReferenceCount() => _refCount;
+}

@@ -1,0 +1,221 @@
+// Stand-in for the Godot engine's C# API: Variant, a box for any value the engine passes around.
+using System.Globalization;
+
+namespace Godot;
+
+public partial struct Variant : IDisposable, IEquatable<Variant>
+{
+    public enum Type
+    {
+        Nil, Bool, Int, Float, String, Vector2, Vector2I, Rect2, Rect2I, Vector3, Vector3I, Transform2D, Vector4,
+        Vector4I, Plane, Quaternion, Aabb, Basis, Transform3D, Projection, Color, StringName, NodePath, Rid, Object,
+        Callable, Signal, Dictionary, Array, PackedByteArray, PackedInt32Array, PackedInt64Array, PackedFloat32Array,
+        PackedFloat64Array, PackedStringArray, PackedVector2Array, PackedVector3Array, PackedColorArray,
+        PackedVector4Array, Max,
+    }
+
+    private readonly object? _obj;
+
+    private Variant(object? obj) => _obj = Normalize(obj);
+
+    /// <summary>The boxed value: integers as long, reals as double, everything else as given.</summary>
+    public object? Obj => _obj;
+
+    public Type VariantType => TypeOf(_obj);
+
+    public static Variant CreateFrom(object? value) => value is Variant v ? v : new Variant(value);
+
+    public static Variant From<[MustBeVariant] T>(T from) => CreateFrom(from);
+
+    public T As<[MustBeVariant] T>() => (T)ConvertTo(_obj, typeof(T))!;
+
+    public void Dispose() { }
+
+    private static object? Normalize(object? obj) => obj switch
+    {
+        null => null,
+        Variant v => v._obj,
+        sbyte or short or int or long or byte or ushort or uint or ulong => Convert.ToInt64(obj, CultureInfo.InvariantCulture),
+        float f => (double)f,
+        Enum e => Convert.ToInt64(e, CultureInfo.InvariantCulture),
+        _ => obj,
+    };
+
+    private static Type TypeOf(object? obj) => obj switch
+    {
+        null => Type.Nil,
+        bool => Type.Bool,
+        long => Type.Int,
+        double => Type.Float,
+        string => Type.String,
+        StringName => Type.StringName,
+        NodePath => Type.NodePath,
+        GodotObject => Type.Object,
+        Callable => Type.Callable,
+        Signal => Type.Signal,
+        Collections.Dictionary => Type.Dictionary,
+        Collections.Array => Type.Array,
+        byte[] => Type.PackedByteArray,
+        int[] => Type.PackedInt32Array,
+        long[] => Type.PackedInt64Array,
+        float[] => Type.PackedFloat32Array,
+        double[] => Type.PackedFloat64Array,
+        string[] => Type.PackedStringArray,
+        _ => System.Enum.TryParse(obj.GetType().Name, out Type t) ? t
+            : obj.GetType().IsArray && System.Enum.TryParse("Packed" + obj.GetType().GetElementType()!.Name + "Array", out t) ? t
+            : Type.Object,
+    };
+
+    /// <summary>Converts a boxed value to the type asked for, as the engine's marshalling would.</summary>
+    internal static object? ConvertTo(object? value, System.Type type)
+    {
+        if (value is Variant v)
+            value = v._obj;
+        if (type == typeof(Variant))
+            return new Variant(value);
+        if (value == null)
+            return type.IsValueType ? Activator.CreateInstance(type) : null;
+        if (type.IsInstanceOfType(value))
+            return value;
+        System.Type target = Nullable.GetUnderlyingType(type) ?? type;
+        if (target.IsEnum)
+            return System.Enum.ToObject(target, Convert.ToInt64(value, CultureInfo.InvariantCulture));
+        if (target == typeof(string))
+            return value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
+        if (target == typeof(StringName))
+            return new StringName(value.ToString());
+        if (target == typeof(NodePath))
+            return new NodePath(value.ToString());
+        if (target.IsPrimitive && value is IConvertible)
+            return Convert.ChangeType(value is string s && target != typeof(bool) ? double.Parse(s, CultureInfo.InvariantCulture) : value, target, CultureInfo.InvariantCulture);
+        if (value is Collections.Array array)
+        {
+            if (target.IsArray)
+            {
+                var result = System.Array.CreateInstance(target.GetElementType()!, array.Count);
+                for (int i = 0; i < array.Count; i++)
+                    result.SetValue(ConvertTo(array[i], target.GetElementType()!), i);
+                return result;
+            }
+            if (target.IsGenericType && target.GetGenericTypeDefinition() == typeof(Collections.Array<>))
+                return Activator.CreateInstance(target, array);
+        }
+        if (target == typeof(Collections.Array) && value is System.Collections.IEnumerable items and not string)
+        {
+            var result = new Collections.Array();
+            foreach (object? item in items)
+                result.Add(CreateFrom(item));
+            return result;
+        }
+        if (value is Collections.Dictionary dictionary && target.IsGenericType
+            && target.GetGenericTypeDefinition() == typeof(Collections.Dictionary<,>))
+            return Activator.CreateInstance(target, dictionary);
+        throw new InvalidCastException($"Cannot convert a Variant of {value.GetType().Name} to {type.Name}.");
+    }
+
+    public bool AsBool() => As<bool>();
+    public byte AsByte() => As<byte>();
+    public sbyte AsSByte() => As<sbyte>();
+    public short AsInt16() => As<short>();
+    public ushort AsUInt16() => As<ushort>();
+    public int AsInt32() => As<int>();
+    public uint AsUInt32() => As<uint>();
+    public long AsInt64() => As<long>();
+    public ulong AsUInt64() => As<ulong>();
+    public float AsSingle() => As<float>();
+    public double AsDouble() => As<double>();
+    public string AsString() => As<string>() ?? "";
+    public StringName AsStringName() => As<StringName>();
+    public NodePath AsNodePath() => As<NodePath>();
+    public GodotObject AsGodotObject() => As<GodotObject>();
+    public Callable AsCallable() => As<Callable>();
+    public byte[] AsByteArray() => As<byte[]>();
+    public int[] AsInt32Array() => As<int[]>();
+    public long[] AsInt64Array() => As<long[]>();
+    public float[] AsFloat32Array() => As<float[]>();
+    public double[] AsFloat64Array() => As<double[]>();
+    public string[] AsStringArray() => As<string[]>();
+    public Collections.Array AsGodotArray() => As<Collections.Array>();
+    public Collections.Array<T> AsGodotArray<[MustBeVariant] T>() => As<Collections.Array<T>>();
+    public Collections.Dictionary AsGodotDictionary() => As<Collections.Dictionary>();
+    public Collections.Dictionary<TKey, TValue> AsGodotDictionary<[MustBeVariant] TKey, [MustBeVariant] TValue>() =>
+        As<Collections.Dictionary<TKey, TValue>>();
+
+    public static implicit operator Variant(bool from) => new(from);
+    public static implicit operator Variant(char from) => new((long)from);
+    public static implicit operator Variant(sbyte from) => new(from);
+    public static implicit operator Variant(short from) => new(from);
+    public static implicit operator Variant(int from) => new(from);
+    public static implicit operator Variant(long from) => new(from);
+    public static implicit operator Variant(byte from) => new(from);
+    public static implicit operator Variant(ushort from) => new(from);
+    public static implicit operator Variant(uint from) => new(from);
+    public static implicit operator Variant(ulong from) => new(from);
+    public static implicit operator Variant(float from) => new(from);
+    public static implicit operator Variant(double from) => new(from);
+    public static implicit operator Variant(string from) => new(from);
+    public static implicit operator Variant(StringName from) => new(from);
+    public static implicit operator Variant(NodePath from) => new(from);
+    public static implicit operator Variant(GodotObject from) => new(from);
+    public static implicit operator Variant(Callable from) => new(from);
+    public static implicit operator Variant(Signal from) => new(from);
+    public static implicit operator Variant(byte[] from) => new(from);
+    public static implicit operator Variant(int[] from) => new(from);
+    public static implicit operator Variant(long[] from) => new(from);
+    public static implicit operator Variant(float[] from) => new(from);
+    public static implicit operator Variant(double[] from) => new(from);
+    public static implicit operator Variant(string[] from) => new(from);
+    public static implicit operator Variant(Collections.Array from) => new(from);
+    public static implicit operator Variant(Collections.Dictionary from) => new(from);
+
+    public static explicit operator bool(Variant from) => from.AsBool();
+    public static explicit operator char(Variant from) => (char)from.AsInt64();
+    public static explicit operator sbyte(Variant from) => from.AsSByte();
+    public static explicit operator short(Variant from) => from.AsInt16();
+    public static explicit operator int(Variant from) => from.AsInt32();
+    public static explicit operator long(Variant from) => from.AsInt64();
+    public static explicit operator byte(Variant from) => from.AsByte();
+    public static explicit operator ushort(Variant from) => from.AsUInt16();
+    public static explicit operator uint(Variant from) => from.AsUInt32();
+    public static explicit operator ulong(Variant from) => from.AsUInt64();
+    public static explicit operator float(Variant from) => from.AsSingle();
+    public static explicit operator double(Variant from) => from.AsDouble();
+    public static explicit operator string(Variant from) => from.AsString();
+    public static explicit operator StringName(Variant from) => from.AsStringName();
+    public static explicit operator NodePath(Variant from) => from.AsNodePath();
+    public static explicit operator GodotObject(Variant from) => from.AsGodotObject();
+    public static explicit operator Callable(Variant from) => from.AsCallable();
+    public static explicit operator byte[](Variant from) => from.AsByteArray();
+    public static explicit operator int[](Variant from) => from.AsInt32Array();
+    public static explicit operator long[](Variant from) => from.AsInt64Array();
+    public static explicit operator float[](Variant from) => from.AsFloat32Array();
+    public static explicit operator double[](Variant from) => from.AsFloat64Array();
+    public static explicit operator string[](Variant from) => from.AsStringArray();
+    public static explicit operator Collections.Array(Variant from) => from.AsGodotArray();
+    public static explicit operator Collections.Dictionary(Variant from) => from.AsGodotDictionary();
+
+    public static bool operator ==(Variant left, Variant right) => left.Equals(right);
+
+    public static bool operator !=(Variant left, Variant right) => !left.Equals(right);
+
+    public bool Equals(Variant other) => Equals(_obj, other._obj);
+
+    public override bool Equals(object? obj) => obj is Variant other && Equals(other);
+
+    public override int GetHashCode() => _obj?.GetHashCode() ?? 0;
+
+    public override string ToString() => _obj switch
+    {
+        null => "<null>",
+        bool b => b ? "true" : "false",
+        double d => d.ToString(CultureInfo.InvariantCulture),
+        IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
+        _ => _obj.ToString() ?? "",
+    };
+}
+
+/// <summary>Marks a generic parameter that must be a Variant-compatible type (no check here).</summary>
+[AttributeUsage(AttributeTargets.GenericParameter)]
+public sealed class MustBeVariantAttribute : Attribute
+{
+}
