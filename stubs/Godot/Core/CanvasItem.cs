@@ -28,6 +28,44 @@ public partial class CanvasItem : Node
         }
     }
 
+    public enum TextureFilterEnum : long
+    {
+        ParentNode = 0,
+        Nearest = 1,
+        Linear = 2,
+        NearestWithMipmaps = 3,
+        LinearWithMipmaps = 4,
+        NearestWithMipmapsAnisotropic = 5,
+        LinearWithMipmapsAnisotropic = 6,
+    }
+
+    public enum TextureRepeatEnum : long
+    {
+        ParentNode = 0,
+        Disabled = 1,
+        Enabled = 2,
+        Mirror = 3,
+    }
+
+    public enum ClipChildrenMode : long
+    {
+        Disabled = 0,
+        Only = 1,
+        AndDraw = 2,
+    }
+
+    public Color Modulate { get; set; } = new(1, 1, 1, 1);
+
+    public Color SelfModulate { get; set; } = new(1, 1, 1, 1);
+
+    public bool UseParentMaterial { get; set; }
+
+    public TextureFilterEnum TextureFilter { get; set; }
+
+    public TextureRepeatEnum TextureRepeat { get; set; }
+
+    public ClipChildrenMode ClipChildren { get; set; }
+
     public int ZIndex { get; set; }
 
     public bool ZAsRelative { get; set; } = true;
@@ -62,6 +100,45 @@ public partial class CanvasItem : Node
     }
 
     public void QueueRedraw()
+    {
+    }
+
+    public Vector2 GetGlobalMousePosition() => Input.MousePosition;
+
+    public Vector2 GetLocalMousePosition() => Input.MousePosition - CanvasGlobalPosition;
+
+    public Rect2 GetViewportRect() => new(Vector2.Zero, (Vector2)DisplayServer.WindowGetSize());
+
+    /// <summary>Where the item sits on its canvas (the stand-in's sum of the positions above it).</summary>
+    private protected virtual Vector2 CanvasGlobalPosition => Vector2.Zero;
+
+    /// <summary>The first CanvasItem above this one, if any.</summary>
+    internal CanvasItem? GetParentItem() => GetParent() as CanvasItem;
+
+    // Drawing gives no output.
+
+    public void DrawRect(Rect2 rect, Color color, bool filled = true, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawLine(Vector2 from, Vector2 to, Color color, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawCircle(Vector2 position, float radius, Color color, bool filled = true, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawArc(Vector2 center, float radius, float startAngle, float endAngle, int pointCount, Color color,
+        float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawPolyline(Vector2[] points, Color color, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawColoredPolygon(Vector2[] points, Color color, Vector2[]? uvs = null, Resource? texture = null)
     {
     }
 

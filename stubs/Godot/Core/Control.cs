@@ -1,4 +1,4 @@
-// Stand-in for the Godot engine's C# API: Control, the base of UI nodes (focus, layout values, tooltips).
+// Stand-in for the Godot engine's C# API: Control, the base of UI nodes (focus and keyboard navigation, layout values, theme overrides).
 namespace Godot;
 
 public partial class Control : CanvasItem
@@ -17,6 +17,90 @@ public partial class Control : CanvasItem
         Ignore = 2,
     }
 
+    [Flags]
+    public enum SizeFlags : long
+    {
+        ShrinkBegin = 0,
+        Fill = 1,
+        Expand = 2,
+        ExpandFill = 3,
+        ShrinkCenter = 4,
+        ShrinkEnd = 8,
+    }
+
+    public enum GrowDirection : long
+    {
+        Begin = 0,
+        End = 1,
+        Both = 2,
+    }
+
+    public enum LayoutPreset : long
+    {
+        TopLeft = 0,
+        TopRight = 1,
+        BottomLeft = 2,
+        BottomRight = 3,
+        CenterLeft = 4,
+        CenterTop = 5,
+        CenterRight = 6,
+        CenterBottom = 7,
+        Center = 8,
+        LeftWide = 9,
+        TopWide = 10,
+        RightWide = 11,
+        BottomWide = 12,
+        VcenterWide = 13,
+        HcenterWide = 14,
+        FullRect = 15,
+    }
+
+    public enum LayoutPresetMode : long
+    {
+        Minsize = 0,
+        KeepWidth = 1,
+        KeepHeight = 2,
+        KeepSize = 3,
+    }
+
+    public enum LayoutDirectionEnum : long
+    {
+        Inherited = 0,
+        ApplicationLocale = 1,
+        Ltr = 2,
+        Rtl = 3,
+        SystemLocale = 4,
+    }
+
+    public enum CursorShape : long
+    {
+        Arrow = 0,
+        Ibeam = 1,
+        PointingHand = 2,
+        Cross = 3,
+        Wait = 4,
+        Busy = 5,
+        Drag = 6,
+        CanDrop = 7,
+        Forbidden = 8,
+        Vsize = 9,
+        Hsize = 10,
+        Bdiagsize = 11,
+        Fdiagsize = 12,
+        Move = 13,
+        Vsplit = 14,
+        Hsplit = 15,
+        Help = 16,
+    }
+
+    public enum TextDirection : long
+    {
+        Auto = 0,
+        Ltr = 1,
+        Rtl = 2,
+        Inherited = 3,
+    }
+
     public const long NotificationResized = 40;
     public const long NotificationMouseEnter = 41;
     public const long NotificationMouseExit = 42;
@@ -24,23 +108,241 @@ public partial class Control : CanvasItem
     public const long NotificationFocusExit = 44;
     public const long NotificationThemeChanged = 45;
 
+    private Vector2 _size;
+    private Vector2 _customMinimumSize;
+    private readonly Dictionary<StringName, Color> _colorOverrides = new();
+    private readonly Dictionary<StringName, int> _constantOverrides = new();
+    private readonly Dictionary<StringName, int> _fontSizeOverrides = new();
+    private readonly Dictionary<StringName, Font> _fontOverrides = new();
+    private readonly Dictionary<StringName, StyleBox> _styleboxOverrides = new();
+    private readonly Dictionary<StringName, Resource> _iconOverrides = new();
+
     public event Action FocusEntered { add => AddSignalHandler(SignalName.FocusEntered, value); remove => RemoveSignalHandler(SignalName.FocusEntered, value); }
     public event Action FocusExited { add => AddSignalHandler(SignalName.FocusExited, value); remove => RemoveSignalHandler(SignalName.FocusExited, value); }
     public event Action MouseEntered { add => AddSignalHandler(SignalName.MouseEntered, value); remove => RemoveSignalHandler(SignalName.MouseEntered, value); }
     public event Action MouseExited { add => AddSignalHandler(SignalName.MouseExited, value); remove => RemoveSignalHandler(SignalName.MouseExited, value); }
     public event Action Resized { add => AddSignalHandler(SignalName.Resized, value); remove => RemoveSignalHandler(SignalName.Resized, value); }
+    public event Action MinimumSizeChanged { add => AddSignalHandler(SignalName.MinimumSizeChanged, value); remove => RemoveSignalHandler(SignalName.MinimumSizeChanged, value); }
+    public event Action SizeFlagsChanged { add => AddSignalHandler(SignalName.SizeFlagsChanged, value); remove => RemoveSignalHandler(SignalName.SizeFlagsChanged, value); }
+    public event Action ThemeChanged { add => AddSignalHandler(SignalName.ThemeChanged, value); remove => RemoveSignalHandler(SignalName.ThemeChanged, value); }
+    public event Action<InputEvent> GuiInput { add => AddSignalHandler(SignalName.GuiInput, value); remove => RemoveSignalHandler(SignalName.GuiInput, value); }
 
     public FocusModeEnum FocusMode { get; set; }
 
     public MouseFilterEnum MouseFilter { get; set; }
 
+    public CursorShape MouseDefaultCursorShape { get; set; }
+
+    public bool MouseForcePassScrollEvents { get; set; } = true;
+
     public string TooltipText { get; set; } = "";
+
+    public bool ClipContents { get; set; }
+
+    public Theme? Theme { get; set; }
+
+    public StringName ThemeTypeVariation { get; set; } = "";
+
+    public LayoutDirectionEnum LayoutDirection { get; set; }
+
+    public NodePath FocusNeighborLeft { get; set; } = new();
+
+    public NodePath FocusNeighborTop { get; set; } = new();
+
+    public NodePath FocusNeighborRight { get; set; } = new();
+
+    public NodePath FocusNeighborBottom { get; set; } = new();
+
+    public NodePath FocusNext { get; set; } = new();
+
+    public NodePath FocusPrevious { get; set; } = new();
+
+    // Layout values: kept and read back; containers do not lay out their children.
+
+    public Vector2 Position { get; set; }
+
+    public Vector2 Size
+    {
+        get => _size;
+        set
+        {
+            Vector2 size = value.Max(GetCombinedMinimumSize());
+            if (size == _size)
+                return;
+            _size = size;
+            _Notification((int)NotificationResized);
+            EmitSignal(SignalName.Resized);
+        }
+    }
+
+    public Vector2 GlobalPosition
+    {
+        get => CanvasGlobalPosition;
+        set => Position += value - CanvasGlobalPosition;
+    }
+
+    private protected override Vector2 CanvasGlobalPosition =>
+        (GetParent() is Control parent ? parent.GlobalPosition : Vector2.Zero) + Position;
+
+    public Vector2 Scale { get; set; } = Vector2.One;
+
+    public float Rotation { get; set; }
+
+    public float RotationDegrees
+    {
+        get => Mathf.RadToDeg(Rotation);
+        set => Rotation = Mathf.DegToRad(value);
+    }
+
+    public Vector2 PivotOffset { get; set; }
+
+    public Vector2 CustomMinimumSize
+    {
+        get => _customMinimumSize;
+        set
+        {
+            _customMinimumSize = value;
+            UpdateMinimumSize();
+        }
+    }
+
+    public SizeFlags SizeFlagsHorizontal { get; set; } = SizeFlags.Fill;
+
+    public SizeFlags SizeFlagsVertical { get; set; } = SizeFlags.Fill;
+
+    public float SizeFlagsStretchRatio { get; set; } = 1f;
+
+    public float AnchorLeft { get; set; }
+
+    public float AnchorTop { get; set; }
+
+    public float AnchorRight { get; set; }
+
+    public float AnchorBottom { get; set; }
+
+    public float OffsetLeft { get; set; }
+
+    public float OffsetTop { get; set; }
+
+    public float OffsetRight { get; set; }
+
+    public float OffsetBottom { get; set; }
+
+    public GrowDirection GrowHorizontal { get; set; } = GrowDirection.End;
+
+    public GrowDirection GrowVertical { get; set; } = GrowDirection.End;
+
+    public void SetSize(Vector2 size, bool keepOffsets = false) => Size = size;
+
+    public void SetPosition(Vector2 position, bool keepOffsets = false) => Position = position;
+
+    public void SetGlobalPosition(Vector2 position, bool keepOffsets = false) => GlobalPosition = position;
+
+    public void ResetSize() => Size = GetCombinedMinimumSize();
+
+    public Rect2 GetRect() => new(Position, Size);
+
+    public Rect2 GetGlobalRect() => new(GlobalPosition, Size);
+
+    public Vector2 GetScreenPosition() => GlobalPosition;
+
+    public Control? GetParentControl() => GetParent() as Control;
+
+    public Vector2 GetParentAreaSize() => GetParent() is Control parent ? parent.Size : GetViewportRect().Size;
+
+    public virtual Vector2 _GetMinimumSize() => Vector2.Zero;
+
+    public Vector2 GetMinimumSize() => _GetMinimumSize();
+
+    public Vector2 GetCombinedMinimumSize() => _customMinimumSize.Max(GetMinimumSize());
+
+    public void UpdateMinimumSize() => EmitSignal(SignalName.MinimumSizeChanged);
+
+    public void SetAnchorsPreset(LayoutPreset preset, bool keepOffsets = false)
+    {
+        (AnchorLeft, AnchorTop, AnchorRight, AnchorBottom) = preset switch
+        {
+            LayoutPreset.TopLeft => (0f, 0f, 0f, 0f),
+            LayoutPreset.TopRight => (1f, 0f, 1f, 0f),
+            LayoutPreset.BottomLeft => (0f, 1f, 0f, 1f),
+            LayoutPreset.BottomRight => (1f, 1f, 1f, 1f),
+            LayoutPreset.CenterLeft => (0f, 0.5f, 0f, 0.5f),
+            LayoutPreset.CenterTop => (0.5f, 0f, 0.5f, 0f),
+            LayoutPreset.CenterRight => (1f, 0.5f, 1f, 0.5f),
+            LayoutPreset.CenterBottom => (0.5f, 1f, 0.5f, 1f),
+            LayoutPreset.Center => (0.5f, 0.5f, 0.5f, 0.5f),
+            LayoutPreset.LeftWide => (0f, 0f, 0f, 1f),
+            LayoutPreset.TopWide => (0f, 0f, 1f, 0f),
+            LayoutPreset.RightWide => (1f, 0f, 1f, 1f),
+            LayoutPreset.BottomWide => (0f, 1f, 1f, 1f),
+            LayoutPreset.VcenterWide => (0.5f, 0f, 0.5f, 1f),
+            LayoutPreset.HcenterWide => (0f, 0.5f, 1f, 0.5f),
+            _ => (0f, 0f, 1f, 1f),
+        };
+    }
+
+    public void SetAnchorsAndOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
+    {
+        SetAnchorsPreset(preset);
+        if (preset == LayoutPreset.FullRect)
+        {
+            Position = Vector2.Zero;
+            Size = GetParentAreaSize();
+        }
+    }
+
+    public void SetOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
+    {
+    }
+
+    public float GetAnchor(Side side) => side switch
+    {
+        Side.Left => AnchorLeft,
+        Side.Top => AnchorTop,
+        Side.Right => AnchorRight,
+        _ => AnchorBottom,
+    };
+
+    public void SetAnchor(Side side, float anchor, bool keepOffset = false, bool pushOppositeAnchor = true)
+    {
+        switch (side)
+        {
+            case Side.Left: AnchorLeft = anchor; break;
+            case Side.Top: AnchorTop = anchor; break;
+            case Side.Right: AnchorRight = anchor; break;
+            default: AnchorBottom = anchor; break;
+        }
+    }
+
+    public float GetOffset(Side offset) => offset switch
+    {
+        Side.Left => OffsetLeft,
+        Side.Top => OffsetTop,
+        Side.Right => OffsetRight,
+        _ => OffsetBottom,
+    };
+
+    public void SetOffset(Side side, float offset)
+    {
+        switch (side)
+        {
+            case Side.Left: OffsetLeft = offset; break;
+            case Side.Top: OffsetTop = offset; break;
+            case Side.Right: OffsetRight = offset; break;
+            default: OffsetBottom = offset; break;
+        }
+    }
+
+    // Focus.
 
     public void GrabFocus()
     {
         if (IsInsideTree() && FocusMode != FocusModeEnum.None)
             GetViewport().SetFocusOwner(this);
     }
+
+    /// <summary>Focuses the control once the frame's deferred calls run.</summary>
+    public void GrabFocusDeferred() => CallDeferred(MethodName.GrabFocus);
 
     public bool HasFocus() => IsInsideTree() && GetViewport().GuiGetFocusOwner() == this;
 
@@ -69,9 +371,216 @@ public partial class Control : CanvasItem
         base.OnExitTree();
     }
 
+    private protected override void OnVisibilityChanged()
+    {
+        if (!Visible && IsInsideTree() && GetViewport().GuiGetFocusOwner() is { } focus && (focus == this || IsAncestorOf(focus)))
+            GetViewport().GuiReleaseFocus();
+        base.OnVisibilityChanged();
+    }
+
+    /// <summary>The controls that keyboard navigation can focus, in tree order.</summary>
+    internal static IEnumerable<Control> FocusableControls(Node root)
+    {
+        foreach (Node child in root.Children)
+        {
+            if (child is CanvasItem { Visible: false } || child is CanvasLayer { Visible: false })
+                continue;
+            if (child is Control { FocusMode: FocusModeEnum.All } control && control.IsFocusable())
+                yield return control;
+            foreach (Control found in FocusableControls(child))
+                yield return found;
+        }
+    }
+
+    private protected virtual bool IsFocusable() => true;
+
+    public Control? FindNextValidFocus() => FindValidFocus(1);
+
+    public Control? FindPrevValidFocus() => FindValidFocus(-1);
+
+    private Control? FindValidFocus(int step)
+    {
+        List<Control> controls = FocusableControls(GetViewport()).ToList();
+        if (controls.Count == 0)
+            return null;
+        int index = controls.IndexOf(this);
+        if (index < 0)
+            return controls[0];
+        return controls[(index + step + controls.Count) % controls.Count];
+    }
+
+    public Control? FindValidFocusNeighbor(Side side)
+    {
+        NodePath path = side switch
+        {
+            Side.Left => FocusNeighborLeft,
+            Side.Top => FocusNeighborTop,
+            Side.Right => FocusNeighborRight,
+            _ => FocusNeighborBottom,
+        };
+        if (!path.IsEmpty && GetNodeOrNull<Control>(path) is { } neighbor)
+            return neighbor;
+        return side is Side.Left or Side.Top ? FindPrevValidFocus() : FindNextValidFocus();
+    }
+
+    /// <summary>Moves focus for ui_focus_next/prev and the ui directions, as the GUI does with keys and pads.</summary>
+    internal bool NavigateFocus(InputEvent @event)
+    {
+        Control? next = null;
+        if (@event.IsAction("ui_focus_prev", true) || (@event is InputEventKey { Keycode: Key.Tab, ShiftPressed: true }))
+            next = !FocusPrevious.IsEmpty ? GetNodeOrNull<Control>(FocusPrevious) : FindPrevValidFocus();
+        else if (@event.IsAction("ui_focus_next"))
+            next = !FocusNext.IsEmpty ? GetNodeOrNull<Control>(FocusNext) : FindNextValidFocus();
+        else if (@event.IsAction("ui_up"))
+            next = FindValidFocusNeighbor(Side.Top);
+        else if (@event.IsAction("ui_down"))
+            next = FindValidFocusNeighbor(Side.Bottom);
+        else if (@event.IsAction("ui_left"))
+            next = FindValidFocusNeighbor(Side.Left);
+        else if (@event.IsAction("ui_right"))
+            next = FindValidFocusNeighbor(Side.Right);
+        if (next == null)
+            return false;
+        next.GrabFocus();
+        return true;
+    }
+
+    // GUI input.
+
+    public virtual void _GuiInput(InputEvent @event)
+    {
+    }
+
+    public virtual bool _HasPoint(Vector2 point) => new Rect2(Vector2.Zero, Size).HasPoint(point);
+
+    public virtual string _GetTooltip(Vector2 atPosition) => TooltipText;
+
+    public virtual GodotObject? _MakeCustomTooltip(string forText) => null;
+
+    public string GetTooltip(Vector2 atPosition = default) => _GetTooltip(atPosition);
+
+    public void AcceptEvent()
+    {
+        if (IsInsideTree())
+            GetViewport().SetInputAsHandled();
+    }
+
+    /// <summary>The control's own handling of an event while it has focus (a button presses, a line edit types); true if used.</summary>
+    internal virtual bool BuiltInGuiInput(InputEvent @event) => false;
+
+    // Theme overrides: kept and read back.
+
+    public void AddThemeColorOverride(StringName name, Color color) => _colorOverrides[name] = color;
+
+    public void AddThemeConstantOverride(StringName name, int constant) => _constantOverrides[name] = constant;
+
+    public void AddThemeFontSizeOverride(StringName name, int fontSize) => _fontSizeOverrides[name] = fontSize;
+
+    public void AddThemeFontOverride(StringName name, Font font) => _fontOverrides[name] = font;
+
+    public void AddThemeStyleboxOverride(StringName name, StyleBox stylebox) => _styleboxOverrides[name] = stylebox;
+
+    public void AddThemeIconOverride(StringName name, Resource texture) => _iconOverrides[name] = texture;
+
+    public void RemoveThemeColorOverride(StringName name) => _colorOverrides.Remove(name);
+
+    public void RemoveThemeConstantOverride(StringName name) => _constantOverrides.Remove(name);
+
+    public void RemoveThemeFontSizeOverride(StringName name) => _fontSizeOverrides.Remove(name);
+
+    public void RemoveThemeFontOverride(StringName name) => _fontOverrides.Remove(name);
+
+    public void RemoveThemeStyleboxOverride(StringName name) => _styleboxOverrides.Remove(name);
+
+    public void RemoveThemeIconOverride(StringName name) => _iconOverrides.Remove(name);
+
+    public bool HasThemeColorOverride(StringName name) => _colorOverrides.ContainsKey(name);
+
+    public bool HasThemeConstantOverride(StringName name) => _constantOverrides.ContainsKey(name);
+
+    public bool HasThemeFontSizeOverride(StringName name) => _fontSizeOverrides.ContainsKey(name);
+
+    public bool HasThemeFontOverride(StringName name) => _fontOverrides.ContainsKey(name);
+
+    public bool HasThemeStyleboxOverride(StringName name) => _styleboxOverrides.ContainsKey(name);
+
+    public bool HasThemeIconOverride(StringName name) => _iconOverrides.ContainsKey(name);
+
+    /// <summary>The override, else the nearest theme above that has the item, else the default.</summary>
+    private T ThemeItem<T>(Func<Control, (bool, T)> own, Func<Theme, (bool, T)> fromTheme, T fallback)
+    {
+        for (Node? n = this; n != null; n = n.GetParent())
+        {
+            if (n is not Control control)
+                continue;
+            var (found, value) = n == this ? own(control) : (false, default!);
+            if (found)
+                return value;
+            if (control.Theme != null && fromTheme(control.Theme) is (true, var themed))
+                return themed;
+        }
+        return fallback;
+    }
+
+    private StringName ThemeType(StringName themeType) => themeType.IsEmpty ? GetClass() : themeType;
+
+    public Color GetThemeColor(StringName name, StringName? themeType = null) => ThemeItem(
+        c => (c._colorOverrides.TryGetValue(name, out Color v), v),
+        t => (t.HasColor(name, ThemeType(themeType ?? "")), t.GetColor(name, ThemeType(themeType ?? ""))),
+        new Color(1, 1, 1, 1));
+
+    public int GetThemeConstant(StringName name, StringName? themeType = null) => ThemeItem(
+        c => (c._constantOverrides.TryGetValue(name, out int v), v),
+        t => (t.HasConstant(name, ThemeType(themeType ?? "")), t.GetConstant(name, ThemeType(themeType ?? ""))),
+        0);
+
+    public int GetThemeFontSize(StringName name, StringName? themeType = null) => ThemeItem(
+        c => (c._fontSizeOverrides.TryGetValue(name, out int v), v),
+        t => (t.HasFontSize(name, ThemeType(themeType ?? "")), t.GetFontSize(name, ThemeType(themeType ?? ""))),
+        ThemeDB.FallbackFontSize);
+
+    public Font GetThemeFont(StringName name, StringName? themeType = null) => ThemeItem(
+        c => (c._fontOverrides.TryGetValue(name, out Font? v), v!),
+        t => (t.HasFont(name, ThemeType(themeType ?? "")), t.GetFont(name, ThemeType(themeType ?? ""))),
+        ThemeDB.FallbackFont);
+
+    public StyleBox GetThemeStylebox(StringName name, StringName? themeType = null) => ThemeItem(
+        c => (c._styleboxOverrides.TryGetValue(name, out StyleBox? v), v!),
+        t => (t.HasStylebox(name, ThemeType(themeType ?? "")), t.GetStylebox(name, ThemeType(themeType ?? ""))),
+        ThemeDB.FallbackStylebox);
+
+    public bool HasThemeColor(StringName name, StringName? themeType = null) =>
+        _colorOverrides.ContainsKey(name) || (Theme?.HasColor(name, ThemeType(themeType ?? "")) ?? false);
+
+    public bool HasThemeConstant(StringName name, StringName? themeType = null) =>
+        _constantOverrides.ContainsKey(name) || (Theme?.HasConstant(name, ThemeType(themeType ?? "")) ?? false);
+
+    public void BeginBulkThemeOverride()
+    {
+    }
+
+    public void EndBulkThemeOverride()
+    {
+    }
+
     public new partial class MethodName : CanvasItem.MethodName
     {
         public static readonly StringName GrabFocus = "grab_focus";
+        public static readonly StringName ReleaseFocus = "release_focus";
+    }
+
+    public new partial class PropertyName : CanvasItem.PropertyName
+    {
+        public static readonly StringName Position = "position";
+        public static readonly StringName Size = "size";
+        public static readonly StringName GlobalPosition = "global_position";
+        public static readonly StringName Scale = "scale";
+        public static readonly StringName Rotation = "rotation";
+        public static readonly StringName Modulate = "modulate";
+        public static readonly StringName SelfModulate = "self_modulate";
+        public static readonly StringName Visible = "visible";
+        public static readonly StringName CustomMinimumSize = "custom_minimum_size";
+        public static readonly StringName PivotOffset = "pivot_offset";
     }
 
     public new partial class SignalName : CanvasItem.SignalName
@@ -81,5 +590,9 @@ public partial class Control : CanvasItem
         public static readonly StringName MouseEntered = "mouse_entered";
         public static readonly StringName MouseExited = "mouse_exited";
         public static readonly StringName Resized = "resized";
+        public static readonly StringName MinimumSizeChanged = "minimum_size_changed";
+        public static readonly StringName SizeFlagsChanged = "size_flags_changed";
+        public static readonly StringName ThemeChanged = "theme_changed";
+        public static readonly StringName GuiInput = "gui_input";
     }
 }

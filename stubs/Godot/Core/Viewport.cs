@@ -17,11 +17,67 @@ public partial class Viewport : Node
 
     public bool HandleInputLocally { get; set; } = true;
 
-    public void SetInputAsHandled() => _inputHandled = true;
+    public void SetInputAsHandled()
+    {
+        if (IsInsideTree())
+            GetTree().InputHandled = true;
+        else
+            _inputHandled = true;
+    }
 
-    public bool IsInputHandled() => _inputHandled;
+    public bool IsInputHandled() => IsInsideTree() ? GetTree().InputHandled : _inputHandled;
 
-    internal void ResetInputHandled() => _inputHandled = false;
+    public void PushInput(InputEvent @event, bool inLocalCoords = false) => Input.ParseInputEvent(@event);
+
+    public Vector2 GetMousePosition() => Input.MousePosition;
+
+    public void WarpMouse(Vector2 position) => Input.WarpMouse(position);
+
+    /// <summary>
+    /// GUI input: the focused control gets the event in _GuiInput, then its built-in behaviour, then its parents
+    /// (while the event is not accepted); with nothing focused, ui_focus_next and the directions focus a first control.
+    /// Mouse events reach no control (nothing is laid out on a screen); a host clicks controls by path instead.
+    /// </summary>
+    internal bool GuiInput(InputEvent @event)
+    {
+        if (@event is InputEventMouse)
+            return false;
+        Control? focus = GuiGetFocusOwner();
+        if (focus == null)
+        {
+            if (@event.IsPressed() && (@event.IsAction("ui_focus_next") || @event.IsAction("ui_down") || @event.IsAction("ui_right")))
+            {
+                Control? first = Control.FocusableControls(this).FirstOrDefault();
+                if (first != null)
+                {
+                    first.GrabFocus();
+                    SetInputAsHandled();
+                    return true;
+                }
+            }
+            return false;
+        }
+        for (Control? control = focus; control != null; control = control.GetParent() as Control)
+        {
+            if (control.MouseFilter == Control.MouseFilterEnum.Ignore && control != focus)
+                continue;
+            control.EmitSignal(Control.SignalName.GuiInput, @event);
+            control._GuiInput(@event);
+            if (IsInputHandled())
+                return true;
+            if (control == focus && control.BuiltInGuiInput(@event))
+            {
+                SetInputAsHandled();
+                return true;
+            }
+        }
+        if (@event.IsPressed() && focus.NavigateFocus(@event))
+        {
+            SetInputAsHandled();
+            return true;
+        }
+        return false;
+    }
 
     public Control? GuiGetFocusOwner() => _focusOwner != null && IsInstanceValid(_focusOwner) && _focusOwner.IsInsideTree() ? _focusOwner : null;
 

@@ -1,0 +1,71 @@
+// Stand-in for the Godot engine's C# API: ClassDB, the classes known by name (engine classes and the loaded assemblies' objects).
+namespace Godot;
+
+public static partial class ClassDB
+{
+    private static Dictionary<string, System.Type>? _classes;
+
+    private static Dictionary<string, System.Type> Classes
+    {
+        get
+        {
+            if (_classes != null)
+                return _classes;
+            var classes = new Dictionary<string, System.Type> { ["Object"] = typeof(GodotObject) };
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                System.Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (System.Reflection.ReflectionTypeLoadException e)
+                {
+                    types = e.Types.Where(t => t != null).ToArray()!;
+                }
+                foreach (System.Type type in types)
+                {
+                    if (typeof(GodotObject).IsAssignableFrom(type) && !type.IsGenericTypeDefinition && !type.IsNested)
+                        classes.TryAdd(type.Name, type);
+                }
+            }
+            return _classes = classes;
+        }
+    }
+
+    /// <summary>Forgets the class list so that assemblies loaded later are seen.</summary>
+    internal static void Refresh() => _classes = null;
+
+    private static System.Type? Find(string @class)
+    {
+        if (Classes.TryGetValue(@class, out System.Type? type))
+            return type;
+        Refresh();
+        return Classes.TryGetValue(@class, out type) ? type : null;
+    }
+
+    public static bool ClassExists(StringName @class) => Find(@class) != null;
+
+    public static bool CanInstantiate(StringName @class) =>
+        Find(@class) is { IsAbstract: false } type && type.GetConstructor(System.Type.EmptyTypes) != null;
+
+    public static bool IsParentClass(StringName @class, StringName inherits) =>
+        Find(@class) is { } type && Find(inherits) is { } parent && parent.IsAssignableFrom(type);
+
+    public static StringName GetParentClass(StringName @class) =>
+        Find(@class)?.BaseType is { } parent && typeof(GodotObject).IsAssignableFrom(parent)
+            ? (parent == typeof(GodotObject) ? "Object" : parent.Name)
+            : "";
+
+    public static string[] GetInheritersFromClass(StringName @class) =>
+        Find(@class) is { } parent ? Classes.Where(c => c.Value != parent && parent.IsAssignableFrom(c.Value)).Select(c => c.Key).ToArray() : Array.Empty<string>();
+
+    public static string[] GetClassList() => Classes.Keys.ToArray();
+
+    /// <summary>Makes a new object of the class of that name, or returns Nil.</summary>
+    public static Variant Instantiate(StringName @class) =>
+        CanInstantiate(@class) ? Variant.CreateFrom(Activator.CreateInstance(Find(@class)!)) : default;
+
+    public static bool ClassHasMethod(StringName @class, StringName method, bool noInheritance = false) =>
+        Find(@class) is { } type && type.GetMethods().Any(m => m.Name == method || m.Name == GodotObject.ToPascalCase(method));
+}

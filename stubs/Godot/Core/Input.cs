@@ -1,0 +1,270 @@
+// Stand-in for the Godot engine's C# API: Input, the state of actions, keys, buttons and the mouse, fed by delivered events.
+namespace Godot;
+
+public static partial class Input
+{
+    public enum MouseModeEnum : long
+    {
+        Visible = 0,
+        Hidden = 1,
+        Captured = 2,
+        Confined = 3,
+        ConfinedHidden = 4,
+    }
+
+    public enum CursorShape : long
+    {
+        Arrow = 0,
+        Ibeam = 1,
+        PointingHand = 2,
+        Cross = 3,
+        Wait = 4,
+        Busy = 5,
+        Drag = 6,
+        CanDrop = 7,
+        Forbidden = 8,
+        Vsize = 9,
+        Hsize = 10,
+        Bdiagsize = 11,
+        Fdiagsize = 12,
+        Move = 13,
+        Vsplit = 14,
+        Hsplit = 15,
+        Help = 16,
+    }
+
+    private sealed class ActionState
+    {
+        public bool Pressed;
+        public float Strength;
+        public float RawStrength;
+        public ulong PressedProcessFrame = ulong.MaxValue;
+        public ulong ReleasedProcessFrame = ulong.MaxValue;
+    }
+
+    private static readonly Dictionary<StringName, ActionState> _actions = new();
+    private static readonly HashSet<Key> _keys = new();
+    private static readonly HashSet<Key> _physicalKeys = new();
+    private static readonly HashSet<MouseButton> _mouseButtons = new();
+    private static readonly Dictionary<(int, JoyButton), bool> _joyButtons = new();
+    private static readonly Dictionary<(int, JoyAxis), float> _joyAxes = new();
+    private static readonly Dictionary<int, string> _joypads = new();
+    private static readonly Queue<InputEvent> _queue = new();
+    private static Vector2 _lastMouseVelocity;
+    private static Vector2 _lastMouseScreenVelocity;
+    private static Vector2 _mousePosition;
+    private static MouseModeEnum _mouseMode;
+
+    public static event Action<long, bool>? JoyConnectionChanged;
+
+    public static MouseModeEnum MouseMode
+    {
+        get => _mouseMode;
+        set => _mouseMode = value;
+    }
+
+    public static bool UseAccumulatedInput { get; set; } = true;
+
+    public static bool EmulateMouseFromTouch { get; set; }
+
+    public static bool EmulateTouchFromMouse { get; set; }
+
+    private static ulong Frame => Engine.ProcessFrames;
+
+    /// <summary>Queues an event; the next SceneTree.Step updates the state and delivers it to the nodes.</summary>
+    public static void ParseInputEvent(InputEvent @event)
+    {
+        lock (_queue)
+            _queue.Enqueue(@event);
+    }
+
+    internal static InputEvent[] TakeQueued()
+    {
+        lock (_queue)
+        {
+            InputEvent[] events = _queue.ToArray();
+            _queue.Clear();
+            return events;
+        }
+    }
+
+    /// <summary>Updates the pressed state of keys, buttons, axes and actions with a delivered event.</summary>
+    internal static void Update(InputEvent @event)
+    {
+        switch (@event)
+        {
+            case InputEventKey key:
+                SetFlag(_keys, key.Keycode, key.Pressed);
+                SetFlag(_physicalKeys, key.PhysicalKeycode, key.Pressed);
+                break;
+            case InputEventMouseButton button:
+                SetFlag(_mouseButtons, button.ButtonIndex, button.Pressed);
+                _mousePosition = button.Position;
+                break;
+            case InputEventMouseMotion motion:
+                _lastMouseVelocity = motion.Velocity;
+                _lastMouseScreenVelocity = motion.ScreenVelocity;
+                _mousePosition = motion.Position;
+                break;
+            case InputEventJoypadButton joyButton:
+                _joyButtons[(joyButton.Device, joyButton.ButtonIndex)] = joyButton.Pressed;
+                break;
+            case InputEventJoypadMotion joyMotion:
+                _joyAxes[(joyMotion.Device, joyMotion.Axis)] = joyMotion.AxisValue;
+                break;
+        }
+        if (@event is InputEventAction action)
+        {
+            SetAction(action.Action, action.Pressed, action.Pressed ? action.Strength : 0f);
+            return;
+        }
+        foreach (StringName name in InputMap.GetActions())
+        {
+            if (!InputMap.EventIsAction(@event, name))
+                continue;
+            bool pressed = @event.IsPressed();
+            float strength = @event.GetActionStrength(name);
+            if (@event is InputEventJoypadMotion motion)
+            {
+                float deadzone = InputMap.ActionGetDeadzone(name);
+                pressed = Math.Abs(motion.AxisValue) >= deadzone;
+                strength = pressed ? Math.Clamp((Math.Abs(motion.AxisValue) - deadzone) / (1f - deadzone), 0f, 1f) : 0f;
+            }
+            SetAction(name, pressed, strength);
+        }
+    }
+
+    private static void SetFlag<T>(HashSet<T> set, T value, bool on)
+    {
+        if (on)
+            set.Add(value);
+        else
+            set.Remove(value);
+    }
+
+    private static void SetAction(StringName action, bool pressed, float strength)
+    {
+        if (!_actions.TryGetValue(action, out ActionState? state))
+            _actions[action] = state = new ActionState();
+        if (pressed && !state.Pressed)
+            state.PressedProcessFrame = Frame;
+        if (!pressed && state.Pressed)
+            state.ReleasedProcessFrame = Frame;
+        state.Pressed = pressed;
+        state.Strength = strength;
+        state.RawStrength = strength;
+    }
+
+    public static void ActionPress(StringName action, float strength = 1f) => SetAction(action, true, strength);
+
+    public static void ActionRelease(StringName action) => SetAction(action, false, 0f);
+
+    public static bool IsActionPressed(StringName action, bool exactMatch = false) =>
+        _actions.TryGetValue(action, out ActionState? state) && state.Pressed;
+
+    public static bool IsActionJustPressed(StringName action, bool exactMatch = false) =>
+        _actions.TryGetValue(action, out ActionState? state) && state.PressedProcessFrame == Frame;
+
+    public static bool IsActionJustReleased(StringName action, bool exactMatch = false) =>
+        _actions.TryGetValue(action, out ActionState? state) && state.ReleasedProcessFrame == Frame;
+
+    public static float GetActionStrength(StringName action, bool exactMatch = false) =>
+        _actions.TryGetValue(action, out ActionState? state) ? state.Strength : 0f;
+
+    public static float GetActionRawStrength(StringName action, bool exactMatch = false) =>
+        _actions.TryGetValue(action, out ActionState? state) ? state.RawStrength : 0f;
+
+    public static float GetAxis(StringName negativeAction, StringName positiveAction) =>
+        GetActionStrength(positiveAction) - GetActionStrength(negativeAction);
+
+    public static Vector2 GetVector(StringName negativeX, StringName positiveX, StringName negativeY, StringName positiveY, float deadzone = -1f)
+    {
+        var vector = new Vector2(GetAxis(negativeX, positiveX), GetAxis(negativeY, positiveY));
+        float length = vector.Length();
+        return length > 1f ? vector / length : vector;
+    }
+
+    public static bool IsAnythingPressed() =>
+        _keys.Count > 0 || _mouseButtons.Count > 0 || _joyButtons.ContainsValue(true) || _actions.Values.Any(a => a.Pressed);
+
+    public static bool IsKeyPressed(Key keycode) => _keys.Contains(keycode);
+
+    public static bool IsPhysicalKeyPressed(Key keycode) => _physicalKeys.Contains(keycode);
+
+    public static bool IsKeyLabelPressed(Key keycode) => _keys.Contains(keycode);
+
+    public static bool IsMouseButtonPressed(MouseButton button) => _mouseButtons.Contains(button);
+
+    public static MouseButtonMask GetMouseButtonMask() =>
+        _mouseButtons.Aggregate((MouseButtonMask)0, (mask, b) => mask | (MouseButtonMask)(1L << ((int)b - 1)));
+
+    public static bool IsJoyButtonPressed(int device, JoyButton button) =>
+        _joyButtons.TryGetValue((device, button), out bool pressed) && pressed;
+
+    public static float GetJoyAxis(int device, JoyAxis axis) => _joyAxes.TryGetValue((device, axis), out float value) ? value : 0f;
+
+    public static Collections.Array<int> GetConnectedJoypads() => new(_joypads.Keys.OrderBy(k => k));
+
+    public static string GetJoyName(int device) => _joypads.TryGetValue(device, out string? name) ? name : "";
+
+    public static string GetJoyGuid(int device) => _joypads.ContainsKey(device) ? $"stand-in-joypad-{device}" : "";
+
+    public static bool IsJoyKnown(int device) => _joypads.ContainsKey(device);
+
+    /// <summary>The stand-in's way to plug or unplug a joypad (raises JoyConnectionChanged).</summary>
+    public static void SetJoypadConnected(int device, bool connected, string name = "Standard Gamepad")
+    {
+        if (connected)
+            _joypads[device] = name;
+        else
+            _joypads.Remove(device);
+        JoyConnectionChanged?.Invoke(device, connected);
+    }
+
+    public static void StartJoyVibration(int device, float weakMagnitude, float strongMagnitude, float duration = 0f)
+    {
+    }
+
+    public static void StopJoyVibration(int device)
+    {
+    }
+
+    public static void VibrateHandheld(int durationMs = 500, float amplitude = -1f)
+    {
+    }
+
+    public static Vector2 GetLastMouseVelocity() => _lastMouseVelocity;
+
+    public static Vector2 GetLastMouseScreenVelocity() => _lastMouseScreenVelocity;
+
+    internal static Vector2 MousePosition => _mousePosition;
+
+    public static void WarpMouse(Vector2 position) => _mousePosition = position;
+
+    public static void FlushBufferedEvents()
+    {
+    }
+
+    public static void SetDefaultCursorShape(CursorShape shape = CursorShape.Arrow)
+    {
+    }
+
+    public static void SetCustomMouseCursor(Resource image, CursorShape shape = CursorShape.Arrow, Vector2 hotspot = default)
+    {
+    }
+
+    /// <summary>Forgets every pressed state (the stand-in's reset between runs).</summary>
+    public static void ReleaseAll()
+    {
+        foreach (StringName action in _actions.Keys.ToArray())
+        {
+            if (_actions[action].Pressed)
+                ActionRelease(action);
+        }
+        _keys.Clear();
+        _physicalKeys.Clear();
+        _mouseButtons.Clear();
+        _joyButtons.Clear();
+        _joyAxes.Clear();
+    }
+}

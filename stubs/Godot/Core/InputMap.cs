@@ -1,0 +1,109 @@
+// Stand-in for the Godot engine's C# API: InputMap, the actions and their events (Godot's built-in ui_* actions included).
+namespace Godot;
+
+public static partial class InputMap
+{
+    private sealed class ActionEntry
+    {
+        public float Deadzone = 0.5f;
+        public readonly List<InputEvent> Events = new();
+    }
+
+    private static readonly Dictionary<StringName, ActionEntry> _actions = new();
+
+    static InputMap()
+    {
+        AddBuiltIn("ui_accept", Keys(Key.Enter, Key.KpEnter, Key.Space), Joy(JoyButton.A));
+        AddBuiltIn("ui_select", Keys(Key.Space), Joy(JoyButton.Y));
+        AddBuiltIn("ui_cancel", Keys(Key.Escape), Joy(JoyButton.B));
+        AddBuiltIn("ui_focus_next", Keys(Key.Tab));
+        AddBuiltIn("ui_focus_prev", new[] { new InputEventKey { Keycode = Key.Tab, ShiftPressed = true } });
+        AddBuiltIn("ui_left", Keys(Key.Left), Joy(JoyButton.DpadLeft), Axis(JoyAxis.LeftX, -1f));
+        AddBuiltIn("ui_right", Keys(Key.Right), Joy(JoyButton.DpadRight), Axis(JoyAxis.LeftX, 1f));
+        AddBuiltIn("ui_up", Keys(Key.Up), Joy(JoyButton.DpadUp), Axis(JoyAxis.LeftY, -1f));
+        AddBuiltIn("ui_down", Keys(Key.Down), Joy(JoyButton.DpadDown), Axis(JoyAxis.LeftY, 1f));
+        AddBuiltIn("ui_page_up", Keys(Key.Pageup));
+        AddBuiltIn("ui_page_down", Keys(Key.Pagedown));
+        AddBuiltIn("ui_home", Keys(Key.Home));
+        AddBuiltIn("ui_end", Keys(Key.End));
+        AddBuiltIn("ui_text_submit", Keys(Key.Enter, Key.KpEnter));
+        AddBuiltIn("ui_text_backspace", Keys(Key.Backspace));
+        AddBuiltIn("ui_text_delete", Keys(Key.Delete));
+        AddBuiltIn("ui_text_caret_left", Keys(Key.Left));
+        AddBuiltIn("ui_text_caret_right", Keys(Key.Right));
+    }
+
+    private static InputEvent[] Keys(params Key[] keys) => keys.Select(k => (InputEvent)new InputEventKey { Keycode = k }).ToArray();
+
+    private static InputEvent Joy(JoyButton button) => new InputEventJoypadButton { ButtonIndex = button, Device = -1 };
+
+    private static InputEvent Axis(JoyAxis axis, float value) => new InputEventJoypadMotion { Axis = axis, AxisValue = value, Device = -1 };
+
+    private static void AddBuiltIn(string action, InputEvent[] keys, params InputEvent[] others)
+    {
+        AddAction(action);
+        foreach (InputEvent @event in keys.Concat(others))
+            ActionAddEvent(action, @event);
+    }
+
+    public static bool HasAction(StringName action) => _actions.ContainsKey(action);
+
+    public static Collections.Array<StringName> GetActions() => new(_actions.Keys);
+
+    public static void AddAction(StringName action, float deadzone = 0.5f)
+    {
+        if (!_actions.ContainsKey(action))
+            _actions[action] = new ActionEntry { Deadzone = deadzone };
+    }
+
+    public static void EraseAction(StringName action) => _actions.Remove(action);
+
+    public static void ActionSetDeadzone(StringName action, float deadzone)
+    {
+        if (_actions.TryGetValue(action, out ActionEntry? entry))
+            entry.Deadzone = deadzone;
+    }
+
+    public static float ActionGetDeadzone(StringName action) => _actions.TryGetValue(action, out ActionEntry? entry) ? entry.Deadzone : 0.5f;
+
+    public static void ActionAddEvent(StringName action, InputEvent @event)
+    {
+        if (!_actions.TryGetValue(action, out ActionEntry? entry))
+        {
+            GD.PushError($"Request for nonexistent InputMap action '{action}'.");
+            return;
+        }
+        if (!entry.Events.Any(e => e.IsMatch(@event)))
+            entry.Events.Add(@event);
+    }
+
+    public static void ActionEraseEvent(StringName action, InputEvent @event)
+    {
+        if (_actions.TryGetValue(action, out ActionEntry? entry))
+            entry.Events.RemoveAll(e => e.IsMatch(@event));
+    }
+
+    public static void ActionEraseEvents(StringName action)
+    {
+        if (_actions.TryGetValue(action, out ActionEntry? entry))
+            entry.Events.Clear();
+    }
+
+    public static bool ActionHasEvent(StringName action, InputEvent @event) =>
+        _actions.TryGetValue(action, out ActionEntry? entry) && entry.Events.Any(e => e.IsMatch(@event));
+
+    public static Collections.Array<InputEvent> ActionGetEvents(StringName action) =>
+        _actions.TryGetValue(action, out ActionEntry? entry) ? new(entry.Events) : new();
+
+    public static bool EventIsAction(InputEvent @event, StringName action, bool exactMatch = false)
+    {
+        if (@event is InputEventAction named)
+            return named.Action == action;
+        return _actions.TryGetValue(action, out ActionEntry? entry)
+               && entry.Events.Any(e => (e.Device == -1 || e.Device == @event.Device) && e.IsMatch(@event, exactMatch));
+    }
+
+    public static void LoadFromProjectSettings()
+    {
+    }
+}
