@@ -1,4 +1,5 @@
 using BirdGame.Core;
+using BirdGameData.Core;
 using BirdGame.Player;
 using Godot;
 using WelteVik.Generated;

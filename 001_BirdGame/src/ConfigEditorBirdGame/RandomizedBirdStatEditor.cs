@@ -1,5 +1,6 @@
 using BirdGame.ConfigEditor;
 using BirdGame.Core;
+using BirdGameData.Core;
 using Godot;
 using WelteVikGodot.Core;
 

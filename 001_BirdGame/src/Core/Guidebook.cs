@@ -1,3 +1,5 @@
+using BirdGame.DesktopUI;
+
 namespace BirdGame.Core;
 
 /// <summary>

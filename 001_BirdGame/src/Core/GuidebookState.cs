@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BirdGame.DesktopUI;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using WelteVik.Generated;

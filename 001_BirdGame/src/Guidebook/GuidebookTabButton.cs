@@ -1,4 +1,5 @@
 using BirdGame.Core;
+using BirdGame.DesktopUI;
 using WelteVikGodot.Core;
 using WelteVikGodot.Providers;
 using Godot;

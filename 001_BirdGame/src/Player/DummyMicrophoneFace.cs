@@ -1,3 +1,7 @@
+using BirdGame.Core;
+using Godot;
+using WelteVikGodot.Core;
+
 namespace BirdGame.Player;
 
 public partial class DummyMicrophoneFace : AudioStreamPlayer {

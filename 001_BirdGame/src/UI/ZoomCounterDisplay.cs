@@ -1,3 +1,8 @@
+using BirdGame.Core;
+using BirdGame.Items;
+using Godot;
+using WelteVikGodot.Core;
+
 namespace BirdGame.UI;
 
 public partial class ZoomCounterDisplay : RichTextLabel {

@@ -1,0 +1,20 @@
+namespace BirdGame.Player;
+
+/// <summary>
+/// How the arms show an item being used (PlayerArms.AnimateUseItem).
+/// </summary>
+public enum ItemUseAnimation
+{
+    /// <summary>
+    /// No use animation.
+    /// </summary>
+    None,
+    /// <summary>
+    /// Raised above the head, e.g. a warp totem or a bell.
+    /// </summary>
+    RaiseAboveHead,
+    /// <summary>
+    /// Brought to the mouth, where it bursts, e.g. a whistle.
+    /// </summary>
+    ExplodeInMouth
+}
