@@ -1,0 +1,192 @@
+// Stand-in for the Godot engine's C# API: CanvasItem, the base of 2D and UI nodes (visibility, drawing kept as values).
+namespace Godot;
+
+public partial class CanvasItem : Node
+{
+    public const long NotificationDraw = 30;
+    public const long NotificationVisibilityChanged = 31;
+
+    private bool _visible = true;
+
+    public event Action VisibilityChanged { add => AddSignalHandler(SignalName.VisibilityChanged, value); remove => RemoveSignalHandler(SignalName.VisibilityChanged, value); }
+    public event Action Hidden { add => AddSignalHandler(SignalName.Hidden, value); remove => RemoveSignalHandler(SignalName.Hidden, value); }
+    public event Action Draw { add => AddSignalHandler(SignalName.Draw, value); remove => RemoveSignalHandler(SignalName.Draw, value); }
+
+    public bool Visible
+    {
+        get => _visible;
+        set
+        {
+            if (_visible == value)
+                return;
+            _visible = value;
+            _Notification((int)NotificationVisibilityChanged);
+            OnVisibilityChanged();
+            EmitSignal(SignalName.VisibilityChanged);
+            if (!value)
+                EmitSignal(SignalName.Hidden);
+        }
+    }
+
+    public enum TextureFilterEnum : long
+    {
+        ParentNode = 0,
+        Nearest = 1,
+        Linear = 2,
+        NearestWithMipmaps = 3,
+        LinearWithMipmaps = 4,
+        NearestWithMipmapsAnisotropic = 5,
+        LinearWithMipmapsAnisotropic = 6,
+    }
+
+    public enum TextureRepeatEnum : long
+    {
+        ParentNode = 0,
+        Disabled = 1,
+        Enabled = 2,
+        Mirror = 3,
+    }
+
+    public enum ClipChildrenMode : long
+    {
+        Disabled = 0,
+        Only = 1,
+        AndDraw = 2,
+    }
+
+    public Color Modulate { get; set; } = new(1, 1, 1, 1);
+
+    public Color SelfModulate { get; set; } = new(1, 1, 1, 1);
+
+    public bool UseParentMaterial { get; set; }
+
+    public TextureFilterEnum TextureFilter { get; set; }
+
+    public TextureRepeatEnum TextureRepeat { get; set; }
+
+    public ClipChildrenMode ClipChildren { get; set; }
+
+    public int ZIndex { get; set; }
+
+    public bool ZAsRelative { get; set; } = true;
+
+    public bool TopLevel { get; set; }
+
+    public bool ShowBehindParent { get; set; }
+
+    public uint LightMask { get; set; } = 1;
+
+    public uint VisibilityLayer { get; set; } = 1;
+
+    public void Show() => Visible = true;
+
+    public void Hide() => Visible = false;
+
+    /// <summary>Visible, and each CanvasItem above it up to its canvas layer is visible too.</summary>
+    public bool IsVisibleInTree()
+    {
+        if (!IsInsideTree())
+            return false;
+        for (Node? n = this; n != null; n = n.GetParent())
+        {
+            if (n is CanvasItem item && !item._visible)
+                return false;
+            if (n is CanvasLayer layer)
+                return layer.Visible;
+            if (n is Window window && !window.Visible)
+                return false;
+        }
+        return true;
+    }
+
+    public void QueueRedraw()
+    {
+    }
+
+    public Vector2 GetGlobalMousePosition() => Input.MousePosition;
+
+    public Vector2 GetLocalMousePosition() => Input.MousePosition - CanvasGlobalPosition;
+
+    public Rect2 GetViewportRect() => new(Vector2.Zero, (Vector2)DisplayServer.WindowGetSize());
+
+    /// <summary>Where the item sits on its canvas (the stand-in's sum of the positions above it).</summary>
+    private protected virtual Vector2 CanvasGlobalPosition => Vector2.Zero;
+
+    /// <summary>The first CanvasItem above this one, if any.</summary>
+    internal CanvasItem? GetParentItem() => GetParent() as CanvasItem;
+
+    // Drawing gives no output.
+
+    public void DrawRect(Rect2 rect, Color color, bool filled = true, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawLine(Vector2 from, Vector2 to, Color color, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawCircle(Vector2 position, float radius, Color color, bool filled = true, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawArc(Vector2 center, float radius, float startAngle, float endAngle, int pointCount, Color color,
+        float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawPolyline(Vector2[] points, Color color, float width = -1f, bool antialiased = false)
+    {
+    }
+
+    public void DrawColoredPolygon(Vector2[] points, Color color, Vector2[]? uvs = null, Resource? texture = null)
+    {
+    }
+
+    public virtual void _Draw()
+    {
+    }
+
+    /// <summary>The stand-in's hook when Visible changes.</summary>
+    private protected virtual void OnVisibilityChanged()
+    {
+    }
+
+    public new partial class SignalName : Node.SignalName
+    {
+        public static readonly StringName VisibilityChanged = "visibility_changed";
+        public static readonly StringName Hidden = "hidden";
+        public static readonly StringName Draw = "draw";
+    }
+}
+
+public partial class CanvasLayer : Node
+{
+    public event Action VisibilityChanged { add => AddSignalHandler(SignalName.VisibilityChanged, value); remove => RemoveSignalHandler(SignalName.VisibilityChanged, value); }
+
+    private bool _visible = true;
+
+    public int Layer { get; set; } = 1;
+
+    public bool Visible
+    {
+        get => _visible;
+        set
+        {
+            if (_visible == value)
+                return;
+            _visible = value;
+            EmitSignal(SignalName.VisibilityChanged);
+        }
+    }
+
+    public bool FollowViewportEnabled { get; set; }
+
+    public void Show() => Visible = true;
+
+    public void Hide() => Visible = false;
+
+    public new partial class SignalName : Node.SignalName
+    {
+        public static readonly StringName VisibilityChanged = "visibility_changed";
+    }
+}
