@@ -1,4 +1,5 @@
 using System;
+using BirdGameData.Serialization;
 using Godot;
 using Newtonsoft.Json;
 using WelteVik.Generated;
@@ -29,6 +30,19 @@ public class Biome : Config, IComparable<Biome>
     [JsonProperty("environmental_sound")] public ResourceReference<AudioStream> EnvironmentalSound { get; set; } = new();
     [JsonProperty("water_environmental_sound")] public ResourceReference<AudioStream> WaterEnvironmentalSound { get; set; } = new();
     [JsonProperty("shop_roof_texture")] public ResourceReference<Texture2D> ShopRoofTexture { get; set; } = new();
+    [JsonProperty("warp_totem_texture")] public ResourceReference<Texture2D> WarpTotemTexture { get; set; } = new();
+
+    private Material? _cachedWarpTotemMaterial;
+
+    /// <summary>
+    /// The material of this biome's warp totem, built once from its texture (or the missing
+    /// texture).
+    /// </summary>
+    [JsonIgnore]
+    public Material WarpTotemMaterial => _cachedWarpTotemMaterial ??= new StandardMaterial3D
+    {
+        AlbedoTexture = WarpTotemTexture.CachedResource.GetOrLoadOrNull() ?? SerializationConstants.MissingTexture
+    };
 
     /// <summary>
     /// Biomes are sorted by translated name, so the order can change with the locale.

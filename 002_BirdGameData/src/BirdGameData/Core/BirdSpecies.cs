@@ -94,6 +94,9 @@ public class BirdSpecies : Config
     [JsonProperty("visuals_scene")]
     public PackedSceneReferenceTyped<Node3D> BirdVisualsScene { get; set; } = new();
 
+    [JsonProperty("idle_animation")]
+    public BirdIdleAnimationType BirdIdleAnimation { get; set; }
+
     #region Editor
 
     [JsonProperty("head_texture")] public ResourceReference<Texture2D> HeadTexture { get; set; } = new();

@@ -42,4 +42,12 @@ public class Level : Config
     /// </summary>
     [JsonProperty("all_points_of_interest")] public AchievementEnum AllPointsOfInterestAchievement { get; set; }
     [JsonProperty("map")] public ResourceReference<Texture2D> MapTexture { get; set; } = new();
+    /// <summary>
+    /// The biome that is open from the start; the others open through their gates.
+    /// </summary>
+    [JsonProperty("starting_biome")] public BiomeEnum StartingBiome { get; init; }
+    /// <summary>
+    /// How many birds may be in the level at once.
+    /// </summary>
+    [JsonProperty("bird_population_cap")] public int BirdPopulationCap { get; init; } = 60;
 }

@@ -11,6 +11,11 @@ namespace BirdGameData.Core;
 public readonly record struct PerchPointDescriptor(PerchPointDescriptorType Type, uint SecretId)
 {
     /// <summary>
+    /// A place that any bird may use.
+    /// </summary>
+    public static PerchPointDescriptor Wildcard { get; } = new(PerchPointDescriptorType.Wildcard, 0);
+
+    /// <summary>
     /// Reinterprets SecretId as a seed type only for seed descriptors; any other descriptor type
     /// yields None rather than a meaningless cast.
     /// </summary>

@@ -16,7 +16,8 @@ namespace BirdGameData.Serialization
 		public enum FormatVersion
 		{
 			Unversioned,
-			HasFeetAndHeadPercents
+			HasFeetAndHeadPercents,
+			CURRENT_VERSION = HasFeetAndHeadPercents
 		}
 
 		public BirdDescription(FormatVersion Version,
@@ -25,7 +26,8 @@ namespace BirdGameData.Serialization
 			Vector3 BirdGlobalPosition, bool IsLifer, BirdPose Pose,
 			bool IsShiny, bool IsFirstShiny,
 			Vector2 CenterScreenPercent, Vector2 FeetPositionPercent, Vector2 HeadPositionPercent,
-			BirdInstanceId BirdInstanceId, int RepeatCount
+			BirdInstanceId BirdInstanceId, int RepeatCount,
+			bool HasAtLeastOneEntryInGuidebook = false
 		)
 		{
 			this.Version = Version;
@@ -42,6 +44,7 @@ namespace BirdGameData.Serialization
 			this.HeadPositionPercent = HeadPositionPercent;
 			this.BirdInstanceId = BirdInstanceId;
 			this.RepeatCount = RepeatCount;
+			this.HasAtLeastOneEntryInGuidebook = HasAtLeastOneEntryInGuidebook;
 		}
 
 		[JsonProperty("version")] public FormatVersion Version { get; set; }
@@ -68,6 +71,12 @@ namespace BirdGameData.Serialization
 
 		[JsonProperty("repeat_count")]
 		public int RepeatCount { get; set; }
+
+		/// <summary>
+		/// Whether the species already had a guidebook photo when this bird was seen.
+		/// </summary>
+		[JsonProperty("has_guidebook_entry")]
+		public bool HasAtLeastOneEntryInGuidebook { get; set; }
 
 		/// <summary>
 		/// The first calculation is cached here and saved with the photo. After that, a reloaded
@@ -153,7 +162,7 @@ namespace BirdGameData.Serialization
 		/// <summary>
 		///  -1 invalid, 0 for 1 star, 1 for 2 stars, 2 for 3 stars
 		/// </summary>
-		public int StarRating(bool shouldLogDetails)
+		public int StarRating(bool shouldLogDetails = false)
 		{
 			int result;
 			if (Version == FormatVersion.Unversioned)

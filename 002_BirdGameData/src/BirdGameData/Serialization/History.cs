@@ -50,6 +50,10 @@ namespace BirdGameData.Serialization
 
         public int CountAllShiniesEverSeen() => ShinySightings.Keys.Count();
 
+        public bool HasSeenBirdSpecies(BirdSpeciesEnum species) => TotalSightings.ContainsKey((uint)species);
+
+        public bool HasSeenBirdSpeciesShiny(BirdSpeciesEnum species) => ShinySightings.ContainsKey((uint)species);
+
         public void MarkSeenPointOfInterest(PointOfInterestEnum config)
         {
             _pointOfInterestSightings.Add(config.AsUint());

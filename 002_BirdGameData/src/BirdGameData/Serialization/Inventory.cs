@@ -22,6 +22,22 @@ namespace BirdGameData.Serialization
         [JsonProperty("has_initialized")] public bool HasBeenInitialized { get; set; }
 
         /// <summary>
+        /// Usable hotbar slots: three, plus one for owning the hotbar upgrade and one per level of
+        /// it, up to HotBarSize.
+        /// </summary>
+        [JsonIgnore]
+        public int CurrentHotbarSize
+        {
+            get
+            {
+                var extraSlots = HasUpgrade(EquipmentUpgradeEnum.InventoryIncreaseCapacity)
+                    ? 1 + GetUpgradeLevel(EquipmentUpgradeEnum.InventoryIncreaseCapacity)
+                    : 0;
+                return Math.Min(HotBarSize, HotBarSize - 1 + extraSlots);
+            }
+        }
+
+        /// <summary>
         /// Granting skips items already held, so a repeat call only re-places the camera and
         /// binoculars in slots 0 and 1.
         /// </summary>
@@ -404,7 +420,7 @@ namespace BirdGameData.Serialization
         /// </summary>
         public IEnumerable<ItemId> AllUnlockedItems()
         {
-            foreach (var item in AllPossibleItems())
+            foreach (var item in AllPossibleItemsUnsorted())
             {
                 if (HasItem(item))
                 {
@@ -417,10 +433,12 @@ namespace BirdGameData.Serialization
         /// Lazy, so the config server is queried again on every enumeration. Seed and whistle ids
         /// carry the seed or bird uid as their config id.
         /// </summary>
-        public IEnumerable<ItemId> AllPossibleItems()
+        public static IEnumerable<ItemId> AllPossibleItemsUnsorted()
         {
             yield return new ItemId(ItemTypeEnum.Camera, AnyConfigEnum.None);
             yield return new ItemId(ItemTypeEnum.Binoculars, AnyConfigEnum.None);
+            yield return new ItemId(ItemTypeEnum.SelfieStick, AnyConfigEnum.None);
+            yield return new ItemId(ItemTypeEnum.ShinyBell, AnyConfigEnum.None);
 
             foreach (var seed in ConfigServer.Instance.GetAllInstancesOfType<SeedType>())
             {
@@ -433,13 +451,49 @@ namespace BirdGameData.Serialization
                 var birdItemId = new ItemId(ItemTypeEnum.Whistle, (AnyConfigEnum)bird.Uid());
                 yield return birdItemId;
             }
+
+            foreach (var biome in ConfigServer.Instance.GetAllInstancesOfType<Biome>())
+            {
+                yield return new ItemId(ItemTypeEnum.WarpTotem, (AnyConfigEnum)biome.Uid());
+            }
+        }
+
+        /// <summary>
+        /// Ordered by item type (camera, binoculars, selfie stick, seeds, whistles, warp totems, bell),
+        /// then by config name.
+        /// </summary>
+        public static IEnumerable<ItemId> AllPossibleItemsSorted() => Sorted(AllPossibleItemsUnsorted());
+
+        public IEnumerable<ItemId> AllUnlockedItemsSorted() => Sorted(AllUnlockedItems());
+
+        private static readonly ItemTypeEnum[] ItemTypeOrder =
+        [
+            ItemTypeEnum.Camera, ItemTypeEnum.Binoculars, ItemTypeEnum.SelfieStick, ItemTypeEnum.Seeds,
+            ItemTypeEnum.Whistle, ItemTypeEnum.WarpTotem, ItemTypeEnum.ShinyBell
+        ];
+
+        private static IEnumerable<ItemId> Sorted(IEnumerable<ItemId> items)
+        {
+            return items
+                .OrderBy(a => Array.IndexOf(ItemTypeOrder, a.ItemType) is var index and >= 0 ? index : int.MaxValue)
+                .ThenBy(a => a.ConfigId.ToString(), StringComparer.Ordinal);
         }
     }
 
     public record struct ItemId(
         [property: JsonProperty("sku_type")] ItemTypeEnum ItemType,
-        [property: JsonProperty("config_id")] AnyConfigEnum ConfigId)
+        [property: JsonProperty("config_id")] AnyConfigEnum ConfigId = AnyConfigEnum.None)
     {
+        /// <summary>
+        /// The config that tells items of one type apart, e.g. the seed type of a seed bag.
+        /// </summary>
+        [JsonIgnore] public AnyConfigEnum CombinatoricConfigId => ConfigId;
+
+        /// <summary>
+        /// The key of this item's cached thumbnail, e.g. "Seeds_1164630461".
+        /// </summary>
+        public string ThumbnailId() => $"{ItemType}_{(uint)ConfigId}";
+
         public override string ToString()
         {
             return $"{ItemType} {ConfigId}";

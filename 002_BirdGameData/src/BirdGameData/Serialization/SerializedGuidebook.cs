@@ -143,6 +143,19 @@ namespace BirdGameData.Serialization
 
         }
 
+        /// <summary>
+        /// Sets a slot's star count in memory only, keeping its photo if it has one. Used for a
+        /// guidebook that shows star counts without being saved, such as the one replayed while
+        /// developing.
+        /// </summary>
+        public void SetStarCountIgnoringPhoto(BirdSpeciesEnum bird, GuidebookPose pose, int starCount)
+        {
+            var key = new GuidebookKey(bird, pose);
+            var entry = GetValueOrDefault(key) ?? default;
+            _runtimeCache[key] = entry with { StarCount = starCount };
+            Changed?.Invoke();
+        }
+
         public GuidebookEntry? GetEntry(BirdSpeciesEnum bird, GuidebookPose pose)
         {
             var result = GetValueOrDefault(new GuidebookKey(bird, pose));

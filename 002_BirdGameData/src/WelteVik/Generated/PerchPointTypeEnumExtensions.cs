@@ -34,7 +34,7 @@ public static class PerchPointTypeEnumExtensions {
     uint uid = (uint)self;
     PerchPointType config = ConfigServer.Instance.GetInstance<PerchPointType>(uid);
     if (config is null) {
-      config = new PerchPointType();
+      config = new PerchPointType { AnimationType = BirdHangoutAnimation.None };
       ConfigInstanceInfo instanceInfo = config.InstanceInfo;
       instanceInfo.InstanceId = 0;
       config.InstanceInfo = instanceInfo;

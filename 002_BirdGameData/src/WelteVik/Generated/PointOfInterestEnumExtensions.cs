@@ -15,6 +15,10 @@ public static class PointOfInterestEnumExtensions {
     return ConfigServer.Instance.GetInstance<PointOfInterestConfig>(uid);
   }
 
+  public static uint AsUint(this PointOfInterestEnum self) {
+    return (uint)self;
+  }
+
   public static bool HasValue(this PointOfInterestEnum self) {
     uint uid = (uint)self;
     return ConfigServer.Instance.GetInstance<PointOfInterestConfig>(uid) != null;
@@ -35,7 +39,7 @@ public static class PointOfInterestEnumExtensions {
     uint uid = (uint)self;
     PointOfInterestConfig config = ConfigServer.Instance.GetInstance<PointOfInterestConfig>(uid);
     if (config is null) {
-      config = new PointOfInterestConfig();
+      config = new PointOfInterestConfig { Name = new LocalizedStringReference(0), Description = new LocalizedStringReference(0), Biome = BiomeEnum.None };
       ConfigInstanceInfo instanceInfo = config.InstanceInfo;
       instanceInfo.InstanceId = 0;
       config.InstanceInfo = instanceInfo;

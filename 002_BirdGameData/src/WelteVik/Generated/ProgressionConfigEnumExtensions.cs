@@ -34,7 +34,7 @@ public static class ProgressionConfigEnumExtensions {
     uint uid = (uint)self;
     ProgressionConfig config = ConfigServer.Instance.GetInstance<ProgressionConfig>(uid);
     if (config is null) {
-      config = new ProgressionConfig();
+      config = new ProgressionConfig { BiomeAndStarRequirements = [] };
       ConfigInstanceInfo instanceInfo = config.InstanceInfo;
       instanceInfo.InstanceId = 0;
       config.InstanceInfo = instanceInfo;
