@@ -1,0 +1,257 @@
+// Stand-in for the Godot engine's C# API: Range and its controls (sliders, scroll bars, progress bars, spin boxes).
+namespace Godot;
+
+public partial class Range : Control
+{
+    private double _min;
+    private double _max = 100;
+    private double _step = 1;
+    private double _page;
+    private double _value;
+
+    public event Action<double> ValueChanged { add => AddSignalHandler(SignalName.ValueChanged, value); remove => RemoveSignalHandler(SignalName.ValueChanged, value); }
+    public event Action Changed { add => AddSignalHandler(SignalName.Changed, value); remove => RemoveSignalHandler(SignalName.Changed, value); }
+
+    public double MinValue
+    {
+        get => _min;
+        set
+        {
+            _min = value;
+            SetValueNoSignal(_value);
+            EmitSignal(SignalName.Changed);
+        }
+    }
+
+    public double MaxValue
+    {
+        get => _max;
+        set
+        {
+            _max = value;
+            SetValueNoSignal(_value);
+            EmitSignal(SignalName.Changed);
+        }
+    }
+
+    public double Step
+    {
+        get => _step;
+        set
+        {
+            _step = value;
+            EmitSignal(SignalName.Changed);
+        }
+    }
+
+    public double Page
+    {
+        get => _page;
+        set
+        {
+            _page = value;
+            SetValueNoSignal(_value);
+            EmitSignal(SignalName.Changed);
+        }
+    }
+
+    public bool ExpEdit { get; set; }
+
+    public bool Rounded { get; set; }
+
+    public bool AllowGreater { get; set; }
+
+    public bool AllowLesser { get; set; }
+
+    /// <summary>The value, snapped to Step and clamped to the range; a change emits ValueChanged.</summary>
+    public double Value
+    {
+        get => _value;
+        set
+        {
+            double old = _value;
+            SetValueNoSignal(value);
+            if (_value != old)
+            {
+                _ValueChanged(_value);
+                EmitSignal(SignalName.ValueChanged, _value);
+            }
+        }
+    }
+
+    public double Ratio
+    {
+        get => _max - _page <= _min ? 0 : Math.Clamp((_value - _min) / (_max - _page - _min), 0, 1);
+        set => Value = _min + value * (_max - _page - _min);
+    }
+
+    public void SetValueNoSignal(double value)
+    {
+        if (_step > 0)
+            value = Math.Round((value - _min) / _step) * _step + _min;
+        if (Rounded)
+            value = Math.Round(value);
+        if (!AllowGreater && value > _max - _page)
+            value = _max - _page;
+        if (!AllowLesser && value < _min)
+            value = _min;
+        _value = value;
+    }
+
+    public virtual void _ValueChanged(double newValue)
+    {
+    }
+
+    public void Share(Node with)
+    {
+    }
+
+    public void Unshare()
+    {
+    }
+
+    public new partial class PropertyName : Control.PropertyName
+    {
+        public static readonly StringName Value = "value";
+        public static readonly StringName MinValue = "min_value";
+        public static readonly StringName MaxValue = "max_value";
+    }
+
+    public new partial class SignalName : Control.SignalName
+    {
+        public static readonly StringName ValueChanged = "value_changed";
+        public static readonly StringName Changed = "changed";
+    }
+}
+
+public partial class Slider : Range
+{
+    public enum TickPosition : long
+    {
+        Bottom = 0,
+        Top = 1,
+        Both = 2,
+        Center = 3,
+    }
+
+    public Slider()
+    {
+        FocusMode = FocusModeEnum.All;
+    }
+
+    public event Action DragStarted { add => AddSignalHandler(SignalName.DragStarted, value); remove => RemoveSignalHandler(SignalName.DragStarted, value); }
+    public event Action<bool> DragEnded { add => AddSignalHandler(SignalName.DragEnded, value); remove => RemoveSignalHandler(SignalName.DragEnded, value); }
+
+    public bool Editable { get; set; } = true;
+
+    public bool Scrollable { get; set; } = true;
+
+    public int TickCount { get; set; }
+
+    public bool TicksOnBorders { get; set; }
+
+    public TickPosition TicksPosition { get; set; }
+
+    /// <summary>ui_left/ui_down lower and ui_right/ui_up raise the value by a step, as Godot's sliders do.</summary>
+    internal override bool BuiltInGuiInput(InputEvent @event)
+    {
+        if (!Editable || !@event.IsPressed())
+            return base.BuiltInGuiInput(@event);
+        double step = Step > 0 ? Step : (MaxValue - MinValue) / 16;
+        bool vertical = this is VSlider;
+        if (@event.IsAction(vertical ? "ui_down" : "ui_left"))
+        {
+            Value -= step;
+            return true;
+        }
+        if (@event.IsAction(vertical ? "ui_up" : "ui_right"))
+        {
+            Value += step;
+            return true;
+        }
+        return base.BuiltInGuiInput(@event);
+    }
+
+    public new partial class SignalName : Range.SignalName
+    {
+        public static readonly StringName DragStarted = "drag_started";
+        public static readonly StringName DragEnded = "drag_ended";
+    }
+}
+
+public partial class HSlider : Slider
+{
+}
+
+public partial class VSlider : Slider
+{
+}
+
+public partial class ScrollBar : Range
+{
+    public event Action Scrolling { add => AddSignalHandler(SignalName.Scrolling, value); remove => RemoveSignalHandler(SignalName.Scrolling, value); }
+
+    public float CustomStep { get; set; } = -1f;
+
+    public new partial class SignalName : Range.SignalName
+    {
+        public static readonly StringName Scrolling = "scrolling";
+    }
+}
+
+public partial class HScrollBar : ScrollBar
+{
+}
+
+public partial class VScrollBar : ScrollBar
+{
+}
+
+public partial class ProgressBar : Range
+{
+    public enum FillModeEnum : long
+    {
+        BeginToEnd = 0,
+        EndToBegin = 1,
+        TopToBottom = 2,
+        BottomToTop = 3,
+    }
+
+    public FillModeEnum FillMode { get; set; }
+
+    public bool ShowPercentage { get; set; } = true;
+
+    public bool Indeterminate { get; set; }
+
+    public bool EditorPreviewIndeterminate { get; set; }
+}
+
+public partial class SpinBox : Range
+{
+    public SpinBox()
+    {
+        FocusMode = FocusModeEnum.All;
+    }
+
+    public string Prefix { get; set; } = "";
+
+    public string Suffix { get; set; } = "";
+
+    public bool Editable { get; set; } = true;
+
+    public bool UpdateOnTextChanged { get; set; }
+
+    public HorizontalAlignment Alignment { get; set; }
+
+    public double CustomArrowStep { get; set; }
+
+    public bool SelectAllOnFocus { get; set; }
+
+    public void Apply()
+    {
+    }
+
+    public LineEdit GetLineEdit() => _lineEdit ??= new LineEdit { Text = Value.ToString(System.Globalization.CultureInfo.InvariantCulture) };
+
+    private LineEdit? _lineEdit;
+}
