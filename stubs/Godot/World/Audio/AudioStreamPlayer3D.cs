@@ -1,0 +1,121 @@
+// Stand-in for the Godot engine's C# API: AudioStreamPlayer3D and AudioListener3D (silent; values are kept).
+namespace Godot;
+
+public partial class AudioStreamPlayer3D : Node3D
+{
+    private readonly SilentPlayer _player;
+
+    public AudioStreamPlayer3D()
+    {
+        _player = new SilentPlayer(this, () => EmitSignal(SignalName.Finished));
+    }
+
+    public event Action Finished { add => AddSignalHandler(SignalName.Finished, value); remove => RemoveSignalHandler(SignalName.Finished, value); }
+
+    public AudioStream Stream
+    {
+        get => _player.Stream;
+        set
+        {
+            _player.Stop();
+            _player.Stream = value;
+        }
+    }
+
+    public float VolumeDb { get; set; }
+
+    public float VolumeLinear
+    {
+        get => Mathf.DbToLinear(VolumeDb);
+        set => VolumeDb = Mathf.LinearToDb(value);
+    }
+
+    public float PitchScale
+    {
+        get => _player.PitchScale;
+        set => _player.PitchScale = value;
+    }
+
+    public bool Autoplay { get; set; }
+
+    public StringName Bus { get; set; } = "Master";
+
+    public int MaxPolyphony { get; set; } = 1;
+
+    public float UnitSize { get; set; } = 10f;
+
+    public float MaxDb { get; set; } = 3f;
+
+    /// <summary>0 means no limit.</summary>
+    public float MaxDistance { get; set; }
+
+    public bool Playing
+    {
+        get => _player.Playing;
+        set
+        {
+            if (value)
+                Play();
+            else
+                Stop();
+        }
+    }
+
+    public void Play(float fromPosition = 0f) => _player.Play(fromPosition);
+
+    public void Stop() => _player.Stop();
+
+    public bool IsPlaying() => _player.Playing;
+
+    public double GetPlaybackPosition() => _player.Position;
+
+    public bool HasStreamPlayback() => _player.Playback != null;
+
+    public AudioStreamPlayback GetStreamPlayback() => _player.Playback;
+
+    private protected override void OnEnterTree()
+    {
+        base.OnEnterTree();
+        if (Autoplay)
+            Play();
+    }
+
+    private protected override void OnExitTree()
+    {
+        base.OnExitTree();
+        Stop();
+    }
+
+    public new partial class SignalName : Node3D.SignalName
+    {
+        public static readonly StringName Finished = "finished";
+    }
+}
+
+/// <summary>Where 3D sound is heard from; the viewport's current one.</summary>
+public partial class AudioListener3D : Node3D
+{
+    private bool _current;
+
+    public void MakeCurrent()
+    {
+        Viewport viewport = GetViewport();
+        if (viewport != null)
+            viewport.CurrentAudioListener3D?.ClearCurrentFlag();
+        _current = true;
+        if (viewport != null)
+            viewport.CurrentAudioListener3D = this;
+    }
+
+    public void ClearCurrent()
+    {
+        Viewport viewport = GetViewport();
+        if (viewport != null && viewport.CurrentAudioListener3D == this)
+            viewport.CurrentAudioListener3D = null;
+        _current = false;
+    }
+
+    public bool IsCurrent() => _current;
+
+    private void ClearCurrentFlag() => _current = false;
+}

@@ -1,0 +1,6 @@
+// Stand-in for the Godot engine's C# API: World3D.
+namespace Godot;
+
+public partial class World3D : Resource
+{
+}
