@@ -58,7 +58,7 @@ public struct BirdTravelToAnimatedHangout : IBirdCommand
     }
 
     private static bool IsSoaring(AnimatedHangout hangout) =>
-        hangout.HangoutAnimation is BirdHangoutAnimation.FlySoarAlongPath or BirdHangoutAnimation.Soar;
+        hangout.HangoutAnimation is BirdHangoutAnimation.FlySoarAlongPath;
 
     private static BirdAction MakeHangoutAction(Bird bird, AnimatedHangout hangout, NoiseBasedRng random)
     {
@@ -73,8 +73,7 @@ public struct BirdTravelToAnimatedHangout : IBirdCommand
             BirdHangoutAnimation.Hop => new BirdActionGroundHop(bird, hangout, random),
             BirdHangoutAnimation.Waddle or BirdHangoutAnimation.Swim or BirdHangoutAnimation.WalkAlongEdgeOfWater =>
                 new BirdActionGroundWaddle(bird, hangout, random),
-            BirdHangoutAnimation.Hover or BirdHangoutAnimation.HoverInPlace =>
-                new BirdActionHummingbirdHover(bird, hangout, random),
+            BirdHangoutAnimation.Hover => new BirdActionHummingbirdHover(bird, hangout, random),
             BirdHangoutAnimation.EatSeeds => new BirdActionGroundEatSeeds(bird, hangout, random),
             BirdHangoutAnimation.PeckWood => new BirdActionPeck(bird, hangout, random),
             _ => new BirdActionDance(bird, random)
