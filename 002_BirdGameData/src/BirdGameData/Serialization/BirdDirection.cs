@@ -4,18 +4,18 @@ using WelteVikCore.Core;
 namespace BirdGameData.Serialization;
 
 /// <summary>
-/// BodyDirection is in radians, and HeadRelativeDirection is added to it. HeadTilt is in the same
+/// BodyDirection is in radians, and HeadRelativeDirection is added to it. HeadTiltDegrees is in the same
 /// units as the 45 added for sideways poses.
 /// </summary>
 public readonly record struct BirdDirection(
     float BodyDirection /*radians*/,
     float HeadRelativeDirection,
-    float HeadTilt)
+    float HeadTiltDegrees)
 {
     public BirdPose CalculatePose(Camera3D camera3d, Vector3 myPosition3d, 
         SpecialPoseState specialPoseState, float bodyTilt, bool shouldFaceMovementDirection)
     {
-        var tilt = HeadTilt;
+        var tilt = HeadTiltDegrees;
 
         var bHeadRel = HeadRelativeDirection;
 

@@ -16,5 +16,9 @@ public enum SettingsCategoryType
     Keybinds,
     Accessibility,
     Lobby,
-    CreateLobby = Lobby,
+
+    /// <summary>
+    /// The lobby creation screen shows the lobby settings' own General category.
+    /// </summary>
+    CreateLobby = General,
 }
