@@ -14,13 +14,13 @@ public static partial class OS
 
     public static string GetDistributionName() => OperatingSystem.IsLinux() ? "Linux" : GetName();
 
-    public static string GetVersion() => Environment.OSVersion.Version.ToString();
+    public static string GetVersion() => System.Environment.OSVersion.Version.ToString();
 
     public static string GetModelName() => "GenericDevice";
 
     public static string[] GetCmdlineArgs()
     {
-        string[] args = Environment.GetCommandLineArgs().Skip(1).ToArray();
+        string[] args = System.Environment.GetCommandLineArgs().Skip(1).ToArray();
         int separator = Array.IndexOf(args, "--");
         return separator >= 0 ? args[..separator] : args;
     }
@@ -28,16 +28,16 @@ public static partial class OS
     /// <summary>The arguments after "--" on the command line (Godot passes these to the game untouched).</summary>
     public static string[] GetCmdlineUserArgs()
     {
-        string[] args = Environment.GetCommandLineArgs().Skip(1).ToArray();
+        string[] args = System.Environment.GetCommandLineArgs().Skip(1).ToArray();
         int separator = Array.IndexOf(args, "--");
         return separator >= 0 ? args[(separator + 1)..] : Array.Empty<string>();
     }
 
-    public static string GetExecutablePath() => Environment.ProcessPath ?? "";
+    public static string GetExecutablePath() => System.Environment.ProcessPath ?? "";
 
-    public static int GetProcessId() => Environment.ProcessId;
+    public static int GetProcessId() => System.Environment.ProcessId;
 
-    public static int GetProcessorCount() => Environment.ProcessorCount;
+    public static int GetProcessorCount() => System.Environment.ProcessorCount;
 
     public static string GetProcessorName() => "Stand-in CPU";
 
@@ -57,21 +57,21 @@ public static partial class OS
 
     public static string GetLocaleLanguage() => GetLocale().Split('_')[0];
 
-    public static string GetUniqueId() => Environment.MachineName;
+    public static string GetUniqueId() => System.Environment.MachineName;
 
-    public static string GetDataDir() => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+    public static string GetDataDir() => System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
 
-    public static string GetConfigDir() => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+    public static string GetConfigDir() => System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 
     public static string GetCacheDir() => Path.GetTempPath();
 
-    public static string GetEnvironment(string variable) => Environment.GetEnvironmentVariable(variable) ?? "";
+    public static string GetEnvironment(string variable) => System.Environment.GetEnvironmentVariable(variable) ?? "";
 
-    public static void SetEnvironment(string variable, string value) => Environment.SetEnvironmentVariable(variable, value);
+    public static void SetEnvironment(string variable, string value) => System.Environment.SetEnvironmentVariable(variable, value);
 
-    public static bool HasEnvironment(string variable) => Environment.GetEnvironmentVariable(variable) != null;
+    public static bool HasEnvironment(string variable) => System.Environment.GetEnvironmentVariable(variable) != null;
 
-    public static void UnsetEnvironment(string variable) => Environment.SetEnvironmentVariable(variable, null);
+    public static void UnsetEnvironment(string variable) => System.Environment.SetEnvironmentVariable(variable, null);
 
     public static ulong GetStaticMemoryUsage() => (ulong)GC.GetTotalMemory(false);
 

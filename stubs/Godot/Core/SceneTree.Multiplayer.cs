@@ -1,13 +1,31 @@
-// Stand-in for the Godot engine's C# API: SceneTree's multiplayer polling at Step.
+// Stand-in for the Godot engine's C# API: SceneTree's multiplayer, polled at Step.
 namespace Godot;
 
 public partial class SceneTree
 {
+    private MultiplayerApi? _multiplayer;
+
+    public MultiplayerApi GetMultiplayer(NodePath? forPath = null)
+    {
+        if (_multiplayer == null)
+        {
+            _multiplayer = MultiplayerApi.CreateDefaultInterface();
+            _multiplayer.Tree = this;
+        }
+        return _multiplayer;
+    }
+
+    public void SetMultiplayer(MultiplayerApi multiplayer, NodePath? rootPath = null)
+    {
+        _multiplayer = multiplayer;
+        multiplayer.Tree = this;
+    }
+
+    public bool MultiplayerPoll { get; set; } = true;
+
     private void PollMultiplayer()
     {
+        if (MultiplayerPoll)
+            _multiplayer?.Poll();
     }
-}
-
-public partial class MultiplayerApi : RefCounted
-{
 }

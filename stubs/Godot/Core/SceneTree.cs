@@ -48,7 +48,6 @@ public partial class SceneTree : MainLoop
 
     public bool QuitOnGoBack { get; set; } = true;
 
-    public MultiplayerApi? MultiplayerApi { get; private set; }
 
     /// <summary>The code given to Quit.</summary>
     public int ExitCode { get; private set; }
