@@ -235,6 +235,8 @@ public partial class Button : BaseButton
 
     public bool ExpandIcon { get; set; }
 
+    public Texture2D? Icon { get; set; }
+
     public string Language { get; set; } = "";
 
     public TextDirection TextDirection { get; set; }
@@ -288,7 +290,7 @@ public partial class OptionButton : Button
         public bool Separator;
         public Variant Metadata;
         public string Tooltip = "";
-        public Resource? Icon;
+        public Texture2D? Icon;
     }
 
     private readonly List<Item> _items = new();
@@ -326,7 +328,7 @@ public partial class OptionButton : Button
             Select(0);
     }
 
-    public void AddIconItem(Resource texture, string label, int id = -1)
+    public void AddIconItem(Texture2D texture, string label, int id = -1)
     {
         AddItem(label, id);
         _items[^1].Icon = texture;
@@ -400,7 +402,7 @@ public partial class OptionButton : Button
 
     public void SetItemTooltip(int idx, string tooltip) => _items[idx].Tooltip = tooltip;
 
-    public void SetItemIcon(int idx, Resource texture) => _items[idx].Icon = texture;
+    public void SetItemIcon(int idx, Texture2D texture) => _items[idx].Icon = texture;
 
     public bool HasSelectableItems() => _items.Any(i => !i.Disabled && !i.Separator);
 

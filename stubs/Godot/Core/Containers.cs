@@ -264,7 +264,7 @@ public partial class TabContainer : Container
     private readonly Dictionary<Control, string> _titles = new();
     private readonly HashSet<Control> _hidden = new();
     private readonly HashSet<Control> _disabled = new();
-    private readonly Dictionary<Control, Resource> _icons = new();
+    private readonly Dictionary<Control, Texture2D> _icons = new();
     private int _current = -1;
 
     public TabContainer()
@@ -349,9 +349,9 @@ public partial class TabContainer : Container
 
     public string GetTabTitle(int tabIdx) => _titles.TryGetValue(Tabs[tabIdx], out string? title) ? title : Tabs[tabIdx].Name;
 
-    public void SetTabIcon(int tabIdx, Resource icon) => _icons[Tabs[tabIdx]] = icon;
+    public void SetTabIcon(int tabIdx, Texture2D icon) => _icons[Tabs[tabIdx]] = icon;
 
-    public Resource? GetTabIcon(int tabIdx) => _icons.TryGetValue(Tabs[tabIdx], out Resource? icon) ? icon : null;
+    public Texture2D? GetTabIcon(int tabIdx) => _icons.TryGetValue(Tabs[tabIdx], out Texture2D? icon) ? icon : null;
 
     public void SetTabHidden(int tabIdx, bool hidden)
     {
@@ -487,7 +487,7 @@ public partial class TabBar : Control
 
     public bool ClipTabs { get; set; } = true;
 
-    public void AddTab(string title = "", Resource? icon = null) => _tabs.Add(new Tab { Title = title });
+    public void AddTab(string title = "", Texture2D? icon = null) => _tabs.Add(new Tab { Title = title });
 
     public void RemoveTab(int tabIdx) => _tabs.RemoveAt(tabIdx);
 

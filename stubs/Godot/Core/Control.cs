@@ -115,7 +115,7 @@ public partial class Control : CanvasItem
     private readonly Dictionary<StringName, int> _fontSizeOverrides = new();
     private readonly Dictionary<StringName, Font> _fontOverrides = new();
     private readonly Dictionary<StringName, StyleBox> _styleboxOverrides = new();
-    private readonly Dictionary<StringName, Resource> _iconOverrides = new();
+    private readonly Dictionary<StringName, Texture2D> _iconOverrides = new();
 
     public event Action FocusEntered { add => AddSignalHandler(SignalName.FocusEntered, value); remove => RemoveSignalHandler(SignalName.FocusEntered, value); }
     public event Action FocusExited { add => AddSignalHandler(SignalName.FocusExited, value); remove => RemoveSignalHandler(SignalName.FocusExited, value); }
@@ -480,7 +480,7 @@ public partial class Control : CanvasItem
 
     public void AddThemeStyleboxOverride(StringName name, StyleBox stylebox) => _styleboxOverrides[name] = stylebox;
 
-    public void AddThemeIconOverride(StringName name, Resource texture) => _iconOverrides[name] = texture;
+    public void AddThemeIconOverride(StringName name, Texture2D texture) => _iconOverrides[name] = texture;
 
     public void RemoveThemeColorOverride(StringName name) => _colorOverrides.Remove(name);
 

@@ -51,7 +51,7 @@ public static partial class DisplayServer
     public const int ScreenOfMainWindow = -1;
 
     private static readonly Vector2I _screenSize = new(1920, 1080);
-    private static Vector2I _windowSize = new(1280, 720);
+    private static Vector2I _windowSize = new(1152, 648);
     private static Vector2I _windowPosition = new(320, 180);
     private static Vector2I _windowMinSize;
     private static WindowMode _windowMode = WindowMode.Windowed;

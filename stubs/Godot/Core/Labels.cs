@@ -220,7 +220,7 @@ public partial class RichTextLabel : Control
 
     public void Newline() => _content.Append('\n');
 
-    public void AddImage(Resource image, int width = 0, int height = 0, Color? color = null,
+    public void AddImage(Texture2D image, int width = 0, int height = 0, Color? color = null,
         InlineAlignment inlineAlign = InlineAlignment.Center, Rect2? region = null, Variant key = default,
         bool pad = false, string tooltip = "", bool sizeInPercent = false) =>
         _content.Append("[img][/img]");
