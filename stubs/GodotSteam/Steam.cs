@@ -54,7 +54,7 @@ public partial class Steam : GodotObject
 
     public static ulong GetSteamID() => _isInitialized ? LocalSteamId : 0;
 
-    public static string GetPersonaName() => _isInitialized ? Environment.UserName : "";
+    public static string GetPersonaName() => _isInitialized ? System.Environment.UserName : "";
 
     /// <summary>Only the local user is known to this client, so any other id is unknown.</summary>
     public static string GetFriendPersonaName(ulong steamId) => steamId == GetSteamID() ? GetPersonaName() : "[unknown]";

@@ -1,0 +1,43 @@
+// Stand-in for GodotSteam's SteamMultiplayerPeer (a GDExtension class): Godot's high-level multiplayer over Steam, here over the in-process link.
+using Godot;
+
+namespace GodotSteam;
+
+/// <summary>
+/// The host listens under the key "steam:&lt;its steam id&gt;" and clients connect to the host's steam id, so a host
+/// and its clients within one process reach each other. The game makes it through ClassDB and calls it by name.
+/// </summary>
+public partial class SteamMultiplayerPeer : MultiplayerPeer
+{
+    private bool _serverRelay;
+
+    public void SetServerRelay(bool serverRelay)
+    {
+        _serverRelay = serverRelay;
+    }
+
+    public override bool IsServerRelaySupported() => _serverRelay;
+
+    public Error CreateHost(int virtualPort)
+    {
+        var steamId = Steam.GetSteamID();
+        if (steamId == 0)
+        {
+            return Error.CantCreate;
+        }
+
+        return ListenOn(LinkKey(steamId)) == Error.Ok ? Error.Ok : Error.CantCreate;
+    }
+
+    public Error CreateClient(ulong hostSteamId, int virtualPort)
+    {
+        if (Steam.GetSteamID() == 0 || hostSteamId == 0)
+        {
+            return Error.CantConnect;
+        }
+
+        return ConnectTo(LinkKey(hostSteamId)) == Error.Ok ? Error.Ok : Error.CantConnect;
+    }
+
+    private static string LinkKey(ulong steamId) => $"steam:{steamId}";
+}
