@@ -35,6 +35,9 @@ public partial struct Rect2 : IEquatable<Rect2>
 
     public readonly Rect2 Grow(float by) => new(Position - new Vector2(by, by), Size + new Vector2(by, by) * 2f);
 
+    public readonly Rect2 GrowIndividual(float left, float top, float right, float bottom) =>
+        new(Position - new Vector2(left, top), Size + new Vector2(left + right, top + bottom));
+
     public readonly Rect2 Expand(Vector2 to)
     {
         Vector2 begin = Position.Min(to);

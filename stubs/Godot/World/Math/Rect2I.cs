@@ -26,6 +26,8 @@ public partial struct Rect2I : IEquatable<Rect2I>
         set => Size = value - Position;
     }
 
+    public readonly bool HasArea() => Size.X > 0 && Size.Y > 0;
+
     public static implicit operator Rect2(Rect2I r) => new(r.Position, r.Size);
 
     public static bool operator ==(Rect2I a, Rect2I b) => a.Equals(b);

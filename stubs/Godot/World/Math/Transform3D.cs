@@ -29,6 +29,14 @@ public partial struct Transform3D : IEquatable<Transform3D>
         return new Transform3D(inverse, inverse * -Origin);
     }
 
+    /// <summary>Scale and origin interpolated linearly, rotation spherically.</summary>
+    public readonly Transform3D InterpolateWith(Transform3D transform, float weight)
+    {
+        Vector3 scale = Basis.Scale.Lerp(transform.Basis.Scale, weight);
+        Quaternion rotation = Basis.GetRotationQuaternion().Slerp(transform.Basis.GetRotationQuaternion(), weight).Normalized();
+        return new Transform3D(new Basis(rotation) * Basis.FromScale(scale), Origin.Lerp(transform.Origin, weight));
+    }
+
     public readonly Transform3D LookingAt(Vector3 target, Vector3? up = null, bool useModelFront = false) =>
         new(Basis.LookingAt(target - Origin, up, useModelFront), Origin);
 
