@@ -82,6 +82,10 @@ public partial class CanvasItem : Node
 
     public void Hide() => Visible = false;
 
+    public void SetVisible(bool visible) => Visible = visible;
+
+    public bool IsVisible() => Visible;
+
     /// <summary>Visible, and each CanvasItem above it up to its canvas layer is visible too.</summary>
     public bool IsVisibleInTree()
     {

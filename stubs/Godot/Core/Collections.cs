@@ -25,6 +25,8 @@ public sealed partial class Array : IList<Variant>, IReadOnlyList<Variant>
 
     public void Add(Variant item) => _items.Add(item);
 
+    public void AddRange(IEnumerable<Variant> collection) => _items.AddRange(collection);
+
     public void Insert(int index, Variant item) => _items.Insert(index, item);
 
     public bool Remove(Variant item) => _items.Remove(item);
@@ -84,6 +86,8 @@ public sealed partial class Array<[MustBeVariant] T> : IList<T>, IReadOnlyList<T
     public bool IsReadOnly => false;
 
     public void Add(T item) => _items.Add(item);
+
+    public void AddRange(IEnumerable<T> collection) => _items.AddRange(collection);
 
     public void Insert(int index, T item) => _items.Insert(index, item);
 

@@ -196,6 +196,9 @@ public partial class Control : CanvasItem
 
     public Vector2 PivotOffset { get; set; }
 
+    /// <summary>The pivot as a fraction of the size, added to PivotOffset (Godot 4.5).</summary>
+    public Vector2 PivotOffsetRatio { get; set; }
+
     public Vector2 CustomMinimumSize
     {
         get => _customMinimumSize;
@@ -335,7 +338,8 @@ public partial class Control : CanvasItem
 
     // Focus.
 
-    public void GrabFocus()
+    /// <summary>Focuses the control (hideFocus, as in Godot 4.5, only hides the focus style).</summary>
+    public void GrabFocus(bool hideFocus = false)
     {
         if (IsInsideTree() && FocusMode != FocusModeEnum.None)
             GetViewport().SetFocusOwner(this);

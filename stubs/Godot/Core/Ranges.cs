@@ -85,6 +85,10 @@ public partial class Range : Control
         set => Value = _min + value * (_max - _page - _min);
     }
 
+    public void SetValue(double value) => Value = value;
+
+    public double GetValue() => Value;
+
     public void SetValueNoSignal(double value)
     {
         if (_step > 0)

@@ -110,8 +110,16 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
         if (value is Collections.Dictionary dictionary && target.IsGenericType
             && target.GetGenericTypeDefinition() == typeof(Collections.Dictionary<,>))
             return Activator.CreateInstance(target, dictionary);
+        if (UserConversion(value.GetType(), target) is { } conversion)
+            return conversion.Invoke(null, new[] { value });
         throw new InvalidCastException($"Cannot convert a Variant of {value.GetType().Name} to {type.Name}.");
     }
+
+    /// <summary>A conversion operator (implicit or explicit) from one type to the other, declared on either.</summary>
+    private static System.Reflection.MethodInfo? UserConversion(System.Type from, System.Type to) =>
+        from.GetMethods().Concat(to.GetMethods()).FirstOrDefault(m =>
+            (m.Name == "op_Implicit" || m.Name == "op_Explicit") && m.ReturnType == to
+            && m.GetParameters() is { Length: 1 } p && p[0].ParameterType == from);
 
     public bool AsBool() => As<bool>();
     public byte AsByte() => As<byte>();
