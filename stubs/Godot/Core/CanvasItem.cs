@@ -142,6 +142,33 @@ public partial class CanvasItem : Node
     {
     }
 
+    public void DrawDashedLine(Vector2 from, Vector2 to, Color color, float width = -1f, float dash = 2f, bool aligned = true, bool antialiased = false)
+    {
+    }
+
+    public void DrawString(Font font, Vector2 pos, string text, HorizontalAlignment alignment = HorizontalAlignment.Left,
+        float width = -1f, int fontSize = 16, Color? modulate = null,
+        TextServer.JustificationFlag justificationFlags = TextServer.JustificationFlag.Kashida | TextServer.JustificationFlag.WordBound,
+        TextServer.Direction direction = TextServer.Direction.Auto, TextServer.Orientation orientation = TextServer.Orientation.Horizontal, float oversampling = 0f)
+    {
+    }
+
+    public void DrawTexture(Texture2D texture, Vector2 position, Color? modulate = null)
+    {
+    }
+
+    public void DrawTextureRect(Texture2D texture, Rect2 rect, bool tile, Color? modulate = null, bool transpose = false)
+    {
+    }
+
+    public void DrawTextureRectRegion(Texture2D texture, Rect2 rect, Rect2 srcRect, Color? modulate = null, bool transpose = false, bool clipUv = true)
+    {
+    }
+
+    public void DrawStyleBox(StyleBox styleBox, Rect2 rect)
+    {
+    }
+
     public void DrawColoredPolygon(Vector2[] points, Color color, Vector2[]? uvs = null, Resource? texture = null)
     {
     }

@@ -237,6 +237,12 @@ public partial class Control : CanvasItem
 
     public void SetSize(Vector2 size, bool keepOffsets = false) => Size = size;
 
+    public Vector2 GetSize() => Size;
+
+    public Vector2 GetPosition() => Position;
+
+    public Vector2 GetGlobalPosition() => GlobalPosition;
+
     public void SetPosition(Vector2 position, bool keepOffsets = false) => Position = position;
 
     public void SetGlobalPosition(Vector2 position, bool keepOffsets = false) => GlobalPosition = position;

@@ -21,6 +21,20 @@ public partial class Node : GodotObject
         Back = 2,
     }
 
+    public enum PhysicsInterpolationModeEnum : long
+    {
+        Inherit = 0,
+        On = 1,
+        Off = 2,
+    }
+
+    public enum AutoTranslateModeEnum : long
+    {
+        Inherit = 0,
+        Always = 1,
+        Disabled = 2,
+    }
+
     public enum DuplicateFlags : long
     {
         Signals = 1,
@@ -97,6 +111,14 @@ public partial class Node : GodotObject
     public int ProcessPhysicsPriority { get; set; }
 
     public bool UniqueNameInOwner { get; set; }
+
+    public PhysicsInterpolationModeEnum PhysicsInterpolationMode { get; set; }
+
+    public AutoTranslateModeEnum AutoTranslateMode { get; set; }
+
+    public void ResetPhysicsInterpolation()
+    {
+    }
 
     public string SceneFilePath { get; set; } = "";
 
