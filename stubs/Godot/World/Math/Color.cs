@@ -79,6 +79,13 @@ public partial struct Color : IEquatable<Color>
         return new Color(Channel(0), Channel(1), Channel(2), hasAlpha ? Channel(3) : 1f);
     }
 
+    public static bool HtmlIsValid(string color)
+    {
+        if (color.StartsWith('#'))
+            color = color[1..];
+        return color.Length is 3 or 4 or 6 or 8 && color.All(Uri.IsHexDigit);
+    }
+
     /// <summary>Lower-case hex "rrggbb[aa]" without '#'.</summary>
     public readonly string ToHtml(bool includeAlpha = true)
     {

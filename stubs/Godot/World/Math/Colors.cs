@@ -21,6 +21,7 @@ public static partial class Colors
     public static Color LightBlue => Color.Color8(173, 216, 230);
     public static Color LightGreen => Color.Color8(144, 238, 144);
     public static Color Lime => Color.Color8(0, 255, 0);
+    public static Color Magenta => Color.Color8(255, 0, 255);
     public static Color MediumOrchid => Color.Color8(186, 85, 211);
     public static Color Orange => Color.Color8(255, 165, 0);
     public static Color OrangeRed => Color.Color8(255, 69, 0);
