@@ -6,7 +6,6 @@ using BirdGameData.Core;
 using BirdGameData.Serialization;
 using BirdGameData.Telemetry;
 using WelteVik.Generated;
-using WelteVikCore.Core.Misc;
 using WelteVikCore.Telemetry;
 
 namespace BirdGameData.Analytics;

@@ -1,7 +1,6 @@
 using BirdGameData.Core;
 using BirdGameData.Telemetry;
 using WelteVik.Generated;
-using WelteVikCore.Core.Misc;
 using WelteVikCore.Telemetry;
 
 namespace BirdGameData.Analytics;

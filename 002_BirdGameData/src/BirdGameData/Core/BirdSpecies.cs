@@ -247,7 +247,7 @@ public class BirdSpecies : Config
     /// </summary>
     public ItemId GetWhistleItemId() => new(
         ItemTypeEnum.Whistle,
-        Uid()
+        (AnyConfigEnum)Uid()
     );
 
     /// <summary>

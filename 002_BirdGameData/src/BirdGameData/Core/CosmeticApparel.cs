@@ -33,7 +33,7 @@ public class CosmeticApparel : Config, IBuyableCosmetic, ICosmeticConfig
 
     [JsonProperty("price")] public int Price { get; init; } = 1000;
 
-    public AnyConfigEnum GetBuyableUid() => Uid();
+    public AnyConfigEnum GetBuyableUid() => (AnyConfigEnum)Uid();
 
     /// <summary>
     /// A price of 0 counts as owned without any purchase entry in the save.

@@ -1,3 +1,4 @@
+using BirdGameData.Serialization;
 using Godot;
 using Newtonsoft.Json;
 using WelteVik.Generated;

@@ -1,6 +1,4 @@
 using WelteVikCore.Core;
-using WelteVikCore.Core.Misc;
-using WelteVikCore.Steam;
 
 namespace BirdGameData.Serialization;
 

@@ -1,5 +1,4 @@
 using WelteVikCore.Core;
-using WelteVikCore.Core.Misc;
 
 namespace BirdGameData.Serialization;
 

@@ -5,7 +5,6 @@ using Godot;
 using Newtonsoft.Json;
 using WelteVik;
 using WelteVik.Generated;
-using WelteVik.Serialization;
 using WelteVikCore.Core;
 using WelteVikGodot.Core;
 

@@ -4,10 +4,8 @@ using Newtonsoft.Json.Linq;
 using WelteVik.Generated;
 using WelteVikCore.Core;
 using WelteVikCore.MacOS;
-using WelteVikCore.Shared;
 using WelteVikCore.Windows;
 using WelteVikGodot.Core;
-using WelteVikGodot.Nodes;
 
 namespace BirdGameData.Serialization;
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using WelteVik.Generated;
 using WelteVikCore.Core;
-using WelteVikCore.Shared;
 using WelteVikGodot.Core;
 
 namespace BirdGameData.Serialization;

@@ -22,9 +22,9 @@ namespace BirdGameData.Serialization
         public Photograph CreatePhotograph(string filenameWithoutExtension)
         {
             var photo = new Photograph(
-                Image: SerializedImage.ReadImage(),
-                PhotoData: PhotoMetadata,
-                DesiredFileName: filenameWithoutExtension);
+                image: SerializedImage.ReadImage(),
+                metadata: PhotoMetadata,
+                fileName: filenameWithoutExtension);
             // A missing JSON field leaves these arrays null. They are skipped, so the photo's own
             // lists keep whatever they started with.
             if (Birds != null)
