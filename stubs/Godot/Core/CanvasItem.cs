@@ -58,6 +58,8 @@ public partial class CanvasItem : Node
 
     public Color SelfModulate { get; set; } = new(1, 1, 1, 1);
 
+    public Material? Material { get; set; }
+
     public bool UseParentMaterial { get; set; }
 
     public TextureFilterEnum TextureFilter { get; set; }

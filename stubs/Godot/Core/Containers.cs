@@ -229,6 +229,14 @@ public partial class ScrollContainer : Container
         _vScrollBar.Page = Size.Y;
     }
 
+    public void SetVScroll(int value) => ScrollVertical = value;
+
+    public int GetVScroll() => ScrollVertical;
+
+    public void SetHScroll(int value) => ScrollHorizontal = value;
+
+    public int GetHScroll() => ScrollHorizontal;
+
     public HScrollBar GetHScrollBar() => _hScrollBar;
 
     public VScrollBar GetVScrollBar() => _vScrollBar;

@@ -46,6 +46,12 @@ public partial class SceneTree : MainLoop
 
     public bool AutoAcceptQuit { get; set; } = true;
 
+    public bool DebugCollisionsHint { get; set; }
+
+    public bool DebugNavigationHint { get; set; }
+
+    public bool DebugPathsHint { get; set; }
+
     public bool QuitOnGoBack { get; set; } = true;
 
 
