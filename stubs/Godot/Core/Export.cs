@@ -146,7 +146,8 @@ public sealed class ScriptPathAttribute : Attribute
 
 /// <summary>
 /// [Export] members that a scene would set and that are still null when a node first enters the tree get a
-/// blank value of their type (empty string or array, a new object of a concrete type): never game data.
+/// blank value of their type (empty string or array, a new engine object such as a blank texture or a
+/// PackedScene that makes what is asked): never game data. Exported nodes stay null.
 /// </summary>
 internal static class ExportPlaceholders
 {
@@ -197,7 +198,8 @@ internal static class ExportPlaceholders
             return "";
         if (type.IsArray)
             return System.Array.CreateInstance(type.GetElementType()!, 0);
-        if (typeof(Node).IsAssignableFrom(type))
+        // A node would be one of the scene's; other types than the engine's are the game's own to make.
+        if (typeof(Node).IsAssignableFrom(type) || type.Assembly != typeof(GodotObject).Assembly)
             return null;
         if (type.IsAbstract || type.IsInterface || type.GetConstructor(System.Type.EmptyTypes) == null)
             return null;
