@@ -484,9 +484,14 @@ public partial class Node : GodotObject
         return node!;
     }
 
+    /// <summary>
+    /// The node at the path. A child that the missing scene would have held is made, of type T (and plain Nodes on
+    /// the way), when T is a node class that can be made; else a missing node is an error and null.
+    /// </summary>
     public T GetNode<T>(NodePath path) where T : class
     {
-        Node? node = ResolvePath(path, true, typeof(T).IsSubclassOf(typeof(Node)) || typeof(T) == typeof(Node) ? typeof(T) : typeof(Node));
+        bool makeable = typeof(Node).IsAssignableFrom(typeof(T)) && CanMake(typeof(T));
+        Node? node = ResolvePath(path, makeable, makeable ? typeof(T) : null);
         if (node == null)
         {
             GD.PushError($"Node not found: \"{path}\" (relative to \"{GetPath()}\").");
