@@ -40,8 +40,31 @@ public static partial class ClassDB
     {
         if (Classes.TryGetValue(@class, out System.Type? type))
             return type;
+        LoadReferencedAssemblies();
         Refresh();
         return Classes.TryGetValue(@class, out type) ? type : null;
+    }
+
+    /// <summary>Loads the assemblies that the loaded ones reference (a class may live in one not used yet).</summary>
+    private static void LoadReferencedAssemblies()
+    {
+        var seen = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name ?? ""));
+        var pending = new Queue<System.Reflection.Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+        while (pending.Count > 0)
+        {
+            foreach (var reference in pending.Dequeue().GetReferencedAssemblies())
+            {
+                if (!seen.Add(reference.Name ?? ""))
+                    continue;
+                try
+                {
+                    pending.Enqueue(System.Reflection.Assembly.Load(reference));
+                }
+                catch (Exception e) when (e is System.IO.FileNotFoundException or System.IO.FileLoadException or BadImageFormatException)
+                {
+                }
+            }
+        }
     }
 
     public static bool ClassExists(StringName @class) => Find(@class) != null;
