@@ -150,8 +150,8 @@ public class BirdActionGroundHop : BirdAction
     public static void FaceTowardsOffset(BirdVisuals birdVisuals, Vector2 offset, float headTiltDegrees)
     {
         birdVisuals.SetDirection(new BirdDirection(
-            yawRadians: offset.Angle(),
-            pitchRadians: 0,
+            BodyDirection: offset.Angle(),
+            HeadRelativeDirection: 0,
             headTiltDegrees
         ));
     }

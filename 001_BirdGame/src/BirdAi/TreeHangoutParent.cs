@@ -23,7 +23,7 @@ public partial class TreeHangoutParent : Node3D
             {
                 if (child is BirdGame.Birds.HangoutArea area)
                 {
-                    if (area._perchPointType == WelteVik.Generated.PerchPointType.ReusableTagTreeTrunk)
+                    if (area._perchPointType == WelteVik.Generated.PerchPointTypeEnum.Trunk)
                     {
                         // QueueFree removes the area at the end of the frame, so it still exists
                         // for the rest of this _Ready.

@@ -11,7 +11,7 @@ namespace BirdGame.Birds;
 public class AttachPoint : Hangout
 {
 	public AttachPoint(uint id, Vector3Provider positionProvider, PerchPointDescriptor? perchDescriptor)
-		: base(id, Vector3.Zero, perchDescriptor)
+		: base(id, Vector3.Zero, perchDescriptor ?? PerchPointDescriptor.Wildcard)
 	{
 		_positionProvider = positionProvider;
 		IsBiomeAgnostic = true;

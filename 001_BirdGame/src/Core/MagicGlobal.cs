@@ -49,7 +49,7 @@ public class MagicGlobal
 					LocalClient.Error($"Invalid Seed Type ID: {itemId.ConfigId}");
 					return null;
 				}
-				return new SeedItem(seedType);
+				return new SeedItem((AnyConfigEnum)seedType.Uid());
 			case ItemTypeEnum.Whistle:
 				BirdSpecies species = ConfigServer.Instance.GetInstance<BirdSpecies>((uint)itemId.ConfigId);
 				if (species is null)
@@ -57,7 +57,7 @@ public class MagicGlobal
 					LocalClient.Error($"Invalid Bird Species ID: {itemId.ConfigId}");
 					return null;
 				}
-				return new WhistleItem(species);
+				return new WhistleItem((AnyConfigEnum)species.Uid());
 			// Unsupported item types are printed rather than reported as errors.
 			default:
 				LocalClient.Print($"Unable to create Client item for {itemId.ItemType}");

@@ -13,7 +13,7 @@ public class WarpTotemItem : ClientItem
 
 	public WarpTotemItem(AnyConfigEnum biome) : base(null, new ItemId(ItemTypeEnum.WarpTotem, biome))
 	{
-		_biome = biome;
+		_biome = (BiomeEnum)biome;
 	}
 
 	/// <summary>

@@ -22,7 +22,7 @@ public class WhistleItem : ClientItem
 
 	public WhistleItem(AnyConfigEnum species) : base(new CachedPackedScene<ItemOverlay>("res://Scenes/UI/WhistleUI.tscn"), new ItemId(ItemTypeEnum.Whistle, species))
 	{
-		Species = BirdSpeciesEnumExtensions.ReadOrDefault(species);
+		Species = BirdSpeciesEnumExtensions.ReadOrDefault((BirdSpeciesEnum)species);
 	}
 
 	public override void Process(float dt, SecretInput input, Settings settings, Inventory inventory, WorldState state, GameCoreState coreState)

@@ -166,7 +166,7 @@ public partial class CharacterCreator : PopupController
 
   private void SendTelemetryEventIfRelevant(CosmeticsStructure current, Func<CosmeticsStructure, ulong> getUid)
   {
-    var prev = this._previousCosmetics;
+    var prev = this._previousCosmetics.GetValueOrDefault();
 
     var previousId = getUid(prev);
     var currentId = getUid(current);

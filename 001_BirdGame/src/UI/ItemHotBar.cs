@@ -100,8 +100,8 @@ public partial class ItemHotBar : Control
       for (int i = 0; i < _cells.Count; i++)
       {
         ClientItem? clientItem = GetItemAtIndex(i);
-        bool isPhoto = clientItem?.ItemId.ItemType == ItemType.Camera
-          || clientItem?.ItemId.ItemType == ItemType.Binoculars;
+        bool isPhoto = clientItem?.ItemId.ItemType == WelteVik.Generated.ItemTypeEnum.Camera
+          || clientItem?.ItemId.ItemType == WelteVik.Generated.ItemTypeEnum.Binoculars;
         if (isPhoto)
         {
           clientItem!.RegenerateThumbnail(CoreState.ThumbnailGenerator);

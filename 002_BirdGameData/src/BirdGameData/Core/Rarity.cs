@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 using WelteVikCore.Configuration;
 
@@ -10,6 +11,15 @@ namespace BirdGameData.Core;
 [SerializedTypeId("Rarity")]
 public class Rarity : Config, IComparable<Rarity>
 {
+    /// <summary>
+    /// A rarity without a name yet; loading from JSON fills the name in.
+    /// </summary>
+    [SetsRequiredMembers]
+    public Rarity()
+    {
+        RarityNameLocalized = new LocalizedStringReference(0);
+    }
+
     /// <summary>
     /// The value attached to a photo with this rarity given it appears in the pool. Defaults to 5.
     /// </summary>

@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using Godot;
 using Newtonsoft.Json;
 using WelteVik.Generated;
@@ -10,6 +11,15 @@ namespace BirdGameData.Core;
 [SerializedTypeId("SeedType")]
 public class SeedType : Config
 {
+    /// <summary>
+    /// A seed type without a name yet; loading from JSON fills the name in.
+    /// </summary>
+    [SetsRequiredMembers]
+    public SeedType()
+    {
+        SeedNameLocalized = new LocalizedStringReference(0);
+    }
+
     private Godot.Material? _cachedBagMaterial;
     private StandardMaterial3D? _cachedParticleMaterial;
 

@@ -40,7 +40,7 @@ public static class RarityEnumExtensions
 		var instance = ConfigServer.Instance.GetInstance<Rarity>(uid);
 		if(instance is null)
 		{
-			var defaultInstance = new Rarity { RarityNameLocalized = new LocalizedStringReference(0) };
+			var defaultInstance = new Rarity();
 			// The with expression copies InstanceInfo with InstanceId set to 0.
 			defaultInstance.InstanceInfo = defaultInstance.InstanceInfo with { InstanceId = 0 };
 			return defaultInstance;

@@ -39,7 +39,7 @@ public static class SeedTypeEnumExtensions
 		var instance = ConfigServer.Instance.GetInstance<SeedType>(uid);
 		if(instance is null)
 		{
-			var defaultInstance = new SeedType { SeedNameLocalized = new LocalizedStringReference(0) };
+			var defaultInstance = new SeedType();
 			// Copies the record with InstanceId 0 to mark the instance as a default.
 			defaultInstance.InstanceInfo = defaultInstance.InstanceInfo with { InstanceId = 0 };
 			return defaultInstance;
