@@ -64,6 +64,7 @@ public partial class Node : GodotObject
     private Node? _parent;
     private SceneTree? _tree;
     private bool _readyDone;
+    private bool _readyNotified;
     private bool _readyRequested = true;
     private bool _queuedForDeletion;
     private bool _process;
@@ -183,7 +184,9 @@ public partial class Node : GodotObject
         if (_tree != null)
         {
             node.PropagateEnterTree(_tree);
-            node.PropagateReady();
+            // As in Godot, a child added while its parent has yet to get ready gets ready along with the parent.
+            if (_readyNotified)
+                node.PropagateReady();
         }
         EmitSignal(SignalName.ChildOrderChanged);
     }
@@ -626,6 +629,7 @@ public partial class Node : GodotObject
 
     private void PropagateReady()
     {
+        _readyNotified = true;
         foreach (Node child in _children.ToArray())
         {
             if (child._parent == this)
@@ -662,6 +666,7 @@ public partial class Node : GodotObject
             _tree?.RemoveFromGroup(group, this);
         _tree?.OnNodeExited(this);
         _tree = null;
+        _readyNotified = false;
     }
 
     private void PropagateAfterExitTree()
