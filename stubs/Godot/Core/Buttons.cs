@@ -241,7 +241,7 @@ public partial class Button : BaseButton
 
     public TextDirection TextDirection { get; set; }
 
-    public override Vector2 _GetMinimumSize()
+    private protected override Vector2 OwnMinimumSize()
     {
         int fontSize = GetThemeFontSize("font_size");
         return ClipText ? new Vector2(0, fontSize) : GetThemeFont("font").GetStringSize(_text, fontSize: fontSize);

@@ -6,31 +6,87 @@ public partial class Container : Control
     public const long NotificationPreSortChildren = 50;
     public const long NotificationSortChildren = 51;
 
+    private bool _sortQueued;
+
     public Container()
     {
         MouseFilter = MouseFilterEnum.Pass;
+        ChildOrderChanged += () =>
+        {
+            UpdateMinimumSize();
+            QueueSort();
+        };
     }
 
     public event Action PreSortChildren { add => AddSignalHandler(SignalName.PreSortChildren, value); remove => RemoveSignalHandler(SignalName.PreSortChildren, value); }
     public event Action SortChildren { add => AddSignalHandler(SignalName.SortChildren, value); remove => RemoveSignalHandler(SignalName.SortChildren, value); }
 
-    /// <summary>Asks for a sort: the children keep their values (nothing is laid out), SortChildren is emitted at the end of the frame.</summary>
-    public void QueueSort() => SceneTree.EnqueueDeferred(() =>
+    /// <summary>Asks for the children to be placed; as in Godot, it happens with the frame's deferred calls.</summary>
+    public void QueueSort()
     {
-        if (IsInstanceValid(this) && IsInsideTree())
+        if (_sortQueued || !IsInsideTree())
+            return;
+        _sortQueued = true;
+        SceneTree.EnqueueDeferred(() =>
         {
+            _sortQueued = false;
+            if (!IsInstanceValid(this) || !IsInsideTree())
+                return;
             _Notification((int)NotificationPreSortChildren);
             EmitSignal(SignalName.PreSortChildren);
+            Sort();
             _Notification((int)NotificationSortChildren);
             EmitSignal(SignalName.SortChildren);
-        }
-    });
+        });
+    }
 
+    /// <summary>Places the children in the container's rect (each kind of container its own way).</summary>
+    private protected virtual void Sort()
+    {
+    }
+
+    /// <summary>The children a container places: visible controls that are not top level.</summary>
+    private protected IEnumerable<Control> SortableChildren() =>
+        Children.OfType<Control>().Where(c => c.Visible && !c.TopLevel);
+
+    /// <summary>Puts a child in the rect: a child that doesn't fill an axis keeps its minimum size there, aligned by its flags.</summary>
     public void FitChildInRect(Control child, Rect2 rect)
     {
-        child.Position = rect.Position;
-        child.Size = rect.Size;
+        Vector2 minimum = child.GetCombinedMinimumSize();
+        Vector2 position = rect.Position;
+        Vector2 size = rect.Size;
+        if ((child.SizeFlagsHorizontal & SizeFlags.Fill) == 0)
+        {
+            size.X = minimum.X;
+            if ((child.SizeFlagsHorizontal & SizeFlags.ShrinkEnd) != 0)
+                position.X += rect.Size.X - minimum.X;
+            else if ((child.SizeFlagsHorizontal & SizeFlags.ShrinkCenter) != 0)
+                position.X += MathF.Floor((rect.Size.X - minimum.X) / 2);
+        }
+        if ((child.SizeFlagsVertical & SizeFlags.Fill) == 0)
+        {
+            size.Y = minimum.Y;
+            if ((child.SizeFlagsVertical & SizeFlags.ShrinkEnd) != 0)
+                position.Y += rect.Size.Y - minimum.Y;
+            else if ((child.SizeFlagsVertical & SizeFlags.ShrinkCenter) != 0)
+                position.Y += MathF.Floor((rect.Size.Y - minimum.Y) / 2);
+        }
+        child.Rotation = 0;
+        child.Scale = Vector2.One;
+        child.SetRect(new Rect2(position, size));
     }
+
+    /// <summary>The largest minimum size of the sortable children.</summary>
+    private protected Vector2 LargestChildMinimum() =>
+        SortableChildren().Aggregate(Vector2.Zero, (max, c) => max.Max(c.GetCombinedMinimumSize()));
+
+    private protected override void OnEnterTree()
+    {
+        base.OnEnterTree();
+        QueueSort();
+    }
+
+    private protected override void OnResized() => QueueSort();
 
     public virtual int[] _GetAllowedSizeFlagsHorizontal() => System.Array.Empty<int>();
 
@@ -56,6 +112,91 @@ public partial class BoxContainer : Container
 
     public bool Vertical { get; set; }
 
+    private int Separation => ThemeConstant("separation", 4);
+
+    private protected override Vector2 OwnMinimumSize()
+    {
+        var minimum = Vector2.Zero;
+        int count = 0;
+        foreach (Control child in SortableChildren())
+        {
+            Vector2 size = child.GetCombinedMinimumSize();
+            minimum = Vertical
+                ? new Vector2(Math.Max(minimum.X, size.X), minimum.Y + size.Y)
+                : new Vector2(minimum.X + size.X, Math.Max(minimum.Y, size.Y));
+            count++;
+        }
+        int separations = Math.Max(0, count - 1) * Separation;
+        return Vertical ? new Vector2(minimum.X, minimum.Y + separations) : new Vector2(minimum.X + separations, minimum.Y);
+    }
+
+    /// <summary>Godot's box layout: minimum sizes along the axis, the space left shared by the expanding children by their ratios.</summary>
+    private protected override void Sort()
+    {
+        List<Control> children = SortableChildren().ToList();
+        if (children.Count == 0)
+            return;
+        var minimum = new float[children.Count];
+        var final = new float[children.Count];
+        var stretch = new bool[children.Count];
+        float stretchMin = 0, stretchAvailable = 0, ratioTotal = 0;
+        for (int i = 0; i < children.Count; i++)
+        {
+            Vector2 size = children[i].GetCombinedMinimumSize();
+            minimum[i] = Vertical ? size.Y : size.X;
+            stretch[i] = ((Vertical ? children[i].SizeFlagsVertical : children[i].SizeFlagsHorizontal) & SizeFlags.Expand) != 0;
+            stretchMin += minimum[i];
+            if (stretch[i])
+            {
+                stretchAvailable += minimum[i];
+                ratioTotal += children[i].SizeFlagsStretchRatio;
+            }
+            final[i] = minimum[i];
+        }
+        float length = Vertical ? Size.Y : Size.X;
+        float stretchDiff = Math.Max(0, length - (children.Count - 1) * Separation - stretchMin);
+        stretchAvailable += stretchDiff;
+        bool stretched = false;
+        while (ratioTotal > 0)
+        {
+            stretched = true;
+            bool refit = true;
+            for (int i = 0; i < children.Count; i++)
+            {
+                if (!stretch[i])
+                    continue;
+                float share = stretchAvailable * children[i].SizeFlagsStretchRatio / ratioTotal;
+                if (share < minimum[i])
+                {
+                    stretch[i] = false;
+                    ratioTotal -= children[i].SizeFlagsStretchRatio;
+                    stretchAvailable -= minimum[i];
+                    final[i] = minimum[i];
+                    refit = false;
+                    break;
+                }
+                final[i] = MathF.Floor(share);
+            }
+            if (refit)
+                break;
+        }
+        float offset = stretched ? 0 : Alignment switch
+        {
+            AlignmentMode.Center => MathF.Floor(stretchDiff / 2),
+            AlignmentMode.End => stretchDiff,
+            _ => 0,
+        };
+        for (int i = 0; i < children.Count; i++)
+        {
+            if (i > 0)
+                offset += Separation;
+            float to = stretch[i] && i == children.Count - 1 ? length : offset + final[i];
+            Rect2 rect = Vertical ? new Rect2(0, offset, Size.X, to - offset) : new Rect2(offset, 0, to - offset, Size.Y);
+            FitChildInRect(children[i], rect);
+            offset = to;
+        }
+    }
+
     public Control AddSpacer(bool begin)
     {
         var spacer = new Control { SizeFlagsHorizontal = SizeFlags.ExpandFill, SizeFlagsVertical = SizeFlags.ExpandFill };
@@ -75,25 +216,158 @@ public partial class HBoxContainer : BoxContainer
 {
 }
 
+/// <summary>Places its children in rows of Columns cells; expanding columns and rows share the space left.</summary>
 public partial class GridContainer : Container
 {
-    public int Columns { get; set; } = 1;
+    private int _columns = 1;
+
+    public int Columns
+    {
+        get => _columns;
+        set
+        {
+            _columns = Math.Max(1, value);
+            UpdateMinimumSize();
+            QueueSort();
+        }
+    }
+
+    private (Dictionary<int, float> Widths, Dictionary<int, float> Heights, HashSet<int> ExpandColumns, HashSet<int> ExpandRows, int Count) Measure()
+    {
+        var widths = new Dictionary<int, float>();
+        var heights = new Dictionary<int, float>();
+        var expandColumns = new HashSet<int>();
+        var expandRows = new HashSet<int>();
+        int index = 0;
+        foreach (Control child in SortableChildren())
+        {
+            int row = index / _columns, column = index % _columns;
+            index++;
+            Vector2 minimum = child.GetCombinedMinimumSize();
+            widths[column] = Math.Max(widths.GetValueOrDefault(column), minimum.X);
+            heights[row] = Math.Max(heights.GetValueOrDefault(row), minimum.Y);
+            if ((child.SizeFlagsHorizontal & SizeFlags.Expand) != 0)
+                expandColumns.Add(column);
+            if ((child.SizeFlagsVertical & SizeFlags.Expand) != 0)
+                expandRows.Add(row);
+        }
+        return (widths, heights, expandColumns, expandRows, index);
+    }
+
+    private protected override Vector2 OwnMinimumSize()
+    {
+        var (widths, heights, _, _, _) = Measure();
+        int hSeparation = ThemeConstant("h_separation", 4), vSeparation = ThemeConstant("v_separation", 4);
+        return new Vector2(widths.Values.Sum() + Math.Max(0, widths.Count - 1) * hSeparation,
+            heights.Values.Sum() + Math.Max(0, heights.Count - 1) * vSeparation);
+    }
+
+    private protected override void Sort()
+    {
+        var (widths, heights, expandColumns, expandRows, count) = Measure();
+        if (count == 0)
+            return;
+        int hSeparation = ThemeConstant("h_separation", 4), vSeparation = ThemeConstant("v_separation", 4);
+        int columns = Math.Min(count, _columns);
+        int rows = (count + _columns - 1) / _columns;
+        for (int i = count; i < _columns; i++)
+            expandColumns.Add(i);
+        float columnExpand = Share(widths, expandColumns, Size.X - hSeparation * Math.Max(columns - 1, 0));
+        float rowExpand = Share(heights, expandRows, Size.Y - vSeparation * Math.Max(rows - 1, 0));
+        float x = 0, y = 0;
+        int index = 0;
+        foreach (Control child in SortableChildren())
+        {
+            int row = index / _columns, column = index % _columns;
+            index++;
+            if (column == 0)
+            {
+                x = 0;
+                if (row > 0)
+                    y += (expandRows.Contains(row - 1) ? rowExpand : heights[row - 1]) + vSeparation;
+            }
+            var size = new Vector2(expandColumns.Contains(column) ? columnExpand : widths[column],
+                expandRows.Contains(row) ? rowExpand : heights[row]);
+            FitChildInRect(child, new Rect2(new Vector2(x, y), size));
+            x += size.X + hSeparation;
+        }
+    }
+
+    /// <summary>What each expanding line gets of the space the others leave; a line too wide for its share stops expanding.</summary>
+    private static float Share(Dictionary<int, float> minimums, HashSet<int> expanded, float space)
+    {
+        foreach (var (line, minimum) in minimums)
+        {
+            if (!expanded.Contains(line))
+                space -= minimum;
+        }
+        while (expanded.Count > 0)
+        {
+            int widest = expanded.OrderByDescending(l => minimums.GetValueOrDefault(l)).First();
+            if (expanded.All(l => space / expanded.Count >= minimums.GetValueOrDefault(l)))
+                break;
+            expanded.Remove(widest);
+            space -= minimums.GetValueOrDefault(widest);
+        }
+        return expanded.Count > 0 ? MathF.Floor(space / expanded.Count) : 0;
+    }
 }
 
+/// <summary>Insets its children by the theme's margin_left/top/right/bottom constants.</summary>
 public partial class MarginContainer : Container
 {
+    private (int Left, int Top, int Right, int Bottom) Margins =>
+        (ThemeConstant("margin_left", 0), ThemeConstant("margin_top", 0), ThemeConstant("margin_right", 0), ThemeConstant("margin_bottom", 0));
+
+    private protected override Vector2 OwnMinimumSize()
+    {
+        var (left, top, right, bottom) = Margins;
+        return LargestChildMinimum() + new Vector2(left + right, top + bottom);
+    }
+
+    private protected override void Sort()
+    {
+        var (left, top, right, bottom) = Margins;
+        foreach (Control child in SortableChildren())
+            FitChildInRect(child, new Rect2(left, top, Size.X - left - right, Size.Y - top - bottom));
+    }
 }
 
+/// <summary>Keeps its children at their minimum size in its centre.</summary>
 public partial class CenterContainer : Container
 {
     public bool UseTopLeft { get; set; }
+
+    private protected override Vector2 OwnMinimumSize() => UseTopLeft ? Vector2.Zero : LargestChildMinimum();
+
+    private protected override void Sort()
+    {
+        foreach (Control child in SortableChildren())
+        {
+            Vector2 minimum = child.GetCombinedMinimumSize();
+            Vector2 offset = UseTopLeft ? (-minimum * 0.5f).Floor() : ((Size - minimum) / 2f).Floor();
+            FitChildInRect(child, new Rect2(offset, minimum));
+        }
+    }
 }
 
+/// <summary>Places its children inside its panel style box's content margins.</summary>
 public partial class PanelContainer : Container
 {
     public PanelContainer()
     {
         MouseFilter = MouseFilterEnum.Stop;
+    }
+
+    private protected override Vector2 OwnMinimumSize() => LargestChildMinimum() + GetThemeStylebox("panel").GetMinimumSize();
+
+    private protected override void Sort()
+    {
+        StyleBox style = GetThemeStylebox("panel");
+        var offset = new Vector2(style.GetMargin(Side.Left), style.GetMargin(Side.Top));
+        Vector2 size = Size - style.GetMinimumSize();
+        foreach (Control child in SortableChildren())
+            FitChildInRect(child, new Rect2(offset, size));
     }
 }
 
@@ -122,7 +396,42 @@ public partial class FlowContainer : Container
 
     public bool ReverseFill { get; set; }
 
-    public int GetLineCount() => GetChildCount() > 0 ? 1 : 0;
+    private int _lineCount;
+
+    public int GetLineCount() => _lineCount;
+
+    private protected override Vector2 OwnMinimumSize()
+    {
+        Vector2 largest = LargestChildMinimum();
+        return Vertical ? new Vector2(0, largest.Y) : new Vector2(largest.X, 0);
+    }
+
+    /// <summary>Lines of children at their minimum sizes, wrapping when the next one would pass the edge.</summary>
+    private protected override void Sort()
+    {
+        int hSeparation = ThemeConstant("h_separation", 4), vSeparation = ThemeConstant("v_separation", 4);
+        float limit = Vertical ? Size.Y : Size.X;
+        float along = 0, across = 0, lineThickness = 0;
+        _lineCount = 0;
+        foreach (Control child in SortableChildren())
+        {
+            Vector2 minimum = child.GetCombinedMinimumSize();
+            float length = Vertical ? minimum.Y : minimum.X;
+            float thickness = Vertical ? minimum.X : minimum.Y;
+            if (_lineCount == 0)
+                _lineCount = 1;
+            else if (along + length > limit)
+            {
+                along = 0;
+                across += lineThickness + (Vertical ? hSeparation : vSeparation);
+                lineThickness = 0;
+                _lineCount++;
+            }
+            FitChildInRect(child, Vertical ? new Rect2(across, along, minimum.X, minimum.Y) : new Rect2(along, across, minimum.X, minimum.Y));
+            along += length + (Vertical ? vSeparation : hSeparation);
+            lineThickness = Math.Max(lineThickness, thickness);
+        }
+    }
 }
 
 public partial class HFlowContainer : FlowContainer
@@ -144,6 +453,43 @@ public partial class SplitContainer : Container
 
     public void ClampSplitOffset()
     {
+    }
+
+    private protected override Vector2 OwnMinimumSize()
+    {
+        var minimum = Vector2.Zero;
+        foreach (Control child in SortableChildren().Take(2))
+        {
+            Vector2 size = child.GetCombinedMinimumSize();
+            minimum = Vertical ? new Vector2(Math.Max(minimum.X, size.X), minimum.Y + size.Y) : new Vector2(minimum.X + size.X, Math.Max(minimum.Y, size.Y));
+        }
+        return minimum;
+    }
+
+    /// <summary>Two children side by side: the first gets its minimum size plus SplitOffset, the second the rest.</summary>
+    private protected override void Sort()
+    {
+        List<Control> children = SortableChildren().Take(2).ToList();
+        if (children.Count == 1 || Collapsed && children.Count > 0)
+        {
+            FitChildInRect(children[0], new Rect2(Vector2.Zero, Size));
+            return;
+        }
+        if (children.Count < 2)
+            return;
+        Vector2 firstMinimum = children[0].GetCombinedMinimumSize();
+        float length = Vertical ? Size.Y : Size.X;
+        float first = Math.Clamp((Vertical ? firstMinimum.Y : firstMinimum.X) + SplitOffset, 0, length);
+        if (Vertical)
+        {
+            FitChildInRect(children[0], new Rect2(0, 0, Size.X, first));
+            FitChildInRect(children[1], new Rect2(0, first, Size.X, length - first));
+        }
+        else
+        {
+            FitChildInRect(children[0], new Rect2(0, 0, first, Size.Y));
+            FitChildInRect(children[1], new Rect2(first, 0, length - first, Size.Y));
+        }
     }
 }
 
@@ -202,6 +548,7 @@ public partial class ScrollContainer : Container
         {
             UpdateScrollRange();
             _hScrollBar.Value = value;
+            QueueSort();
         }
     }
 
@@ -212,17 +559,15 @@ public partial class ScrollContainer : Container
         {
             UpdateScrollRange();
             _vScrollBar.Value = value;
+            QueueSort();
         }
     }
 
     private void UpdateScrollRange()
     {
         Vector2 content = Vector2.Zero;
-        foreach (Node child in Children)
-        {
-            if (child is Control control)
-                content = content.Max(control.Size.Max(control.GetCombinedMinimumSize()));
-        }
+        foreach (Control child in SortableChildren())
+            content = content.Max(child.GetCombinedMinimumSize());
         _hScrollBar.MaxValue = Math.Max(content.X, Size.X);
         _hScrollBar.Page = Size.X;
         _vScrollBar.MaxValue = Math.Max(content.Y, Size.Y);
@@ -236,6 +581,28 @@ public partial class ScrollContainer : Container
     public void SetHScroll(int value) => ScrollHorizontal = value;
 
     public int GetHScroll() => ScrollHorizontal;
+
+    private protected override Vector2 OwnMinimumSize()
+    {
+        Vector2 largest = LargestChildMinimum();
+        return new Vector2(HorizontalScrollMode == ScrollMode.Disabled ? largest.X : 0, VerticalScrollMode == ScrollMode.Disabled ? largest.Y : 0);
+    }
+
+    /// <summary>The child keeps its minimum size, fills an axis that doesn't scroll (or that it expands on and fits), and moves with the scroll.</summary>
+    private protected override void Sort()
+    {
+        UpdateScrollRange();
+        foreach (Control child in SortableChildren())
+        {
+            Vector2 minimum = child.GetCombinedMinimumSize();
+            var rect = new Rect2(new Vector2(-ScrollHorizontal, -ScrollVertical), minimum);
+            if (HorizontalScrollMode == ScrollMode.Disabled || (minimum.X <= Size.X && (child.SizeFlagsHorizontal & SizeFlags.Expand) != 0))
+                rect.Size = new Vector2(Math.Max(Size.X, minimum.X), rect.Size.Y);
+            if (VerticalScrollMode == ScrollMode.Disabled || (minimum.Y <= Size.Y && (child.SizeFlagsVertical & SizeFlags.Expand) != 0))
+                rect.Size = new Vector2(rect.Size.X, Math.Max(Size.Y, minimum.Y));
+            FitChildInRect(child, rect);
+        }
+    }
 
     public HScrollBar GetHScrollBar() => _hScrollBar;
 
@@ -337,6 +704,17 @@ public partial class TabContainer : Container
             _current = 0;
         for (int i = 0; i < tabs.Count; i++)
             tabs[i].Visible = i == _current;
+    }
+
+    private protected override Vector2 OwnMinimumSize() => LargestChildMinimum() + new Vector2(0, TabBarHeight);
+
+    private float TabBarHeight => TabsVisible ? GetThemeFontSize("font_size") + 8 : 0;
+
+    /// <summary>Each tab fills the area under the tab bar.</summary>
+    private protected override void Sort()
+    {
+        foreach (Control child in Tabs)
+            FitChildInRect(child, new Rect2(0, TabBarHeight, Size.X, Size.Y - TabBarHeight));
     }
 
     public int GetTabCount() => Tabs.Count;

@@ -157,9 +157,22 @@ public partial class Control : CanvasItem
 
     public NodePath FocusPrevious { get; set; } = new();
 
-    // Layout values: kept and read back; containers do not lay out their children.
+    // Layout, as in Godot: the rect follows the anchors (fractions of the parent's area) plus the offsets, grown
+    // to the minimum size; setting Position or Size moves the offsets. Containers place their children (Layout.cs).
 
-    public Vector2 Position { get; set; }
+    private readonly float[] _anchors = new float[4];
+    private readonly float[] _offsets = new float[4];
+    private Vector2 _position;
+
+    public Vector2 Position
+    {
+        get => _position;
+        set
+        {
+            ComputeOffsets(new Rect2(value, _size));
+            UpdateRect();
+        }
+    }
 
     public Vector2 Size
     {
@@ -167,22 +180,19 @@ public partial class Control : CanvasItem
         set
         {
             Vector2 size = value.Max(GetCombinedMinimumSize());
-            if (size == _size)
-                return;
-            _size = size;
-            _Notification((int)NotificationResized);
-            EmitSignal(SignalName.Resized);
+            ComputeOffsets(new Rect2(_position, size));
+            UpdateRect();
         }
     }
 
     public Vector2 GlobalPosition
     {
         get => CanvasGlobalPosition;
-        set => Position += value - CanvasGlobalPosition;
+        set => Position = value - (CanvasGlobalPosition - _position);
     }
 
     private protected override Vector2 CanvasGlobalPosition =>
-        (GetParent() is Control parent ? parent.GlobalPosition : Vector2.Zero) + Position;
+        (GetParent() is Control parent && !TopLevel ? parent.GlobalPosition : Vector2.Zero) + _position;
 
     public Vector2 Scale { get; set; } = Vector2.One;
 
@@ -204,36 +214,115 @@ public partial class Control : CanvasItem
         get => _customMinimumSize;
         set
         {
+            if (_customMinimumSize == value)
+                return;
             _customMinimumSize = value;
             UpdateMinimumSize();
         }
     }
 
-    public SizeFlags SizeFlagsHorizontal { get; set; } = SizeFlags.Fill;
+    public SizeFlags SizeFlagsHorizontal
+    {
+        get => _sizeFlagsHorizontal;
+        set
+        {
+            _sizeFlagsHorizontal = value;
+            EmitSignal(SignalName.SizeFlagsChanged);
+            (GetParent() as Container)?.QueueSort();
+        }
+    }
 
-    public SizeFlags SizeFlagsVertical { get; set; } = SizeFlags.Fill;
+    public SizeFlags SizeFlagsVertical
+    {
+        get => _sizeFlagsVertical;
+        set
+        {
+            _sizeFlagsVertical = value;
+            EmitSignal(SignalName.SizeFlagsChanged);
+            (GetParent() as Container)?.QueueSort();
+        }
+    }
+
+    private SizeFlags _sizeFlagsHorizontal = SizeFlags.Fill;
+    private SizeFlags _sizeFlagsVertical = SizeFlags.Fill;
 
     public float SizeFlagsStretchRatio { get; set; } = 1f;
 
-    public float AnchorLeft { get; set; }
+    public float AnchorLeft { get => _anchors[0]; set => SetAnchor(Side.Left, value); }
 
-    public float AnchorTop { get; set; }
+    public float AnchorTop { get => _anchors[1]; set => SetAnchor(Side.Top, value); }
 
-    public float AnchorRight { get; set; }
+    public float AnchorRight { get => _anchors[2]; set => SetAnchor(Side.Right, value); }
 
-    public float AnchorBottom { get; set; }
+    public float AnchorBottom { get => _anchors[3]; set => SetAnchor(Side.Bottom, value); }
 
-    public float OffsetLeft { get; set; }
+    public float OffsetLeft { get => _offsets[0]; set => SetOffset(Side.Left, value); }
 
-    public float OffsetTop { get; set; }
+    public float OffsetTop { get => _offsets[1]; set => SetOffset(Side.Top, value); }
 
-    public float OffsetRight { get; set; }
+    public float OffsetRight { get => _offsets[2]; set => SetOffset(Side.Right, value); }
 
-    public float OffsetBottom { get; set; }
+    public float OffsetBottom { get => _offsets[3]; set => SetOffset(Side.Bottom, value); }
 
     public GrowDirection GrowHorizontal { get; set; } = GrowDirection.End;
 
     public GrowDirection GrowVertical { get; set; } = GrowDirection.End;
+
+    /// <summary>The area the anchors refer to: the parent control's, else the viewport's (nothing outside a tree).</summary>
+    private Rect2 ParentAnchorableRect()
+    {
+        if (!IsInsideTree())
+            return new Rect2();
+        if (GetParent() is Control parent && !TopLevel)
+            return new Rect2(Vector2.Zero, parent.Size);
+        return GetViewport()?.GetVisibleRect() ?? new Rect2();
+    }
+
+    private void ComputeOffsets(Rect2 rect)
+    {
+        Vector2 parent = ParentAnchorableRect().Size;
+        _offsets[0] = rect.Position.X - _anchors[0] * parent.X;
+        _offsets[1] = rect.Position.Y - _anchors[1] * parent.Y;
+        _offsets[2] = rect.Position.X + rect.Size.X - _anchors[2] * parent.X;
+        _offsets[3] = rect.Position.Y + rect.Size.Y - _anchors[3] * parent.Y;
+    }
+
+    /// <summary>Works out the rect from the anchors, offsets and minimum size; a new size is passed on to the children.</summary>
+    internal void UpdateRect()
+    {
+        Vector2 parent = ParentAnchorableRect().Size;
+        var position = new Vector2(_anchors[0] * parent.X + _offsets[0], _anchors[1] * parent.Y + _offsets[1]);
+        var size = new Vector2(_anchors[2] * parent.X + _offsets[2], _anchors[3] * parent.Y + _offsets[3]) - position;
+        Vector2 minimum = GetCombinedMinimumSize();
+        if (size.X < minimum.X)
+        {
+            position.X += GrowHorizontal switch { GrowDirection.Begin => size.X - minimum.X, GrowDirection.Both => 0.5f * (size.X - minimum.X), _ => 0f };
+            size.X = minimum.X;
+        }
+        if (size.Y < minimum.Y)
+        {
+            position.Y += GrowVertical switch { GrowDirection.Begin => size.Y - minimum.Y, GrowDirection.Both => 0.5f * (size.Y - minimum.Y), _ => 0f };
+            size.Y = minimum.Y;
+        }
+        bool resized = size != _size;
+        _position = position;
+        _size = size;
+        if (!resized)
+            return;
+        _Notification((int)NotificationResized);
+        EmitSignal(SignalName.Resized);
+        OnResized();
+    }
+
+    /// <summary>The stand-in's hook after the size changed: children follow their anchors, a container re-sorts.</summary>
+    private protected virtual void OnResized()
+    {
+        foreach (Node child in Children)
+        {
+            if (child is Control control && !control.TopLevel)
+                control.UpdateRect();
+        }
+    }
 
     public void SetSize(Vector2 size, bool keepOffsets = false) => Size = size;
 
@@ -247,9 +336,15 @@ public partial class Control : CanvasItem
 
     public void SetGlobalPosition(Vector2 position, bool keepOffsets = false) => GlobalPosition = position;
 
-    public void ResetSize() => Size = GetCombinedMinimumSize();
+    public void ResetSize() => Size = Vector2.Zero;
 
     public Rect2 GetRect() => new(Position, Size);
+
+    public void SetRect(Rect2 rect)
+    {
+        ComputeOffsets(new Rect2(rect.Position, rect.Size.Max(GetCombinedMinimumSize())));
+        UpdateRect();
+    }
 
     public Rect2 GetGlobalRect() => new(GlobalPosition, Size);
 
@@ -257,19 +352,34 @@ public partial class Control : CanvasItem
 
     public Control? GetParentControl() => GetParent() as Control;
 
-    public Vector2 GetParentAreaSize() => GetParent() is Control parent ? parent.Size : GetViewportRect().Size;
+    public Vector2 GetParentAreaSize() => ParentAnchorableRect().Size;
 
     public virtual Vector2 _GetMinimumSize() => Vector2.Zero;
 
-    public Vector2 GetMinimumSize() => _GetMinimumSize();
+    /// <summary>The control's own minimum size (a container's from its children).</summary>
+    public Vector2 GetMinimumSize() => _GetMinimumSize().Max(OwnMinimumSize());
+
+    /// <summary>The stand-in's minimum size of an engine control (text, texture, children of a container).</summary>
+    private protected virtual Vector2 OwnMinimumSize() => Vector2.Zero;
 
     public Vector2 GetCombinedMinimumSize() => _customMinimumSize.Max(GetMinimumSize());
 
-    public void UpdateMinimumSize() => EmitSignal(SignalName.MinimumSizeChanged);
+    /// <summary>The minimum size may have changed: the rect is grown to it, a parent container re-sorts.</summary>
+    public void UpdateMinimumSize()
+    {
+        EmitSignal(SignalName.MinimumSizeChanged);
+        if (GetParent() is Container container && !TopLevel)
+        {
+            container.UpdateMinimumSize();
+            container.QueueSort();
+        }
+        else if (IsInsideTree())
+            UpdateRect();
+    }
 
     public void SetAnchorsPreset(LayoutPreset preset, bool keepOffsets = false)
     {
-        (AnchorLeft, AnchorTop, AnchorRight, AnchorBottom) = preset switch
+        var (left, top, right, bottom) = preset switch
         {
             LayoutPreset.TopLeft => (0f, 0f, 0f, 0f),
             LayoutPreset.TopRight => (1f, 0f, 1f, 0f),
@@ -288,58 +398,86 @@ public partial class Control : CanvasItem
             LayoutPreset.HcenterWide => (0f, 0.5f, 1f, 0.5f),
             _ => (0f, 0f, 1f, 1f),
         };
+        SetAnchor(Side.Left, left, keepOffsets, false);
+        SetAnchor(Side.Top, top, keepOffsets, false);
+        SetAnchor(Side.Right, right, keepOffsets, false);
+        SetAnchor(Side.Bottom, bottom, keepOffsets, false);
     }
 
     public void SetAnchorsAndOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
     {
         SetAnchorsPreset(preset);
-        if (preset == LayoutPreset.FullRect)
-        {
-            Position = Vector2.Zero;
-            Size = GetParentAreaSize();
-        }
+        SetOffsetsPreset(preset, resizeMode, margin);
     }
 
+    /// <summary>Offsets that place the control as the preset says (Godot's set_offsets_preset).</summary>
     public void SetOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
     {
+        Vector2 size = _size;
+        Vector2 minimum = GetMinimumSize();
+        if (resizeMode is LayoutPresetMode.Minsize or LayoutPresetMode.KeepHeight)
+            size.X = minimum.X;
+        if (resizeMode is LayoutPresetMode.Minsize or LayoutPresetMode.KeepWidth)
+            size.Y = minimum.Y;
+        Vector2 parent = ParentAnchorableRect().Size;
+        bool leftEdge = preset is LayoutPreset.TopLeft or LayoutPreset.BottomLeft or LayoutPreset.CenterLeft or LayoutPreset.LeftWide;
+        bool rightEdge = preset is LayoutPreset.TopRight or LayoutPreset.BottomRight or LayoutPreset.CenterRight or LayoutPreset.RightWide;
+        bool hWide = preset is LayoutPreset.TopWide or LayoutPreset.BottomWide or LayoutPreset.HcenterWide or LayoutPreset.FullRect;
+        bool topEdge = preset is LayoutPreset.TopLeft or LayoutPreset.TopRight or LayoutPreset.CenterTop or LayoutPreset.TopWide;
+        bool bottomEdge = preset is LayoutPreset.BottomLeft or LayoutPreset.BottomRight or LayoutPreset.CenterBottom or LayoutPreset.BottomWide;
+        bool vWide = preset is LayoutPreset.LeftWide or LayoutPreset.RightWide or LayoutPreset.VcenterWide or LayoutPreset.FullRect;
+
+        _offsets[0] = leftEdge || hWide ? parent.X * (0f - _anchors[0]) + margin
+            : rightEdge ? parent.X * (1f - _anchors[0]) - size.X - margin
+            : parent.X * (0.5f - _anchors[0]) - size.X / 2;
+        _offsets[1] = topEdge || vWide ? parent.Y * (0f - _anchors[1]) + margin
+            : bottomEdge ? parent.Y * (1f - _anchors[1]) - size.Y - margin
+            : parent.Y * (0.5f - _anchors[1]) - size.Y / 2;
+        _offsets[2] = leftEdge ? parent.X * (0f - _anchors[2]) + size.X + margin
+            : rightEdge || hWide ? parent.X * (1f - _anchors[2]) - margin
+            : parent.X * (0.5f - _anchors[2]) + size.X / 2;
+        _offsets[3] = topEdge ? parent.Y * (0f - _anchors[3]) + size.Y + margin
+            : bottomEdge || vWide ? parent.Y * (1f - _anchors[3]) - margin
+            : parent.Y * (0.5f - _anchors[3]) + size.Y / 2;
+        UpdateRect();
     }
 
-    public float GetAnchor(Side side) => side switch
-    {
-        Side.Left => AnchorLeft,
-        Side.Top => AnchorTop,
-        Side.Right => AnchorRight,
-        _ => AnchorBottom,
-    };
+    public float GetAnchor(Side side) => _anchors[(int)side];
 
+    /// <summary>Sets an anchor; unless keepOffset, the offsets change so that the rect stays where it is.</summary>
     public void SetAnchor(Side side, float anchor, bool keepOffset = false, bool pushOppositeAnchor = true)
     {
-        switch (side)
+        Vector2 parent = ParentAnchorableRect().Size;
+        int i = (int)side;
+        int opposite = (i + 2) % 4;
+        float range = side is Side.Left or Side.Right ? parent.X : parent.Y;
+        float previous = _offsets[i] + _anchors[i] * range;
+        float previousOpposite = _offsets[opposite] + _anchors[opposite] * range;
+        _anchors[i] = anchor;
+        if (pushOppositeAnchor && ((i < 2 && _anchors[opposite] < anchor) || (i >= 2 && _anchors[opposite] > anchor)))
+            _anchors[opposite] = anchor;
+        if (!keepOffset)
         {
-            case Side.Left: AnchorLeft = anchor; break;
-            case Side.Top: AnchorTop = anchor; break;
-            case Side.Right: AnchorRight = anchor; break;
-            default: AnchorBottom = anchor; break;
+            _offsets[i] = previous - _anchors[i] * range;
+            if (pushOppositeAnchor)
+                _offsets[opposite] = previousOpposite - _anchors[opposite] * range;
         }
+        if (IsInsideTree())
+            UpdateRect();
     }
 
-    public float GetOffset(Side offset) => offset switch
-    {
-        Side.Left => OffsetLeft,
-        Side.Top => OffsetTop,
-        Side.Right => OffsetRight,
-        _ => OffsetBottom,
-    };
+    public float GetOffset(Side offset) => _offsets[(int)offset];
 
     public void SetOffset(Side side, float offset)
     {
-        switch (side)
-        {
-            case Side.Left: OffsetLeft = offset; break;
-            case Side.Top: OffsetTop = offset; break;
-            case Side.Right: OffsetRight = offset; break;
-            default: OffsetBottom = offset; break;
-        }
+        _offsets[(int)side] = offset;
+        UpdateRect();
+    }
+
+    private protected override void OnEnterTree()
+    {
+        base.OnEnterTree();
+        UpdateRect();
     }
 
     // Focus.
@@ -383,6 +521,11 @@ public partial class Control : CanvasItem
 
     private protected override void OnVisibilityChanged()
     {
+        if (GetParent() is Container container && !TopLevel)
+        {
+            container.UpdateMinimumSize();
+            container.QueueSort();
+        }
         if (!Visible && IsInsideTree() && GetViewport().GuiGetFocusOwner() is { } focus && (focus == this || IsAncestorOf(focus)))
             GetViewport().GuiReleaseFocus();
         base.OnVisibilityChanged();
@@ -558,6 +701,12 @@ public partial class Control : CanvasItem
         c => (c._styleboxOverrides.TryGetValue(name, out StyleBox? v), v!),
         t => (t.HasStylebox(name, ThemeType(themeType ?? "")), t.GetStylebox(name, ThemeType(themeType ?? ""))),
         ThemeDB.FallbackStylebox);
+
+    /// <summary>A theme constant, with the default theme's value when no theme sets it.</summary>
+    internal int ThemeConstant(StringName name, int fallback) => ThemeItem(
+        c => (c._constantOverrides.TryGetValue(name, out int v), v),
+        t => (t.HasConstant(name, GetClass()), t.GetConstant(name, GetClass())),
+        fallback);
 
     public bool HasThemeColor(StringName name, StringName? themeType = null) =>
         _colorOverrides.ContainsKey(name) || (Theme?.HasColor(name, ThemeType(themeType ?? "")) ?? false);

@@ -86,7 +86,13 @@ public static partial class DisplayServer
 
     public static Vector2I WindowGetSize(int windowId = MainWindowId) => _windowSize;
 
-    public static void WindowSetSize(Vector2I size, int windowId = MainWindowId) => _windowSize = size;
+    public static void WindowSetSize(Vector2I size, int windowId = MainWindowId)
+    {
+        if (_windowSize == size)
+            return;
+        _windowSize = size;
+        SceneTree.ForEachTree(tree => tree.Root.OnSizeChanged());
+    }
 
     public static Vector2I WindowGetSizeWithDecorations(int windowId = MainWindowId) => _windowSize;
 

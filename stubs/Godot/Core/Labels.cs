@@ -62,7 +62,7 @@ public partial class Label : Control
 
     public int GetTotalCharacterCount() => _text.Length;
 
-    public override Vector2 _GetMinimumSize()
+    private protected override Vector2 OwnMinimumSize()
     {
         int fontSize = LabelSettings?.FontSize ?? GetThemeFontSize("font_size");
         Vector2 size = GetThemeFont("font").GetMultilineStringSize(Uppercase ? _text.ToUpperInvariant() : _text, fontSize: fontSize);
@@ -343,7 +343,7 @@ public partial class RichTextLabel : Control
 
     public bool IsFinished() => true;
 
-    public override Vector2 _GetMinimumSize()
+    private protected override Vector2 OwnMinimumSize()
     {
         if (!FitContent)
             return Vector2.Zero;

@@ -24,8 +24,25 @@ public partial class SceneTree : MainLoop
     private readonly TreeSynchronizationContext _context;
     private bool _quit;
 
+    private static readonly List<WeakReference<SceneTree>> _trees = new();
+
+    /// <summary>Runs the action for each live tree (the display's window is every tree's root window).</summary>
+    internal static void ForEachTree(Action<SceneTree> action)
+    {
+        List<SceneTree> trees;
+        lock (_trees)
+        {
+            _trees.RemoveAll(w => !w.TryGetTarget(out _));
+            trees = _trees.Select(w => w.TryGetTarget(out SceneTree? t) ? t : null).OfType<SceneTree>().ToList();
+        }
+        foreach (SceneTree tree in trees)
+            action(tree);
+    }
+
     public SceneTree()
     {
+        lock (_trees)
+            _trees.Add(new WeakReference<SceneTree>(this));
         _context = new TreeSynchronizationContext(this);
         SynchronizationContext.SetSynchronizationContext(_context);
         Root = new Window { Name = "root" };

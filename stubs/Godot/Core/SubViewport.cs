@@ -135,7 +135,7 @@ public partial class SubViewport : Viewport
             if (_size == value)
                 return;
             _size = value;
-            EmitSignal(Viewport.SignalName.SizeChanged);
+            OnSizeChanged();
         }
     }
 
@@ -175,6 +175,19 @@ public partial class SubViewportContainer : Container
     }
 
     public int StretchShrink { get; set; } = 1;
+
+    private protected override Vector2 OwnMinimumSize()
+    {
+        if (_stretch)
+            return Vector2.Zero;
+        var minimum = Vector2.Zero;
+        foreach (Node child in Children)
+        {
+            if (child is SubViewport viewport)
+                minimum = minimum.Max((Vector2)viewport.Size * Math.Max(1, StretchShrink));
+        }
+        return minimum;
+    }
 
     private void FitViewports()
     {

@@ -242,7 +242,7 @@ public partial class LineEdit : Control
         base.OnExitTree();
     }
 
-    public override Vector2 _GetMinimumSize() => new(0, GetThemeFontSize("font_size"));
+    private protected override Vector2 OwnMinimumSize() => new(0, GetThemeFontSize("font_size"));
 
     public new partial class PropertyName : Control.PropertyName
     {

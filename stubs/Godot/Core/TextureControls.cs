@@ -49,7 +49,7 @@ public partial class TextureRect : Control
 
     public bool FlipV { get; set; }
 
-    public override Vector2 _GetMinimumSize() =>
+    private protected override Vector2 OwnMinimumSize() =>
         _texture != null && ExpandMode == ExpandModeEnum.KeepSize ? (Vector2)_texture.GetSize() : Vector2.Zero;
 
     public new partial class PropertyName : Control.PropertyName
@@ -91,7 +91,7 @@ public partial class TextureButton : BaseButton
 
     public bool FlipV { get; set; }
 
-    public override Vector2 _GetMinimumSize() =>
+    private protected override Vector2 OwnMinimumSize() =>
         TextureNormal != null && !IgnoreTextureSize ? (Vector2)TextureNormal.GetSize() : Vector2.Zero;
 }
 

@@ -29,6 +29,24 @@ public partial class Viewport : Node
 
     public void PushInput(InputEvent @event, bool inLocalCoords = false) => Input.ParseInputEvent(@event);
 
+    /// <summary>The viewport's size changed: SizeChanged, and its top-level controls follow their anchors.</summary>
+    internal void OnSizeChanged()
+    {
+        EmitSignal(SignalName.SizeChanged);
+        RelayoutControls(this);
+    }
+
+    private static void RelayoutControls(Node node)
+    {
+        foreach (Node child in node.Children)
+        {
+            if (child is Control control)
+                control.UpdateRect();
+            else if (child is not Viewport)
+                RelayoutControls(child);
+        }
+    }
+
     public Vector2 GetMousePosition() => Input.MousePosition;
 
     public void WarpMouse(Vector2 position) => Input.WarpMouse(position);
@@ -182,6 +200,7 @@ public partial class Window : Viewport
 
     public Vector2I Position { get; set; }
 
+    /// <summary>The size; the root window's is the display's window size.</summary>
     public Vector2I Size
     {
         get => GetParent() == null ? DisplayServer.WindowGetSize() : _size;
@@ -190,8 +209,10 @@ public partial class Window : Viewport
             if (GetParent() == null)
                 DisplayServer.WindowSetSize(value);
             else
+            {
                 _size = value;
-            EmitSignal(Viewport.SignalName.SizeChanged);
+                OnSizeChanged();
+            }
         }
     }
 
