@@ -128,19 +128,20 @@ public partial class ConfigServer
     public Config? GetInstanceUntyped(uint uid) => _byUid.GetValueOrDefault(uid);
 
     /// <summary>The config with this uid, or a new default T whose uid is 0 when there is none.</summary>
-    public T GetInstanceOrDefault<T>(uint uid) where T : Config, new()
+    public T GetInstanceOrDefault<T>(uint uid) where T : Config
     {
         if (GetInstance<T>(uid) is { } found)
         {
             return found;
         }
 
-        var fallback = new T();
+        // CreateInstance, as config classes may have required members that only JSON fills in.
+        var fallback = Activator.CreateInstance<T>();
         fallback.InstanceInfo = fallback.InstanceInfo with { InstanceId = 0 };
         return fallback;
     }
 
-    public T GetInstanceOrDefault<T>(Enum uid) where T : Config, new() => GetInstanceOrDefault<T>(Convert.ToUInt32(uid));
+    public T GetInstanceOrDefault<T>(Enum uid) where T : Config => GetInstanceOrDefault<T>(Convert.ToUInt32(uid));
 
     /// <summary>Every stored config that is a T (a config class or an interface), in load order.</summary>
     public IEnumerable<T> GetAllInstancesOfType<T>() where T : class

@@ -2,7 +2,6 @@
 using System;
 using Godot;
 using Newtonsoft.Json;
-using WelteVikCore.Configuration;
 using WelteVikGodot.Core;
 
 namespace WelteVikGodot.Configuration;

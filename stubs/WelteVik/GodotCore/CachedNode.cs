@@ -1,4 +1,5 @@
 // Replaces the studio framework: node and resource look-ups that are made once and then reused.
+using System;
 using Godot;
 
 namespace WelteVikGodot.Core;
@@ -116,6 +117,79 @@ public partial class CachedPackedScene<T> where T : class
 
     /// <summary>A new instance of the scene, as its root's type T.</summary>
     public T LoadAndInstantiate() => GetOrLoad().Instantiate<T>();
+
+    /// <summary>
+    /// Starts loading the scene on a background thread; poll the returned handle (e.g. once a
+    /// frame) until it is no longer InProgress. The first Poll that finds the scene loaded
+    /// instantiates it and passes the instance to onInstantiated.
+    /// </summary>
+    public SceneLoadingHandle<T> LoadAndInstantiateAsync(Action<T> onInstantiated)
+    {
+        if (_scene == null)
+        {
+            ResourceLoader.LoadThreadedRequest(Path);
+        }
+
+        return new SceneLoadingHandle<T>(this, onInstantiated);
+    }
+
+    /// <summary>The scene if it is loaded, taking over a finished background load; InProgress while it loads.</summary>
+    internal ResourceLoader.ThreadLoadStatus PollLoad()
+    {
+        if (_scene != null)
+        {
+            return ResourceLoader.ThreadLoadStatus.Loaded;
+        }
+
+        var status = ResourceLoader.LoadThreadedGetStatus(Path);
+        if (status == ResourceLoader.ThreadLoadStatus.Loaded)
+        {
+            _scene = ResourceLoader.LoadThreadedGet(Path) as PackedScene;
+            if (_scene == null)
+            {
+                return ResourceLoader.ThreadLoadStatus.Failed;
+            }
+        }
+
+        return status;
+    }
+}
+
+/// <summary>A scene being loaded in the background by CachedPackedScene.LoadAndInstantiateAsync.</summary>
+public partial class SceneLoadingHandle<T> where T : class
+{
+    private readonly CachedPackedScene<T> _scene;
+    private readonly Action<T> _onInstantiated;
+    private ResourceLoader.ThreadLoadStatus? _finalStatus;
+
+    internal SceneLoadingHandle(CachedPackedScene<T> scene, Action<T> onInstantiated)
+    {
+        _scene = scene;
+        _onInstantiated = onInstantiated;
+    }
+
+    /// <summary>The load's status; the first call that sees it Loaded also instantiates the scene and calls back.</summary>
+    public ResourceLoader.ThreadLoadStatus Poll()
+    {
+        if (_finalStatus != null)
+        {
+            return _finalStatus.Value;
+        }
+
+        var status = _scene.PollLoad();
+        if (status == ResourceLoader.ThreadLoadStatus.InProgress)
+        {
+            return status;
+        }
+
+        _finalStatus = status;
+        if (status == ResourceLoader.ThreadLoadStatus.Loaded)
+        {
+            _onInstantiated(_scene.GetOrLoad().Instantiate<T>());
+        }
+
+        return status;
+    }
 }
 
 /// <summary>A resource loaded from its path on first use.</summary>

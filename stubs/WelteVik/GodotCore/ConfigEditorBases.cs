@@ -7,6 +7,7 @@ using System.Text;
 using Godot;
 using Newtonsoft.Json;
 using WelteVikCore.Configuration;
+using WelteVikGodot.Configuration;
 using WelteVikCore.Core;
 
 namespace WelteVikGodot.Core;

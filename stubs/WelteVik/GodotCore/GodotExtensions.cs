@@ -95,9 +95,6 @@ public static partial class GodotExtensions
         point.X >= rect.Position.X && point.Y >= rect.Position.Y &&
         point.X < rect.Position.X + rect.Size.X && point.Y < rect.Position.Y + rect.Size.Y;
 
-    /// <summary>The horizontal part of a 3D vector: (x, z).</summary>
-    public static Vector2 ToGroundPlaneVector(this Vector3 vector) => new(vector.X, vector.Z);
-
     /// <summary>Each component truncated towards zero.</summary>
     public static Vector2I ToVector2I(this Vector2 vector) => new((int)vector.X, (int)vector.Y);
 
@@ -108,6 +105,9 @@ public static partial class GodotExtensions
 
     /// <summary>ResourceLoader.Load of this path as a T.</summary>
     public static T LoadTyped<T>(this string path) where T : class => SecretResourceLoader.LoadTyped<T>(path);
+
+    /// <summary>ResourceLoader.Load of this path as a T, or null when it does not load as one.</summary>
+    public static T? LoadResource<T>(this string path) where T : Resource => ResourceLoader.Load<T>(path);
 
     /// <summary>The events bound to the action named by this string in the InputMap (none for an unknown action).</summary>
     public static IEnumerable<InputEvent> GetInputEventsForAction(this string actionName)

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using WelteVikCore.Core;
 using WelteVikGodot.Core;
 
-namespace WelteVikCore.Configuration;
+namespace WelteVikGodot.Configuration;
 
 /// <summary>A reference written in JSON as its path.</summary>
 public partial interface IResourcePathReference
