@@ -27,7 +27,7 @@ public partial class ItemTypePreviewEditor : Control, ICanInitializeFromConfig
         // Returning false leaves the editor without an item, so Refresh and _Process do nothing.
         if (config is not ItemType itemType)
             return false;
-        _item = new ItemId(itemType.UidAsEnum(), AnyConfigEnum.BirdGame_ItemType).ClientItem();
+        _item = new ItemId(itemType.UidAsEnum(), AnyConfigEnum.None).ClientItem();
         _itemTypeConfig = itemType;
         return true;
     }

@@ -382,10 +382,6 @@ namespace WelteVik.Generated
 		/// field.
 		/// </summary>
 		None = 0U,
-		/// <summary>
-		/// The config id of an item that has no config of its own beyond its item type.
-		/// </summary>
-		BirdGame_ItemType = None,
 		PerchPointTypeBirdOfPrayHighPoint = 3526737011U,
 		PerchPointTypeBush = 495710309U,
 		PerchPointTypeHopOnGround = 1069283163U,
