@@ -21,6 +21,20 @@ public partial class Node : GodotObject
         Back = 2,
     }
 
+    public enum PhysicsInterpolationModeEnum : long
+    {
+        Inherit = 0,
+        On = 1,
+        Off = 2,
+    }
+
+    public enum AutoTranslateModeEnum : long
+    {
+        Inherit = 0,
+        Always = 1,
+        Disabled = 2,
+    }
+
     public enum DuplicateFlags : long
     {
         Signals = 1,
@@ -97,6 +111,14 @@ public partial class Node : GodotObject
     public int ProcessPhysicsPriority { get; set; }
 
     public bool UniqueNameInOwner { get; set; }
+
+    public PhysicsInterpolationModeEnum PhysicsInterpolationMode { get; set; }
+
+    public AutoTranslateModeEnum AutoTranslateMode { get; set; }
+
+    public void ResetPhysicsInterpolation()
+    {
+    }
 
     public string SceneFilePath { get; set; } = "";
 
@@ -462,9 +484,14 @@ public partial class Node : GodotObject
         return node!;
     }
 
+    /// <summary>
+    /// The node at the path. A child that the missing scene would have held is made, of type T (and plain Nodes on
+    /// the way), when T is a node class that can be made; else a missing node is an error and null.
+    /// </summary>
     public T GetNode<T>(NodePath path) where T : class
     {
-        Node? node = ResolvePath(path, true, typeof(T).IsSubclassOf(typeof(Node)) || typeof(T) == typeof(Node) ? typeof(T) : typeof(Node));
+        bool makeable = typeof(Node).IsAssignableFrom(typeof(T)) && CanMake(typeof(T));
+        Node? node = ResolvePath(path, makeable, makeable ? typeof(T) : null);
         if (node == null)
         {
             GD.PushError($"Node not found: \"{path}\" (relative to \"{GetPath()}\").");
