@@ -32,7 +32,7 @@ public partial class PositionalArgumentList
     public PositionalArgument Get(int index, string name) =>
         new(index, name, HasIndex(index) ? _tokens[index] : null);
 
-    public PositionalArgument this[int index] => Get(index, $"argument {index + 1}");
+    public PositionalArgument this[int index] => new(index, null, HasIndex(index) ? _tokens[index] : null);
 
     /// <summary>The arguments as the user typed them (without the invoke word).</summary>
     public IEnumerable<string> GetUserEnteredTokens() => _tokens;
@@ -44,10 +44,11 @@ public partial class PositionalArgumentList
 public readonly partial struct PositionalArgument
 {
     private readonly int _index;
-    private readonly string _name;
+    private readonly string? _name;
     private readonly string? _token;
 
-    public PositionalArgument(int index, string name, string? token)
+    /// <summary>name (may be null) only appears in error messages.</summary>
+    public PositionalArgument(int index, string? name, string? token)
     {
         _index = index;
         _name = name;
@@ -56,10 +57,11 @@ public readonly partial struct PositionalArgument
 
     public bool IsPresent => _token != null;
 
-    private string Token => _token ?? throw new ArgumentParseException($"missing {_name} (argument {_index + 1})");
+    private string Label => _name == null ? $"argument {_index + 1}" : $"{_name} (argument {_index + 1})";
 
-    private ArgumentParseException Invalid(string expected) =>
-        new($"{_name} (argument {_index + 1}) should be {expected}, not \"{_token}\"");
+    private string Token => _token ?? throw new ArgumentParseException($"missing {Label}");
+
+    private ArgumentParseException Invalid(string expected) => new($"{Label} should be {expected}, not \"{_token}\"");
 
     public string ParseAsString() => Token;
 
