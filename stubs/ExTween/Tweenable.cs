@@ -36,9 +36,8 @@ public abstract partial class Tweenable<T>
     /// <summary>The value at percent (0..1, or beyond for overshooting eases) of the way from start to end.</summary>
     public abstract T Lerp(T start, T end, float percent);
 
-    /// <summary>A tween that moves Value from wherever it is when the tween starts to target over duration seconds.</summary>
-    public ITween TweenTo(T target, float duration, Func<float, float> ease) =>
-        new TweenToTween<T>(this, target, duration, ease);
+    /// <summary>A tween that moves Value from wherever it is when the tween starts to <paramref name="to"/>.</summary>
+    public ITween TweenTo(T to, float seconds, Func<float, float> ease) => new TweenToTween<T>(this, to, seconds, ease);
 
     /// <summary>A tween that sets Value to target when it is reached, taking no time.</summary>
     public ITween CallbackSetTo(T target) => new CallbackTween(() => Value = target);
