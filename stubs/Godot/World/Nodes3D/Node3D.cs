@@ -186,6 +186,18 @@ public partial class Node3D : Node
         _rotation = rotation.GetEuler();
     }
 
+    public new partial class PropertyName : Node.PropertyName
+    {
+        public static readonly StringName Position = "position";
+        public static readonly StringName Rotation = "rotation";
+        public static readonly StringName Scale = "scale";
+        public static readonly StringName GlobalPosition = "global_position";
+        public static readonly StringName GlobalRotation = "global_rotation";
+        public static readonly StringName GlobalBasis = "global_basis";
+        public static readonly StringName Basis = "basis";
+        public static readonly StringName Visible = "visible";
+    }
+
     public new partial class SignalName : Node.SignalName
     {
         public static readonly StringName VisibilityChanged = "visibility_changed";
