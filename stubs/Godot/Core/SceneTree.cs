@@ -93,8 +93,8 @@ public partial class SceneTree : MainLoop
     }
 
     /// <summary>
-    /// The stand-in's frame: input events, physics process, process, deferred calls, queued frees, timers,
-    /// tweens and async continuations. Returns true once Quit was called.
+    /// The stand-in's frame: input events, physics process, multiplayer poll, process, deferred calls, queued frees,
+    /// timers and async continuations. Returns true once Quit was called.
     /// </summary>
     public bool Step(double delta)
     {
@@ -122,7 +122,6 @@ public partial class SceneTree : MainLoop
                 }
             }
             Engine.InPhysicsFrame = false;
-            ProcessTweens(delta, physics: true);
             FlushDeferred();
 
             LastProcessDelta = delta;
@@ -141,7 +140,6 @@ public partial class SceneTree : MainLoop
             FlushDeferred();
             FlushDeleteQueue();
             ProcessTimers(delta);
-            ProcessTweens(delta, physics: false);
             RunContinuations();
             FlushDeferred();
             FlushDeleteQueue();
