@@ -1,4 +1,4 @@
-// Stand-in for the Godot engine's C# API: Variant conversions to and from the math types.
+// Stand-in for the Godot engine's C# API: Variant conversions to and from the math types and Rid.
 namespace Godot;
 
 public partial struct Variant
@@ -38,4 +38,8 @@ public partial struct Variant
     public static implicit operator Variant(Transform3D from) => new(from);
     public static explicit operator Transform3D(Variant from) => from.As<Transform3D>();
     public Transform3D AsTransform3D() => As<Transform3D>();
+
+    public static implicit operator Variant(Rid from) => new(from);
+    public static explicit operator Rid(Variant from) => from.As<Rid>();
+    public Rid AsRid() => As<Rid>();
 }
