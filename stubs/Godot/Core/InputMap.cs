@@ -1,4 +1,8 @@
-// Stand-in for the Godot engine's C# API: InputMap, the actions and their events (Godot's built-in ui_* actions included).
+// Stand-in for the Godot engine's C# API: InputMap, the actions and their events (Godot's built-in ui_* actions and project.godot's [input]).
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+
 namespace Godot;
 
 public static partial class InputMap
@@ -11,13 +15,15 @@ public static partial class InputMap
 
     private static readonly Dictionary<StringName, ActionEntry> _actions = new();
 
-    static InputMap()
+    static InputMap() => LoadFromProjectSettings();
+
+    private static void AddBuiltIns()
     {
         AddBuiltIn("ui_accept", Keys(Key.Enter, Key.KpEnter, Key.Space), Joy(JoyButton.A));
         AddBuiltIn("ui_select", Keys(Key.Space), Joy(JoyButton.Y));
         AddBuiltIn("ui_cancel", Keys(Key.Escape), Joy(JoyButton.B));
         AddBuiltIn("ui_focus_next", Keys(Key.Tab));
-        AddBuiltIn("ui_focus_prev", new[] { new InputEventKey { Keycode = Key.Tab, ShiftPressed = true } });
+        AddBuiltIn("ui_focus_prev", new[] { new InputEventKey { Keycode = Key.Tab, ShiftPressed = true, Device = -1 } });
         AddBuiltIn("ui_left", Keys(Key.Left), Joy(JoyButton.DpadLeft), Axis(JoyAxis.LeftX, -1f));
         AddBuiltIn("ui_right", Keys(Key.Right), Joy(JoyButton.DpadRight), Axis(JoyAxis.LeftX, 1f));
         AddBuiltIn("ui_up", Keys(Key.Up), Joy(JoyButton.DpadUp), Axis(JoyAxis.LeftY, -1f));
@@ -33,7 +39,7 @@ public static partial class InputMap
         AddBuiltIn("ui_text_caret_right", Keys(Key.Right));
     }
 
-    private static InputEvent[] Keys(params Key[] keys) => keys.Select(k => (InputEvent)new InputEventKey { Keycode = k }).ToArray();
+    private static InputEvent[] Keys(params Key[] keys) => keys.Select(k => (InputEvent)new InputEventKey { Keycode = k, Device = -1 }).ToArray();
 
     private static InputEvent Joy(JoyButton button) => new InputEventJoypadButton { ButtonIndex = button, Device = -1 };
 
@@ -103,7 +109,86 @@ public static partial class InputMap
                && entry.Events.Any(e => (e.Device == -1 || e.Device == @event.Device) && e.IsMatch(@event, exactMatch));
     }
 
+    /// <summary>Resets the map to Godot's built-in actions and the [input] section of project.godot.</summary>
     public static void LoadFromProjectSettings()
     {
+        _actions.Clear();
+        AddBuiltIns();
+        foreach (var (action, deadzone, events) in ProjectActions())
+        {
+            _actions[action] = new ActionEntry { Deadzone = deadzone };
+            foreach (InputEvent @event in events)
+                ActionAddEvent(action, @event);
+        }
+    }
+
+    private static readonly Regex _object = new(@"Object\((InputEvent\w+),(.*?)\)", RegexOptions.Singleline);
+    private static readonly Regex _property = new(@"""(\w+)"":\s*([^,]+)");
+
+    /// <summary>The actions of project.godot's [input] section: name={ "deadzone": d, "events": [Object(InputEventKey, ...), ...] }.</summary>
+    private static IEnumerable<(string Action, float Deadzone, List<InputEvent> Events)> ProjectActions()
+    {
+        string file = ProjectSettings.GlobalizePath("res://project.godot");
+        if (!File.Exists(file))
+            yield break;
+        bool inInput = false;
+        string? pending = null;
+        foreach (string rawLine in File.ReadLines(file))
+        {
+            string line = rawLine.Trim();
+            if (pending == null)
+            {
+                if (line.StartsWith('['))
+                {
+                    inInput = line == "[input]";
+                    continue;
+                }
+                if (!inInput || line.Length == 0 || line.StartsWith(';'))
+                    continue;
+                pending = line;
+            }
+            else
+                pending += " " + line;
+            if (pending.Count(c => c == '{') > pending.Count(c => c == '}'))
+                continue;
+            string entry = pending;
+            pending = null;
+            int equals = entry.IndexOf('=');
+            if (equals <= 0)
+                continue;
+            string action = entry[..equals].Trim().Trim('"');
+            string value = entry[(equals + 1)..];
+            Match deadzone = Regex.Match(value, @"""deadzone"":\s*([0-9.]+)");
+            var events = _object.Matches(value).Select(m => ParseEvent(m.Groups[1].Value, m.Groups[2].Value)).OfType<InputEvent>().ToList();
+            yield return (action, deadzone.Success ? float.Parse(deadzone.Groups[1].Value, CultureInfo.InvariantCulture) : 0.5f, events);
+        }
+    }
+
+    private static InputEvent? ParseEvent(string type, string properties)
+    {
+        var values = _property.Matches(properties).ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim());
+        long Int(string name) => values.TryGetValue(name, out string? v) && long.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out long l) ? l : 0;
+        float Float(string name) => values.TryGetValue(name, out string? v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : 0f;
+        bool Bool(string name) => values.TryGetValue(name, out string? v) && v == "true";
+        InputEvent? @event = type switch
+        {
+            "InputEventKey" => new InputEventKey
+            {
+                Keycode = (Key)Int("keycode"), PhysicalKeycode = (Key)Int("physical_keycode"), KeyLabel = (Key)Int("key_label"),
+                Unicode = Int("unicode"), ShiftPressed = Bool("shift_pressed"), CtrlPressed = Bool("ctrl_pressed"),
+                AltPressed = Bool("alt_pressed"), MetaPressed = Bool("meta_pressed"),
+            },
+            "InputEventMouseButton" => new InputEventMouseButton
+            {
+                ButtonIndex = (MouseButton)Int("button_index"), ShiftPressed = Bool("shift_pressed"), CtrlPressed = Bool("ctrl_pressed"),
+                AltPressed = Bool("alt_pressed"), MetaPressed = Bool("meta_pressed"),
+            },
+            "InputEventJoypadButton" => new InputEventJoypadButton { ButtonIndex = (JoyButton)Int("button_index") },
+            "InputEventJoypadMotion" => new InputEventJoypadMotion { Axis = (JoyAxis)Int("axis"), AxisValue = Float("axis_value") },
+            _ => null,
+        };
+        if (@event != null)
+            @event.Device = values.ContainsKey("device") ? (int)Int("device") : -1;
+        return @event;
     }
 }
