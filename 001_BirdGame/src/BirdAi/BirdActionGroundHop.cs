@@ -140,7 +140,7 @@ public class BirdActionGroundHop : BirdAction
             Vector2 offset = new Vector2(_groundPosition.X, _groundPosition.Z) - new Vector2(_targetPosition.X, _targetPosition.Z);
             _poseTween.Add(new CallbackTween(() => {
                 FaceTowardsOffset(Bird.Visuals, offset, 0);
-                Bird.Visuals.AnimateIdle(moving: false);
+                Bird.Visuals.AnimateIdle(false);
             }));
         }
 

@@ -75,7 +75,7 @@ public class BirdActionGroundWaddle : BirdAction
 
     private void ReplenishTween()
     {
-        Bird.Visuals.AnimateIdle(moving: false);
+        Bird.Visuals.AnimateIdle(false);
 
         var randomNumber = _random.NextFloat();
 

@@ -78,7 +78,7 @@ public class BirdAiServer {
       _hangoutCache.TryAdd(biome, new HashSet<Hangout>());
       foreach (Hangout hangout in state.BirdAiClient
           .AllHangouts()
-          .Where(a => a.IsAssociatedWithBiome(biome))) {
+          .Where(a => a.IsAssociatedWithBiome(biome, allowWildcard: true))) {
         _hangoutCache[biome].Add(hangout);
       }
 

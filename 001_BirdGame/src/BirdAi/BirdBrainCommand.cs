@@ -57,7 +57,7 @@ public struct BirdTravelThenAttachCommand : IBirdCommand
         {
             var attachAction = new BirdActionAttach(bird, attachPoint, new BirdActionDance(bird, random));
 
-            var jumpAction = new BirdActionJump(bird, attachPoint.WorldPosition, allowTakeoffLand: false, attachAction);
+            var jumpAction = new BirdActionJump(bird, attachPoint.WorldPosition, isMigrating: false, attachAction);
             // Follows the attach point while it moves, instead of the position captured when the
             // jump started.
             jumpAction.SetDynamicTargetPosition(() => attachPoint.WorldPosition);
@@ -95,7 +95,7 @@ public struct BirdTravelThenPeckCommand : IBirdCommand
             // This draw uses the same rng that the peck action holds, so it comes before the
             // peck's own draws inside the action, and each client replays the same sequence from
             // the shared seed.
-            var jumpAction = new BirdActionJump(bird, wanderZone.GetRandomPoint(random).Value, allowTakeoffLand: false, peckAction);
+            var jumpAction = new BirdActionJump(bird, wanderZone.GetRandomPoint(random).Value, isMigrating: false, peckAction);
             return jumpAction;
         };
     }
@@ -135,7 +135,7 @@ public struct BirdTravelThenWanderCommand : IBirdCommand
         {
             var wanderAction = new BirdActionWander(bird, wanderZone, random);
 
-            var jumpAction = new BirdActionJump(bird, destination.Value, allowTakeoffLand: false, wanderAction);
+            var jumpAction = new BirdActionJump(bird, destination.Value, isMigrating: false, wanderAction);
             return jumpAction;
         };
     }

@@ -1,5 +1,4 @@
 using Godot;
-using BirdGame.Hangouts;
 
 namespace BirdGame.Birds;
 

@@ -2,7 +2,6 @@ using Godot;
 using ExTween;
 using ExTween.Tweens;
 using WelteVikCore.Core;
-using BirdGame.Hangouts;
 
 namespace BirdGame.Birds;
 

@@ -1,6 +1,5 @@
 using Godot;
 using WelteVikCore.Core;
-using BirdGame.Hangouts;
 
 namespace BirdGame.Birds;
 

@@ -8,7 +8,6 @@ using BirdGameData.Core;
 using Godot;
 using WelteVik.Generated;
 using WelteVikCore.Core;
-using WelteVikCore.Utility;
 using WelteVikGodot.Core;
 
 namespace BirdGame.Birds;

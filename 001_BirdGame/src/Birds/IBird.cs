@@ -1,6 +1,5 @@
 using BirdGame.BirdAi;
 using BirdGame.Core;
-using BirdGame.Core.ObjectNodes;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using WelteVikGodot.Core;
 using BirdGame.Birds;
 using Godot;
-using Mastery;
 
 namespace BirdGame.Birds;
 

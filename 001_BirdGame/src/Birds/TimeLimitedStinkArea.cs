@@ -1,13 +1,9 @@
 using System;
 using WelteVikGodot.Core;
-using WelteVikGodot.Core.Attributes;
 using BirdGame.Core;
 using Godot;
 using Godot.Collections;
-using Mastery;
 using WelteVikCore.Core;
-using WelteVikGodot.Multiplayer;
-using WelteVikGodot.Network;
 using Array = Godot.Collections.Array;
 
 namespace BirdGame.Birds;

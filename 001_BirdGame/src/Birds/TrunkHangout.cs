@@ -2,7 +2,6 @@ using BirdGame.Core;
 using WelteVikCore.Core;
 using BirdGameData.Core;
 using Godot;
-using WelteVikGodot.Network;
 
 namespace BirdGame.Birds;
 

@@ -1,9 +1,6 @@
-using WelteVikGodot.Core.Attributes;
 using BirdGame.Core;
 using Godot;
 using WelteVik.Generated;
-using WelteVikGodot.Multiplayer;
-using WelteVikGodot.Network;
 
 namespace BirdGame.Birds;
 

@@ -1,7 +1,6 @@
 using BirdGame.Core;
 using BirdGame.Items;
 using BirdGameData.Core;
-using BirdGameData.Input;
 using BirdGameData.Serialization;
 using Godot;
 using WelteVik.Generated;

@@ -19,7 +19,7 @@ public class BirdAiClient
 {
     public event Action<BirdSpecies, Vector3, int, bool> ClientSpawnBirdRequested;
 
-    public IEnumerable<Bird> AllInstantiatedBirds(bool includeMigratingBirds)
+    public IEnumerable<Bird> AllInstantiatedBirds(bool includeMigratingBirds = true)
     {
         foreach (var birdMarionette in _idToBird.Values)
         {

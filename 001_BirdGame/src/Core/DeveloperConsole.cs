@@ -7,8 +7,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using BirdGame.BirdAi;
 using BirdGame.Birds;
-using BirdGame.Core.HangoutAnimation;
-using BirdGame.Input;
 using BirdGame.Player;
 using BirdGame.UI;
 using BirdGameData.Core;

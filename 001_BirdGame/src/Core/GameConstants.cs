@@ -12,6 +12,7 @@ using WelteVikCore.Configuration;
 using WelteVikCore.Core;
 using WelteVikGodot.Core;
 using WelteVikGodot.Extensions;
+using FileAccess = Godot.FileAccess;
 
 namespace BirdGame.Core
 {

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using BirdGame.Core.Commands;
-using BirdGame.Core.DebugMenu.Tabs;
 using BirdGame.DesktopUI;
 using BirdGameData.Core;
-using BirdGameData.Generated.Textures;
 using BirdGameData.Serialization;
 using BirdGameData.Telemetry;
 using Godot;
@@ -14,11 +11,8 @@ using GodotSteam;
 using WelteVik.Generated;
 using WelteVikCore.ArgumentParsing;
 using WelteVikCore.Core;
-using WelteVikCore.Serialization;
 using WelteVikGodot;
 using WelteVikGodot.Core;
-using WelteVikGodot.Serialization;
-using WelteVikGodot.Utils;
 
 namespace BirdGame.Core
 {

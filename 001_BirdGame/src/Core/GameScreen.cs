@@ -1,15 +1,12 @@
 using BirdGame.Core;
-using BirdGame.View.Virtue;
 using BirdGameData.Serialization;
 using Godot;
 using GodotSteam;
 using WelteVik.Generated;
 using WelteVikCore.ArgumentParsing;
 using WelteVikCore.Core;
-using WelteVikCore.Validation;
 using WelteVikGodot;
 using WelteVikGodot.Core;
-using WelteVikGodot.Utils;
 
 namespace BirdGame.Core;
 

@@ -1,7 +1,6 @@
 using WelteVik.Generated;
 using WelteVikCore.Core;
 using WelteVikGodot.Core;
-using WelteVikGodot.Visage;
 
 namespace BirdGame.Core;
 

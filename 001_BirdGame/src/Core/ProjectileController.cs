@@ -38,7 +38,7 @@ namespace BirdGame.Core
 
             // The ray reaches one radius ahead along the direction of travel, so the sphere's
             // leading edge is tested, not its centre.
-            var collision = State.RaycastWithWorldPlayerBlockers(GlobalPosition, Velocity.Normalized() * _sphereShape.Radius, CollisionMask.None);
+            var collision = State.RaycastWithWorldPlayerBlockers(GlobalPosition, Velocity.Normalized() * _sphereShape.Radius, BirdGame.Core.CollisionMask.None);
 
             if (collision != null)
             {

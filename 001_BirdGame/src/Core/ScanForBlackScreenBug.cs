@@ -1,8 +1,6 @@
-using BirdGame.Core.State;
 using BirdGameData.Serialization;
 using BirdGameData.Telemetry;
 using Godot;
-using WelteVikGodot.Utilities;
 using WelteVik.Generated;
 
 namespace BirdGame.Core;
@@ -87,6 +85,6 @@ public partial class ScanForBlackScreenBug : Node
 
 	private void ShowErrorMessage()
 	{
-		CoreState.ShowErrorMessage(CoreState.TranslatedFromId(LocalizationTableIds.ErrorBlackScreenTitle), CoreState.TranslatedFromId(LocalizationTableIds.ErrorBlackScreenDescription));
+		CoreState.ShowErrorMessage(CoreState.TranslatedFromId(LocalizationTableIds.ErrorBlackScreenTitle), CoreState.TranslatedFromId(LocalizationTableIds.ErrorBlackScreenDescription), null);
 	}
 }

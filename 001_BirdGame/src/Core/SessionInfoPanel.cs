@@ -40,7 +40,7 @@ public partial class SessionInfoPanel : Control
 
         // Columns are built once, so kick and ban appear only if this peer held authority at
         // _Ready.
-        if (IsMultiplayerAuthoritySafe())
+        if (this.IsMultiplayerAuthoritySafe())
         {
             AddButtonColumn(CoreState.TranslatedFromId(LocalizationTableIds.HANDLEMULTIPLAYERSIGNALS_KICK), data =>
                 {

@@ -21,7 +21,7 @@ namespace BirdGame.Core
         {
             _listGenerator = listGenerator;
         }
-        public bool TargetNext(Node3D current, int delta)
+        public bool TargetNext(Node3D current = null, int delta = 1)
         {
             Node3D target = GetNext(current, delta);
             if (target != null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using BirdGame.Online;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using Godot;
@@ -11,8 +10,6 @@ using Godot.Collections;
 using GodotSteam;
 using WelteVikCore.Core;
 using WelteVikGodot.Core;
-using WelteVikGodot.States.Online;
-using WelteVikGodot.UI;
 using Array = Godot.Collections.Array;
 
 namespace BirdGame.Core;

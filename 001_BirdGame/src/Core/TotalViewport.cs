@@ -1,7 +1,5 @@
-using BirdGame.Gameplay.Player;
 using Godot;
 using WelteVikGodot.Core;
-using WelteVikGodot.Invoke;
 
 namespace BirdGame.Core;
 

@@ -5,21 +5,17 @@ using BirdGame.Birds;
 using BirdGame.BirdAi;
 using BirdGame.Objects;
 using BirdGame.Player;
-using BirdGame.Sound;
 using BirdGame.UI;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using BirdGameData.Telemetry;
 using ExTween;
-using ExTween.Godot;
 using Godot;
 using Newtonsoft.Json;
 using WelteVik.Generated;
 using WelteVikCore.Configuration;
 using WelteVikCore.Core;
-using WelteVikGodot.Asset;
 using WelteVikGodot.Core;
-using WelteVikGodot.UI;
 
 namespace BirdGame.Core
 {
@@ -329,7 +325,7 @@ namespace BirdGame.Core
 				new BirdPoseCommand { Id = birdId, Direction = direction });
 		}
 
-		public void HostSoarBirdToPosition(int birdId, Vector3 centerPosition, float radius)
+		public void HostSoarBirdToPosition(int birdId, Vector3 centerPosition, float radius = 10f)
 		{
 			BirdAiServer.HostBroadcastCommand(new BirdTravelThenSoarCommand
 			{

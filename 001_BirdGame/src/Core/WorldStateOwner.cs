@@ -1,6 +1,5 @@
 using Godot;
 using WelteVikGodot.Core;
-using WelteVikGodot.Interfaces.Factories;
 
 namespace BirdGame.Core
 {

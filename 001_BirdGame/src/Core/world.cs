@@ -19,7 +19,6 @@ using WelteVikCore.Core;
 using WelteVikGodot;
 using WelteVikGodot.Configuration;
 using WelteVikGodot.Core;
-using BirdGameData.Game;
 using BirdGameData.Serialization;
 using BirdGameData.Core;
 using BirdGameData.Telemetry;
@@ -814,7 +813,7 @@ public partial class World : Node3D
 
     private void HandleHeartbeat()
     {
-        var data = SteamWrapper.Instance.ReadAvailablePackets();
+        var data = SteamWrapper.Instance.ReadAvailablePackets(SteamWrapper.HeartbeatChannel);
         if (data != null!)
         {
             var fromSteamId = data.Value.SteamIdOfSender;

@@ -1,12 +1,10 @@
 using Godot;
-using ExtentionMethods;
 using System;
 using System.Dynamic;
 using System.Reflection.Metadata;
 using BirdGame.Birds;
 using BirdGame.Core;
 using BirdGame.Player;
-using BirdGame.Singletons;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using WelteVik.Generated;
@@ -14,7 +12,6 @@ using WelteVikCore;
 using WelteVikCore.Configuration;
 using WelteVikGodot.Configuration;
 using WelteVikGodot.Core;
-using WelteVikGodot.ExtendedResourceLoading;
 using ObjectExtensions = WelteVikCore.ObjectExtensions;
 
 namespace BirdGame.Cosmetic;

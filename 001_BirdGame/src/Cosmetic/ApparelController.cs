@@ -1,9 +1,7 @@
 using Godot;
-using ExtentionMethods;
 using System.Dynamic;
 using System.Reflection.Metadata;
 using BirdGame.Birds;
-using BirdGame.Singletons;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using WelteVik.Generated;
@@ -11,7 +9,6 @@ using WelteVikCore;
 using WelteVikCore.Configuration;
 using WelteVikGodot.Configuration;
 using WelteVikGodot.Core;
-using WelteVikGodot.ExtendedResourceLoading;
 using ObjectExtensions = WelteVikCore.ObjectExtensions;
 
 namespace BirdGame.Cosmetic;

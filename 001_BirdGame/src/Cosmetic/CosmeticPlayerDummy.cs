@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BirdGame.Core;
-using BirdGame.Event;
 using BirdGame.Player;
 using BirdGame.UI;
 using BirdGameData.Core;

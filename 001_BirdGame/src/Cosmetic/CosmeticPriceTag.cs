@@ -1,5 +1,4 @@
 using BirdGame.Core;
-using BirdGame.Event;
 using Godot;
 using WelteVikGodot.Core;
 

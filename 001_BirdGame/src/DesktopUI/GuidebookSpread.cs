@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using BirdGame.Core;
-using BirdGameData.Generated.Textures;
 using BirdGameData.Serialization;
 using Godot;
 using WelteVik.Generated;

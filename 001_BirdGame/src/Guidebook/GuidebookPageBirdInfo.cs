@@ -3,7 +3,6 @@ using BirdGame.UI;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using Godot;
-using WelteVik.Core;
 using WelteVik.Generated;
 using WelteVikGodot.Core;
 using System.Linq;

@@ -170,12 +170,12 @@ namespace BirdGame.Guidebook
 			{
 				CustomMinimumSize = new Vector2(200, 0),
 				Text = CoreState.Translated(bird.BirdNameLocalized),
-				TextOverrunBehavior = TextServer.OverrunBehavior.Trim,
+				TextOverrunBehavior = TextServer.OverrunBehavior.TrimEllipsis,
 				SizeFlagsHorizontal = SizeFlags.ExpandFill,
 			};
 			button.Pressed += () =>
 			{
-				CoreState.CurrentGuidebookUiState.GoToBirdPage(bird, andOpenBook: true);
+				CoreState.CurrentGuidebookUiState.GoToBirdPage(bird, startAfterCurrent: false);
 			};
 			// The first button added stays the default focus node until it stops being a valid
 			// instance.

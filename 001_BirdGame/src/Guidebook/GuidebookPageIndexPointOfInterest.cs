@@ -1,6 +1,5 @@
 using BirdGame.Core;
 using BirdGame.UI;
-using BirdGameCore.GuidebookPages;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using WelteVik.Generated;

@@ -1,11 +1,9 @@
-using BirdGameCore.GuidebookPages;
 using BirdGame.Core;
 using BirdGame.UI;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
 using Godot;
 using WelteVikGodot.Core;
-using Logger = BirdGameCore.Core.Logger;
 
 namespace BirdGame.Guidebook;
 

@@ -1,6 +1,5 @@
 using BirdGame.Birds;
 using BirdGame.Core;
-using BirdGame.Shaders;
 using BirdGameData.Core;
 using ExTween;
 using ExTween.Tweens;

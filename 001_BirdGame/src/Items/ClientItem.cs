@@ -19,6 +19,7 @@ namespace BirdGame.Items
         }
 
         public ItemId ItemId { get; }
+        public ItemTypeEnum ItemType() => ItemId.ItemType;
 
         public abstract void Process(float dt, SecretInput input, Settings settings, Inventory inventory, WorldState state,
             GameCoreState coreState);

@@ -1,6 +1,5 @@
 using BirdGame.Birds;
 using BirdGame.Core;
-using BirdGame.General;
 using BirdGame.Player;
 using Godot;
 using WelteVik.Generated;

@@ -3,7 +3,6 @@ using Godot;
 using Godot;
 using WelteVikGodot.Core;
 using WelteVikCore.Core;
-using WelteVikCore.Extensions;
 using WelteVikGodot.Extensions;
 using BirdGame.Core;
 

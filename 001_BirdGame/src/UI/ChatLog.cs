@@ -1,6 +1,5 @@
 using BirdGame.Core;
 using BirdGame.Player;
-using ExTween.Nodes;
 using Godot;
 using WelteVik.Generated;
 using WelteVikGodot.Core;

@@ -1,8 +1,6 @@
-using BirdGame.Character;
 using BirdGame.Core;
 using BirdGame.UI;
 using BirdGameData.Core;
-using BirdGameData.Data;
 using BirdGameData.Serialization;
 using Godot;
 using Godot.Collections;
@@ -10,8 +8,6 @@ using WelteVik.Generated;
 using WelteVikCore.Core;
 using WelteVikGodot.Core;
 using WelteVikGodot.Providers;
-using WelteVikGodot.Settings;
-using WelteVikGodot.Utils;
 
 namespace BirdGame.UI;
 

@@ -1,12 +1,10 @@
 using System;
 using BirdGame.Core;
-using BirdGame.Entity.Player;
 using BirdGameData.Serialization;
 using ExTween;
 using Godot;
 using JetBrains.Annotations;
 using WelteVikGodot.Core;
-using WelteVikGodot.Ext;
 using WelteVikGodot.Tweenables;
 
 namespace BirdGame.UI;

@@ -59,10 +59,10 @@ public partial class PauseMenuTabButton : SoundEffectButton
         _ownedPanel.DoExtraStuffEarly();
         
         SettingsPanel.BuildReflectionBasedItems(
-            itemsRoot:_ownedPanel.ItemsRoot, 
+            root:_ownedPanel.ItemsRoot, 
             settings:CoreState.SerializedState.Settings, 
             category: _ownedPanel.Category,
-            core:CoreState
+            coreState:CoreState
         );
         
         _ownedPanel.DoExtraStuffLate();

@@ -1,14 +1,11 @@
 using BirdGame.Core;
 using BirdGame.Items;
 using BirdGame.Player;
-using BirdGame.UI.Minigames;
 using BirdGameData.Serialization;
-using ExTween.Runtime;
 using Godot;
 using GodotSteam;
 using WelteVik.Generated;
 using WelteVikCore;
-using WelteVikCore.Math;
 using WelteVikGodot.Core;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using BirdGame.Core;
 using Godot;
 using WelteVikGodot.Core;
 using WelteVikGodot.DataContainers;
-using WelteVikGodot.UI;
 
 namespace BirdGame.UI;
 

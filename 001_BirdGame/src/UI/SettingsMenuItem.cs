@@ -78,7 +78,7 @@ public partial class SettingsMenuItem : Control
 			// Looks up the item by its own Index rather than list position; if no item matches,
 			// nothing is invoked but the description still updates.
 			var  item = itemList.FirstOrDefault(a => a.Index == index);
-			item?.OnSelect?.Invoke();
+			item.OnSelect?.Invoke();
 			
 			UpdateDescription((int)index);
 		};

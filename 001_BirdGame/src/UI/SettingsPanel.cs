@@ -334,9 +334,9 @@ public partial class SettingsPanel : Control, INavigationOwner
                     new DropdownItem(
                         loc.ReadOrDefault().LocalizedName,
                         null,
-                        value: i,
-                        index: i,
-                        assign: () =>
+                        Id: i,
+                        Index: i,
+                        OnSelect: () =>
                         {
                             settings.SetEnumUInt(propertyInfo, (uint)loc);
                             // Telemetry is sent only when a locale is chosen from the dropdown,
@@ -383,9 +383,9 @@ public partial class SettingsPanel : Control, INavigationOwner
             yield return new DropdownItem(
                 displayName,
                 displayDescription,
-                value: enumValueAsInt,
-                index: dropdownIndex++,
-                assign: () => { assign(enumValueAsInt); }
+                Id: enumValueAsInt,
+                Index: dropdownIndex++,
+                OnSelect: () => { assign(enumValueAsInt); }
             );
         }
     }

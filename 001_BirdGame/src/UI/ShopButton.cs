@@ -142,7 +142,7 @@ namespace BirdGame.UI
             _clientItem.Thumbnail(CoreState.ThumbnailGenerator,
                 image =>
                 {
-                    if (IsValid())
+                    if (this.IsValid())
                     {
                         ThumbnailTextureRect.Texture = ImageTexture.CreateFromImage(image);
                         ThumbnailTextureRect.Visible = true;
@@ -304,7 +304,7 @@ namespace BirdGame.UI
             if (ButtonHasFocusOrIsHovered(MainButton) && tooltip != null)
             {
                 tooltip.Tooltip.SetTextAndPosition(
-                    new Rect2Provider(() => IsValid() ? MainButton.GetGlobalRect() : default),
+                    new Rect2Provider(() => this.IsValid() ? MainButton.GetGlobalRect() : default),
                     MainButtonTooltipText());
             }
 

@@ -1,6 +1,5 @@
 using BirdGame.Core;
 using BirdGame.Cosmetic;
-using BirdGame.Telemetry;
 using BirdGameData;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
@@ -9,7 +8,6 @@ using WelteVik.Generated;
 using WelteVikGodot.Core;
 using WelteVikGodot.Providers;
 using System.Collections.Generic;
-using CustomButton;
 using Godot;
 
 namespace BirdGame.UI;

@@ -2,7 +2,6 @@ using BirdGameData.Core;
 using WelteVik.Generated;
 using WelteVikGodot.Core;
 using WelteVikGodot.Providers;
-using CustomButton;
 using Godot;
 
 namespace BirdGame.UI;

@@ -2,12 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Godot;
 using WelteVik.Generated;
-using WelteVik.PowerAssert;
 using WelteVikCore.Configuration;
-using WelteVikCore.Utility;
 using WelteVikGodot.Core;
-using WelteVikGodot.LifetimeScopes;
-using WelteVikGodot.Scenes;
 using BirdGameData.Core;
 
 namespace BirdGame.UI;

@@ -1,7 +1,6 @@
 using Godot;
 using BirdGame.Core;
 using WelteVikGodot.Core;
-using WelteVikGodot.LifetimeScopes;
 using WelteVikGodot.Providers;
 using WelteVik.Generated;
 

@@ -3,7 +3,6 @@ using BirdGame.Core;
 using BirdGameData.Serialization;
 using ExTween;
 using Godot;
-using WelteVikGodot.Godot;
 
 namespace BirdGame.UI;
 

@@ -1,7 +1,6 @@
 using BirdGameData.Serialization;
 using Godot;
 using WelteVikGodot.Core;
-using WelteVikGodot.Godot;
 
 namespace BirdGame.UI;
 
