@@ -25,21 +25,25 @@ public partial record struct SerializedInputEvent
     [JsonProperty("axis_sign")] public int AxisSign { get; set; }
 
     /// <summary>
-    /// The binding a press would make: a key (not an echo), mouse button or joypad button being
-    /// pressed, or a joypad axis pushed past half way. Null for anything else (releases, motion).
+    /// The binding an event stands for, pressed or not (so both live input and the InputMap's
+    /// bound events convert): a key, mouse button, joypad button, or joypad axis with its direction.
+    /// Null for any other event (e.g. mouse motion) and for a key or axis event with no key or
+    /// direction.
     /// </summary>
     public static SerializedInputEvent? FromInputEventNullable(InputEvent? inputEvent)
     {
         switch (inputEvent)
         {
-            case InputEventKey { Pressed: true, Echo: false } key:
+            case InputEventKey key:
                 var keycode = key.PhysicalKeycode != Key.None ? key.PhysicalKeycode : key.Keycode;
-                return new SerializedInputEvent { Kind = SerializedInputEventKind.Key, Code = (long)keycode };
-            case InputEventMouseButton { Pressed: true } mouse:
+                return keycode == Key.None
+                    ? null
+                    : new SerializedInputEvent { Kind = SerializedInputEventKind.Key, Code = (long)keycode };
+            case InputEventMouseButton mouse:
                 return new SerializedInputEvent { Kind = SerializedInputEventKind.MouseButton, Code = (long)mouse.ButtonIndex };
-            case InputEventJoypadButton { Pressed: true } button:
+            case InputEventJoypadButton button:
                 return new SerializedInputEvent { Kind = SerializedInputEventKind.JoypadButton, Code = (long)button.ButtonIndex };
-            case InputEventJoypadMotion motion when Math.Abs(motion.AxisValue) > 0.5f:
+            case InputEventJoypadMotion motion when motion.AxisValue != 0:
                 return new SerializedInputEvent
                 {
                     Kind = SerializedInputEventKind.JoypadMotion,
