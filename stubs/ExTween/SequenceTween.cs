@@ -8,6 +8,7 @@ public partial class SequenceTween : ITween
     private readonly List<ITween> _items = new();
     private int _index;
     private bool _isLooping;
+    private int _generation;
 
     public SequenceTween Add(ITween tween)
     {
@@ -23,13 +24,22 @@ public partial class SequenceTween : ITween
 
     public float Update(float dt)
     {
+        // A callback may clear or reset this sequence while it runs; the update then stops there.
+        var generation = _generation;
         while (true)
         {
+            if (_isLooping && _items.Count > 0 && _index >= _items.Count)
+            {
+                Reset();
+                generation = _generation;
+            }
+
             var dtAtPassStart = dt;
             while (_index < _items.Count)
             {
-                dt = _items[_index].Update(dt);
-                if (!_items[_index].IsDone())
+                var item = _items[_index];
+                dt = item.Update(dt);
+                if (generation != _generation || !item.IsDone())
                 {
                     return 0;
                 }
@@ -47,8 +57,6 @@ public partial class SequenceTween : ITween
             {
                 return 0;
             }
-
-            Reset();
         }
     }
 
@@ -62,13 +70,21 @@ public partial class SequenceTween : ITween
         }
 
         _index = 0;
+        _generation++;
     }
 
     public void SkipToEnd()
     {
-        for (; _index < _items.Count; _index++)
+        var generation = _generation;
+        while (_index < _items.Count)
         {
             _items[_index].SkipToEnd();
+            if (generation != _generation)
+            {
+                return;
+            }
+
+            _index++;
         }
     }
 
@@ -76,6 +92,7 @@ public partial class SequenceTween : ITween
     {
         _items.Clear();
         _index = 0;
+        _generation++;
     }
 
     public void UpdateAndClearIfDone(float dt)
