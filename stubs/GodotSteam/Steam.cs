@@ -57,7 +57,8 @@ public partial class Steam : GodotObject
     public static string GetPersonaName() => _isInitialized ? System.Environment.UserName : "";
 
     /// <summary>Only the local user is known to this client, so any other id is unknown.</summary>
-    public static string GetFriendPersonaName(ulong steamId) => steamId == GetSteamID() ? GetPersonaName() : "[unknown]";
+    public static string GetFriendPersonaName(ulong steamId) =>
+        _isInitialized && steamId == LocalSteamId ? GetPersonaName() : "[unknown]";
 
     public static int GetFriendCount(FriendFlag flags) => 0;
 
@@ -136,6 +137,16 @@ public partial class Steam : GodotObject
 
         _achievements.Add(name);
         return true;
+    }
+
+    /// <summary>Whether the user has the achievement: "ret" (false if not signed in) and "achieved".</summary>
+    public static Godot.Collections.Dictionary GetAchievement(string name)
+    {
+        return new Godot.Collections.Dictionary
+        {
+            ["ret"] = _isInitialized,
+            ["achieved"] = _achievements.Contains(name),
+        };
     }
 
     public static bool ClearAchievement(string name)
