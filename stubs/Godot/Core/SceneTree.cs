@@ -24,8 +24,25 @@ public partial class SceneTree : MainLoop
     private readonly TreeSynchronizationContext _context;
     private bool _quit;
 
+    private static readonly List<WeakReference<SceneTree>> _trees = new();
+
+    /// <summary>Runs the action for each live tree (the display's window is every tree's root window).</summary>
+    internal static void ForEachTree(Action<SceneTree> action)
+    {
+        List<SceneTree> trees;
+        lock (_trees)
+        {
+            _trees.RemoveAll(w => !w.TryGetTarget(out _));
+            trees = _trees.Select(w => w.TryGetTarget(out SceneTree? t) ? t : null).OfType<SceneTree>().ToList();
+        }
+        foreach (SceneTree tree in trees)
+            action(tree);
+    }
+
     public SceneTree()
     {
+        lock (_trees)
+            _trees.Add(new WeakReference<SceneTree>(this));
         _context = new TreeSynchronizationContext(this);
         SynchronizationContext.SetSynchronizationContext(_context);
         Root = new Window { Name = "root" };
@@ -76,8 +93,8 @@ public partial class SceneTree : MainLoop
     }
 
     /// <summary>
-    /// The stand-in's frame: input events, physics process, process, deferred calls, queued frees, timers,
-    /// tweens and async continuations. Returns true once Quit was called.
+    /// The stand-in's frame: input events, physics process, multiplayer poll, process, deferred calls, queued frees,
+    /// timers and async continuations. Returns true once Quit was called.
     /// </summary>
     public bool Step(double delta)
     {
@@ -105,7 +122,6 @@ public partial class SceneTree : MainLoop
                 }
             }
             Engine.InPhysicsFrame = false;
-            ProcessTweens(delta, physics: true);
             FlushDeferred();
 
             LastProcessDelta = delta;
@@ -124,7 +140,6 @@ public partial class SceneTree : MainLoop
             FlushDeferred();
             FlushDeleteQueue();
             ProcessTimers(delta);
-            ProcessTweens(delta, physics: false);
             RunContinuations();
             FlushDeferred();
             FlushDeleteQueue();
