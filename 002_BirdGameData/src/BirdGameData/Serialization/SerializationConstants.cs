@@ -47,7 +47,8 @@ public static class SerializationConstants
     public static string PhotoPath(string photoName) => Path.Combine(PhotoPathRoot, photoName + ".json");
 
     /// <summary>
-    /// Lists DLC app ids, one per line, that count as owned without Steam (for development).
+    /// The file the game reads DLC bypass codes from, one per line (see the game's DlcBypass). The
+    /// game only reads it; nothing here creates it.
     /// </summary>
     public static string DlcBypassTxt => UserPath("dlc_bypass.txt");
 
