@@ -101,6 +101,7 @@ public class SerializedState
     private static void Write(string fileName, object value)
     {
         var path = SerializationConstants.UserPath(fileName);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         var temporaryPath = path + ".tmp";
         File.WriteAllText(temporaryPath, JsonConvert.SerializeObject(value, JsonSettings));
         File.Move(temporaryPath, path, true);
