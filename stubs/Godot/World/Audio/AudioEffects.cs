@@ -7,17 +7,10 @@ public partial class AudioEffect : Resource
 
 public partial class AudioEffectCapture : AudioEffect
 {
-    /// <summary>Seconds of audio the capture can hold.</summary>
-    public float BufferLength { get; set; } = 0.1f;
-
     public int GetFramesAvailable() => 0;
 
     public bool CanGetBuffer(int frames) => frames <= GetFramesAvailable();
 
     /// <summary>The next frames, or none when fewer than <paramref name="frames"/> are held.</summary>
     public Vector2[] GetBuffer(int frames) => System.Array.Empty<Vector2>();
-
-    public void ClearBuffer()
-    {
-    }
 }

@@ -10,15 +10,13 @@ public static partial class AudioServer
         public float VolumeDb;
         public bool Mute;
         public StringName Send = "";
-        public readonly List<(AudioEffect Effect, bool Enabled)> Effects = new();
+        public readonly List<AudioEffect> Effects = new();
     }
 
     /// <summary>Godot's default layout: one "Master" bus.</summary>
     private static readonly List<Bus> _buses = new() { new Bus { Name = "Master" } };
 
     public static event Action BusLayoutChanged;
-
-    public static event Action<long, StringName, StringName> BusRenamed;
 
     public static int BusCount
     {
@@ -32,8 +30,6 @@ public static partial class AudioServer
             BusLayoutChanged?.Invoke();
         }
     }
-
-    public static int GetBusCount() => _buses.Count;
 
     /// <summary>Adds a bus (sending to Master) at the position, or at the end.</summary>
     public static void AddBus(int atPosition = -1)
@@ -68,12 +64,7 @@ public static partial class AudioServer
             if (other.Send == old)
                 other.Send = name;
         }
-        BusRenamed?.Invoke(busIdx, old, name);
     }
-
-    public static float GetBusVolumeDb(int busIdx) => _buses[busIdx].VolumeDb;
-
-    public static void SetBusVolumeDb(int busIdx, float volumeDb) => _buses[busIdx].VolumeDb = volumeDb;
 
     public static float GetBusVolumeLinear(int busIdx) => Mathf.DbToLinear(_buses[busIdx].VolumeDb);
 
@@ -89,26 +80,18 @@ public static partial class AudioServer
 
     public static void AddBusEffect(int busIdx, AudioEffect effect, int atPosition = -1)
     {
-        List<(AudioEffect Effect, bool Enabled)> effects = _buses[busIdx].Effects;
+        List<AudioEffect> effects = _buses[busIdx].Effects;
         if (atPosition < 0 || atPosition >= effects.Count)
-            effects.Add((effect, true));
+            effects.Add(effect);
         else
-            effects.Insert(atPosition, (effect, true));
+            effects.Insert(atPosition, effect);
     }
 
     public static void RemoveBusEffect(int busIdx, int effectIdx) => _buses[busIdx].Effects.RemoveAt(effectIdx);
 
-    public static AudioEffect GetBusEffect(int busIdx, int effectIdx) => _buses[busIdx].Effects[effectIdx].Effect;
+    public static AudioEffect GetBusEffect(int busIdx, int effectIdx) => _buses[busIdx].Effects[effectIdx];
 
     public static int GetBusEffectCount(int busIdx) => _buses[busIdx].Effects.Count;
-
-    public static bool IsBusEffectEnabled(int busIdx, int effectIdx) => _buses[busIdx].Effects[effectIdx].Enabled;
-
-    public static void SetBusEffectEnabled(int busIdx, int effectIdx, bool enabled)
-    {
-        List<(AudioEffect Effect, bool Enabled)> effects = _buses[busIdx].Effects;
-        effects[effectIdx] = (effects[effectIdx].Effect, enabled);
-    }
 
     private static string UniqueName(string name)
     {

@@ -42,27 +42,11 @@ public partial class AudioStreamPlayer : Node
 
     public int MaxPolyphony { get; set; } = 1;
 
-    public bool Playing
-    {
-        get => _player.Playing;
-        set
-        {
-            if (value)
-                Play();
-            else
-                Stop();
-        }
-    }
-
     public void Play(float fromPosition = 0f) => _player.Play(fromPosition);
 
     public void Stop() => _player.Stop();
 
     public bool IsPlaying() => _player.Playing;
-
-    public double GetPlaybackPosition() => _player.Position;
-
-    public bool HasStreamPlayback() => _player.Playback != null;
 
     public AudioStreamPlayback GetStreamPlayback() => _player.Playback;
 

@@ -44,32 +44,14 @@ public partial class AudioStreamPlayer3D : Node3D
 
     public float UnitSize { get; set; } = 10f;
 
-    public float MaxDb { get; set; } = 3f;
-
     /// <summary>0 means no limit.</summary>
     public float MaxDistance { get; set; }
-
-    public bool Playing
-    {
-        get => _player.Playing;
-        set
-        {
-            if (value)
-                Play();
-            else
-                Stop();
-        }
-    }
 
     public void Play(float fromPosition = 0f) => _player.Play(fromPosition);
 
     public void Stop() => _player.Stop();
 
     public bool IsPlaying() => _player.Playing;
-
-    public double GetPlaybackPosition() => _player.Position;
-
-    public bool HasStreamPlayback() => _player.Playback != null;
 
     public AudioStreamPlayback GetStreamPlayback() => _player.Playback;
 
@@ -92,30 +74,13 @@ public partial class AudioStreamPlayer3D : Node3D
     }
 }
 
-/// <summary>Where 3D sound is heard from; the viewport's current one.</summary>
+/// <summary>Where 3D sound is heard from: the viewport's current one.</summary>
 public partial class AudioListener3D : Node3D
 {
-    private bool _current;
-
     public void MakeCurrent()
     {
         Viewport viewport = GetViewport();
         if (viewport != null)
-            viewport.CurrentAudioListener3D?.ClearCurrentFlag();
-        _current = true;
-        if (viewport != null)
             viewport.CurrentAudioListener3D = this;
     }
-
-    public void ClearCurrent()
-    {
-        Viewport viewport = GetViewport();
-        if (viewport != null && viewport.CurrentAudioListener3D == this)
-            viewport.CurrentAudioListener3D = null;
-        _current = false;
-    }
-
-    public bool IsCurrent() => _current;
-
-    private void ClearCurrentFlag() => _current = false;
 }

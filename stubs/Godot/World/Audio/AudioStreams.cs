@@ -69,10 +69,6 @@ public partial class AudioStreamGeneratorPlayback : AudioStreamPlayback
         return true;
     }
 
-    public bool PushFrame(Vector2 frame) => PushBuffer(new[] { frame });
-
-    public void ClearBuffer() => _buffered = 0;
-
     private void Drain()
     {
         double now = _clock.Elapsed.TotalSeconds;

@@ -1,19 +1,15 @@
 // Stand-in for the Godot engine's C# API: the playing state that AudioStreamPlayer and AudioStreamPlayer3D share.
-using System.Diagnostics;
-
 namespace Godot;
 
 /// <summary>
-/// Plays a stream silently: keeps its playback and position, and reports the end once the stream's length
+/// Plays a stream silently: keeps its playback, and reports the end once the stream's length
 /// (at the pitch scale) has passed in the tree's time.
 /// </summary>
 internal sealed class SilentPlayer
 {
     private readonly Node _owner;
     private readonly Action _finished;
-    private readonly Stopwatch _clock = new();
     private int _session;
-    private double _from;
 
     public SilentPlayer(Node owner, Action finished)
     {
@@ -33,8 +29,6 @@ internal sealed class SilentPlayer
         int session = ++_session;
         Playing = true;
         Playback = Stream.CreatePlayback();
-        _from = fromPosition;
-        _clock.Restart();
         if (Stream.IsEndless)
             return;
         double remaining = Math.Max(0, Stream.GetLength() - fromPosition) / Math.Max(PitchScale, 0.01f);
@@ -52,8 +46,5 @@ internal sealed class SilentPlayer
         _session++;
         Playing = false;
         Playback = null;
-        _clock.Reset();
     }
-
-    public double Position => Playing ? _from + _clock.Elapsed.TotalSeconds * PitchScale : 0;
 }

@@ -1,5 +1,4 @@
 // Stand-in for the Godot engine's C# API: FileAccess, reading and writing real files by res://, user:// or OS path.
-using System;
 using System.IO;
 using System.Text;
 
@@ -16,18 +15,14 @@ public partial class FileAccess : RefCounted
         WriteRead = 7,
     }
 
-    private static Error _lastOpenError = Error.Ok;
-
     private FileStream _stream;
-    private readonly string _path;
 
-    private FileAccess(FileStream stream, string path)
+    private FileAccess(FileStream stream)
     {
         _stream = stream;
-        _path = path;
     }
 
-    /// <summary>Opens the file, or returns null (see <see cref="GetOpenError"/>).</summary>
+    /// <summary>Opens the file, or returns null when it can't be opened.</summary>
     public static FileAccess Open(string path, ModeFlags flags)
     {
         string realPath = ProjectSettings.GlobalizePath(path);
@@ -40,53 +35,13 @@ public partial class FileAccess : RefCounted
                 ModeFlags.ReadWrite => new FileStream(realPath, FileMode.Open, System.IO.FileAccess.ReadWrite),
                 _ => new FileStream(realPath, FileMode.Create, System.IO.FileAccess.ReadWrite),
             };
-            _lastOpenError = Error.Ok;
-            return new FileAccess(stream, path);
+            return new FileAccess(stream);
         }
-        catch (Exception e) when (e is FileNotFoundException or DirectoryNotFoundException)
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
         {
-            _lastOpenError = Error.FileNotFound;
+            return null;
         }
-        catch (UnauthorizedAccessException)
-        {
-            _lastOpenError = Error.FileNoPermission;
-        }
-        catch (IOException)
-        {
-            _lastOpenError = Error.FileCantOpen;
-        }
-        return null;
     }
-
-    public static Error GetOpenError() => _lastOpenError;
-
-    public static bool FileExists(string path) => File.Exists(ProjectSettings.GlobalizePath(path));
-
-    public static string GetFileAsString(string path)
-    {
-        string realPath = ProjectSettings.GlobalizePath(path);
-        return File.Exists(realPath) ? File.ReadAllText(realPath) : "";
-    }
-
-    public static byte[] GetFileAsBytes(string path)
-    {
-        string realPath = ProjectSettings.GlobalizePath(path);
-        return File.Exists(realPath) ? File.ReadAllBytes(realPath) : Array.Empty<byte>();
-    }
-
-    public string GetPath() => _path;
-
-    public string GetPathAbsolute() => ProjectSettings.GlobalizePath(_path);
-
-    public bool IsOpen() => _stream != null;
-
-    public ulong GetLength() => (ulong)_stream.Length;
-
-    public ulong GetPosition() => (ulong)_stream.Position;
-
-    public void Seek(ulong position) => _stream.Position = (long)position;
-
-    public bool EofReached() => _stream.Position >= _stream.Length;
 
     /// <summary>The rest of the file as UTF-8 text.</summary>
     public string GetAsText()
@@ -95,41 +50,10 @@ public partial class FileAccess : RefCounted
         return reader.ReadToEnd();
     }
 
-    public string GetLine()
-    {
-        var bytes = new System.Collections.Generic.List<byte>();
-        int b;
-        while ((b = _stream.ReadByte()) != -1 && b != '\n')
-            bytes.Add((byte)b);
-        return Encoding.UTF8.GetString(bytes.ToArray()).TrimEnd('\r');
-    }
-
-    public byte[] GetBuffer(long length)
-    {
-        var buffer = new byte[Math.Min(length, _stream.Length - _stream.Position)];
-        int read = _stream.Read(buffer, 0, buffer.Length);
-        return read == buffer.Length ? buffer : buffer[..read];
-    }
-
-    public bool StoreString(string text)
-    {
-        StoreBuffer(Encoding.UTF8.GetBytes(text));
-        return true;
-    }
-
-    public bool StoreLine(string line) => StoreString(line + "\n");
-
-    public bool StoreBuffer(byte[] buffer)
-    {
-        _stream.Write(buffer, 0, buffer.Length);
-        return true;
-    }
-
-    public void Flush() => _stream.Flush();
-
-    public void Close()
+    protected override void Dispose(bool disposing)
     {
         _stream?.Dispose();
         _stream = null;
+        base.Dispose(disposing);
     }
 }

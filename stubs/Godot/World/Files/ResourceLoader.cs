@@ -51,12 +51,6 @@ public static partial class ResourceLoader
         return path.StartsWith("res://", StringComparison.Ordinal) && IsResourceExtension(Path.GetExtension(path).ToLowerInvariant());
     }
 
-    public static bool HasCached(string path)
-    {
-        lock (_cache)
-            return _cache.ContainsKey(path);
-    }
-
     /// <summary>Loads at once; the result waits for <see cref="LoadThreadedGet"/>.</summary>
     public static Error LoadThreadedRequest(string path, string typeHint = "", bool useSubThreads = false, CacheMode cacheMode = CacheMode.Reuse)
     {

@@ -33,8 +33,6 @@ public partial struct Basis : IEquatable<Basis>
     {
     }
 
-    public static Basis Identity => new(new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1));
-
     /// <summary>The element in row <paramref name="row"/>, column <paramref name="column"/>.</summary>
     private readonly float At(int row, int column) => column switch { 0 => X[row], 1 => Y[row], _ => Z[row] };
 
@@ -72,11 +70,6 @@ public partial struct Basis : IEquatable<Basis>
 
     public readonly float Determinant() => X.Dot(Y.Cross(Z));
 
-    public readonly Basis Transposed() => new(
-        new Vector3(X.X, Y.X, Z.X),
-        new Vector3(X.Y, Y.Y, Z.Y),
-        new Vector3(X.Z, Y.Z, Z.Z));
-
     public readonly Basis Inverse()
     {
         float det = Determinant();
@@ -96,8 +89,6 @@ public partial struct Basis : IEquatable<Basis>
     }
 
     public readonly Basis Scaled(Vector3 scale) => FromScale(scale) * this;
-
-    public readonly Basis Rotated(Vector3 axis, float angle) => new Basis(axis, angle) * this;
 
     public readonly Quaternion GetRotationQuaternion()
     {

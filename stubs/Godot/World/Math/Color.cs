@@ -32,24 +32,6 @@ public partial struct Color : IEquatable<Color>
         this = FromHtml(code);
     }
 
-    public int R8
-    {
-        readonly get => (int)MathF.Round(R * 255f);
-        set => R = value / 255f;
-    }
-
-    public int G8
-    {
-        readonly get => (int)MathF.Round(G * 255f);
-        set => G = value / 255f;
-    }
-
-    public int B8
-    {
-        readonly get => (int)MathF.Round(B * 255f);
-        set => B = value / 255f;
-    }
-
     public int A8
     {
         readonly get => (int)MathF.Round(A * 255f);
@@ -100,17 +82,9 @@ public partial struct Color : IEquatable<Color>
         Mathf.Lerp(B, to.B, weight),
         Mathf.Lerp(A, to.A, weight));
 
-    public readonly Color Darkened(float amount) => new(R * (1f - amount), G * (1f - amount), B * (1f - amount), A);
-    public readonly Color Lightened(float amount) => new(R + (1f - R) * amount, G + (1f - G) * amount, B + (1f - B) * amount, A);
-
-    public static Color operator +(Color a, Color b) => new(a.R + b.R, a.G + b.G, a.B + b.B, a.A + b.A);
-    public static Color operator -(Color a, Color b) => new(a.R - b.R, a.G - b.G, a.B - b.B, a.A - b.A);
     public static Color operator *(Color a, Color b) => new(a.R * b.R, a.G * b.G, a.B * b.B, a.A * b.A);
     public static Color operator *(Color c, float s) => new(c.R * s, c.G * s, c.B * s, c.A * s);
     public static Color operator *(float s, Color c) => c * s;
-    public static Color operator /(Color c, float s) => new(c.R / s, c.G / s, c.B / s, c.A / s);
-    public static bool operator ==(Color a, Color b) => a.Equals(b);
-    public static bool operator !=(Color a, Color b) => !a.Equals(b);
 
     public readonly bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
     public override readonly bool Equals(object obj) => obj is Color other && Equals(other);

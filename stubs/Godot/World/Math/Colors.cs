@@ -26,7 +26,6 @@ public static partial class Colors
     public static Color Orange => Color.Color8(255, 165, 0);
     public static Color OrangeRed => Color.Color8(255, 69, 0);
     public static Color Red => Color.Color8(255, 0, 0);
-    public static Color Transparent => new(1, 1, 1, 0);
     public static Color Violet => Color.Color8(238, 130, 238);
     public static Color White => Color.Color8(255, 255, 255);
     public static Color Yellow => Color.Color8(255, 255, 0);

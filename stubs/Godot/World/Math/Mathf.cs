@@ -25,10 +25,6 @@ public static partial class Mathf
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     public static double Clamp(double value, double min, double max) => value < min ? min : value > max ? max : value;
 
-    public static int Sign(int s) => Math.Sign(s);
-    public static int Sign(float s) => Math.Sign(s);
-    public static int Sign(double s) => Math.Sign(s);
-
     public static float Sin(float s) => MathF.Sin(s);
     public static double Sin(double s) => Math.Sin(s);
     public static float Cos(float s) => MathF.Cos(s);
@@ -37,13 +33,7 @@ public static partial class Mathf
     public static double Tan(double s) => Math.Tan(s);
     public static float Atan(float s) => MathF.Atan(s);
     public static double Atan(double s) => Math.Atan(s);
-    public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-    public static float Sqrt(float s) => MathF.Sqrt(s);
-    public static float Pow(float x, float y) => MathF.Pow(x, y);
-    public static double Pow(double x, double y) => Math.Pow(x, y);
-    public static float Floor(float s) => MathF.Floor(s);
     public static float Round(float s) => MathF.Round(s, MidpointRounding.AwayFromZero);
-    public static float Log(float s) => MathF.Log(s);
 
     public static float DegToRad(float deg) => deg * (Pi / 180f);
     public static double DegToRad(double deg) => deg * (Math.PI / 180.0);
@@ -59,33 +49,6 @@ public static partial class Mathf
         Math.Abs(to - from) <= delta ? to : from + Math.Sign(to - from) * delta;
 
     public static bool IsZeroApprox(float s) => MathF.Abs(s) < Epsilon;
-    public static bool IsEqualApprox(float a, float b)
-    {
-        if (a == b)
-            return true;
-        float tolerance = Epsilon * MathF.Abs(a);
-        if (tolerance < Epsilon)
-            tolerance = Epsilon;
-        return MathF.Abs(a - b) < tolerance;
-    }
-
-    /// <summary>Godot's easing curve: positive curves ease in/out, negative ones ease in-out.</summary>
-    public static float Ease(float s, float curve)
-    {
-        if (s < 0f)
-            s = 0f;
-        else if (s > 1f)
-            s = 1f;
-        if (curve > 0f)
-            return curve < 1f ? 1f - MathF.Pow(1f - s, 1f / curve) : MathF.Pow(s, curve);
-        if (curve < 0f)
-        {
-            if (s < 0.5f)
-                return MathF.Pow(s * 2f, -curve) * 0.5f;
-            return (1f - MathF.Pow(1f - (s - 0.5f) * 2f, -curve)) * 0.5f + 0.5f;
-        }
-        return 0f;
-    }
 
     public static float LinearToDb(float linear) => MathF.Log(linear) * 8.685889638065037f;
     public static double LinearToDb(double linear) => Math.Log(linear) * 8.685889638065037;

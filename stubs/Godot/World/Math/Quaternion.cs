@@ -61,10 +61,7 @@ public partial struct Quaternion : IEquatable<Quaternion>
     public readonly float LengthSquared() => Dot(this);
     public readonly float Dot(Quaternion b) => X * b.X + Y * b.Y + Z * b.Z + W * b.W;
     public readonly Quaternion Normalized() => this / Length();
-    public readonly Quaternion Inverse() => new(-X, -Y, -Z, W);
     public readonly Vector3 GetEuler() => new Basis(this).GetEuler();
-
-    public readonly float GetAngle() => 2f * MathF.Acos(Math.Clamp(W, -1f, 1f));
 
     public readonly Quaternion Slerp(Quaternion to, float weight)
     {
@@ -108,13 +105,9 @@ public partial struct Quaternion : IEquatable<Quaternion>
         return v + (uv * q.W + u.Cross(uv)) * 2f;
     }
 
-    public static Quaternion operator +(Quaternion a, Quaternion b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
-    public static Quaternion operator -(Quaternion a, Quaternion b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W);
     public static Quaternion operator -(Quaternion q) => new(-q.X, -q.Y, -q.Z, -q.W);
     public static Quaternion operator *(Quaternion q, float s) => new(q.X * s, q.Y * s, q.Z * s, q.W * s);
     public static Quaternion operator /(Quaternion q, float s) => new(q.X / s, q.Y / s, q.Z / s, q.W / s);
-    public static bool operator ==(Quaternion a, Quaternion b) => a.Equals(b);
-    public static bool operator !=(Quaternion a, Quaternion b) => !a.Equals(b);
 
     public readonly bool Equals(Quaternion other) => X == other.X && Y == other.Y && Z == other.Z && W == other.W;
     public override readonly bool Equals(object obj) => obj is Quaternion other && Equals(other);

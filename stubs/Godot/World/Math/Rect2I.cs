@@ -28,11 +28,6 @@ public partial struct Rect2I : IEquatable<Rect2I>
 
     public readonly bool HasArea() => Size.X > 0 && Size.Y > 0;
 
-    public static implicit operator Rect2(Rect2I r) => new(r.Position, r.Size);
-
-    public static bool operator ==(Rect2I a, Rect2I b) => a.Equals(b);
-    public static bool operator !=(Rect2I a, Rect2I b) => !a.Equals(b);
-
     public readonly bool Equals(Rect2I other) => Position == other.Position && Size == other.Size;
     public override readonly bool Equals(object obj) => obj is Rect2I other && Equals(other);
     public override readonly int GetHashCode() => HashCode.Combine(Position, Size);

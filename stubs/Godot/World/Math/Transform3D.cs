@@ -14,18 +14,9 @@ public partial struct Transform3D : IEquatable<Transform3D>
         Origin = origin;
     }
 
-    public static Transform3D Identity => new(Basis.Identity, Vector3.Zero);
-
     public readonly Transform3D AffineInverse()
     {
         Basis inverse = Basis.Inverse();
-        return new Transform3D(inverse, inverse * -Origin);
-    }
-
-    /// <summary>The inverse of a transform without scale.</summary>
-    public readonly Transform3D Inverse()
-    {
-        Basis inverse = Basis.Transposed();
         return new Transform3D(inverse, inverse * -Origin);
     }
 
@@ -42,26 +33,10 @@ public partial struct Transform3D : IEquatable<Transform3D>
 
     public readonly Transform3D Orthonormalized() => new(Basis.Orthonormalized(), Origin);
 
-    /// <summary>Translated in the parent's frame.</summary>
-    public readonly Transform3D Translated(Vector3 offset) => new(Basis, Origin + offset);
-
-    /// <summary>Translated in its own frame.</summary>
-    public readonly Transform3D TranslatedLocal(Vector3 offset) => new(Basis, Origin + Basis * offset);
-
-    public readonly Transform3D Scaled(Vector3 scale) => new(Basis.Scaled(scale), Origin * scale);
-
-    public readonly Transform3D Rotated(Vector3 axis, float angle)
-    {
-        var rotation = new Basis(axis, angle);
-        return new Transform3D(rotation * Basis, rotation * Origin);
-    }
-
     public static Transform3D operator *(Transform3D a, Transform3D b) => new(a.Basis * b.Basis, a * b.Origin);
     public static Vector3 operator *(Transform3D t, Vector3 v) => t.Basis * v + t.Origin;
     /// <summary>The inverse transform of a vector (exact for transforms without scale).</summary>
     public static Vector3 operator *(Vector3 v, Transform3D t) => (v - t.Origin) * t.Basis;
-    public static bool operator ==(Transform3D a, Transform3D b) => a.Equals(b);
-    public static bool operator !=(Transform3D a, Transform3D b) => !a.Equals(b);
 
     public readonly bool Equals(Transform3D other) => Basis == other.Basis && Origin == other.Origin;
     public override readonly bool Equals(object obj) => obj is Transform3D other && Equals(other);

@@ -16,22 +16,13 @@ public partial struct Vector2 : IEquatable<Vector2>
 
     public static Vector2 Zero => new(0, 0);
     public static Vector2 One => new(1, 1);
-    public static Vector2 Up => new(0, -1);
-    public static Vector2 Down => new(0, 1);
-    public static Vector2 Left => new(-1, 0);
-    public static Vector2 Right => new(1, 0);
 
     public static Vector2 FromAngle(float angle) => new(MathF.Cos(angle), MathF.Sin(angle));
 
     public readonly float Length() => MathF.Sqrt(X * X + Y * Y);
     public readonly float LengthSquared() => X * X + Y * Y;
     public readonly float Angle() => MathF.Atan2(Y, X);
-    public readonly float Aspect() => X / Y;
     public readonly float Dot(Vector2 with) => X * with.X + Y * with.Y;
-    public readonly float Cross(Vector2 with) => X * with.Y - Y * with.X;
-    public readonly float DistanceTo(Vector2 to) => (to - this).Length();
-    public readonly float DistanceSquaredTo(Vector2 to) => (to - this).LengthSquared();
-    public readonly Vector2 DirectionTo(Vector2 to) => (to - this).Normalized();
 
     public readonly Vector2 Normalized()
     {
@@ -42,29 +33,12 @@ public partial struct Vector2 : IEquatable<Vector2>
         return new Vector2(X / length, Y / length);
     }
 
-    public readonly Vector2 Rotated(float angle)
-    {
-        float sin = MathF.Sin(angle);
-        float cos = MathF.Cos(angle);
-        return new Vector2(X * cos - Y * sin, X * sin + Y * cos);
-    }
-
     public readonly Vector2 Lerp(Vector2 to, float weight) => new(Mathf.Lerp(X, to.X, weight), Mathf.Lerp(Y, to.Y, weight));
 
-    public readonly Vector2 MoveToward(Vector2 to, float delta)
-    {
-        Vector2 difference = to - this;
-        float length = difference.Length();
-        return length <= delta || length < Mathf.Epsilon ? to : this + difference / length * delta;
-    }
+    public readonly Vector2 Max(Vector2 with) => new(MathF.Max(X, with.X), MathF.Max(Y, with.Y));
 
     public readonly Vector2 Abs() => new(MathF.Abs(X), MathF.Abs(Y));
-    public readonly Vector2 Floor() => new(MathF.Floor(X), MathF.Floor(Y));
     public readonly Vector2 Round() => new(Mathf.Round(X), Mathf.Round(Y));
-    public readonly Vector2 Sign() => new(MathF.Sign(X), MathF.Sign(Y));
-    public readonly Vector2 Clamp(Vector2 min, Vector2 max) => new(Mathf.Clamp(X, min.X, max.X), Mathf.Clamp(Y, min.Y, max.Y));
-    public readonly bool IsZeroApprox() => Mathf.IsZeroApprox(X) && Mathf.IsZeroApprox(Y);
-    public readonly bool IsEqualApprox(Vector2 other) => Mathf.IsEqualApprox(X, other.X) && Mathf.IsEqualApprox(Y, other.Y);
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.X + b.X, a.Y + b.Y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);

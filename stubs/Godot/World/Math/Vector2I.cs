@@ -15,11 +15,9 @@ public partial struct Vector2I : IEquatable<Vector2I>
     }
 
     public static Vector2I Zero => new(0, 0);
-    public static Vector2I One => new(1, 1);
 
     public static Vector2I operator +(Vector2I a, Vector2I b) => new(a.X + b.X, a.Y + b.Y);
     public static Vector2I operator -(Vector2I a, Vector2I b) => new(a.X - b.X, a.Y - b.Y);
-    public static Vector2I operator *(Vector2I v, int s) => new(v.X * s, v.Y * s);
     public static Vector2I operator /(Vector2I v, int s) => new(v.X / s, v.Y / s);
     public static bool operator ==(Vector2I a, Vector2I b) => a.Equals(b);
     public static bool operator !=(Vector2I a, Vector2I b) => !a.Equals(b);

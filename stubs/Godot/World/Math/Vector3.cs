@@ -21,7 +21,6 @@ public partial struct Vector3 : IEquatable<Vector3>
     public static Vector3 Up => new(0, 1, 0);
     public static Vector3 Down => new(0, -1, 0);
     public static Vector3 Right => new(1, 0, 0);
-    public static Vector3 Left => new(-1, 0, 0);
     public static Vector3 Forward => new(0, 0, -1);
     public static Vector3 Back => new(0, 0, 1);
 
@@ -46,8 +45,6 @@ public partial struct Vector3 : IEquatable<Vector3>
     public readonly Vector3 Cross(Vector3 with) => new(Y * with.Z - Z * with.Y, Z * with.X - X * with.Z, X * with.Y - Y * with.X);
     public readonly float DistanceTo(Vector3 to) => (to - this).Length();
     public readonly float DistanceSquaredTo(Vector3 to) => (to - this).LengthSquared();
-    public readonly Vector3 DirectionTo(Vector3 to) => (to - this).Normalized();
-    public readonly float AngleTo(Vector3 to) => MathF.Atan2(Cross(to).Length(), Dot(to));
 
     public readonly Vector3 Normalized()
     {
@@ -63,40 +60,7 @@ public partial struct Vector3 : IEquatable<Vector3>
     public readonly Vector3 Lerp(Vector3 to, float weight) =>
         new(Mathf.Lerp(X, to.X, weight), Mathf.Lerp(Y, to.Y, weight), Mathf.Lerp(Z, to.Z, weight));
 
-    /// <summary>Spherical interpolation: rotates toward <paramref name="to"/> and interpolates the length.</summary>
-    public readonly Vector3 Slerp(Vector3 to, float weight)
-    {
-        float startLengthSquared = LengthSquared();
-        float endLengthSquared = to.LengthSquared();
-        if (startLengthSquared == 0f || endLengthSquared == 0f)
-            return Lerp(to, weight);
-        Vector3 axis = Cross(to);
-        float axisLengthSquared = axis.LengthSquared();
-        if (axisLengthSquared == 0f)
-            return Lerp(to, weight);
-        axis /= MathF.Sqrt(axisLengthSquared);
-        float startLength = MathF.Sqrt(startLengthSquared);
-        float resultLength = Mathf.Lerp(startLength, MathF.Sqrt(endLengthSquared), weight);
-        float angle = AngleTo(to);
-        return Rotated(axis, angle * weight) * (resultLength / startLength);
-    }
-
-    public readonly Vector3 MoveToward(Vector3 to, float delta)
-    {
-        Vector3 difference = to - this;
-        float length = difference.Length();
-        return length <= delta || length < Mathf.Epsilon ? to : this + difference / length * delta;
-    }
-
-    public readonly Vector3 Abs() => new(MathF.Abs(X), MathF.Abs(Y), MathF.Abs(Z));
-    public readonly Vector3 Floor() => new(MathF.Floor(X), MathF.Floor(Y), MathF.Floor(Z));
-    public readonly Vector3 Round() => new(Mathf.Round(X), Mathf.Round(Y), Mathf.Round(Z));
-    public readonly Vector3 Sign() => new(MathF.Sign(X), MathF.Sign(Y), MathF.Sign(Z));
-    public readonly Vector3 Clamp(Vector3 min, Vector3 max) =>
-        new(Mathf.Clamp(X, min.X, max.X), Mathf.Clamp(Y, min.Y, max.Y), Mathf.Clamp(Z, min.Z, max.Z));
     public readonly bool IsZeroApprox() => Mathf.IsZeroApprox(X) && Mathf.IsZeroApprox(Y) && Mathf.IsZeroApprox(Z);
-    public readonly bool IsEqualApprox(Vector3 other) =>
-        Mathf.IsEqualApprox(X, other.X) && Mathf.IsEqualApprox(Y, other.Y) && Mathf.IsEqualApprox(Z, other.Z);
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

@@ -1,5 +1,5 @@
-// Stand-in for the Godot engine's C# API: Camera3D, a perspective camera with real projection and unprojection
-// against its viewport's size (the field of view is vertical; nothing is rendered).
+// Stand-in for the Godot engine's C# API: Camera3D, a perspective camera that unprojects world points with real
+// maths against its viewport's size (the field of view is vertical; nothing is rendered).
 namespace Godot;
 
 public partial class Camera3D : Node3D
@@ -9,13 +9,7 @@ public partial class Camera3D : Node3D
 
     public float Fov { get; set; } = 75f;
 
-    public float Near { get; set; } = 0.05f;
-
     public float Far { get; set; } = 4000f;
-
-    public uint CullMask { get; set; } = 0xFFFFF;
-
-    public Environment Environment { get; set; }
 
     public bool Current
     {
@@ -72,48 +66,6 @@ public partial class Camera3D : Node3D
         float x = local.X / (depth * tanHalf * aspect);
         float y = local.Y / (depth * tanHalf);
         return new Vector2((x * 0.5f + 0.5f) * size.X, (-y * 0.5f + 0.5f) * size.Y);
-    }
-
-    public Vector3 ProjectRayOrigin(Vector2 screenPoint) => GlobalPosition;
-
-    /// <summary>The world direction through a viewport pixel.</summary>
-    public Vector3 ProjectRayNormal(Vector2 screenPoint) =>
-        (GlobalTransform.Basis.Orthonormalized() * LocalRay(screenPoint)).Normalized();
-
-    public Vector3 ProjectLocalRayNormal(Vector2 screenPoint) => LocalRay(screenPoint).Normalized();
-
-    /// <summary>The world point under a viewport pixel at <paramref name="zDepth"/> in front of the camera.</summary>
-    public Vector3 ProjectPosition(Vector2 screenPoint, float zDepth) =>
-        GlobalTransform.Orthonormalized() * (LocalRay(screenPoint) * zDepth);
-
-    /// <summary>True for a point closer than the near plane along the view direction (or behind).</summary>
-    public bool IsPositionBehind(Vector3 worldPoint)
-    {
-        Transform3D global = GlobalTransform;
-        Vector3 eyeDirection = -global.Basis.Z.Normalized();
-        return eyeDirection.Dot(worldPoint - global.Origin) < Near;
-    }
-
-    /// <summary>Between the near and far planes and inside the view's edges.</summary>
-    public bool IsPositionInFrustum(Vector3 worldPoint)
-    {
-        Vector3 local = GlobalTransform.Orthonormalized().AffineInverse() * worldPoint;
-        float depth = -local.Z;
-        if (depth < Near || depth > Far)
-            return false;
-        Vector2 size = ViewportSize();
-        float tanHalf = MathF.Tan(Mathf.DegToRad(Fov) * 0.5f);
-        return MathF.Abs(local.Y) <= depth * tanHalf && MathF.Abs(local.X) <= depth * tanHalf * size.X / size.Y;
-    }
-
-    /// <summary>The camera-space direction through a pixel, with z = -1.</summary>
-    private Vector3 LocalRay(Vector2 screenPoint)
-    {
-        Vector2 size = ViewportSize();
-        float tanHalf = MathF.Tan(Mathf.DegToRad(Fov) * 0.5f);
-        float x = (screenPoint.X / size.X * 2f - 1f) * tanHalf * size.X / size.Y;
-        float y = (1f - screenPoint.Y / size.Y * 2f) * tanHalf;
-        return new Vector3(x, y, -1f);
     }
 
     private Vector2 ViewportSize() => GetViewport()?.GetVisibleRect().Size ?? new Vector2(1152, 648);

@@ -8,8 +8,6 @@ public partial class Node3D : Node
     private Vector3 _scale = Vector3.One;
     private bool _visible = true;
 
-    public event Action VisibilityChanged { add => AddSignalHandler(SignalName.VisibilityChanged, value); remove => RemoveSignalHandler(SignalName.VisibilityChanged, value); }
-
     public Vector3 Position
     {
         get => _position;
@@ -100,31 +98,11 @@ public partial class Node3D : Node
         }
     }
 
-    public Vector3 GlobalRotationDegrees
-    {
-        get
-        {
-            Vector3 rotation = GlobalRotation;
-            return new Vector3(Mathf.RadToDeg(rotation.X), Mathf.RadToDeg(rotation.Y), Mathf.RadToDeg(rotation.Z));
-        }
-        set => GlobalRotation = new Vector3(Mathf.DegToRad(value.X), Mathf.DegToRad(value.Y), Mathf.DegToRad(value.Z));
-    }
-
     public bool Visible
     {
         get => _visible;
-        set
-        {
-            if (_visible == value)
-                return;
-            _visible = value;
-            EmitSignal(SignalName.VisibilityChanged);
-        }
+        set => _visible = value;
     }
-
-    public void Show() => Visible = true;
-
-    public void Hide() => Visible = false;
 
     /// <summary>Visible, inside the tree, and every Node3D ancestor visible.</summary>
     public bool IsVisibleInTree()
@@ -156,12 +134,6 @@ public partial class Node3D : Node
     /// <summary>Rotates about an axis in the parent's frame.</summary>
     public void Rotate(Vector3 axis, float angle) => SetBasis(new Basis(axis, angle) * Basis);
 
-    public void RotateObjectLocal(Vector3 axis, float angle) => SetBasis(Basis * new Basis(axis, angle));
-
-    public void Translate(Vector3 offset) => _position += Basis.Orthonormalized() * offset;
-
-    public void GlobalTranslate(Vector3 offset) => GlobalPosition += offset;
-
     /// <summary>Turns the node so that its -Z axis points at <paramref name="target"/> (global).</summary>
     public void LookAt(Vector3 target, Vector3? up = null, bool useModelFront = false)
     {
@@ -169,12 +141,6 @@ public partial class Node3D : Node
         Vector3 scale = global.Basis.Scale;
         Basis looking = Basis.LookingAt(target - global.Origin, up, useModelFront);
         GlobalTransform = new Transform3D(looking * Basis.FromScale(scale), global.Origin);
-    }
-
-    public void LookAtFromPosition(Vector3 position, Vector3 target, Vector3? up = null, bool useModelFront = false)
-    {
-        GlobalPosition = position;
-        LookAt(target, up, useModelFront);
     }
 
     private void SetBasis(Basis basis)
@@ -196,10 +162,5 @@ public partial class Node3D : Node
         public static readonly StringName GlobalBasis = "global_basis";
         public static readonly StringName Basis = "basis";
         public static readonly StringName Visible = "visible";
-    }
-
-    public new partial class SignalName : Node.SignalName
-    {
-        public static readonly StringName VisibilityChanged = "visibility_changed";
     }
 }

@@ -4,31 +4,16 @@ namespace Godot;
 
 public partial class VisualInstance3D : Node3D
 {
-    public uint Layers { get; set; } = 1;
 }
 
 public partial class GeometryInstance3D : VisualInstance3D
 {
-    public enum ShadowCastingSetting : long
-    {
-        Off = 0,
-        On = 1,
-        DoubleSided = 2,
-        ShadowsOnly = 3,
-    }
-
     public Material MaterialOverride { get; set; }
-
-    public ShadowCastingSetting CastShadow { get; set; } = ShadowCastingSetting.On;
-
-    public float VisibilityRangeBegin { get; set; }
 
     /// <summary>0 means no limit.</summary>
     public float VisibilityRangeEnd { get; set; }
 
     public void SetMaterialOverride(Material material) => MaterialOverride = material;
-
-    public Material GetMaterialOverride() => MaterialOverride;
 }
 
 public partial class MeshInstance3D : GeometryInstance3D
@@ -50,21 +35,9 @@ public partial class MeshInstance3D : GeometryInstance3D
 
 public partial class SpriteBase3D : GeometryInstance3D
 {
-    public bool Centered { get; set; } = true;
-
-    public Vector2 Offset { get; set; }
-
     public bool FlipH { get; set; }
 
-    public bool FlipV { get; set; }
-
     public Color Modulate { get; set; } = Colors.White;
-
-    public float PixelSize { get; set; } = 0.01f;
-
-    public BaseMaterial3D.BillboardModeEnum Billboard { get; set; }
-
-    public int RenderPriority { get; set; }
 }
 
 /// <summary>A texture (or one frame of a sprite sheet of Hframes × Vframes) shown in 3D.</summary>
@@ -88,25 +61,11 @@ public partial class Sprite3D : SpriteBase3D
                 _frame = value;
         }
     }
-
-    public bool RegionEnabled { get; set; }
-
-    public Rect2 RegionRect { get; set; }
 }
 
 public partial class Label3D : GeometryInstance3D
 {
     public string Text { get; set; } = "";
-
-    public int FontSize { get; set; } = 32;
-
-    public Color Modulate { get; set; } = Colors.White;
-
-    public Color OutlineModulate { get; set; } = Colors.Black;
-
-    public float PixelSize { get; set; } = 0.005f;
-
-    public BaseMaterial3D.BillboardModeEnum Billboard { get; set; }
 }
 
 /// <summary>
@@ -137,13 +96,9 @@ public partial class GpuParticles3D : GeometryInstance3D
 
     public bool OneShot { get; set; }
 
-    public int Amount { get; set; } = 8;
-
     public double Lifetime { get; set; } = 1.0;
 
     public float SpeedScale { get; set; } = 1f;
-
-    public Material ProcessMaterial { get; set; }
 
     /// <summary>The mesh each particle is drawn with. The missing scene would have held one: a blank quad with a blank material.</summary>
     public Mesh DrawPass1 { get; set; } = new PrimitiveMesh { Material = new StandardMaterial3D() };

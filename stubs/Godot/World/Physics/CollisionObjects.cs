@@ -10,20 +10,9 @@ public partial class CollisionObject3D : Node3D
 
     public uint CollisionMask { get; set; } = 1;
 
-    public float CollisionPriority { get; set; } = 1f;
-
     public Rid GetRid() => _rid;
 
-    public bool GetCollisionLayerValue(int layerNumber) => (CollisionLayer & (1u << (layerNumber - 1))) != 0;
-
-    public void SetCollisionLayerValue(int layerNumber, bool value) => CollisionLayer = SetBit(CollisionLayer, layerNumber, value);
-
     public bool GetCollisionMaskValue(int layerNumber) => (CollisionMask & (1u << (layerNumber - 1))) != 0;
-
-    public void SetCollisionMaskValue(int layerNumber, bool value) => CollisionMask = SetBit(CollisionMask, layerNumber, value);
-
-    private static uint SetBit(uint bits, int layerNumber, bool value) =>
-        value ? bits | (1u << (layerNumber - 1)) : bits & ~(1u << (layerNumber - 1));
 }
 
 public partial class PhysicsBody3D : CollisionObject3D
@@ -35,17 +24,11 @@ public partial class PhysicsBody3D : CollisionObject3D
 public partial class StaticBody3D : PhysicsBody3D
 {
     public PhysicsMaterial PhysicsMaterialOverride { get; set; }
-
-    public Vector3 ConstantLinearVelocity { get; set; }
 }
 
 public partial class CharacterBody3D : PhysicsBody3D
 {
     public Vector3 Velocity { get; set; }
-
-    public Vector3 UpDirection { get; set; } = Vector3.Up;
-
-    public float FloorMaxAngle { get; set; } = Mathf.DegToRad(45f);
 
     /// <summary>Moves by the velocity over one physics step. Nothing is hit, so the velocity is kept.</summary>
     public bool MoveAndSlide()
@@ -55,12 +38,6 @@ public partial class CharacterBody3D : PhysicsBody3D
     }
 
     public bool IsOnFloor() => false;
-
-    public bool IsOnWall() => false;
-
-    public bool IsOnCeiling() => false;
-
-    public Vector3 GetRealVelocity() => Velocity;
 }
 
 /// <summary>An area: nothing overlaps it, so it never reports a body or area.</summary>
@@ -76,19 +53,7 @@ public partial class Area3D : CollisionObject3D
 
     public bool Monitoring { get; set; } = true;
 
-    public bool Monitorable { get; set; } = true;
-
     public Collections.Array<Node3D> GetOverlappingBodies() => new();
-
-    public Collections.Array<Area3D> GetOverlappingAreas() => new();
-
-    public bool HasOverlappingBodies() => false;
-
-    public bool HasOverlappingAreas() => false;
-
-    public bool OverlapsBody(Node body) => false;
-
-    public bool OverlapsArea(Node area) => false;
 
     public new partial class SignalName : CollisionObject3D.SignalName
     {
@@ -103,13 +68,9 @@ public partial class CollisionShape3D : Node3D
 {
     public Shape3D Shape { get; set; }
 
-    public bool Disabled { get; set; }
-
     public Color DebugColor { get; set; } = new(0, 0, 0, 0);
 
     public bool DebugFill { get; set; } = true;
 
     public Shape3D GetShape() => Shape;
-
-    public void SetShape(Shape3D shape) => Shape = shape;
 }

@@ -11,12 +11,6 @@ public partial class PhysicsRayQueryParameters3D : RefCounted
 
     public Collections.Array<Rid> Exclude { get; set; } = new();
 
-    public bool CollideWithBodies { get; set; } = true;
-
-    public bool CollideWithAreas { get; set; }
-
-    public bool HitFromInside { get; set; }
-
     public static PhysicsRayQueryParameters3D Create(Vector3 from, Vector3 to, uint collisionMask = uint.MaxValue, Collections.Array<Rid> exclude = null) =>
         new() { From = from, To = to, CollisionMask = collisionMask, Exclude = exclude ?? new Collections.Array<Rid>() };
 }

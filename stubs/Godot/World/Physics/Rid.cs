@@ -14,14 +14,6 @@ public readonly partial struct Rid : IEquatable<Rid>
 
     internal static Rid Make() => new(Interlocked.Increment(ref _last));
 
-    public ulong Id => _id;
-
-    public bool IsValid => _id != 0;
-
-    public static bool operator ==(Rid a, Rid b) => a._id == b._id;
-
-    public static bool operator !=(Rid a, Rid b) => a._id != b._id;
-
     public bool Equals(Rid other) => _id == other._id;
 
     public override bool Equals(object obj) => obj is Rid other && Equals(other);

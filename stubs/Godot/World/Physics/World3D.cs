@@ -3,11 +3,5 @@ namespace Godot;
 
 public partial class World3D : Resource
 {
-    private readonly Rid _space = Rid.Make();
-
     public PhysicsDirectSpaceState3D DirectSpaceState { get; } = new();
-
-    public Environment Environment { get; set; }
-
-    public Rid Space => _space;
 }

@@ -19,20 +19,6 @@ public partial class Curve3D : Resource
         }
     }
 
-    public float BakeInterval
-    {
-        get => _bakeInterval;
-        set
-        {
-            _bakeInterval = value;
-            _baked = null;
-        }
-    }
-
-    public int PointCount => _points.Count;
-
-    public int GetPointCount() => _points.Count;
-
     /// <summary>Adds a point with its in and out handles (relative to the point).</summary>
     public void AddPoint(Vector3 position, Vector3? @in = null, Vector3? @out = null, int index = -1)
     {
@@ -41,26 +27,6 @@ public partial class Curve3D : Resource
             _points.Add(point);
         else
             _points.Insert(index, point);
-        _baked = null;
-    }
-
-    public Vector3 GetPointPosition(int idx) => _points[idx].Position;
-
-    public void SetPointPosition(int idx, Vector3 position)
-    {
-        _points[idx] = (position, _points[idx].In, _points[idx].Out);
-        _baked = null;
-    }
-
-    public void RemovePoint(int idx)
-    {
-        _points.RemoveAt(idx);
-        _baked = null;
-    }
-
-    public void ClearPoints()
-    {
-        _points.Clear();
         _baked = null;
     }
 
@@ -90,12 +56,6 @@ public partial class Curve3D : Resource
         float span = _bakedDistances[high] - _bakedDistances[low];
         float weight = span > 0f ? (offset - _bakedDistances[low]) / span : 0f;
         return _baked[low].Lerp(_baked[high], weight);
-    }
-
-    public Vector3[] GetBakedPoints()
-    {
-        Bake();
-        return _baked.ToArray();
     }
 
     private void Bake()
@@ -139,19 +99,11 @@ public partial class Gradient : Resource
 {
     private readonly List<(float Offset, Color Color)> _points = new() { (0f, Colors.Black), (1f, Colors.White) };
 
-    public int GetPointCount() => _points.Count;
-
     public void AddPoint(float offset, Color color)
     {
         int index = _points.FindLastIndex(p => p.Offset <= offset) + 1;
         _points.Insert(index, (offset, color));
     }
-
-    public void RemovePoint(int point) => _points.RemoveAt(point);
-
-    public Color GetColor(int point) => _points[point].Color;
-
-    public float GetOffset(int point) => _points[point].Offset;
 
     /// <summary>Linear interpolation between the stops around <paramref name="offset"/>.</summary>
     public Color Sample(float offset)

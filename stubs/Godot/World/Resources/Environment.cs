@@ -32,11 +32,7 @@ public partial class Environment : Resource
 
     public BGMode BackgroundMode { get; set; } = BGMode.ClearColor;
 
-    public Color BackgroundColor { get; set; } = new(0, 0, 0);
-
     public AmbientSource AmbientLightSource { get; set; } = AmbientSource.Bg;
-
-    public Color AmbientLightColor { get; set; } = new(0, 0, 0);
 
     public ToneMapper TonemapMode { get; set; } = ToneMapper.Linear;
 

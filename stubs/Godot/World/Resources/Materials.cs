@@ -4,8 +4,6 @@ namespace Godot;
 public partial class Material : Resource
 {
     public int RenderPriority { get; set; }
-
-    public Material NextPass { get; set; }
 }
 
 public partial class BaseMaterial3D : Material
@@ -61,8 +59,6 @@ public partial class ShaderMaterial : Material
 
     public void SetShaderParameter(StringName param, Variant value) => _parameters[param] = value;
 
-    public Variant GetShaderParameter(StringName param) => _parameters.TryGetValue(param, out Variant value) ? value : default;
-
     public override Resource Duplicate(bool subresources = false)
     {
         var copy = (ShaderMaterial)base.Duplicate(subresources);
@@ -74,5 +70,4 @@ public partial class ShaderMaterial : Material
 /// <summary>Shader code as text (not compiled).</summary>
 public partial class Shader : Resource
 {
-    public string Code { get; set; } = "";
 }

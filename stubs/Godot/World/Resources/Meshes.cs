@@ -36,8 +36,6 @@ public partial class ArrayMesh : Mesh
 
     internal void AddSurface(Surface surface) => _surfaces.Add(surface);
 
-    internal Surface GetSurface(int index) => _surfaces[index];
-
     public override int GetSurfaceCount() => _surfaces.Count;
 
     public override Material SurfaceGetMaterial(int surfIdx) => _surfaces[surfIdx].Material;
@@ -85,8 +83,6 @@ public partial class SurfaceTool : RefCounted
     }
 
     public void AddVertex(Vector3 vertex) => _vertices.Add(vertex);
-
-    public void SetMaterial(Material material) => _material = material;
 
     /// <summary>Flat normals, one per triangle, toward the side it winds clockwise from (Godot's front face).</summary>
     public void GenerateNormals(bool flip = false)

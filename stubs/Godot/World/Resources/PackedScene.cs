@@ -16,8 +16,6 @@ public partial class PackedScene : Resource
 
     private static readonly Dictionary<string, Type> _nodeClassesByName = new();
 
-    public bool CanInstantiate() => true;
-
     /// <summary>The game's node class named like the scene file, else a plain Node.</summary>
     public Node Instantiate(GenEditState editState = GenEditState.Disabled) => (Node)Make(typeof(Node));
 

@@ -9,8 +9,6 @@ public partial class Resource : RefCounted
     /// <summary>The path it was loaded from (empty for a resource made in code).</summary>
     public string ResourcePath { get; set; } = "";
 
-    public string ResourceName { get; set; } = "";
-
     /// <summary>A copy of the same type with the same values; <paramref name="subresources"/> copies nested resources too.</summary>
     public virtual Resource Duplicate(bool subresources = false)
     {

@@ -3,7 +3,6 @@ namespace Godot;
 
 public partial class Shape3D : Resource
 {
-    public float Margin { get; set; } = 0.04f;
 }
 
 public partial class BoxShape3D : Shape3D
@@ -35,26 +34,9 @@ public partial class ConcavePolygonShape3D : Shape3D
 {
     private Vector3[] _faces = System.Array.Empty<Vector3>();
 
-    public bool BackfaceCollision { get; set; }
-
-    public Vector3[] Data
-    {
-        get => GetFaces();
-        set => SetFaces(value);
-    }
-
-    public void SetFaces(Vector3[] faces) => _faces = (Vector3[])faces.Clone();
-
     public Vector3[] GetFaces() => (Vector3[])_faces.Clone();
 }
 
 public partial class PhysicsMaterial : Resource
 {
-    public float Friction { get; set; } = 1f;
-
-    public bool Rough { get; set; }
-
-    public float Bounce { get; set; }
-
-    public bool Absorbent { get; set; }
 }

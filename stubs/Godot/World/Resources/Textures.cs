@@ -10,13 +10,7 @@ public partial class Texture2D : Texture
 {
     internal static readonly Vector2I PlaceholderSize = new(64, 64);
 
-    public virtual int GetWidth() => GetSize().X;
-
-    public virtual int GetHeight() => GetSize().Y;
-
     public virtual Vector2I GetSize() => PlaceholderSize;
-
-    public virtual bool HasAlpha() => true;
 
     /// <summary>A copy of the pixels: transparent for a placeholder.</summary>
     public virtual Image GetImage()
@@ -46,8 +40,6 @@ public partial class ImageTexture : Texture2D
 
     public override Vector2I GetSize() => _image.GetSize();
 
-    public override bool HasAlpha() => _image.GetFormat() is Image.Format.Rgba8 or Image.Format.La8;
-
     public override Image GetImage() => (Image)_image.Duplicate();
 }
 
@@ -57,8 +49,6 @@ public partial class AtlasTexture : Texture2D
     public Texture2D Atlas { get; set; }
 
     public Rect2 Region { get; set; }
-
-    public Rect2 Margin { get; set; }
 
     public bool FilterClip { get; set; }
 
@@ -90,8 +80,6 @@ public partial class ViewportTexture : Texture2D
         _viewport = viewport;
     }
 
-    public NodePath ViewportPath { get; set; }
-
     public override Vector2I GetSize()
     {
         if (_viewport == null)
@@ -100,12 +88,10 @@ public partial class ViewportTexture : Texture2D
         return new Vector2I((int)size.X, (int)size.Y);
     }
 
-    public override bool HasAlpha() => _viewport?.TransparentBg ?? false;
-
     public override Image GetImage()
     {
         Vector2I size = GetSize();
-        bool transparent = HasAlpha();
+        bool transparent = _viewport?.TransparentBg ?? false;
         Image image = Image.CreateEmpty(size.X, size.Y, false, transparent ? Image.Format.Rgba8 : Image.Format.Rgb8);
         if (!transparent)
             image.Fill(RenderingServer.DefaultClearColor);
