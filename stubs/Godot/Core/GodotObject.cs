@@ -185,7 +185,7 @@ public partial class GodotObject : IDisposable
                 int required = parameters.Count(p => !p.HasDefaultValue && !p.IsDefined(typeof(ParamArrayAttribute)));
                 if (argCount >= required && (argCount <= parameters.Length || parameters.LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true))
                 {
-                    if (best == null || parameters.Length == argCount)
+                    if (best == null || (parameters.Length == argCount && best.GetParameters().Length != argCount))
                         best = method;
                 }
             }
@@ -291,15 +291,19 @@ public partial class GodotObject : IDisposable
 
     // Properties by name.
 
+    /// <summary>The property or field of that name, the most derived one when a class hides another.</summary>
     private MemberInfo? FindProperty(string name)
     {
-        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
         foreach (string candidate in new[] { name, ToPascalCase(name) })
         {
-            if (GetType().GetProperty(candidate, flags) is { } property)
-                return property;
-            if (GetType().GetField(candidate, flags) is { } field)
-                return field;
+            for (System.Type? type = GetType(); type != null; type = type.BaseType)
+            {
+                if (type.GetProperty(candidate, flags) is { } property && property.GetIndexParameters().Length == 0)
+                    return property;
+                if (type.GetField(candidate, flags) is { } field)
+                    return field;
+            }
         }
         return null;
     }
