@@ -709,13 +709,46 @@ public partial class Node : GodotObject
         base.OnFree();
     }
 
+    /// <summary>
+    /// A copy of the node and its children: the engine's properties (local ones, not the Global* views) and the
+    /// [Export] members are copied, with the groups when flags say so.
+    /// </summary>
     public Node Duplicate(int flags = 15)
     {
         var copy = (Node)Activator.CreateInstance(GetType())!;
+        CopyStoredMembers(copy);
         copy._name = _name;
+        if ((flags & (int)DuplicateFlags.Groups) != 0)
+            copy._groups.UnionWith(_groups);
         foreach (Node child in _children)
             copy.AddChild(child.Duplicate(flags), true);
         return copy;
+    }
+
+    private void CopyStoredMembers(Node copy)
+    {
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+        var types = new List<System.Type>();
+        for (System.Type? type = GetType(); type != null && type != typeof(GodotObject); type = type.BaseType)
+            types.Insert(0, type);
+        foreach (System.Type type in types)
+        {
+            bool engine = type.Assembly == typeof(Node).Assembly;
+            foreach (PropertyInfo property in type.GetProperties(flags))
+            {
+                bool stored = engine
+                    ? property.GetMethod?.IsPublic == true && property.SetMethod?.IsPublic == true && !property.Name.StartsWith("Global")
+                      && property.Name is not (nameof(Name) or nameof(Owner))
+                    : property.IsDefined(typeof(ExportAttribute));
+                if (stored && property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(copy, property.GetValue(this));
+            }
+            if (!engine)
+            {
+                foreach (FieldInfo field in type.GetFields(flags).Where(f => f.IsDefined(typeof(ExportAttribute))))
+                    field.SetValue(copy, field.GetValue(this));
+            }
+        }
     }
 
     public void PrintTreePretty() => GD.Print(TreeString(""));
