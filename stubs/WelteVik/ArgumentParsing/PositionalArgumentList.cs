@@ -24,8 +24,6 @@ public partial class PositionalArgumentList
         _tokens = tokens;
     }
 
-    public int Count => _tokens.Length;
-
     public bool HasIndex(int index) => index >= 0 && index < _tokens.Length;
 
     /// <summary>The argument at index; name only appears in error messages.</summary>
@@ -54,8 +52,6 @@ public readonly partial struct PositionalArgument
         _name = name;
         _token = token;
     }
-
-    public bool IsPresent => _token != null;
 
     private string Label => _name == null ? $"argument {_index + 1}" : $"{_name} (argument {_index + 1})";
 

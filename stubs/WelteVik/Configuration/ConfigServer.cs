@@ -33,7 +33,7 @@ public partial class ConfigServer
 
     public static ConfigServer Instance => _instance ??= new ConfigServer();
 
-    public static JsonSerializerSettings JsonSettings { get; } = new()
+    private static readonly JsonSerializerSettings JsonSettings = new()
     {
         ObjectCreationHandling = ObjectCreationHandling.Replace,
     };
@@ -105,7 +105,7 @@ public partial class ConfigServer
     }
 
     /// <summary>Stores config under its uid, replacing any earlier one with that uid.</summary>
-    public void Register(Config config)
+    private void Register(Config config)
     {
         if (_byUid.Remove(config.Uid(), out var previous))
         {

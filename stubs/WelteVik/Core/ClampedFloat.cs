@@ -38,7 +38,5 @@ public partial struct ClampedFloat
 
     public static float operator *(float factor, ClampedFloat clamped) => factor * clamped._value;
 
-    public static float operator *(ClampedFloat clamped, float factor) => clamped._value * factor;
-
     public override string ToString() => _value.ToString();
 }

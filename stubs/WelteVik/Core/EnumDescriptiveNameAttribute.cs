@@ -28,7 +28,7 @@ public partial class EnumDescriptiveNameAttribute : Attribute
         return GetNameAndDescriptionKeys(enumType, Enum.ToObject(enumType, enumValue));
     }
 
-    public static EnumNameAndDescriptionKeys GetNameAndDescriptionKeys(Type enumType, object enumValue)
+    internal static EnumNameAndDescriptionKeys GetNameAndDescriptionKeys(Type enumType, object enumValue)
     {
         string? memberName = Enum.GetName(enumType, enumValue);
         if (memberName == null)

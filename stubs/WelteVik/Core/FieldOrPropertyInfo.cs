@@ -56,7 +56,7 @@ public partial class FieldOrPropertyInfo
         }
     }
 
-    public static object? ConvertTo(object? value, Type? type)
+    internal static object? ConvertTo(object? value, Type? type)
     {
         if (value == null || type == null || type.IsInstanceOfType(value))
         {

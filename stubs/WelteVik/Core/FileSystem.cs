@@ -26,14 +26,14 @@ public partial interface IFileSystem
 
 public partial class RealFileSystem : IFileSystem
 {
-    public string Root { get; }
+    private string Root { get; }
 
     public RealFileSystem(string root)
     {
         Root = Path.GetFullPath(root);
     }
 
-    public string FullPath(string relativePath) => Path.GetFullPath(Path.Combine(Root, relativePath));
+    private string FullPath(string relativePath) => Path.GetFullPath(Path.Combine(Root, relativePath));
 
     public IEnumerable<string> GetFilesAt(string directory, string extension, bool recursive)
     {

@@ -25,7 +25,7 @@ public static partial class FuzzyUtilities
     /// 100 for an exact match (ignoring case), 90 for a prefix, 80 for a part of the text;
     /// otherwise the edit-distance similarity of the two texts, scaled into 0 to 79.
     /// </summary>
-    public static int Score(string query, string text)
+    private static int Score(string query, string text)
     {
         query = query.Trim().ToLowerInvariant();
         text = text.Trim().ToLowerInvariant();

@@ -41,7 +41,7 @@ public static partial class Hashing
     }
 
     /// <summary>FNV-1a of the UTF-8 bytes, finished with Hash64.</summary>
-    public static ulong HashString(string text)
+    private static ulong HashString(string text)
     {
         unchecked
         {

@@ -15,17 +15,9 @@ public partial class NoiseBasedRng
     private readonly uint _seed;
     private int _position;
 
-    public NoiseBasedRng(int seed) : this(unchecked((uint)seed))
+    public NoiseBasedRng(int seed)
     {
-    }
-
-    public NoiseBasedRng(uint seed)
-    {
-        _seed = seed;
-    }
-
-    public NoiseBasedRng(long seed) : this(unchecked((uint)(seed ^ (seed >> 32))))
-    {
+        _seed = unchecked((uint)seed);
     }
 
     /// <summary>Squirrel Eiserloh's "Squirrel5" noise of a position and seed.</summary>

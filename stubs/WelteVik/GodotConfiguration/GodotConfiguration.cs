@@ -57,8 +57,6 @@ public partial record struct SerializedColorRgba
     public static SerializedColorRgba White => new(1f, 1f, 1f, 1f);
 
     public Color ToColor() => new(R, G, B, A);
-
-    public static SerializedColorRgba FromColor(Color color) => new(color.R, color.G, color.B, color.A);
 }
 
 /// <summary>A vector in JSON as {"x": 0, "y": 1, "z": 0}.</summary>

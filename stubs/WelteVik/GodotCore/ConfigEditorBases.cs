@@ -85,10 +85,6 @@ public partial class ConfigField
             : EditableMembers(value.GetType()).Select(member => new ConfigField(this, member)).ToList();
     }
 
-    /// <summary>The editable members of a config.</summary>
-    public static IEnumerable<ConfigField> FieldsOf(Config config) =>
-        EditableMembers(config.GetType()).Select(member => new ConfigField(config, member)).ToList();
-
     /// <summary>
     /// The [JsonProperty] members of type when it has any; otherwise its public instance fields and
     /// writable properties (e.g. X, Y, Z of a vector).

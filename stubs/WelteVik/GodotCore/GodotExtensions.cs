@@ -58,9 +58,6 @@ public static partial class GodotExtensions
         }
     }
 
-    public static IEnumerable<T> GetAllDescendants<T>(this Node node, bool includeInternal = false) where T : class =>
-        node.GetAllDescendants(includeInternal).OfType<T>();
-
     /// <summary>The first node below this one (depth first) that is a T, or null.</summary>
     public static T? FindInDescendants<T>(this Node node) where T : class =>
         node.GetAllDescendants(true).OfType<T>().FirstOrDefault();

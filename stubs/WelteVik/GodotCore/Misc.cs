@@ -55,7 +55,11 @@ public readonly partial struct RaycastResult3D
 
     public bool FoundSomething { get; }
     public GodotObject? FoundBody { get; }
+
+    /// <summary>Where the ray hit, in global space.</summary>
     public Vector3 Position { get; }
+
+    /// <summary>The surface's normal at the hit.</summary>
     public Vector3 Normal { get; }
 }
 

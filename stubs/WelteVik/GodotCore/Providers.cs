@@ -56,14 +56,6 @@ public partial class StringProvider : ValueProvider<string>
     public StringProvider() : base(string.Empty)
     {
     }
-
-    public StringProvider(string value) : base(value)
-    {
-    }
-
-    public StringProvider(Func<string> provider) : base(provider)
-    {
-    }
 }
 
 public partial class Vector3Provider : ValueProvider<Vector3>

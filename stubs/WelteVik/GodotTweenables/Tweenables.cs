@@ -29,10 +29,6 @@ public partial class TweenableVector3 : Tweenable<Vector3>
     {
     }
 
-    public TweenableVector3(Vector3 initialValue) : base(initialValue)
-    {
-    }
-
     public TweenableVector3(Func<Vector3> getter, Action<Vector3> setter) : base(getter, setter)
     {
     }
@@ -52,10 +48,6 @@ public partial class TweenableQuaternion : Tweenable<Quaternion>
     {
     }
 
-    public TweenableQuaternion(Quaternion initialValue) : base(initialValue)
-    {
-    }
-
     public TweenableQuaternion(Func<Quaternion> getter, Action<Quaternion> setter) : base(getter, setter)
     {
     }
@@ -66,14 +58,6 @@ public partial class TweenableQuaternion : Tweenable<Quaternion>
 
 public partial class TweenableColor : Tweenable<Color>
 {
-    public TweenableColor()
-    {
-    }
-
-    public TweenableColor(Color initialValue) : base(initialValue)
-    {
-    }
-
     public TweenableColor(Func<Color> getter, Action<Color> setter) : base(getter, setter)
     {
     }
@@ -87,14 +71,6 @@ public partial class TweenableColor : Tweenable<Color>
 
 public partial class TweenableRect2 : Tweenable<Rect2>
 {
-    public TweenableRect2()
-    {
-    }
-
-    public TweenableRect2(Rect2 initialValue) : base(initialValue)
-    {
-    }
-
     public TweenableRect2(Func<Rect2> getter, Action<Rect2> setter) : base(getter, setter)
     {
     }

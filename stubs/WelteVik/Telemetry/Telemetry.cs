@@ -31,7 +31,7 @@ public abstract partial class TelemetryEvent
     }
 
     /// <summary>The concrete TelemetryEvent class with this [SerializedTypeId] in the loaded assemblies.</summary>
-    public static Type? FindEventType(string eventTypeId)
+    internal static Type? FindEventType(string eventTypeId)
     {
         if (_typesById == null || !_typesById.ContainsKey(eventTypeId))
         {
