@@ -345,7 +345,8 @@ public partial class CenterContainer : Container
         foreach (Control child in SortableChildren())
         {
             Vector2 minimum = child.GetCombinedMinimumSize();
-            Vector2 offset = UseTopLeft ? (-minimum * 0.5f).Floor() : ((Size - minimum) / 2f).Floor();
+            Vector2 offset = UseTopLeft ? -minimum * 0.5f : (Size - minimum) / 2f;
+            offset = new Vector2(MathF.Floor(offset.X), MathF.Floor(offset.Y));
             FitChildInRect(child, new Rect2(offset, minimum));
         }
     }
