@@ -176,11 +176,15 @@ public partial class ConfigServer
         return _typesById.GetValueOrDefault(typeId);
     }
 
-    /// <summary>The concrete subclasses of baseType that carry [SerializedTypeId], by id.</summary>
+    /// <summary>
+    /// The concrete subclasses of baseType that carry [SerializedTypeId], by id, in the loaded
+    /// assemblies and the assemblies they reference (loading those that are not loaded yet: the
+    /// game's data assembly may not be loaded when the first config is read).
+    /// </summary>
     public static Dictionary<string, Type> FindTypesWithId(Type baseType)
     {
         var found = new Dictionary<string, Type>();
-        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+        foreach (var assembly in LoadedAndReferencedAssemblies())
         {
             Type[] types;
             try
@@ -208,5 +212,34 @@ public partial class ConfigServer
         }
 
         return found;
+    }
+
+    private static List<Assembly> LoadedAndReferencedAssemblies()
+    {
+        var assemblies = AppDomain.CurrentDomain.GetAssemblies().ToList();
+        var seen = new HashSet<string>(assemblies.Select(a => a.GetName().Name ?? string.Empty));
+        for (int i = 0; i < assemblies.Count; i++)
+        {
+            foreach (var reference in assemblies[i].GetReferencedAssemblies())
+            {
+                var name = reference.Name ?? string.Empty;
+                if (name.StartsWith("System", StringComparison.Ordinal) || name.StartsWith("Microsoft", StringComparison.Ordinal) ||
+                    name is "netstandard" or "mscorlib" || !seen.Add(name))
+                {
+                    continue;
+                }
+
+                try
+                {
+                    assemblies.Add(Assembly.Load(reference));
+                }
+                catch (Exception e) when (e is FileNotFoundException or FileLoadException or BadImageFormatException)
+                {
+                    // An optional reference that is not shipped holds no configs.
+                }
+            }
+        }
+
+        return assemblies;
     }
 }
