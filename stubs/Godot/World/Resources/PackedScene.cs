@@ -62,8 +62,11 @@ public partial class PackedScene : Resource
                 {
                     types = e.Types.Where(t => t != null).ToArray();
                 }
-                found = types.FirstOrDefault(t => t.Name == name && typeof(Node).IsAssignableFrom(t) && !t.IsAbstract);
-                if (found != null && assembly != typeof(Node).Assembly)
+                Type match = types.FirstOrDefault(t => t.Name == name && typeof(Node).IsAssignableFrom(t) && !t.IsAbstract);
+                if (match == null)
+                    continue;
+                found = match;
+                if (assembly != typeof(Node).Assembly)
                     break;
             }
             _nodeClassesByName[name] = found;
