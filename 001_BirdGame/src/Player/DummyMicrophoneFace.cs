@@ -30,7 +30,7 @@ public partial class DummyMicrophoneFace : AudioStreamPlayer {
 	public override void _Process(double delta) {
 		var voiceMode = CoreState.SerializedState.Settings.VoiceMode;
 		_shouldTransmitVoice = CoreState.Input.Raw.IsActionPressed(StringNameCache.PushToTalk) ||
-		                       voiceMode == BirdGameData.Serialization.VoiceMode.ToggleVoiceActivationDetection;
+		                       voiceMode == BirdGameData.Serialization.VoiceMode.AlwaysOn;
 	}
 
 	public override void _PhysicsProcess(double delta) {

@@ -7,10 +7,16 @@ namespace BirdGameData.Serialization;
 /// </summary>
 public enum BiomeProgressionMode
 {
+    /// <summary>
+    /// Gates open on the stars of all players together.
+    /// </summary>
     [EnumDescriptiveName("lobby_settings.progression.normal")]
-    Normal,
+    GLOBAL,
+    /// <summary>
+    /// Every gate is open from the start.
+    /// </summary>
     [EnumDescriptiveName("lobby_settings.progression.open_world")]
-    OpenWorld,
+    Off,
     /// <summary>
     /// Every player must hold the required stars.
     /// </summary>
@@ -20,11 +26,5 @@ public enum BiomeProgressionMode
     /// The requirement grows with each extra player; stars are pooled.
     /// </summary>
     [EnumDescriptiveName("lobby_settings.progression.individual")]
-    Individual,
-
-    /// <summary>
-    /// Names the game's code uses: Normal pools every player's stars, OpenWorld has every gate open.
-    /// </summary>
-    GLOBAL = Normal,
-    Off = OpenWorld
+    Individual
 }

@@ -7,9 +7,11 @@ namespace BirdGameData.Serialization;
 /// </summary>
 public enum CameraMode
 {
+    /// <summary>
+    /// The scope is open while the secondary action (right click) is held.
+    /// </summary>
     [EnumDescriptiveName("settings.hold_button_mode.hold")]
-    Hold,
+    HoldRightClickToOpen,
     [EnumDescriptiveName("settings.hold_button_mode.toggle")]
-    Toggle,
-    HoldRightClickToOpen = Hold
+    Toggle
 }

@@ -36,7 +36,7 @@ public record LobbySettings : SettingsBlob
 	
 	[JsonProperty("biome_progression_mode")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__progression, LocalizationTableIds.None)]
-	public BiomeProgressionMode BiomeProgressionMode { get; set; } = BiomeProgressionMode.Normal;
+	public BiomeProgressionMode BiomeProgressionMode { get; set; } = BiomeProgressionMode.GLOBAL;
 
 	/// <summary>
 	/// Keys are "settings." plus the member name, and Populate reads the same keys, so renaming a

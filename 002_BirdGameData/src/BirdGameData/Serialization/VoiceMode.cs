@@ -4,7 +4,7 @@ namespace BirdGameData.Serialization;
 
 /// <summary>
 /// Explicit values are what gets stored and sent, so renaming a member is harmless but renumbering
-/// it changes saved settings; the gap before AlwaysOff leaves room for more active modes.
+/// it changes saved settings; the gap before NotRecording leaves room for more active modes.
 /// </summary>
 public enum VoiceMode
 {
@@ -13,19 +13,18 @@ public enum VoiceMode
     /// </summary>
     [EnumDescriptiveName("settings.voice_mode.always_on")] AlwaysOn = 0,
     [EnumDescriptiveName("settings.voice_mode.push_to_talk")] PushToTalk = 1,
-    [EnumDescriptiveName("settings.voice_mode.toggle")] Toggle = 2,
+    [EnumDescriptiveName("settings.voice_mode.toggle")] PushToToggle = 2,
     /// <summary>
     /// Sends voice except while the push-to-talk key is held.
     /// </summary>
     [EnumDescriptiveName("settings.voice_mode.push_to_mute")] PushToMute = 3,
 
-    [EnumDescriptiveName("settings.voice_mode.always_off")] AlwaysOff = 10,
-
     /// <summary>
-    /// Names the game's code uses for the modes above.
+    /// The microphone is never recorded.
     /// </summary>
-    PushToToggle = Toggle,
-    ToggleVoiceActivationDetection = AlwaysOn,
-    Deafen = AlwaysOff,
-    NotRecording = AlwaysOff
+    [EnumDescriptiveName("settings.voice_mode.always_off")] NotRecording = 10,
+    /// <summary>
+    /// Nothing is recorded or sent.
+    /// </summary>
+    [EnumDescriptiveName("settings.voice_mode.deafen")] Deafen = 11
 }
