@@ -536,7 +536,7 @@ public partial class Control : CanvasItem
     {
         foreach (Node child in root.Children)
         {
-            if (child is CanvasItem { Visible: false } or CanvasLayer { Visible: false } or Window { Visible: false })
+            if (child is CanvasItem { Visible: false } or CanvasLayer { Visible: false } or Viewport)
                 continue;
             if (child is Control { FocusMode: FocusModeEnum.All } control && control.IsFocusable())
                 yield return control;

@@ -201,4 +201,16 @@ public partial class SubViewportContainer : Container
     }
 
     public virtual bool _PropagateInputEvent(InputEvent @event) => true;
+
+    /// <summary>Passes an event other than a mouse one on to the sub-viewports, as Godot's container does in its input stage.</summary>
+    internal void ForwardInput(InputEvent @event)
+    {
+        if (@event is InputEventMouse || !_PropagateInputEvent(@event))
+            return;
+        foreach (Node child in Children.ToArray())
+        {
+            if (child is SubViewport viewport)
+                viewport.PushInput(@event);
+        }
+    }
 }

@@ -17,17 +17,64 @@ public partial class Viewport : Node
 
     public bool HandleInputLocally { get; set; } = true;
 
-    public void SetInputAsHandled()
+    public void SetInputAsHandled() => _inputHandled = true;
+
+    public bool IsInputHandled() => _inputHandled;
+
+    /// <summary>Delivers the event to this viewport's nodes now (the Input state is not touched, as in Godot).</summary>
+    public void PushInput(InputEvent @event, bool inLocalCoords = false) => DeliverInputLocally(@event);
+
+    /// <summary>
+    /// Godot's order within one viewport: _Input (last node first), the focused control's GUI input, _ShortcutInput,
+    /// _UnhandledKeyInput and _UnhandledInput, until a node marks the event handled. Nodes inside a sub-viewport are
+    /// not reached: a SubViewportContainer (or code calling PushInput) passes events on to its sub-viewports.
+    /// </summary>
+    internal void DeliverInputLocally(InputEvent @event)
     {
-        if (IsInsideTree())
-            GetTree().InputHandled = true;
-        else
-            _inputHandled = true;
+        _inputHandled = false;
+        var nodes = new List<Node>();
+        CollectOwnNodes(this, nodes);
+        nodes.Reverse();
+        if (Deliver(nodes, n => n.InputEnabled || n is SubViewportContainer, n =>
+            {
+                n._Input(@event);
+                if (n is SubViewportContainer container && !_inputHandled)
+                    container.ForwardInput(@event);
+            }))
+            return;
+        if (!GuiDisableInput && GuiInput(@event))
+            return;
+        if (@event is InputEventKey or InputEventJoypadButton or InputEventAction
+            && Deliver(nodes, n => n.ShortcutInputEnabled, n => n._ShortcutInput(@event)))
+            return;
+        if (@event is InputEventKey && Deliver(nodes, n => n.UnhandledKeyInputEnabled, n => n._UnhandledKeyInput(@event)))
+            return;
+        Deliver(nodes, n => n.UnhandledInputEnabled, n => n._UnhandledInput(@event));
     }
 
-    public bool IsInputHandled() => IsInsideTree() ? GetTree().InputHandled : _inputHandled;
+    /// <summary>The nodes whose viewport this is: the subtree, without what lies inside nested viewports.</summary>
+    private static void CollectOwnNodes(Node node, List<Node> nodes)
+    {
+        foreach (Node child in node.Children)
+        {
+            nodes.Add(child);
+            if (child is not Viewport)
+                CollectOwnNodes(child, nodes);
+        }
+    }
 
-    public void PushInput(InputEvent @event, bool inLocalCoords = false) => Input.ParseInputEvent(@event);
+    private bool Deliver(List<Node> nodes, Func<Node, bool> enabled, Action<Node> call)
+    {
+        foreach (Node node in nodes)
+        {
+            if (!IsInstanceValid(node) || !node.IsInsideTree() || !enabled(node) || !node.CanProcess())
+                continue;
+            call(node);
+            if (_inputHandled)
+                return true;
+        }
+        return false;
+    }
 
     /// <summary>The viewport's size changed: SizeChanged, and its top-level controls follow their anchors.</summary>
     internal void OnSizeChanged()
