@@ -162,7 +162,7 @@ public partial class GodotObject : IDisposable
         {
             if (handler.OneShot)
                 handlers.Remove(handler);
-            handler.Invoke(args);
+            ScriptCalls.Run(() => handler.Invoke(args));
         }
         return Error.Ok;
     }

@@ -467,7 +467,7 @@ public partial class MultiplayerApi : RefCounted
             _remoteSender = self;
             try
             {
-                node.InvokeMethod(info, args);
+                ScriptCalls.Run(() => node.InvokeMethod(info, args));
             }
             finally
             {
@@ -500,7 +500,7 @@ public partial class MultiplayerApi : RefCounted
         _remoteSender = from;
         try
         {
-            node.InvokeMethod(info, rpc.Args);
+            ScriptCalls.Run(() => node.InvokeMethod(info, rpc.Args));
         }
         finally
         {

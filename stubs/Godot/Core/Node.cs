@@ -609,7 +609,7 @@ public partial class Node : GodotObject
         }
         _Notification((int)NotificationEnterTree);
         OnEnterTree();
-        _EnterTree();
+        ScriptCalls.Run(_EnterTree);
         EmitSignal(SignalName.TreeEntered);
         _parent?.EmitSignal(SignalName.ChildEnteredTree, this);
         tree.OnNodeEntered(this);
@@ -646,7 +646,7 @@ public partial class Node : GodotObject
         if (Overrides("_UnhandledKeyInput")) _processUnhandledKeyInput = true;
         if (Overrides("_ShortcutInput")) _processShortcutInput = true;
         _Notification((int)NotificationReady);
-        _Ready();
+        ScriptCalls.Run(_Ready);
         EmitSignal(SignalName.Ready);
     }
 
@@ -657,7 +657,7 @@ public partial class Node : GodotObject
             if (i < _children.Count)
                 _children[i].PropagateExitTree();
         }
-        _ExitTree();
+        ScriptCalls.Run(_ExitTree);
         EmitSignal(SignalName.TreeExiting);
         _Notification((int)NotificationExitTree);
         OnExitTree();

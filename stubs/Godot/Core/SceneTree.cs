@@ -118,7 +118,7 @@ public partial class SceneTree : MainLoop
                 if (GodotObject.IsInstanceValid(node) && node.PhysicsProcessEnabled && node.CanProcess())
                 {
                     node._Notification((int)Node.NotificationPhysicsProcess);
-                    node._PhysicsProcess(delta);
+                    ScriptCalls.Run(() => node._PhysicsProcess(delta));
                 }
             }
             Engine.InPhysicsFrame = false;
@@ -134,7 +134,7 @@ public partial class SceneTree : MainLoop
                 if (GodotObject.IsInstanceValid(node) && node.ProcessEnabled && node.CanProcess())
                 {
                     node._Notification((int)Node.NotificationProcess);
-                    node._Process(delta);
+                    ScriptCalls.Run(() => node._Process(delta));
                 }
             }
             FlushDeferred();
@@ -205,7 +205,7 @@ public partial class SceneTree : MainLoop
             _deferred.Enqueue(pending);
         int guard = 0;
         while (_deferred.Count > 0 && guard++ < 100000)
-            _deferred.Dequeue()();
+            ScriptCalls.Run(_deferred.Dequeue());
     }
 
     private void FlushDeleteQueue()
@@ -245,7 +245,7 @@ public partial class SceneTree : MainLoop
         {
             int count = _queue.Count;
             for (int i = 0; i < count && _queue.TryDequeue(out var item); i++)
-                item.Item1(item.Item2);
+                ScriptCalls.Run(() => item.Item1(item.Item2));
         }
     }
 

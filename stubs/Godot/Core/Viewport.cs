@@ -69,7 +69,7 @@ public partial class Viewport : Node
         {
             if (!IsInstanceValid(node) || !node.IsInsideTree() || !enabled(node) || !node.CanProcess())
                 continue;
-            call(node);
+            ScriptCalls.Run(() => call(node));
             if (_inputHandled)
                 return true;
         }
@@ -127,7 +127,7 @@ public partial class Viewport : Node
             if (control.MouseFilter == Control.MouseFilterEnum.Ignore && control != focus)
                 continue;
             control.EmitSignal(Control.SignalName.GuiInput, @event);
-            control._GuiInput(@event);
+            ScriptCalls.Run(() => control._GuiInput(@event));
             if (IsInputHandled())
                 return true;
             if (control == focus && control.BuiltInGuiInput(@event))
