@@ -1,5 +1,5 @@
-// Stand-in for the Godot engine's C# API: PackedScene. Scene files aren't read: instancing makes the node class
-// that the scene's file is named after (when there is one and it fits), else the class asked for.
+// Stand-in for the Godot engine's C# API: PackedScene. Scene files aren't read: instancing makes the game's node
+// class that the scene's file is named after (when there is one and it fits), else the class asked for.
 using System.Reflection;
 
 namespace Godot;
@@ -14,7 +14,7 @@ public partial class PackedScene : Resource
         MainInherited = 3,
     }
 
-    private static readonly Dictionary<string, Type> _nodeClassesByName = new();
+    private static readonly Dictionary<(string, Type), Type> _sceneClasses = new();
 
     /// <summary>The game's node class named like the scene file, else a plain Node.</summary>
     public Node Instantiate(GenEditState editState = GenEditState.Disabled) => (Node)Make(typeof(Node));
@@ -24,8 +24,7 @@ public partial class PackedScene : Resource
 
     private object Make(Type asked)
     {
-        Type named = SceneClass();
-        Type type = named != null && asked.IsAssignableFrom(named) ? named : asked;
+        Type type = SceneClass(asked) ?? asked;
         if (type.IsAbstract || type.IsInterface)
             throw new InvalidOperationException($"Scene '{ResourcePath}' has no class to make a {asked.Name} from.");
         object instance = Activator.CreateInstance(type, nonPublic: true)!;
@@ -38,39 +37,45 @@ public partial class PackedScene : Resource
         return instance;
     }
 
-    /// <summary>The node class whose name is the scene file's (in PascalCase), from the loaded assemblies.</summary>
-    private Type SceneClass()
+    /// <summary>
+    /// The concrete <paramref name="asked"/> class (from the loaded assemblies, the game's before the engine's) whose
+    /// name is the scene file's in PascalCase, else the only one whose name starts with it (PauseMenu → PauseMenuUi).
+    /// </summary>
+    private Type SceneClass(Type asked)
     {
         if (string.IsNullOrEmpty(ResourcePath))
             return null;
         string name = GodotObject.ToPascalCase(System.IO.Path.GetFileNameWithoutExtension(ResourcePath));
-        lock (_nodeClassesByName)
+        lock (_sceneClasses)
         {
-            if (_nodeClassesByName.TryGetValue(name, out Type cached))
+            if (_sceneClasses.TryGetValue((name, asked), out Type cached))
                 return cached;
-            Type found = null;
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            List<Type> candidates = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic)
+                .OrderBy(a => a == typeof(Node).Assembly)
+                .SelectMany(SafeTypes)
+                .Where(t => asked.IsAssignableFrom(t) && typeof(Node).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
+                .ToList();
+            Type found = candidates.FirstOrDefault(t => t.Name == name);
+            if (found == null)
             {
-                if (assembly.IsDynamic)
-                    continue;
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types.Where(t => t != null).ToArray();
-                }
-                Type match = types.FirstOrDefault(t => t.Name == name && typeof(Node).IsAssignableFrom(t) && !t.IsAbstract);
-                if (match == null)
-                    continue;
-                found = match;
-                if (assembly != typeof(Node).Assembly)
-                    break;
+                List<Type> prefixed = candidates.Where(t => t.Name.StartsWith(name, StringComparison.Ordinal)).ToList();
+                found = prefixed.Count == 1 ? prefixed[0] : null;
             }
-            _nodeClassesByName[name] = found;
+            _sceneClasses[(name, asked)] = found;
             return found;
+        }
+    }
+
+    private static IEnumerable<Type> SafeTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException e)
+        {
+            return e.Types.Where(t => t != null);
         }
     }
 }
