@@ -51,7 +51,14 @@ public sealed partial class Array : IList<Variant>, IReadOnlyList<Variant>
 
     public Array Duplicate(bool deep = false) => new(_items);
 
-    public void Shuffle() => _items.Sort((_, _) => GD.Randi() % 2 == 0 ? -1 : 1);
+    public void Shuffle()
+    {
+        for (int i = _items.Count - 1; i > 0; i--)
+        {
+            int j = (int)(GD.Randi() % (uint)(i + 1));
+            (_items[i], _items[j]) = (_items[j], _items[i]);
+        }
+    }
 
     public IEnumerator<Variant> GetEnumerator() => _items.GetEnumerator();
 

@@ -86,8 +86,16 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
             return new StringName(value.ToString());
         if (target == typeof(NodePath))
             return new NodePath(value.ToString());
+        if (target.IsPrimitive && value is string text)
+        {
+            // As in Godot, a string that is no number reads as 0, and a non-empty string as true.
+            if (target == typeof(bool))
+                return bool.TryParse(text, out bool flag) ? flag : text.Length > 0;
+            double number = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) ? parsed : 0;
+            return Convert.ChangeType(number, target, CultureInfo.InvariantCulture);
+        }
         if (target.IsPrimitive && value is IConvertible)
-            return Convert.ChangeType(value is string s && target != typeof(bool) ? double.Parse(s, CultureInfo.InvariantCulture) : value, target, CultureInfo.InvariantCulture);
+            return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         if (value is Collections.Array array)
         {
             if (target.IsArray)
