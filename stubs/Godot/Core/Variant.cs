@@ -91,11 +91,15 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
             // As in Godot, a string that is no number reads as 0, and a non-empty string as true.
             if (target == typeof(bool))
                 return bool.TryParse(text, out bool flag) ? flag : text.Length > 0;
-            double number = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) ? parsed : 0;
-            return Convert.ChangeType(number, target, CultureInfo.InvariantCulture);
+            value = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) ? parsed : 0.0;
         }
         if (target.IsPrimitive && value is IConvertible)
+        {
+            // Reals become integers by truncation, as in Godot.
+            if (value is double real && target != typeof(float) && target != typeof(double) && target != typeof(bool))
+                value = Math.Truncate(real);
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+        }
         if (value is Collections.Array array)
         {
             if (target.IsArray)
