@@ -90,6 +90,9 @@ public partial class Steam
         return result;
     }
 
+    /// <summary>Accepts the session a user asked for with their first packet; false if there is none.</summary>
+    public static bool AcceptP2PSessionWithUser(ulong steamId) => _isInitialized && _sessions.Contains(steamId);
+
     /// <summary>Ends the session with a user, dropping their waiting packets.</summary>
     public static bool CloseP2PSessionWithUser(ulong steamId)
     {
