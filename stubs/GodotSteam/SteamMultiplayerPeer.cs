@@ -39,5 +39,9 @@ public partial class SteamMultiplayerPeer : MultiplayerPeer
         return ConnectTo(LinkKey(hostSteamId)) == Error.Ok ? Error.Ok : Error.CantConnect;
     }
 
+    /// <summary>The Steam user behind a connected peer: everyone linked in this process is the one signed-in user.</summary>
+    public ulong GetSteamIdForPeerId(int peerId) =>
+        GetConnectionStatus() == ConnectionStatus.Connected ? Steam.GetSteamID() : 0;
+
     private static string LinkKey(ulong steamId) => $"steam:{steamId}";
 }

@@ -129,6 +129,8 @@ public partial class GameCore : Node
     {
         State.LoadingStatus.AddLoadingScrimFlag("gameplay_loading");
         var gameScreen = _gameScreenScene.LoadAndInstantiate();
+        // The screen's world sits in its world viewport, which must be one before the world is.
+        gameScreen.GetNode<WorldViewport>("WorldViewport");
         State.GameScreenProvider.SetProvider(() => gameScreen);
         ShowScreen(gameScreen);
 

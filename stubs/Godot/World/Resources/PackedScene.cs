@@ -56,7 +56,7 @@ public partial class PackedScene : Resource
                 .SelectMany(SafeTypes)
                 .Where(t => asked.IsAssignableFrom(t) && typeof(Node).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
                 .ToList();
-            Type found = candidates.FirstOrDefault(t => t.Name == name);
+            Type found = candidates.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
             if (found == null)
             {
                 List<Type> prefixed = candidates.Where(t => t.Name.StartsWith(name, StringComparison.Ordinal)).ToList();
