@@ -244,12 +244,19 @@ public partial class GameCore : Node
 
     private void OnJoinedLobby(ulong ownerSteamId, bool isHost, ulong lobbyId)
     {
-        State.CurrentSteamLobbyId = lobbyId;
-        // The host is already in its game; everyone else loads the level and then joins.
-        if (!isHost)
+        // The host is already in its game; everyone else loads the level and then joins. The id is
+        // set once loaded, when the screen left behind has left its own lobby.
+        if (isHost)
         {
-            LoadGame(game => game.World.StartAsSteamJoiner(lobbyId, ownerSteamId), LevelEnum.TestArea1);
+            State.CurrentSteamLobbyId = lobbyId;
+            return;
         }
+
+        LoadGame(game =>
+        {
+            State.CurrentSteamLobbyId = lobbyId;
+            game.World.StartAsSteamJoiner(lobbyId, ownerSteamId);
+        }, LevelEnum.TestArea1);
     }
 
     private void OnJoinLobbyFailed(ChatRoomEnterResponse response)
