@@ -80,7 +80,7 @@ void RunCommand(string line)
                 PressKey(argument);
                 break;
             case "type":
-                Type(argument);
+                TypeText(argument);
                 break;
             case "click":
                 Click(argument);
@@ -136,7 +136,7 @@ void PressKey(string name)
     releases.Add(release);
 }
 
-void Type(string text)
+void TypeText(string text)
 {
     foreach (var character in text)
     {
