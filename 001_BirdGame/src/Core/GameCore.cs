@@ -107,6 +107,9 @@ public partial class GameCore : Node
         }
     }
 
+    /// <summary>
+    /// The root leaves the tree only when the game quits (by the window or the quit button).
+    /// </summary>
     public override void _ExitTree()
     {
         State.Telemetry.OnApplicationQuit();
