@@ -650,6 +650,14 @@ public partial class Node : GodotObject
         EmitSignal(SignalName.Ready);
     }
 
+    /// <summary>Sends the notification to this node, then to its descendants, parents first.</summary>
+    public void PropagateNotification(int what)
+    {
+        _Notification(what);
+        foreach (Node child in _children.ToArray())
+            child.PropagateNotification(what);
+    }
+
     private void PropagateExitTree()
     {
         for (int i = _children.Count - 1; i >= 0; i--)

@@ -5,10 +5,9 @@ using Xunit;
 
 namespace BirdGame.Tests.Data;
 
-[Collection("user directory")]
 public class SaveFileTests
 {
-    public SaveFileTests() => _ = UserDirectory.Path;
+    public SaveFileTests() => GameRun.NewUserDirectory();
 
     [Fact]
     public void SavedStateLoadsBackAsWritten()

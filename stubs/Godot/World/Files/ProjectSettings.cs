@@ -8,6 +8,7 @@ public static partial class ProjectSettings
 {
     private static string _resourcePath;
     private static string _userPath;
+    private static string _userPathSource;
 
     /// <summary>
     /// The folder that holds project.godot: looked for from the current directory and the app's base directory,
@@ -20,9 +21,11 @@ public static partial class ProjectSettings
     {
         get
         {
-            if (_userPath != null)
-                return _userPath;
+            // Read each time: a test host points each run of the game at a folder of its own.
             string fromEnvironment = System.Environment.GetEnvironmentVariable("BIRDGAME_USER_DIR");
+            if (_userPath != null && fromEnvironment == _userPathSource)
+                return _userPath;
+            _userPathSource = fromEnvironment;
             string path = !string.IsNullOrEmpty(fromEnvironment)
                 ? fromEnvironment
                 : Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile),
