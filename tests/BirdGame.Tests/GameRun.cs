@@ -9,7 +9,7 @@ namespace BirdGame.Tests;
 /// One run of the game as the host runs it: the stand-in SceneTree with GameCore at its root, frames pumped on
 /// request, input delivered as a player's. Each run has a user folder of its own; disposing it quits the game.
 /// </summary>
-public sealed class GameRun : IDisposable
+public sealed partial class GameRun : IDisposable
 {
     public const double FrameSeconds = 1.0 / 60;
 
