@@ -177,7 +177,6 @@ public partial class CameraUi : ItemOverlay
         );
         LocalClient.Print("Taking photo " + photograph.DesiredFileName);
 
-        PhotographDb.AddPhoto(photograph);
         CoreState.Session.Summary.NumberOfPicturesTaken++;
 
         // The photo is added to the film before birds, sights and players are attached, so
@@ -203,6 +202,10 @@ public partial class CameraUi : ItemOverlay
 
         foreach (var playerController in State.GetPlayersInView())
             photograph.Players.Add(playerController.PlayerName);
+
+        // Stored once complete: the file is written on another thread from what the photo holds
+        // by then, so the birds, sights and players must already be in it.
+        PhotographDb.AddPhoto(photograph);
     }
 
     private IEnumerable<BirdDescriptionWrapper> GetBirdsInView(SaveFile saveFile, Vector2 viewportScaleVector)
