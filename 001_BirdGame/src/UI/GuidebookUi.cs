@@ -84,7 +84,7 @@ public partial class GuidebookUi : PopupController, ITooltipOwner
     {
         CoreState.PopupManager
             .OpenPopup(_cameraRollPopup, this, _cameraRollButton.Get(this))
-            .Initialize(new PhotoDetailContext());
+            .Initialize(PhotoDetailContext.AnyPhoto);
     }
 
     /// <summary>
