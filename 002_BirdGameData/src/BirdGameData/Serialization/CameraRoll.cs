@@ -12,13 +12,24 @@ public class CameraRoll
     public List<string> Content { get; set; } = [];
 
     /// <summary>
-    /// Adds a newly developed photo. A photo already in the roll is not added twice.
+    /// Developing keeps the roll to its newest photos.
+    /// </summary>
+    public const int MaxPhotos = 50;
+
+    /// <summary>
+    /// Adds a newly developed photo. A photo already in the roll is not added twice. The oldest
+    /// photos beyond MaxPhotos are dropped, also when the roll was filled past it by other means.
     /// </summary>
     public void AddPhoto(Photograph photograph)
     {
         if (!Content.Contains(photograph.DesiredFileName))
         {
             Content.Add(photograph.DesiredFileName);
+        }
+
+        if (Content.Count > MaxPhotos)
+        {
+            Content.RemoveRange(0, Content.Count - MaxPhotos);
         }
     }
 
