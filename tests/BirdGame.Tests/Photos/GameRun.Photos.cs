@@ -1,6 +1,7 @@
 using System.Linq;
 using BirdGame.Birds;
 using BirdGame.Core;
+using BirdGame.Items;
 using BirdGame.UI;
 using Godot;
 using WelteVik.Generated;
@@ -9,7 +10,6 @@ namespace BirdGame.Tests;
 
 public sealed partial class GameRun
 {
-    public const string CameraRollMainPolaroid = "Stack/AnchorAspectFitter/Container/Slot6/MainPolaroid";
 
     /// <summary>
     /// Hosts a game, answers the telemetry question and adds what GameScreen.tscn and CameraUI.tscn would hold for
@@ -21,23 +21,37 @@ public sealed partial class GameRun
         var screen = HostGame();
         Click("/root/GameCore/PopupContainer/PopupRoot/TelemetryModal/Panel/VBoxContainer/HBoxContainer/Deny");
         screen.AddChild(new TotalViewport());
+        // The level's floor would hold the player up; physics reports no floor, so they are kept where they stand.
+        var player = State.WorldState.PlayerList.GetPlayerById(1);
+        var standing = player.GlobalPosition;
+        Tree.ProcessFrame += () =>
+        {
+            if (GodotObject.IsInstanceValid(player))
+            {
+                player.GlobalPosition = standing;
+                player.Velocity = Vector3.Zero;
+            }
+        };
         var window = (Vector2)DisplayServer.WindowGetSize();
         var overlay = Node<CameraUi>("/root/GameCore/GameScreen/UI/ItemOverlayRoot/CameraUI");
         overlay.Size = window;
         var frame = overlay.GetNode<Control>("HBoxContainer/AspectRatioSpacer");
         frame.Position = new Vector2((window.X - window.Y) / 2, 0);
         frame.Size = new Vector2(window.Y, window.Y);
-        // CameraRollPopup.tscn lists its strip of polaroids in an exported field: here the main one and one on each side.
+        // CameraRollPopup.tscn holds a strip of slots, each with a polaroid, listed in an exported field: here the
+        // main one and one on each side.
         State.PopupManager.PopupRequested += (popup, _) =>
         {
             if (popup is CameraRollPopup)
             {
-                popup.Set("_polaroidPaths", Variant.From(new NodePath[]
+                var polaroids = new List<NodePath>();
+                foreach (var (slot, polaroid) in new[] { ("Slot5", "Polaroid"), ("Slot6", "MainPolaroid"), ("Slot7", "Polaroid") })
                 {
-                    "Stack/AnchorAspectFitter/Container/Slot5/Polaroid",
-                    CameraRollMainPolaroid,
-                    "Stack/AnchorAspectFitter/Container/Slot7/Polaroid",
-                }));
+                    popup.GetNode<Control>("Stack/AnchorAspectFitter/Container/" + slot).AddChild(new Polaroid { Name = polaroid });
+                    polaroids.Add($"Stack/AnchorAspectFitter/Container/{slot}/{polaroid}");
+                }
+
+                popup.Set("_polaroidPaths", Variant.From(polaroids.ToArray()));
             }
         };
         Step();
@@ -80,10 +94,51 @@ public sealed partial class GameRun
         Step();
     }
 
-    /// <summary>Raises the camera, takes a photo and lowers it again, as a player does with the mouse buttons.</summary>
-    public void TakePhoto()
+    /// <summary>Places a bird in view, takes a photo of it and removes it again (as the host does).</summary>
+    public void TakePhotoOfABird(BirdSpeciesEnum species, float distance)
     {
+        var bird = PlaceBirdInView(species, distance);
+        TakePhoto();
+        State.WorldState.HostRemoveBird(bird.BirdId!.Value);
+        Step();
+    }
+
+    public const string AllowConsole = """{ "allow_console": true }""";
+
+    /// <summary>Opens the developer console, types the command and closes the console again.</summary>
+    public void EnterConsoleCommand(string command)
+    {
+        Press("console");
+        Step();
+        Type(command);
+        Press("ui_cancel");
+    }
+
+    /// <summary>
+    /// Raises the camera, zooms to the notch given, takes a photo and lowers the camera again, as a player does with
+    /// the mouse buttons and wheel.
+    /// </summary>
+    public void TakePhoto(int zoomNotch = 1)
+    {
+        // The camera item is one object for the whole process: it may still be raised, and keeps its zoom, from an
+        // earlier game. Zooming all the way out first starts from a known notch.
+        if (State.WorldState.LocalPlayerState.IsScoped)
+        {
+            Press("secondary_action");
+        }
+
         Press("secondary_action");
+        for (var i = 0; i < CameraItem.BaseZoomNotches; i++)
+        {
+            Press("zoom_out");
+        }
+
+        for (var i = 0; i < zoomNotch; i++)
+        {
+            Press("zoom_in");
+        }
+
+        Step(10);
         Press("primary_action");
         Press("secondary_action");
     }
