@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using BirdGameData.Serialization;
 using Godot;
+using GodotSteam;
 using Newtonsoft.Json;
 using WelteVik;
 using WelteVik.Generated;
@@ -20,22 +21,27 @@ public record LobbySettings : SettingsBlob
 
 	[JsonProperty("lobby_mode")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__lobby_access, LocalizationTableIds.None)]
+	[SteamLobbyField("settings.LobbyMode")]
 	public LobbyMode LobbyMode { get; set; } = LobbyMode.FriendsCanJoin;
 
 	[JsonProperty("voice")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__voice_chat, LocalizationTableIds.None)]
+	[SteamLobbyField("settings.EnableVoiceChat")]
 	public bool EnableVoiceChat { get; set; } = true;
 
 	[JsonProperty("bird_poop")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__allow_bird_poop, LocalizationTableIds.None)]
+	[SteamLobbyField("settings.EnableBirdPoop")]
 	public bool EnableBirdPoop { get; set; } = true;
 
 	[JsonProperty("shinies")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__allow_shiny_birds, LocalizationTableIds.None)]
+	[SteamLobbyField("settings.EnableShinyBirds")]
 	public bool EnableShinyBirds { get; set; } = true;
 	
 	[JsonProperty("biome_progression_mode")]
 	[DynamicSetting(SettingsCategoryType.General, LocalizationTableIds.lobby_settings__progression, LocalizationTableIds.None)]
+	[SteamLobbyField("settings.BiomeProgressionMode")]
 	public BiomeProgressionMode BiomeProgressionMode { get; set; } = BiomeProgressionMode.GLOBAL;
 
 	/// <summary>
