@@ -1,4 +1,5 @@
 using BirdGame.Core;
+using BirdGame.UI;
 using BirdGameData.Serialization;
 using Godot;
 using GodotSteam;
@@ -31,5 +32,69 @@ public class LobbyTests
         Assert.True(joiner.State.IsInGame());
         Assert.False(joiner.State.WorldState.IsHost);
         Assert.Equal(BiomeProgressionMode.Off, joiner.State.WorldState.LobbySettings.BiomeProgressionMode);
+    }
+
+    [Fact]
+    public void ACodeTypedIntoTheJoinFieldJoinsTheLobbyItNames()
+    {
+        using var run = new GameRun();
+        var lobbyId = SteamLobby(run);
+        var joined = new List<ulong>();
+        void OnJoined(ulong owner, bool isHost, ulong lobby) => joined.Add(lobby);
+        SteamWrapper.Instance.JoinedLobby += OnJoined;
+        try
+        {
+            run.Click("/root/GameCore/MainMenuScreen/Buttons/JoinGame");
+            // The join popup's scene holds the code field.
+            var joinUi = new JoinLobbyUi { Name = "JoinLobbyUi" };
+            run.Node<Node>(JoinGamePopup).AddChild(joinUi);
+            joinUi.GetNode<LineEdit>("LineEdit").GrabFocus();
+
+            run.Type(" " + SteamWrapper.Instance.EncodeLobbyCode(lobbyId).ToLowerInvariant() + " ");
+            run.Step();
+        }
+        finally
+        {
+            SteamWrapper.Instance.JoinedLobby -= OnJoined;
+            Steam.LeaveLobby(lobbyId);
+        }
+
+        Assert.Equal([lobbyId], joined);
+    }
+
+    [Fact]
+    public void TheConsoleCopiesTheLobbyCodeAndOpensAPrivateLobbyToEveryone()
+    {
+        using var run = new GameRun("""{"allow_console": true, "preferred_lobby_settings": {"lobby_mode": 3}}""");
+        run.HostGame();
+        var lobbyId = run.State.CurrentSteamLobbyId!.Value;
+        Assert.DoesNotContain(lobbyId, PublicLobbies(run));
+
+        run.Press("console");
+        run.Type("lobbycode");
+        run.Type("openlobby");
+
+        Assert.Equal(lobbyId, SteamWrapper.Instance.DecodeLobbyCode(DisplayServer.ClipboardGet()));
+        Assert.True(run.State.WorldState.Host.IsLobbyPublic);
+        Assert.Contains(lobbyId, PublicLobbies(run));
+    }
+
+    /// <summary>A lobby made by another player of this version, as Steam would list it.</summary>
+    private static ulong SteamLobby(GameRun run)
+    {
+        Steam.CreateLobby(Steam.LobbyType.Public, 10);
+        var lobbyId = 0UL;
+        void OnCreated(SteamLobbySnapshot lobby) => lobbyId = lobby.LobbyId;
+        SteamWrapper.Instance.CreatedLobby += OnCreated;
+        run.Step();
+        SteamWrapper.Instance.CreatedLobby -= OnCreated;
+        return lobbyId;
+    }
+
+    private static List<ulong> PublicLobbies(GameRun run)
+    {
+        SteamWrapper.Instance.StartRequestLobbies();
+        run.Step();
+        return SteamWrapper.Instance.GetRequestedLobbies().ToList();
     }
 }
