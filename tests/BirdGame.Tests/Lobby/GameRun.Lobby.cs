@@ -7,6 +7,18 @@ namespace BirdGame.Tests;
 /// <summary>Steps for lobbies: a second player in the same process, and both runs pumped together.</summary>
 public sealed partial class GameRun
 {
+    private GameRun(string userDirectory, bool isLaunchedAgain)
+    {
+        UserDirectory = userDirectory;
+        UseMyUserDirectory();
+        Core = new GameCore { Name = "GameCore" };
+        Tree.Root.AddChild(Core);
+        Step();
+    }
+
+    /// <summary>The game started again on an earlier run's user folder.</summary>
+    public static GameRun LaunchAgain(string userDirectory) => new(userDirectory, true);
+
     /// <summary>The user folder that this run's files go to while another run shares the process.</summary>
     public void UseMyUserDirectory() => System.Environment.SetEnvironmentVariable("BIRDGAME_USER_DIR", UserDirectory);
 
