@@ -26,9 +26,9 @@ public sealed partial class GameRun
     /// A second player starts the game and joins this run's Steam lobby, and both play until the host has spawned
     /// them. Files keep going to this run's user folder.
     /// </summary>
-    public GameRun JoinAsSecondPlayer()
+    public GameRun JoinAsSecondPlayer(string? settingsJson = null)
     {
-        var joiner = new GameRun();
+        var joiner = new GameRun(settingsJson);
         UseMyUserDirectory();
         joiner.JoinedLobby(State.CurrentSteamLobbyId!.Value);
         if (!StepUntil(joiner, () => State.WorldState.PlayerList.GetPlayerById(joiner.State.WorldState?.LocalPlayerState.PlayerId ?? 0) != null))

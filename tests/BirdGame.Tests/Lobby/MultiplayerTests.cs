@@ -1,0 +1,44 @@
+using WelteVik.Generated;
+using Xunit;
+
+namespace BirdGame.Tests.Lobby;
+
+public class MultiplayerTests
+{
+    [Fact]
+    public void ALateJoinerIsCaughtUpOnTheGatesTheHostOpened()
+    {
+        using var host = new GameRun("""{"allow_console": true}""");
+        host.HostGame();
+        host.Press("console");
+        host.Type("unlock Blossom");
+
+        using var joiner = host.JoinAsSecondPlayer();
+        joiner.StepUntil(host, () => false, 5);
+
+        Assert.Equal([BiomeEnum.Woodland, BiomeEnum.Blossom], joiner.State.WorldState.Progression.BiomesUnlockedInThisWorld());
+    }
+
+    [Fact]
+    public void BirdAndWorldCommandsTravelBetweenThePlayers()
+    {
+        using var host = new GameRun();
+        host.HostGame();
+        using var joiner = host.JoinAsSecondPlayer("""{"allow_console": true}""");
+        var hostBirds = host.State.WorldState.BirdAiClient;
+        var joinerBirds = joiner.State.WorldState.BirdAiClient;
+
+        // A bird the host spawned after the join, in both worlds.
+        int? SharedBird() => hostBirds.AllInstantiatedBirds().Select(bird => bird.BirdId)
+            .FirstOrDefault(id => joinerBirds.AllInstantiatedBirds().Any(bird => bird.BirdId == id));
+        Assert.True(joiner.StepUntil(host, () => SharedBird() != null));
+        var birdId = SharedBird()!.Value;
+        Assert.Equal(hostBirds.GetBirdMarionette(birdId).RealBird!.Resource, joinerBirds.GetBirdMarionette(birdId).RealBird!.Resource);
+
+        joiner.Press("console");
+        joiner.Type("unlock Blossom");
+        host.Step();
+
+        Assert.Contains(BiomeEnum.Blossom, host.State.WorldState.Progression.BiomesUnlockedInThisWorld());
+    }
+}
