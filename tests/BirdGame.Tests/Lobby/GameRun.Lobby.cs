@@ -1,6 +1,7 @@
 using System.Reflection;
 using BirdGame.Core;
 using GodotSteam;
+using WelteVikGodot.Core;
 
 namespace BirdGame.Tests;
 
@@ -59,5 +60,22 @@ public sealed partial class GameRun
         }
 
         return condition();
+    }
+
+    /// <summary>What the game prints while the action runs.</summary>
+    public static List<string> Printed(Action action)
+    {
+        var printed = new List<string>();
+        LocalClient.OnMessage += printed.Add;
+        try
+        {
+            action();
+        }
+        finally
+        {
+            LocalClient.OnMessage -= printed.Add;
+        }
+
+        return printed;
     }
 }

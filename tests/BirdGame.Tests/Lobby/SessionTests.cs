@@ -1,6 +1,5 @@
 using BirdGame.Core;
 using GodotSteam;
-using WelteVikGodot.Core;
 using Xunit;
 
 namespace BirdGame.Tests.Lobby;
@@ -24,7 +23,7 @@ public class SessionTests
 
         Assert.Single(host.State.WorldState.PlayerList.AllPlayers());
         Assert.Contains($"{JoinerSteamId}", File.ReadAllText(Path.Combine(host.UserDirectory, "save.json")));
-        var printed = Printed(() =>
+        var printed = GameRun.Printed(() =>
         {
             host.Press("console");
             host.Type("banlist");
@@ -68,6 +67,31 @@ public class SessionTests
         Assert.Contains($"\"{JoinerSteamId}\": 0.25", File.ReadAllText(Path.Combine(host.UserDirectory, "settings.json")));
     }
 
+    [Fact]
+    public void PlayingWithSomeoneEarnsTheAchievementOncePerSessionUntilItIsForgotten()
+    {
+        using var host = new GameRun("""{"allow_console": true}""");
+        host.HostGame();
+        host.Press("console");
+        host.Type("forget achievements");
+        using var joiner = host.JoinAsSecondPlayer();
+        var joinersPlayer = host.State.WorldState.PlayerList.GetPlayerById(joiner.State.WorldState.LocalPlayerState.PlayerId);
+
+        // The joiner's game announces its player's Steam id, on joining and again later.
+        var printed = GameRun.Printed(() =>
+        {
+            joinersPlayer.RpcAnnounceSteamId(JoinerSteamId);
+            joinersPlayer.RpcAnnounceSteamId(JoinerSteamId);
+        });
+        Assert.True(Steam.GetAchievement("ACH_PLAY_WITH_FRIEND")["achieved"].AsBool());
+        Assert.Single(printed, line => line.StartsWith("Achievement Get!"));
+
+        host.Type("forget achievements");
+        Assert.False(Steam.GetAchievement("ACH_PLAY_WITH_FRIEND")["achieved"].AsBool());
+        joinersPlayer.RpcAnnounceSteamId(JoinerSteamId);
+        Assert.True(Steam.GetAchievement("ACH_PLAY_WITH_FRIEND")["achieved"].AsBool());
+    }
+
     /// <summary>
     /// Opens the pause menu's session tab, with the joiner's player known by a Steam id of its own: the joiner's
     /// game announces it, but the stand-in's joiner is the host's Steam user and has no player node of its own.
@@ -81,22 +105,6 @@ public class SessionTests
         host.Node<Godot.Node>(PopupRoot + "/PauseMenu").AddChild(panel);
         host.Step(2);
         return panel;
-    }
-
-    private static List<string> Printed(Action action)
-    {
-        var printed = new List<string>();
-        LocalClient.OnMessage += printed.Add;
-        try
-        {
-            action();
-        }
-        finally
-        {
-            LocalClient.OnMessage -= printed.Add;
-        }
-
-        return printed;
     }
 }
 
