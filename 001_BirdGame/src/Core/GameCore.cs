@@ -55,6 +55,7 @@ public partial class GameCore : Node
     public override void _Ready()
     {
         State.ErrorMessageRequested += OnErrorMessageRequested;
+        State.Telemetry.SendEventsRequested += OnSendEventsRequested;
         SteamWrapper.Instance.JoinedLobby += OnJoinedLobby;
         SteamWrapper.Instance.JoinLobbyFailed += OnJoinLobbyFailed;
         SteamWrapper.Instance.IncomingP2PSessionRequested += OnIncomingP2PSessionRequested;
@@ -280,6 +281,20 @@ public partial class GameCore : Node
         {
             State.InvokeDlcChanged(dlc.UidAsEnum(), true);
         }
+    }
+
+    /// <summary>
+    /// The telemetry uploader. No telemetry server is reachable here, so a batch is sent by adding its rows to the
+    /// local log of sent telemetry; like an upload, it is done a moment later, when the next batch may go.
+    /// </summary>
+    private void OnSendEventsRequested(Telemetry.IRequest request)
+    {
+        foreach (var row in (request as Telemetry.IRequestWithRows)?.GetRows() ?? [])
+        {
+            State.Telemetry.AppendTelemetryRowToLocalFile(SerializationConstants.AppDataFiles, row);
+        }
+
+        Callable.From(() => State.Telemetry.InProgressRequest = null).CallDeferred();
     }
 
     private void OnErrorMessageRequested(TranslatedString title, TranslatedString message, Control focusReturn)
