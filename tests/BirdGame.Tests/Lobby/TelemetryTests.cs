@@ -1,4 +1,5 @@
 using BirdGame.Core;
+using Newtonsoft.Json;
 using WelteVikCore.Telemetry;
 using Xunit;
 
@@ -31,21 +32,26 @@ public class TelemetryTests
         run.Step(600);
 
         Assert.Contains("\"allow_telemetry\": false", File.ReadAllText(Path.Combine(run.UserDirectory, "settings.json")));
-        Assert.Null(run.State.Telemetry.InProgressRequest);
+        Assert.Empty(SentEvents(run));
     }
 
     [Fact]
-    public void TheLastSessionIsSentInOneBatchWithTheNextLaunchsEvents()
+    public void EventsGoOutInBatchesAndTheLastSessionWithTheNextLaunch()
     {
-        var first = new GameRun();
+        var first = new GameRun("""{"allow_console": true}""");
         first.Click(ConsentButtons + "Consent");
+        first.Press("console");
+        first.Type("givemoney 5");
+        first.Step(360);
         first.Dispose();
+        Assert.Equal(["auto_locale_chosen", "app_started", "cheat_used"], SentEvents(first).Distinct());
         var lastSession = Path.Combine(first.UserDirectory, "last_session.json");
         Assert.Contains("app_stopped", File.ReadAllText(lastSession));
 
         using var next = GameRun.LaunchAgain(first.UserDirectory);
+        next.Step();
 
-        Assert.Equal(["app_stopped", "app_started"], SentEvents(next));
+        Assert.Equal(["app_stopped", "app_started"], SentEvents(next).TakeLast(2));
         Assert.False(File.Exists(lastSession));
     }
 
@@ -55,8 +61,6 @@ public class TelemetryTests
         using var run = new GameRun();
         run.Click(ConsentButtons + "Consent");
         run.HostGame();
-        // The uploader has sent the first batch.
-        run.State.Telemetry.InProgressRequest = null;
 
         // The game screen's scene holds the scan. The bug: frames come out empty, all black.
         run.Tree.Root.TransparentBg = true;
@@ -67,7 +71,12 @@ public class TelemetryTests
         Assert.Contains("error_black_screen", SentEvents(run));
     }
 
-    /// <summary>The event types of the batch handed to the uploader, in order.</summary>
-    private static List<string> SentEvents(GameRun run) =>
-        ((Telemetry.IRequestWithRows)run.State.Telemetry.InProgressRequest).GetRows().Select(row => row.EventTypeId).ToList();
+    /// <summary>The event types of the rows sent so far, in order, from the game's log of sent telemetry.</summary>
+    private static List<string> SentEvents(GameRun run)
+    {
+        var log = Path.Combine(run.UserDirectory, "SentTelemetry");
+        return File.Exists(log)
+            ? File.ReadLines(log).Select(line => JsonConvert.DeserializeObject<TelemetryRowUpload>(line)!.EventTypeId).ToList()
+            : [];
+    }
 }
