@@ -38,7 +38,7 @@ public class LobbyTests
     public void ACodeTypedIntoTheJoinFieldJoinsTheLobbyItNames()
     {
         using var run = new GameRun();
-        var lobbyId = SteamLobby(run);
+        var lobbyId = SteamLobby(run).LobbyId;
         var joined = new List<ulong>();
         void OnJoined(ulong owner, bool isHost, ulong lobby) => joined.Add(lobby);
         SteamWrapper.Instance.JoinedLobby += OnJoined;
@@ -79,16 +79,40 @@ public class LobbyTests
         Assert.Contains(lobbyId, PublicLobbies(run));
     }
 
+    [Fact]
+    public void TheLobbyListLeavesOutOtherVersionsAndPublicOfflineGames()
+    {
+        using var run = new GameRun();
+        var lobbies = new[] { SteamLobby(run), SteamLobby(run), SteamLobby(run) };
+        // What older games and offline games publish.
+        Steam.SetLobbyData(lobbies[1].LobbyId, "version", "local-0.9");
+        lobbies[2].HostUploadLobbySettings(new LobbySettings { LobbyMode = LobbyMode.Offline });
+        try
+        {
+            run.Click("/root/GameCore/MainMenuScreen/Buttons/JoinGame");
+            run.Step(3);
+
+            Assert.Single(run.Node<GridContainer>(LobbyGrid).GetChildren().OfType<Button>(), button => button.Visible);
+        }
+        finally
+        {
+            foreach (var lobby in lobbies)
+            {
+                Steam.LeaveLobby(lobby.LobbyId);
+            }
+        }
+    }
+
     /// <summary>A lobby made by another player of this version, as Steam would list it.</summary>
-    private static ulong SteamLobby(GameRun run)
+    private static SteamLobbySnapshot SteamLobby(GameRun run)
     {
         Steam.CreateLobby(Steam.LobbyType.Public, 10);
-        var lobbyId = 0UL;
-        void OnCreated(SteamLobbySnapshot lobby) => lobbyId = lobby.LobbyId;
+        SteamLobbySnapshot lobby = null!;
+        void OnCreated(SteamLobbySnapshot created) => lobby = created;
         SteamWrapper.Instance.CreatedLobby += OnCreated;
         run.Step();
         SteamWrapper.Instance.CreatedLobby -= OnCreated;
-        return lobbyId;
+        return lobby;
     }
 
     private static List<ulong> PublicLobbies(GameRun run)

@@ -35,6 +35,22 @@ public class SessionTests
     }
 
     [Fact]
+    public void TheConsoleKicksThePlayerWhoseNameStartsWithTheQueryInAnyCase()
+    {
+        using var host = new GameRun("""{"allow_console": true}""");
+        host.HostGame();
+        using var joiner = host.JoinAsSecondPlayer();
+        // The joiner's game announces its player's name.
+        host.State.WorldState.PlayerList.GetPlayerById(joiner.State.WorldState.LocalPlayerState.PlayerId).RpcAnnounceUsername("Robin");
+
+        host.Press("console");
+        host.Type("kick rOB");
+
+        Assert.True(host.StepUntil(joiner, () => !joiner.State.IsInGame()));
+        Assert.Single(host.State.WorldState.PlayerList.AllPlayers());
+    }
+
+    [Fact]
     public void ABannedPlayerIsRefusedWhenTheyJoin()
     {
         using var host = new GameRun();
