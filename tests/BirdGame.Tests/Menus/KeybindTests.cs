@@ -1,0 +1,52 @@
+using BirdGame.UI;
+using BirdGameData.Serialization;
+using Godot;
+using Xunit;
+
+namespace BirdGame.Tests.Menus;
+
+public sealed class KeybindTests : IDisposable
+{
+    // The InputMap outlives a run: every test starts and ends with the project's bindings.
+    public KeybindTests() => InputMap.LoadFromProjectSettings();
+
+    public void Dispose() => InputMap.LoadFromProjectSettings();
+
+    private static bool IsBound(string action, Key key) =>
+        InputMap.ActionGetEvents(action).Any(e => e is InputEventKey k && k.PhysicalKeycode == key);
+
+    [Fact]
+    public void AKeyBoundTwiceInTheKeybindsTabIsAddedRemovedAndReset()
+    {
+        using var run = new GameRun();
+        run.HostGameAfterConsent();
+        var panel = run.OpenSettingsTab(SettingsCategoryType.Keybinds);
+        var row = GameRun.Find<SettingsMenuItemKeybind>(panel, r => GameRun.Find<Label>(r).Text == "action.jump");
+        var boundButtons = GameRun.Find<Control>(row, c => c.Name == "Buttons");
+
+        run.Click(GameRun.Find<Button>(row, b => b.Name == "AddBindingButton"));
+        Assert.IsType<RebindKeyPopup>(run.TopPopup);
+        run.PressKey(Key.K);
+        Assert.False(IsBound("jump", Key.K));
+        run.PressKey(Key.K);
+
+        Assert.Null(run.TopPopup as RebindKeyPopup);
+        Assert.True(IsBound("jump", Key.K));
+        Assert.Equal(3, boundButtons.GetChildCount());
+        run.Press("pause");
+        Assert.Contains("\"jump\"", File.ReadAllText(Path.Combine(run.UserDirectory, "settings.json")));
+
+        // A bound key is removed by pressing its button twice.
+        panel = run.OpenSettingsTab(SettingsCategoryType.Keybinds);
+        row = GameRun.Find<SettingsMenuItemKeybind>(panel, r => GameRun.Find<Label>(r).Text == "action.jump");
+        var kButton = GameRun.FindAll<KeybindBoundButton>(row).Last();
+        run.Click(kButton);
+        Assert.True(IsBound("jump", Key.K));
+        run.Click(kButton);
+        Assert.False(IsBound("jump", Key.K));
+
+        run.Click(GameRun.Find<SettingsMenuItem>(panel).Button);
+        Assert.True(IsBound("jump", Key.Space));
+        Assert.Empty(run.State.SerializedState.Settings.Keybinds);
+    }
+}
