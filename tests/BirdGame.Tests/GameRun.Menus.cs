@@ -41,15 +41,21 @@ public sealed partial class GameRun
     public const string WorldPath = "/root/GameCore/GameScreen/WorldViewport/World";
 
     /// <summary>
-    /// Places an interactable (a shop, a cosmetics stand) in the level as the level scene holds it, walks
-    /// the local player into its interact volume (physics reports no overlap, so the volume's body_entered
-    /// is raised as the engine would) and presses interact.
+    /// Places an interactable (a shop, a cosmetics stand) in the level as the level scene holds it and walks
+    /// the local player into its interact volume: physics reports no overlap, so the volume's body_entered
+    /// is raised as the engine would.
     /// </summary>
-    public void WalkUpAndInteract(Node3D interactable)
+    public void WalkUpTo(Node3D interactable)
     {
         Node<Node>(WorldPath + "/LevelFunctional").AddChild(interactable);
         interactable.GetNode<Area3D>("InteractDistanceVolume")
             .EmitSignal(Area3D.SignalName.BodyEntered, Node<Node3D>(WorldPath + "/1"));
+        Step();
+    }
+
+    public void WalkUpAndInteract(Node3D interactable)
+    {
+        WalkUpTo(interactable);
         Press("interact");
     }
 
