@@ -467,12 +467,12 @@ public partial class Node : GodotObject
         node.Owner = Owner;
         Node parent = _parent!;
         int index = GetIndex();
+        // The children move over without leaving the tree, as if the node had had this type all along.
+        node._children.AddRange(_children);
+        foreach (Node child in _children)
+            child._parent = node;
+        _children.Clear();
         parent.RemoveChild(this);
-        foreach (Node child in _children.ToArray())
-        {
-            RemoveChild(child);
-            node.AddChild(child, true);
-        }
         parent.AddChild(node, true);
         parent.MoveChild(node, index);
         Free();
