@@ -19,12 +19,15 @@ public class SettingsTests
         var panel = run.OpenSettingsTab(SettingsCategoryType.General);
 
         run.Click(Item(panel, "settings.general.show_nameplates").Button);
+        Item(panel, "settings.general.look_sensitivity").Slider.GodotSlider.Value = 2; // dragged
 
         Assert.False(run.State.SerializedState.Settings.ShowNameplates);
+        Assert.Equal(2f, run.State.SerializedState.Settings.MouseSensitivity);
         Assert.DoesNotContain("\"show_nameplates\": false", File.ReadAllText(settingsFile));
         run.Press("pause");
         Assert.Null(run.TopPopup);
         Assert.Contains("\"show_nameplates\": false", File.ReadAllText(settingsFile));
+        Assert.Contains("\"mouse_sensitivity\": 2.0", File.ReadAllText(settingsFile));
         Assert.False(run.Node<Control>("/root/GameCore/GameScreen/UI/NameplateLayer").Visible);
     }
 }
