@@ -187,7 +187,7 @@ public partial class LineEdit : Control
         EmitSignal(SignalName.TextChanged, _text);
     }
 
-    /// <summary>Typing: printable characters insert, Backspace and Delete erase, the arrows move, Enter submits.</summary>
+    /// <summary>Typing: printable characters insert, Backspace and Delete erase, the arrows move (up and down to the start and end, as Home and End), Enter submits.</summary>
     internal override bool BuiltInGuiInput(InputEvent @event)
     {
         if (@event is not InputEventKey { Pressed: true } key || !Editable)
@@ -218,10 +218,10 @@ public partial class LineEdit : Control
             case Key.Right:
                 CaretColumn++;
                 return true;
-            case Key.Home:
+            case Key.Home or Key.Up:
                 CaretColumn = 0;
                 return true;
-            case Key.End:
+            case Key.End or Key.Down:
                 CaretColumn = _text.Length;
                 return true;
             case Key.Escape:
