@@ -119,7 +119,10 @@ public partial class RichTextLabel : Control
         WidthInPercent = 128,
     }
 
-    private static readonly Regex _tags = new(@"\[(/?)([a-z_]+)([^\]]*)\]", RegexOptions.Compiled);
+    // Godot's own tags; any other bracketed text is shown as it is.
+    private static readonly Regex _tags = new(
+        @"\[(/?)(b|i|u|s|code|char|lang|p|center|fill|left|right|indent|url|hint|dropcap|table|cell|ul|ol|lb|rb|img|color|outline_color|outline_size|font|font_size|opentype_features|otf|fade|shake|wave|tornado|rainbow|pulse|bgcolor|fgcolor|br)(?=[\]= ])([^\]]*)\]",
+        RegexOptions.Compiled);
 
     private string _text = "";
     private readonly StringBuilder _content = new();
