@@ -91,7 +91,8 @@ public class SettingsCommandTests
         Assert.Contains("loadingscrim: missing Flag Name (argument 2)", run.RunCommand("loadingscrim set"));
         run.HostGame();
 
-        Assert.Contains("1 ", run.RunCommand("list players"));
+        Assert.Contains($"1 {SteamWrapper.Instance.GetPersonaName()}, 0 stars", run.RunCommand("list players"));
+        Assert.DoesNotContain(BiomeEnum.Blossom, run.State.WorldState.Progression.BiomesUnlockedInThisWorld());
         run.RunCommand("unlock blossom");
         Assert.Contains(BiomeEnum.Blossom, run.State.WorldState.Progression.BiomesUnlockedInThisWorld());
     }
