@@ -90,8 +90,9 @@ public sealed partial class GameRun
         Step();
     }
 
+    /// <summary>A key press carries both the key and its physical key, as a keyboard's does.</summary>
     public void PressKey(Key key) =>
-        Press(new InputEventKey { PhysicalKeycode = key, Pressed = true }, new InputEventKey { PhysicalKeycode = key });
+        Press(new InputEventKey { Keycode = key, PhysicalKeycode = key, Pressed = true }, new InputEventKey { Keycode = key, PhysicalKeycode = key });
 
     /// <summary>Presses a button as a click does, and lets a frame pass.</summary>
     public void Click(BaseButton button) => Click(button.GetPath().ToString());

@@ -38,15 +38,6 @@ public sealed partial class GameRun
         return ConsoleLog[before..];
     }
 
-    /// <summary>Presses and releases a key, as a player does.</summary>
-    public void PressKey(Key key)
-    {
-        Input.ParseInputEvent(new InputEventKey { Keycode = key, PhysicalKeycode = key, Pressed = true });
-        Step();
-        Input.ParseInputEvent(new InputEventKey { Keycode = key, PhysicalKeycode = key, Pressed = false });
-        Step();
-    }
-
     /// <summary>
     /// Adds a woodland ground zone to the level where woodland birds land, as the level scene's
     /// BiomeZone and WanderZoneOwner would hold.

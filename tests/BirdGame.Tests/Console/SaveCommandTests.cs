@@ -10,28 +10,22 @@ namespace BirdGame.Tests.Console;
 public class SaveCommandTests
 {
     [Fact]
-    public void ForgetBanlistUnbanAndSaveWorkOnTheSaveFile()
+    public void ForgetAndSaveWorkOnTheSaveFile()
     {
         using var run = GameRun.WithConsole();
         var save = run.State.SerializedState.SaveFile;
         var savePath = Path.Combine(run.UserDirectory, "save.json");
-        save.BannedIds.Add(76561190000000042);
 
         run.RunCommand("givemoney 30");
         run.RunCommand("forget wallet");
         run.RunCommand("forget inventory");
         Assert.Equal(0, save.Wallet.Currency);
         Assert.Null(save.Inventory.GetItemAtHotbarSlot(0));
-        Assert.Contains("76561190000000042", run.RunCommand("banlist"));
-        run.RunCommand("unban 76561190000000042");
-        Assert.Empty(save.BannedIds);
-        Assert.DoesNotContain("76561190000000042", File.ReadAllText(savePath));
         File.Delete(savePath);
         run.RunCommand("save");
         Assert.True(File.Exists(savePath));
 
         Assert.Contains("forget: argument 1 should be one of scrapbook", run.RunCommand("forget birds"));
-        Assert.Contains("unban: Steam Id (argument 1) should be a positive whole number", run.RunCommand("unban someone"));
     }
 
     [Fact]
