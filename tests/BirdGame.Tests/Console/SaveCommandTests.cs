@@ -55,6 +55,9 @@ public class SaveCommandTests
     {
         using var run = GameRun.WithConsole();
         var save = run.State.SerializedState.SaveFile;
+        var written = 0;
+        Action onWritten = () => written++;
+        PhotographDb.SavePhotoFinished += onWritten;
         // Two photos of a chickadee on disk, as the camera saves them.
         var photos = new[] { new Vector2(.5f, .5f), new Vector2(.4f, .6f) }.Select(center =>
         {
@@ -65,7 +68,13 @@ public class SaveCommandTests
             PhotographDb.AddPhoto(photo);
             return photo;
         }).ToList();
-        Assert.True(run.StepUntil(() => Directory.GetFiles(SerializationConstants.PhotoPathRoot, "*.json").Length == 2));
+        // The photos are written on the thread pool, so this waits in real time.
+        Assert.True(SpinWait.SpinUntil(() =>
+        {
+            run.Step();
+            return written == 2;
+        }, TimeSpan.FromSeconds(20)));
+        PhotographDb.SavePhotoFinished -= onWritten;
 
         run.RunCommand("redevelopallphotos");
 
