@@ -114,8 +114,10 @@ public class BirdAiServer {
 
   public void MakeBirdBrain(WorldState state, int id, Bird bird) {
     BirdBrainHost brain = new(state, bird, id);
-    brain.Start();
+    // Registered before Start, so a bird that finds no hangout and migrates at once is known to
+    // HostMigrateBird, which tells the spawn bag it left.
     _birdBrains[id] = brain;
+    brain.Start();
   }
 
   public void RemoveBirdBrain(int id) {
