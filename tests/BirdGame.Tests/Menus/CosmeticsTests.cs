@@ -1,5 +1,6 @@
 using BirdGame.Core;
 using BirdGame.Cosmetic;
+using BirdGame.Player;
 using BirdGame.UI;
 using BirdGameData.Core;
 using BirdGameData.Serialization;
@@ -40,6 +41,7 @@ public class CosmeticsTests
         run.Press("ui_cancel");
 
         Assert.Null(run.TopPopup);
+        Assert.Equal(CosmeticApparelEnum.BucketHatBlue, run.Node<PlayerController>(GameRun.WorldPath + "/1").CurrentVisibleCosmetics.Hat);
         Assert.Equal(100, save.Wallet.Currency);
         var saved = new SerializedState().SaveFile;
         Assert.Equal(CosmeticApparelEnum.BucketHatBlue, saved.Cosmetics.Hat);

@@ -49,4 +49,33 @@ public sealed class KeybindTests : IDisposable
         Assert.True(IsBound("jump", Key.Space));
         Assert.Empty(run.State.SerializedState.Settings.Keybinds);
     }
+
+    [Fact]
+    public void TheRebindPopupTakesNoMouseButtonForPauseNeedsTheSameInputTwiceAndClosesOnHeldCancel()
+    {
+        using var run = new GameRun();
+        run.HostGameAfterConsent();
+        var panel = run.OpenSettingsTab(SettingsCategoryType.Keybinds);
+        var row = GameRun.Find<SettingsMenuItemKeybind>(panel, r => GameRun.Find<Label>(r).Text == "action.pause");
+        run.Click(GameRun.Find<Button>(row, b => b.Name == "AddBindingButton"));
+        var popup = Assert.IsType<RebindKeyPopup>(run.TopPopup);
+
+        for (var i = 0; i < 2; i++)
+        {
+            run.Press(new InputEventMouseButton { ButtonIndex = MouseButton.Left, Pressed = true }, new InputEventMouseButton { ButtonIndex = MouseButton.Left });
+        }
+
+        run.PressKey(Key.K);
+        run.PressKey(Key.J);
+        Input.ParseInputEvent(new InputEventAction { Action = "ui_cancel", Pressed = true, Strength = 1 });
+        run.Step(30);
+        Assert.Same(popup, run.TopPopup);
+        run.Step(30);
+        Input.ParseInputEvent(new InputEventAction { Action = "ui_cancel" });
+        run.Step();
+
+        Assert.IsType<PauseMenuUi>(run.TopPopup);
+        Assert.Equal(2, InputMap.ActionGetEvents("pause").Count);
+        Assert.Empty(run.State.SerializedState.Settings.Keybinds);
+    }
 }
