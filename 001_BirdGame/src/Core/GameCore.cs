@@ -61,6 +61,8 @@ public partial class GameCore : Node
         Steam.DlcInstalled += OnDlcInstalled;
 
         SetUpLocale();
+        ApplySettings();
+        State.SerializedState.Settings.ValueChanged += _ => ApplySettings();
         SendStartupTelemetry();
 
         LoadMainMenu(_ => { });
@@ -206,6 +208,23 @@ public partial class GameCore : Node
         }
 
         State.ProfanityFilter = new ProfanityFilter(settings.Locale.ReadOrDefault().SteamName);
+    }
+
+    /// <summary>
+    /// The settings that the engine holds: window mode, vsync, frame rate cap and master volume.
+    /// </summary>
+    private void ApplySettings()
+    {
+        var settings = State.SerializedState.Settings;
+        DisplayServer.WindowSetMode(settings.WindowMode switch
+        {
+            FullscreenMode.Windowed => DisplayServer.WindowMode.Windowed,
+            FullscreenMode.Fullscreen => DisplayServer.WindowMode.ExclusiveFullscreen,
+            _ => DisplayServer.WindowMode.Fullscreen,
+        });
+        DisplayServer.WindowSetVsyncMode(settings.Vsync ? DisplayServer.VSyncMode.Enabled : DisplayServer.VSyncMode.Disabled);
+        Engine.MaxFps = (int)settings.FramerateCap;
+        AudioServer.SetBusVolumeLinear(AudioServer.GetBusIndex(StringNameCache.BusMaster), settings.MasterVolume);
     }
 
     private void SendStartupTelemetry()
