@@ -30,4 +30,33 @@ public class SettingsTests
         Assert.Contains("\"mouse_sensitivity\": 2.0", File.ReadAllText(settingsFile));
         Assert.False(run.Node<Control>("/root/GameCore/GameScreen/UI/NameplateLayer").Visible);
     }
+
+    [Fact]
+    public void WindowModeVsyncFramerateAndMasterVolumeReachTheEngine()
+    {
+        using var run = new GameRun();
+        var master = AudioServer.GetBusIndex("Master");
+        try
+        {
+            run.HostGameAfterConsent();
+            var panel = run.OpenSettingsTab(SettingsCategoryType.Graphics);
+            // The player picks "fullscreen", the third of the window modes.
+            GameRun.Find<OptionButton>(Item(panel, "settings.graphics.window_mode")).EmitSignal(OptionButton.SignalName.ItemSelected, 2);
+            run.Click(Item(panel, "settings.graphics.vsync").Button);
+            Item(panel, "settings.graphics.framerate_cap").Slider.GodotSlider.Value = 60;
+            run.Press("pause");
+            panel = run.OpenSettingsTab(SettingsCategoryType.Audio);
+            Item(panel, "settings.sound.master_volume").Slider.GodotSlider.Value = 0.5;
+
+            Assert.Equal(FullscreenMode.Fullscreen, run.State.SerializedState.Settings.WindowMode);
+            Assert.Equal(DisplayServer.WindowMode.ExclusiveFullscreen, DisplayServer.WindowGetMode());
+            Assert.Equal(DisplayServer.VSyncMode.Disabled, DisplayServer.WindowGetVsyncMode());
+            Assert.Equal(60, Engine.MaxFps);
+            Assert.Equal(0.5f, AudioServer.GetBusVolumeLinear(master), 3);
+        }
+        finally
+        {
+            AudioServer.SetBusVolumeLinear(master, 1);
+        }
+    }
 }
