@@ -34,7 +34,10 @@ public sealed class KeybindTests : IDisposable
         Assert.True(IsBound("jump", Key.K));
         Assert.Equal(3, boundButtons.GetChildCount());
         run.Press("pause");
-        Assert.Contains("\"jump\"", File.ReadAllText(Path.Combine(run.UserDirectory, "settings.json")));
+        // Saved on closing: the next launch binds it again.
+        InputMap.LoadFromProjectSettings();
+        _ = new SerializedState();
+        Assert.True(IsBound("jump", Key.K));
 
         // A bound key is removed by pressing its button twice.
         panel = run.OpenSettingsTab(SettingsCategoryType.Keybinds);
