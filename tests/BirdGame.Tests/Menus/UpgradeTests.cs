@@ -20,21 +20,28 @@ public class UpgradeTests
         GameRun.Find<ShopUpgradePanel>(popup, p => GameRun.Has<Label>(p, l => l.Text == name)).MainButton;
 
     [Fact]
-    public void BuyingFilmCapacityLevelsTakesEachLevelsPriceAndHoldsMorePhotos()
+    public void UpgradesBoughtAtTheShopTakeEachLevelsPriceAndTakeEffect()
     {
         using var run = new GameRun();
         run.HostGameAfterConsent();
         var save = run.State.SerializedState.SaveFile;
-        save.Wallet.Currency = 1000;
+        save.Wallet.Currency = 1750;
         Assert.Equal(10, save.FilmCapacity());
 
         var popup = OpenCameraUpgrades(run);
         run.Click(UpgradeButton(popup, "Film Capacity"));
         run.Click(UpgradeButton(popup, "Film Capacity"));
+        run.Press("ui_cancel");
+        // The shop's utility counter, as the ShopPopup scene holds it.
+        var utility = new ShopUtilityUpgradeButton { Name = "Utility" };
+        Assert.IsType<ShopPopup>(run.TopPopup).AddChild(utility);
+        run.Click(utility.GetNode<Button>("Button"));
+        run.Click(UpgradeButton(run.TopPopup!, "Bigger Hotbar"));
 
-        Assert.Equal(1000 - 300 - 450, save.Wallet.Currency);
+        Assert.Equal(0, save.Wallet.Currency);
         Assert.Equal(2, save.Inventory.GetUpgradeLevel(EquipmentUpgradeEnum.CameraFilmCapacity));
         Assert.Equal(20, save.FilmCapacity());
+        Assert.Equal(4, save.Inventory.CurrentHotbarSize);
     }
 
     [Fact]
