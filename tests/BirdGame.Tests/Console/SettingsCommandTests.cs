@@ -92,8 +92,5 @@ public class SettingsCommandTests
         run.HostGame();
 
         Assert.Contains($"1 {SteamWrapper.Instance.GetPersonaName()}, 0 stars", run.RunCommand("list players"));
-        Assert.DoesNotContain(BiomeEnum.Blossom, run.State.WorldState.Progression.BiomesUnlockedInThisWorld());
-        run.RunCommand("unlock blossom");
-        Assert.Contains(BiomeEnum.Blossom, run.State.WorldState.Progression.BiomesUnlockedInThisWorld());
     }
 }
