@@ -62,9 +62,24 @@ public partial class PackedScene : Resource
                 List<Type> prefixed = candidates.Where(t => t.Name.StartsWith(name, StringComparison.Ordinal)).ToList();
                 found = prefixed.Count == 1 ? prefixed[0] : null;
             }
+            if (found == null && asked.IsAbstract)
+            {
+                // An abstract type can't be made itself: the only one whose name starts most like the scene's
+                // (BinocularsUI → BinocularUi, WhistleUI → WhistleOverlay).
+                IGrouping<int, Type> best = candidates.GroupBy(t => SharedStart(t.Name, name)).MaxBy(g => g.Key);
+                found = best is { Key: > 0 } && best.Count() == 1 ? best.Single() : null;
+            }
             _sceneClasses[(name, asked)] = found;
             return found;
         }
+    }
+
+    private static int SharedStart(string a, string b)
+    {
+        int i = 0;
+        while (i < a.Length && i < b.Length && char.ToLowerInvariant(a[i]) == char.ToLowerInvariant(b[i]))
+            i++;
+        return i;
     }
 
     private static IEnumerable<Type> SafeTypes(Assembly assembly)
