@@ -38,8 +38,6 @@ public sealed partial class GameRun
         return panel;
     }
 
-    public const string WorldPath = "/root/GameCore/GameScreen/WorldViewport/World";
-
     /// <summary>
     /// Places an interactable (a shop, a cosmetics stand) in the level as the level scene holds it and walks
     /// the local player into its interact volume: physics reports no overlap, so the volume's body_entered

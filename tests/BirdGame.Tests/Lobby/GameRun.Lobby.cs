@@ -1,6 +1,7 @@
 using System.Reflection;
 using BirdGame.Core;
 using GodotSteam;
+using WelteVikGodot.Core;
 
 namespace BirdGame.Tests;
 
@@ -26,9 +27,9 @@ public sealed partial class GameRun
     /// A second player starts the game and joins this run's Steam lobby, and both play until the host has spawned
     /// them. Files keep going to this run's user folder.
     /// </summary>
-    public GameRun JoinAsSecondPlayer()
+    public GameRun JoinAsSecondPlayer(string? settingsJson = null)
     {
-        var joiner = new GameRun();
+        var joiner = new GameRun(settingsJson);
         UseMyUserDirectory();
         joiner.JoinedLobby(State.CurrentSteamLobbyId!.Value);
         if (!StepUntil(joiner, () => State.WorldState.PlayerList.GetPlayerById(joiner.State.WorldState?.LocalPlayerState.PlayerId ?? 0) != null))
@@ -59,5 +60,22 @@ public sealed partial class GameRun
         }
 
         return condition();
+    }
+
+    /// <summary>What the game prints while the action runs.</summary>
+    public static List<string> Printed(Action action)
+    {
+        var printed = new List<string>();
+        LocalClient.OnMessage += printed.Add;
+        try
+        {
+            action();
+        }
+        finally
+        {
+            LocalClient.OnMessage -= printed.Add;
+        }
+
+        return printed;
     }
 }
