@@ -178,7 +178,7 @@ public class GameAnalytics
             {
                 if (!sortedSessions.IsValidIndex(i)) continue;
                 sortedSessions[i].PreviousSession = sortedSessions[i - 1];
-                if (sortedSessions.IsValidIndex(i + 1)) sortedSessions[i].NextSession = sortedSessions[i + 1];
+                sortedSessions[i - 1].NextSession = sortedSessions[i];
             }
         }
 
