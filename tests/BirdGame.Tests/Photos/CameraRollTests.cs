@@ -92,7 +92,7 @@ public class CameraRollTests
     [Fact]
     public void PruningDeletesOnlyUnusedPhotoFilesAndExportWritesTheRest()
     {
-        using var run = new GameRun(GameRun.AllowConsole);
+        using var run = GameRun.WithConsole();
         run.HostGameWithCamera();
         run.PlaceBirdInView(BirdSpeciesEnum.Robin, 1);
         run.TakePhoto();
@@ -101,9 +101,9 @@ public class CameraRollTests
         var roll = run.State.SerializedState.SaveFile.CameraRoll.Content;
         var (inGuidebook, onlyInRoll) = (roll[0], roll[1]);
 
-        run.EnterConsoleCommand("forget cameraroll");
-        run.EnterConsoleCommand("prunephotos real");
-        run.EnterConsoleCommand("exportallphotos");
+        run.RunCommand("forget cameraroll");
+        run.RunCommand("prunephotos real");
+        run.RunCommand("exportallphotos");
 
         Assert.True(File.Exists(SerializationConstants.PhotoPath(inGuidebook)));
         Assert.False(File.Exists(SerializationConstants.PhotoPath(onlyInRoll)));

@@ -3,6 +3,7 @@ using BirdGame.Birds;
 using BirdGame.Core;
 using BirdGame.Items;
 using BirdGame.UI;
+using BirdGameData.Serialization;
 using Godot;
 using WelteVik.Generated;
 
@@ -10,7 +11,6 @@ namespace BirdGame.Tests;
 
 public sealed partial class GameRun
 {
-
     /// <summary>
     /// Hosts a game, answers the telemetry question and adds what GameScreen.tscn and CameraUI.tscn would hold for
     /// photos: the viewport that photos are captured from, and the overlay laid out over the window with a square
@@ -103,17 +103,6 @@ public sealed partial class GameRun
         Step();
     }
 
-    public const string AllowConsole = """{ "allow_console": true }""";
-
-    /// <summary>Opens the developer console, types the command and closes the console again.</summary>
-    public void EnterConsoleCommand(string command)
-    {
-        Press("console");
-        Step();
-        Type(command);
-        Press("ui_cancel");
-    }
-
     /// <summary>
     /// Raises the camera, zooms to the notch given, takes a photo and lowers the camera again, as a player does with
     /// the mouse buttons and wheel.
@@ -122,7 +111,7 @@ public sealed partial class GameRun
     {
         // The camera item is one object for the whole process: it may still be raised, and keeps its zoom, from an
         // earlier game. Zooming all the way out first starts from a known notch.
-        if (State.WorldState.LocalPlayerState.IsScoped)
+        if (State.WorldState.Hotbar.CurrentItem is ClientItemWithScope { IsScoped: true })
         {
             Press("secondary_action");
         }
@@ -139,7 +128,15 @@ public sealed partial class GameRun
         }
 
         Step(10);
+        var film = State.SerializedState.SaveFile.Film;
+        var taken = film.PhotoCount();
+        var written = 0;
+        void Written() => written++;
+        PhotographDb.SavePhotoFinished += Written;
         Press("primary_action");
+        // The file is written in the background; waiting for it keeps the write from outliving the game.
+        StepUntil(() => written >= film.PhotoCount() - taken);
+        PhotographDb.SavePhotoFinished -= Written;
         Press("secondary_action");
     }
 }
