@@ -1,6 +1,8 @@
 using System.Reflection;
 using BirdGame.Core;
 using GodotSteam;
+using Newtonsoft.Json;
+using WelteVikCore.Telemetry;
 using WelteVikGodot.Core;
 
 namespace BirdGame.Tests;
@@ -77,5 +79,14 @@ public sealed partial class GameRun
         }
 
         return printed;
+    }
+
+    /// <summary>The event types of the telemetry rows sent so far, in order, from the game's log of sent telemetry.</summary>
+    public List<string> SentTelemetry()
+    {
+        var log = Path.Combine(UserDirectory, "SentTelemetry");
+        return File.Exists(log)
+            ? File.ReadLines(log).Select(line => JsonConvert.DeserializeObject<TelemetryRowUpload>(line)!.EventTypeId).ToList()
+            : [];
     }
 }

@@ -13,6 +13,7 @@ public class SessionTests
     public void TheHostBansAPlayerFromTheSessionTabAndCanUnbanThem()
     {
         using var host = new GameRun("""{"allow_console": true}""");
+        host.Click(TelemetryTests.ConsentButtons + "Consent");
         host.HostGame();
         using var joiner = host.JoinAsSecondPlayer();
         var panel = OpenSessionInfo(host, joiner);
@@ -23,6 +24,8 @@ public class SessionTests
 
         Assert.Single(host.State.WorldState.PlayerList.AllPlayers());
         Assert.Contains($"{JoinerSteamId}", File.ReadAllText(Path.Combine(host.UserDirectory, "save.json")));
+        host.Step(300);
+        Assert.Contains("player_banned", host.SentTelemetry());
         var printed = GameRun.Printed(() =>
         {
             host.Press("console");
