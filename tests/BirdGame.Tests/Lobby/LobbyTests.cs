@@ -26,6 +26,7 @@ public class LobbyTests
         Assert.Equal("1", ((Label)row[2]).Text);
         Assert.Equal("lobby_settings.progression.open_world", ((Label)row[4]).Text);
         joiner.Click(row[0].GetPath());
+        // Steam answers the click: the joiner is in the lobby.
         joiner.JoinedLobby(host.State.CurrentSteamLobbyId!.Value);
 
         Assert.True(joiner.StepUntil(host, () => host.State.WorldState.PlayerList.AllPlayers().Count() == 2));
@@ -44,14 +45,7 @@ public class LobbyTests
         SteamWrapper.Instance.JoinedLobby += OnJoined;
         try
         {
-            run.Click("/root/GameCore/MainMenuScreen/Buttons/JoinGame");
-            // The join popup's scene holds the code field.
-            var joinUi = new JoinLobbyUi { Name = "JoinLobbyUi" };
-            run.Node<Node>(JoinGamePopup).AddChild(joinUi);
-            joinUi.GetNode<LineEdit>("LineEdit").GrabFocus();
-
-            run.Type(" " + SteamWrapper.Instance.EncodeLobbyCode(lobbyId).ToLowerInvariant() + " ");
-            run.Step();
+            TypeLobbyCode(run, " " + SteamWrapper.Instance.EncodeLobbyCode(lobbyId).ToLowerInvariant() + " ");
         }
         finally
         {
@@ -60,6 +54,18 @@ public class LobbyTests
         }
 
         Assert.Equal([lobbyId], joined);
+    }
+
+    [Fact]
+    public void ACodeOfALobbyThatHasEndedSaysTheJoinFailed()
+    {
+        using var run = new GameRun();
+        var lobbyId = SteamLobby(run).LobbyId;
+        Steam.LeaveLobby(lobbyId);
+
+        TypeLobbyCode(run, SteamWrapper.Instance.EncodeLobbyCode(lobbyId));
+
+        Assert.Equal("error.title.join_failed", run.Node<Label>("/root/GameCore/PopupContainer/PopupRoot/ErrorPopup/PanelContainer/Content/Title").Text);
     }
 
     [Fact]
@@ -101,6 +107,18 @@ public class LobbyTests
                 Steam.LeaveLobby(lobby.LobbyId);
             }
         }
+    }
+
+    /// <summary>Types a code into the join popup's code field and presses Enter.</summary>
+    private static void TypeLobbyCode(GameRun run, string code)
+    {
+        run.Click("/root/GameCore/MainMenuScreen/Buttons/JoinGame");
+        // The join popup's scene holds the code field.
+        var joinUi = new JoinLobbyUi { Name = "JoinLobbyUi" };
+        run.Node<Node>(JoinGamePopup).AddChild(joinUi);
+        joinUi.GetNode<LineEdit>("LineEdit").GrabFocus();
+        run.Type(code);
+        run.Step();
     }
 
     /// <summary>A lobby made by another player of this version, as Steam would list it.</summary>
