@@ -45,12 +45,17 @@ public class TelemetryTests
         Assert.Equal(["auto_locale_chosen", "app_started", "cheat_used"], first.SentTelemetry().Distinct());
         var lastSession = Path.Combine(first.UserDirectory, "last_session.json");
         Assert.Contains("app_stopped", File.ReadAllText(lastSession));
+        // A row a session left unsent.
+        var unsent = Path.Combine(first.UserDirectory, "Telemetry", "Unsent", "cheat_used_1.json");
+        Directory.CreateDirectory(Path.GetDirectoryName(unsent)!);
+        File.WriteAllText(unsent, File.ReadLines(Path.Combine(first.UserDirectory, "SentTelemetry")).Last());
 
         using var next = GameRun.LaunchAgain(first.UserDirectory);
         next.Step();
 
-        Assert.Equal(["app_stopped", "app_started"], next.SentTelemetry().TakeLast(2));
+        Assert.Equal(["app_stopped", "cheat_used", "app_started"], next.SentTelemetry().TakeLast(3));
         Assert.False(File.Exists(lastSession));
+        Assert.False(File.Exists(unsent));
     }
 
     [Fact]
