@@ -55,12 +55,15 @@ public partial class GameCore : Node
     public override void _Ready()
     {
         State.ErrorMessageRequested += OnErrorMessageRequested;
+        State.Telemetry.SendEventsRequested += OnSendEventsRequested;
         SteamWrapper.Instance.JoinedLobby += OnJoinedLobby;
         SteamWrapper.Instance.JoinLobbyFailed += OnJoinLobbyFailed;
         SteamWrapper.Instance.IncomingP2PSessionRequested += OnIncomingP2PSessionRequested;
         Steam.DlcInstalled += OnDlcInstalled;
 
         SetUpLocale();
+        ApplySettings();
+        State.SerializedState.Settings.ValueChanged += _ => ApplySettings();
         SendStartupTelemetry();
 
         LoadMainMenu(_ => { });
@@ -208,6 +211,23 @@ public partial class GameCore : Node
         State.ProfanityFilter = new ProfanityFilter(settings.Locale.ReadOrDefault().SteamName);
     }
 
+    /// <summary>
+    /// The settings that the engine holds: window mode, vsync, frame rate cap and master volume.
+    /// </summary>
+    private void ApplySettings()
+    {
+        var settings = State.SerializedState.Settings;
+        DisplayServer.WindowSetMode(settings.WindowMode switch
+        {
+            FullscreenMode.Windowed => DisplayServer.WindowMode.Windowed,
+            FullscreenMode.Fullscreen => DisplayServer.WindowMode.ExclusiveFullscreen,
+            _ => DisplayServer.WindowMode.Fullscreen,
+        });
+        DisplayServer.WindowSetVsyncMode(settings.Vsync ? DisplayServer.VSyncMode.Enabled : DisplayServer.VSyncMode.Disabled);
+        Engine.MaxFps = (int)settings.FramerateCap;
+        AudioServer.SetBusVolumeLinear(AudioServer.GetBusIndex(StringNameCache.BusMaster), settings.MasterVolume);
+    }
+
     private void SendStartupTelemetry()
     {
         State.Telemetry.SendDataFromLastSession();
@@ -280,6 +300,20 @@ public partial class GameCore : Node
         {
             State.InvokeDlcChanged(dlc.UidAsEnum(), true);
         }
+    }
+
+    /// <summary>
+    /// The telemetry uploader. No telemetry server is reachable here, so a batch is sent by adding its rows to the
+    /// local log of sent telemetry; like an upload, it is done a moment later, when the next batch may go.
+    /// </summary>
+    private void OnSendEventsRequested(Telemetry.IRequest request)
+    {
+        foreach (var row in (request as Telemetry.IRequestWithRows)?.GetRows() ?? [])
+        {
+            State.Telemetry.AppendTelemetryRowToLocalFile(SerializationConstants.AppDataFiles, row);
+        }
+
+        Callable.From(() => State.Telemetry.InProgressRequest = null).CallDeferred();
     }
 
     private void OnErrorMessageRequested(TranslatedString title, TranslatedString message, Control focusReturn)
