@@ -52,11 +52,8 @@ public class BirdTests
     public void ABirdPerchesLingersTweetsMovesOnAndMigrates()
     {
         using var run = new GameRun();
-        run.PlayHostedGame();
+        run.PlayInQuietLevel();
         var state = run.World;
-        state.Debug.AutoSpawnEnabled = false;
-        Assert.True(run.StepUntil(() => !state.BirdAiClient.AllBirdIds().Any()));
-        run.AddBiomeZone(BiomeEnum.Woodland, Vector3.Zero);
         var near = run.AddBranch(new Vector3(0, 2, 0), new Vector3(4, 2, 0)).Hangout!;
         var far = run.AddBranch(new Vector3(20, 2, 0), new Vector3(24, 2, 0)).Hangout!;
         // The console's aispeed: a robin's life (90 ± 30 s of thinking) in a few seconds.
@@ -94,10 +91,8 @@ public class BirdActionTests
     public void ABirdFleesAPlayerWalkingNearItsPerch()
     {
         using var run = new GameRun();
-        run.PlayHostedGame();
+        run.PlayInQuietLevel();
         var state = run.World;
-        state.Debug.AutoSpawnEnabled = false;
-        run.AddBiomeZone(BiomeEnum.Woodland, Vector3.Zero);
         var near = run.AddBranch(new Vector3(0, 2, 0), new Vector3(4, 2, 0));
         var far = run.AddBranch(new Vector3(40, 2, 0), new Vector3(44, 2, 0));
         var id = state.HostSpawnSpecificBird(BirdSpeciesEnum.Robin, new Vector3(2, 5, 0));
@@ -114,24 +109,24 @@ public class BirdActionTests
         // far branch within the robin's sight.
         stink.EmitSignal(Area3D.SignalName.AreaEntered, near);
         bird.GetNode<Area3D>("DetectArea").EmitSignal(Area3D.SignalName.AreaEntered, far);
+        // The player walks (and, with no ground here, falls too).
         Input.ParseInputEvent(new InputEventAction { Action = "move_forward", Pressed = true, Strength = 1 });
+        var fled = run.StepUntil(() => far.Hangout!.HostCountOccupants() == 1, 20);
+        Input.ParseInputEvent(new InputEventAction { Action = "move_forward", Pressed = false });
 
-        // It leaves at once (well within its linger time of 2 to 6 s) and lands on the far branch.
-        Assert.True(run.StepUntil(() => far.Hangout!.HostCountOccupants() == 1, 20));
+        // It left at once (well within its linger time of 2 to 6 s) and lands on the far branch.
+        Assert.True(fled);
         Assert.True(near.Hangout.Smell < 0);
         Assert.Equal(0, near.Hangout.HostCountOccupants());
         Assert.True(run.StepUntil(() => bird.CurrentAction is BirdActionDance && bird.GlobalPosition.X >= 40, 300));
-        Input.ParseInputEvent(new InputEventAction { Action = "move_forward", Pressed = false });
     }
 
     [Fact]
     public void EachKindOfHangoutGivesItsAction()
     {
         using var run = new GameRun();
-        run.PlayHostedGame();
+        run.PlayInQuietLevel();
         var state = run.World;
-        state.Debug.AutoSpawnEnabled = false;
-        run.AddBiomeZone(BiomeEnum.Woodland, Vector3.Zero);
         // The level scene's trunk, hop and soar areas, wander zone and attach point, each over its collider.
         var trunk = Hangout(run.AddToLevel(WithShape(new TrunkHangoutArea(), new CylinderShape3D()), new Vector3(10, 0, 0), ("_perchPointType", (uint)PerchPointTypeEnum.Trunk)));
         var ground = Hangout(run.AddToLevel(WithShape(new GroundHangoutPlaneArea(), new BoxShape3D()), new Vector3(-10, 0, 0), ("_perchPointType", (uint)PerchPointTypeEnum.HopOnGround)));

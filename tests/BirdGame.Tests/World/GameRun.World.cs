@@ -21,6 +21,23 @@ public sealed partial class GameRun
         return HostGame();
     }
 
+    /// <summary>
+    /// A hosted game with auto-spawn off (the console's autospawn) and the birds that came before gone, in a level
+    /// whose two biome zones both cover the middle.
+    /// </summary>
+    public void PlayInQuietLevel()
+    {
+        PlayHostedGame();
+        World.Debug.AutoSpawnEnabled = false;
+        if (!StepUntil(() => !World.BirdAiClient.AllBirdIds().Any()))
+        {
+            throw new InvalidOperationException("the birds did not leave");
+        }
+
+        AddBiomeZone(BiomeEnum.Woodland, Vector3.Zero);
+        AddBiomeZone(BiomeEnum.Blossom, Vector3.Zero);
+    }
+
     /// <summary>Puts the item, with the quantity given if it is a consumable, in the last hotbar slot and selects it.</summary>
     public void Hold(ItemId item, int quantity = 0)
     {

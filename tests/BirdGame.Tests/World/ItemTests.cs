@@ -18,12 +18,10 @@ public class ItemTests
     public void ThrownSeedsBringABirdThatPrefersThemToEat()
     {
         using var run = new GameRun();
-        run.PlayHostedGame();
+        run.PlayInQuietLevel();
         var state = run.World;
-        state.Debug.AutoSpawnEnabled = false;
         var feedABird = AchievementEnum.FeedABird.ReadOrDefault().SteamApiName;
         Steam.ClearAchievement(feedABird);
-        run.AddBiomeZone(BiomeEnum.Woodland, Vector3.Zero);
         run.AddBranch(new Vector3(0, 2, 0), new Vector3(4, 2, 0));
         var id = state.HostSpawnSpecificBird(BirdSpeciesEnum.Robin, new Vector3(2, 5, 0));
         var seeds = new ItemId(ItemTypeEnum.Seeds, AnyConfigEnum.SeedTypeSeedA);
@@ -54,11 +52,8 @@ public class ItemTests
     public void AWhistleCallsItsSpeciesAndTenBlowsEarnWhistleAbuse()
     {
         using var run = new GameRun();
-        run.PlayHostedGame();
+        run.PlayInQuietLevel();
         var state = run.World;
-        state.Debug.AutoSpawnEnabled = false;
-        Assert.True(run.StepUntil(() => !state.BirdAiClient.AllBirdIds().Any()));
-        run.AddBiomeZone(BiomeEnum.Woodland, Vector3.Zero);
         run.AddBranch(new Vector3(0, 2, 0), new Vector3(4, 2, 0));
         var whistleAbuse = AchievementEnum.WhistleAbuse.ReadOrDefault().SteamApiName;
         Steam.ClearAchievement(whistleAbuse);
@@ -88,27 +83,28 @@ public class ItemTests
     }
 
     [Fact]
-    public void AShinyBellSpendsOneToBringTheNextShinyOrErrsWhenEmpty()
+    public void AShinyBellSpendsOneToBringTheNextShinyAndErrsWhenEmpty()
     {
         using var run = new GameRun();
-        run.PlayHostedGame();
+        run.PlayInQuietLevel();
         var state = run.World;
-        state.Debug.AutoSpawnEnabled = false;
-        Assert.True(run.StepUntil(() => !state.BirdAiClient.AllBirdIds().Any()));
-        run.AddBiomeZone(BiomeEnum.Woodland, Vector3.Zero);
         run.AddBranch(new Vector3(0, 2, 0), new Vector3(4, 2, 0));
         var errors = 0;
         state.PlayErrorSoundRequested += () => errors++;
         var bell = new ItemId(ItemTypeEnum.ShinyBell);
-        run.Hold(bell, 1);
+        run.Hold(bell, 2);
 
         run.Press("primary_action");
 
         Assert.True(Assert.Single(state.BirdAiClient.AllInstantiatedBirds()).IsShiny);
-        Assert.Equal(0, run.State.SerializedState.SaveFile.Inventory.GetConsumableQuantity(bell));
+        Assert.Equal(1, run.State.SerializedState.SaveFile.Inventory.GetConsumableQuantity(bell));
+        // A lobby without shinies gets a plain bird for it.
+        state.LobbySettings.EnableShinyBirds = false;
+        run.Press("primary_action");
+        Assert.Equal(1, state.BirdAiClient.AllInstantiatedBirds().Count(b => !b.IsShiny));
         run.Press("primary_action");
         Assert.Equal(1, errors);
-        Assert.Single(state.BirdAiClient.AllInstantiatedBirds());
+        Assert.Equal(2, state.BirdAiClient.AllInstantiatedBirds().Count());
     }
 
     [Fact]
