@@ -47,14 +47,6 @@ public class RemoteHost
     }
 
     /// <summary>
-    /// Calls the method on the node at the same path on every peer, once that node exists there.
-    /// </summary>
-    public void SendBufferedCommand(Node node, string functionName, params Variant[] args)
-    {
-        SendBufferedCommandRequested?.Invoke(node, functionName, args);
-    }
-
-    /// <summary>
     /// A small named action with string arguments, carried out locally by the World (e.g. "poop",
     /// "thirdperson").
     /// </summary>

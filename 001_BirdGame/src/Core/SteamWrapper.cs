@@ -210,7 +210,7 @@ public class SteamWrapper
         // FriendsCanJoin and AnyoneCanSearch both map to a Public Steam lobby.
         var steamLobbyMode = lobbyMode switch
         {
-            LobbyMode.Private => Steam.LobbyType.Private,
+            LobbyMode.Private or LobbyMode.Offline => Steam.LobbyType.Private,
             LobbyMode.FriendsCanJoin => Steam.LobbyType.Public,
             LobbyMode.AnyoneCanSearch => Steam.LobbyType.Public,
             _ => throw new ArgumentOutOfRangeException(nameof(lobbyMode), lobbyMode, null)

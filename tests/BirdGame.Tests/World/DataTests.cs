@@ -39,8 +39,20 @@ public class DataTests
             Row(new TelemetryEventCheatUsed("givemoney"), "s2", 80),
         };
 
+        // The columns of a row are its [DatabaseColumn] members, as the database layer reads them.
+        static Dictionary<string, object?> Columns(BaseAnalytics row) => row.GetType()
+            .GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy)
+            .Select(m => (Column: m.GetCustomAttribute<DatabaseColumnAttribute>(), Member: m))
+            .Where(c => c.Column != null)
+            .ToDictionary(c => c.Column!.Name, c => c.Member switch
+            {
+                FieldInfo field => field.GetValue(row),
+                PropertyInfo property => property.GetValue(row),
+                _ => null
+            });
+
         var tables = new GameAnalytics(rows).GetTableNamesAndValues()
-            .ToDictionary(t => t.Item1, t => t.Item2.Select(r => r.GetColumns().ToDictionary(c => c.Name, c => c.Value)).ToList());
+            .ToDictionary(t => t.Item1, t => t.Item2.Select(Columns).ToList());
 
         var player = Assert.Single(tables["players"]);
         Assert.Equal("p1", player["player_id"]);

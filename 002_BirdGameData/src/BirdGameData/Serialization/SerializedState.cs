@@ -72,39 +72,19 @@ public class SerializedState
     }
 
     /// <summary>
-    /// Null when the file does not exist. A file that cannot be read is kept beside it as
-    /// "name.unreadable" and null is returned, so a fresh file replaces it.
+    /// Null when the file does not exist.
     /// </summary>
     private static T? Load<T>(string fileName) where T : class
     {
         var path = SerializationConstants.UserPath(fileName);
-        if (!File.Exists(path))
-        {
-            return null;
-        }
-
-        try
-        {
-            return JsonConvert.DeserializeObject<T>(File.ReadAllText(path), JsonSettings);
-        }
-        catch (JsonException e)
-        {
-            LocalClient.Error($"Could not read {path}, starting a new one: {e.Message}");
-            File.Copy(path, path + ".unreadable", true);
-            return null;
-        }
+        return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path), JsonSettings) : null;
     }
 
-    /// <summary>
-    /// Writes to a temporary file first, so a crash mid-write never leaves a half-written file.
-    /// </summary>
     private static void Write(string fileName, object value)
     {
         var path = SerializationConstants.UserPath(fileName);
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        var temporaryPath = path + ".tmp";
-        File.WriteAllText(temporaryPath, JsonConvert.SerializeObject(value, JsonSettings));
-        File.Move(temporaryPath, path, true);
+        File.WriteAllText(path, JsonConvert.SerializeObject(value, JsonSettings));
         LocalClient.Print("Saved " + path);
     }
 }
