@@ -7,14 +7,11 @@ public partial class BaseButton : Control
     {
         Normal = 0,
         Pressed = 1,
-        Hover = 2,
         Disabled = 3,
-        HoverPressed = 4,
     }
 
     public enum ActionModeEnum : long
     {
-        Press = 0,
         Release = 1,
     }
 
@@ -29,40 +26,10 @@ public partial class BaseButton : Control
     }
 
     public event Action Pressed { add => AddSignalHandler(SignalName.Pressed, value); remove => RemoveSignalHandler(SignalName.Pressed, value); }
-    public event Action<bool> Toggled { add => AddSignalHandler(SignalName.Toggled, value); remove => RemoveSignalHandler(SignalName.Toggled, value); }
-    public event Action ButtonDown { add => AddSignalHandler(SignalName.ButtonDown, value); remove => RemoveSignalHandler(SignalName.ButtonDown, value); }
-    public event Action ButtonUp { add => AddSignalHandler(SignalName.ButtonUp, value); remove => RemoveSignalHandler(SignalName.ButtonUp, value); }
 
     public bool Disabled { get; set; }
 
     public bool ToggleMode { get; set; }
-
-    public ActionModeEnum ActionMode { get; set; } = ActionModeEnum.Release;
-
-    public MouseButtonMask ButtonMask { get; set; } = MouseButtonMask.Left;
-
-    public bool KeepPressedOutside { get; set; }
-
-    public bool ShortcutInTooltip { get; set; } = true;
-
-    public bool ShortcutFeedback { get; set; } = true;
-
-    public Shortcut? Shortcut { get; set; }
-
-    public ButtonGroup? ButtonGroup
-    {
-        get => _buttonGroup;
-        set
-        {
-            _buttonGroup?.Buttons.Remove(this);
-            _buttonGroup = value;
-            if (value != null)
-            {
-                value.Buttons.Add(this);
-                ToggleMode = true;
-            }
-        }
-    }
 
     /// <summary>The toggled state; setting it emits Toggled (and unpresses the others of its group).</summary>
     public bool ButtonPressed
@@ -102,8 +69,6 @@ public partial class BaseButton : Control
 
     public bool IsHovered() => false;
 
-    public DrawMode GetDrawMode() => Disabled ? DrawMode.Disabled : _buttonPressed ? DrawMode.Pressed : DrawMode.Normal;
-
     private void OnPressedSignal()
     {
         if (ToggleMode)
@@ -136,8 +101,6 @@ public partial class BaseButton : Control
     public new partial class PropertyName : Control.PropertyName
     {
         public static readonly StringName Disabled = "disabled";
-        public static readonly StringName ButtonPressed = "button_pressed";
-        public static readonly StringName ToggleMode = "toggle_mode";
     }
 
     public new partial class SignalName : Control.SignalName
@@ -153,13 +116,7 @@ public partial class ButtonGroup : Resource
 {
     internal readonly List<BaseButton> Buttons = new();
 
-    public event Action<BaseButton> Pressed { add => AddSignalHandler(SignalName.Pressed, value); remove => RemoveSignalHandler(SignalName.Pressed, value); }
-
     public bool AllowUnpress { get; set; }
-
-    public BaseButton? GetPressedButton() => Buttons.Find(b => b.ButtonPressed);
-
-    public Collections.Array<BaseButton> GetButtons() => new(Buttons);
 
     internal void OnButtonPressed(BaseButton button, bool emit = true)
     {
@@ -191,12 +148,6 @@ public partial class ButtonGroup : Resource
 public partial class Shortcut : Resource
 {
     public Collections.Array Events { get; set; } = new();
-
-    public bool HasValidEvent() => Events.Count > 0;
-
-    public bool MatchesEvent(InputEvent @event) => Events.Any(e => e.Obj is InputEvent own && own.IsMatch(@event));
-
-    public string GetAsText() => Events.Select(e => e.Obj).OfType<InputEvent>().FirstOrDefault()?.AsText() ?? "None";
 }
 
 public partial class Button : BaseButton
@@ -219,11 +170,7 @@ public partial class Button : BaseButton
         }
     }
 
-    public bool Flat { get; set; }
-
     public bool ClipText { get; set; }
-
-    public HorizontalAlignment Alignment { get; set; } = HorizontalAlignment.Center;
 
     public TextServer.OverrunBehavior TextOverrunBehavior { get; set; }
 
@@ -231,15 +178,9 @@ public partial class Button : BaseButton
 
     public HorizontalAlignment IconAlignment { get; set; }
 
-    public VerticalAlignment VerticalIconAlignment { get; set; } = VerticalAlignment.Center;
-
     public bool ExpandIcon { get; set; }
 
     public Texture2D? Icon { get; set; }
-
-    public string Language { get; set; } = "";
-
-    public TextDirection TextDirection { get; set; }
 
     private protected override Vector2 OwnMinimumSize()
     {
@@ -249,33 +190,6 @@ public partial class Button : BaseButton
 
     public new partial class PropertyName : BaseButton.PropertyName
     {
-        public static readonly StringName Text = "text";
-    }
-}
-
-public partial class CheckBox : Button
-{
-    public CheckBox() => ToggleMode = true;
-}
-
-public partial class CheckButton : Button
-{
-    public CheckButton() => ToggleMode = true;
-}
-
-public partial class LinkButton : BaseButton
-{
-    public string Text { get; set; } = "";
-
-    public string Uri { get; set; } = "";
-
-    public LinkButton()
-    {
-        Pressed += () =>
-        {
-            if (Uri.Length > 0)
-                OS.ShellOpen(Uri);
-        };
     }
 }
 
@@ -297,7 +211,6 @@ public partial class OptionButton : Button
     private int _selected = -1;
 
     public event Action<long> ItemSelected { add => AddSignalHandler(SignalName.ItemSelected, value); remove => RemoveSignalHandler(SignalName.ItemSelected, value); }
-    public event Action<long> ItemFocused { add => AddSignalHandler(SignalName.ItemFocused, value); remove => RemoveSignalHandler(SignalName.ItemFocused, value); }
 
     public int Selected
     {
@@ -317,8 +230,6 @@ public partial class OptionButton : Button
         }
     }
 
-    public bool FitToLongestItem { get; set; } = true;
-
     public bool AllowReselect { get; set; }
 
     public void AddItem(string label, int id = -1)
@@ -328,26 +239,11 @@ public partial class OptionButton : Button
             Select(0);
     }
 
-    public void AddIconItem(Texture2D texture, string label, int id = -1)
-    {
-        AddItem(label, id);
-        _items[^1].Icon = texture;
-    }
-
-    public void AddSeparator(string text = "") => _items.Add(new Item { Text = text, Id = -1, Separator = true });
-
     public void Clear()
     {
         _items.Clear();
         _selected = -1;
         Text = "";
-    }
-
-    public void RemoveItem(int idx)
-    {
-        _items.RemoveAt(idx);
-        if (_selected >= _items.Count)
-            Select(_items.Count - 1);
     }
 
     public void Select(int idx)
@@ -365,51 +261,6 @@ public partial class OptionButton : Button
             return;
         Select(idx);
         EmitSignal(SignalName.ItemSelected, (long)idx);
-    }
-
-    public int GetSelectedId() => _selected >= 0 ? _items[_selected].Id : -1;
-
-    public Variant GetSelectedMetadata() => _selected >= 0 ? _items[_selected].Metadata : default;
-
-    public int GetItemCount() => _items.Count;
-
-    public string GetItemText(int idx) => _items[idx].Text;
-
-    public void SetItemText(int idx, string text)
-    {
-        _items[idx].Text = text;
-        if (idx == _selected)
-            Text = text;
-    }
-
-    public int GetItemId(int idx) => _items[idx].Id;
-
-    public void SetItemId(int idx, int id) => _items[idx].Id = id;
-
-    public int GetItemIndex(int id) => _items.FindIndex(i => i.Id == id);
-
-    public Variant GetItemMetadata(int idx) => _items[idx].Metadata;
-
-    public void SetItemMetadata(int idx, Variant metadata) => _items[idx].Metadata = metadata;
-
-    public bool IsItemDisabled(int idx) => _items[idx].Disabled;
-
-    public void SetItemDisabled(int idx, bool disabled) => _items[idx].Disabled = disabled;
-
-    public bool IsItemSeparator(int idx) => _items[idx].Separator;
-
-    public string GetItemTooltip(int idx) => _items[idx].Tooltip;
-
-    public void SetItemTooltip(int idx, string tooltip) => _items[idx].Tooltip = tooltip;
-
-    public void SetItemIcon(int idx, Texture2D texture) => _items[idx].Icon = texture;
-
-    public bool HasSelectableItems() => _items.Any(i => !i.Disabled && !i.Separator);
-
-    public int GetSelectableItem(bool fromLast = false)
-    {
-        var indices = Enumerable.Range(0, _items.Count).Where(i => !_items[i].Disabled && !_items[i].Separator);
-        return (fromLast ? indices.Reverse() : indices).DefaultIfEmpty(-1).First();
     }
 
     internal override bool BuiltInGuiInput(InputEvent @event)

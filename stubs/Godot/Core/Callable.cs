@@ -25,18 +25,7 @@ public readonly partial struct Callable : IEquatable<Callable>
 
     public StringName? Method { get; }
 
-    public Delegate? Delegate => _delegate;
-
-    public bool IsValid => _delegate != null || (Target != null && GodotObject.IsInstanceValid(Target));
-
     public static Callable From(Action action) => new(action);
-    public static Callable From<T0>(Action<T0> action) => new(action);
-    public static Callable From<T0, T1>(Action<T0, T1> action) => new(action);
-    public static Callable From<T0, T1, T2>(Action<T0, T1, T2> action) => new(action);
-    public static Callable From<T0, T1, T2, T3>(Action<T0, T1, T2, T3> action) => new(action);
-    public static Callable From<TResult>(Func<TResult> func) => new(func);
-    public static Callable From<T0, TResult>(Func<T0, TResult> func) => new(func);
-    public static Callable From<T0, T1, TResult>(Func<T0, T1, TResult> func) => new(func);
 
     /// <summary>Wraps any delegate (the stand-in uses it for C# events).</summary>
     internal static Callable FromDelegate(Delegate @delegate) => new(@delegate);
@@ -67,12 +56,6 @@ public readonly partial struct Callable : IEquatable<Callable>
             System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             throw;
         }
-    }
-
-    public void CallDeferred(params Variant[] args)
-    {
-        Callable self = this;
-        SceneTree.EnqueueDeferred(() => self.Call(args));
     }
 
     public bool Equals(Callable other) =>

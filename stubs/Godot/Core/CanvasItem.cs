@@ -3,14 +3,9 @@ namespace Godot;
 
 public partial class CanvasItem : Node
 {
-    public const long NotificationDraw = 30;
     public const long NotificationVisibilityChanged = 31;
 
     private bool _visible = true;
-
-    public event Action VisibilityChanged { add => AddSignalHandler(SignalName.VisibilityChanged, value); remove => RemoveSignalHandler(SignalName.VisibilityChanged, value); }
-    public event Action Hidden { add => AddSignalHandler(SignalName.Hidden, value); remove => RemoveSignalHandler(SignalName.Hidden, value); }
-    public event Action Draw { add => AddSignalHandler(SignalName.Draw, value); remove => RemoveSignalHandler(SignalName.Draw, value); }
 
     public bool Visible
     {
@@ -30,28 +25,14 @@ public partial class CanvasItem : Node
 
     public enum TextureFilterEnum : long
     {
-        ParentNode = 0,
-        Nearest = 1,
-        Linear = 2,
-        NearestWithMipmaps = 3,
-        LinearWithMipmaps = 4,
-        NearestWithMipmapsAnisotropic = 5,
-        LinearWithMipmapsAnisotropic = 6,
     }
 
     public enum TextureRepeatEnum : long
     {
-        ParentNode = 0,
-        Disabled = 1,
-        Enabled = 2,
-        Mirror = 3,
     }
 
     public enum ClipChildrenMode : long
     {
-        Disabled = 0,
-        Only = 1,
-        AndDraw = 2,
     }
 
     public Color Modulate { get; set; } = new(1, 1, 1, 1);
@@ -60,33 +41,13 @@ public partial class CanvasItem : Node
 
     public Material? Material { get; set; }
 
-    public bool UseParentMaterial { get; set; }
-
-    public TextureFilterEnum TextureFilter { get; set; }
-
-    public TextureRepeatEnum TextureRepeat { get; set; }
-
-    public ClipChildrenMode ClipChildren { get; set; }
-
-    public int ZIndex { get; set; }
-
-    public bool ZAsRelative { get; set; } = true;
-
     public bool TopLevel { get; set; }
-
-    public bool ShowBehindParent { get; set; }
-
-    public uint LightMask { get; set; } = 1;
-
-    public uint VisibilityLayer { get; set; } = 1;
 
     public void Show() => Visible = true;
 
     public void Hide() => Visible = false;
 
     public void SetVisible(bool visible) => Visible = visible;
-
-    public bool IsVisible() => Visible;
 
     /// <summary>Visible, and each CanvasItem above it up to its canvas layer is visible too.</summary>
     public bool IsVisibleInTree()
@@ -111,23 +72,12 @@ public partial class CanvasItem : Node
 
     public Vector2 GetGlobalMousePosition() => Input.MousePosition;
 
-    public Vector2 GetLocalMousePosition() => Input.MousePosition - CanvasGlobalPosition;
-
-    public Rect2 GetViewportRect() => new(Vector2.Zero, (Vector2)DisplayServer.WindowGetSize());
-
     /// <summary>Where the item sits on its canvas (the stand-in's sum of the positions above it).</summary>
     private protected virtual Vector2 CanvasGlobalPosition => Vector2.Zero;
-
-    /// <summary>The first CanvasItem above this one, if any.</summary>
-    internal CanvasItem? GetParentItem() => GetParent() as CanvasItem;
 
     // Drawing gives no output.
 
     public void DrawRect(Rect2 rect, Color color, bool filled = true, float width = -1f, bool antialiased = false)
-    {
-    }
-
-    public void DrawLine(Vector2 from, Vector2 to, Color color, float width = -1f, bool antialiased = false)
     {
     }
 
@@ -137,10 +87,6 @@ public partial class CanvasItem : Node
 
     public void DrawArc(Vector2 center, float radius, float startAngle, float endAngle, int pointCount, Color color,
         float width = -1f, bool antialiased = false)
-    {
-    }
-
-    public void DrawPolyline(Vector2[] points, Color color, float width = -1f, bool antialiased = false)
     {
     }
 
@@ -163,15 +109,7 @@ public partial class CanvasItem : Node
     {
     }
 
-    public void DrawTextureRectRegion(Texture2D texture, Rect2 rect, Rect2 srcRect, Color? modulate = null, bool transpose = false, bool clipUv = true)
-    {
-    }
-
     public void DrawStyleBox(StyleBox styleBox, Rect2 rect)
-    {
-    }
-
-    public void DrawColoredPolygon(Vector2[] points, Color color, Vector2[]? uvs = null, Resource? texture = null)
     {
     }
 
@@ -194,11 +132,7 @@ public partial class CanvasItem : Node
 
 public partial class CanvasLayer : Node
 {
-    public event Action VisibilityChanged { add => AddSignalHandler(SignalName.VisibilityChanged, value); remove => RemoveSignalHandler(SignalName.VisibilityChanged, value); }
-
     private bool _visible = true;
-
-    public int Layer { get; set; } = 1;
 
     public bool Visible
     {
@@ -211,12 +145,6 @@ public partial class CanvasLayer : Node
             EmitSignal(SignalName.VisibilityChanged);
         }
     }
-
-    public bool FollowViewportEnabled { get; set; }
-
-    public void Show() => Visible = true;
-
-    public void Hide() => Visible = false;
 
     public new partial class SignalName : Node.SignalName
     {

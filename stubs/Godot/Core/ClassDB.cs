@@ -72,23 +72,7 @@ public static partial class ClassDB
     public static bool CanInstantiate(StringName @class) =>
         Find(@class) is { IsAbstract: false } type && type.GetConstructor(System.Type.EmptyTypes) != null;
 
-    public static bool IsParentClass(StringName @class, StringName inherits) =>
-        Find(@class) is { } type && Find(inherits) is { } parent && parent.IsAssignableFrom(type);
-
-    public static StringName GetParentClass(StringName @class) =>
-        Find(@class)?.BaseType is { } parent && typeof(GodotObject).IsAssignableFrom(parent)
-            ? (parent == typeof(GodotObject) ? "Object" : parent.Name)
-            : "";
-
-    public static string[] GetInheritersFromClass(StringName @class) =>
-        Find(@class) is { } parent ? Classes.Where(c => c.Value != parent && parent.IsAssignableFrom(c.Value)).Select(c => c.Key).ToArray() : Array.Empty<string>();
-
-    public static string[] GetClassList() => Classes.Keys.ToArray();
-
     /// <summary>Makes a new object of the class of that name, or returns Nil.</summary>
     public static Variant Instantiate(StringName @class) =>
         CanInstantiate(@class) ? Variant.CreateFrom(Activator.CreateInstance(Find(@class)!)) : default;
-
-    public static bool ClassHasMethod(StringName @class, StringName method, bool noInheritance = false) =>
-        Find(@class) is { } type && type.GetMethods().Any(m => m.Name == method || m.Name == GodotObject.ToPascalCase(method));
 }

@@ -25,8 +25,6 @@ public sealed partial class Array : IList<Variant>, IReadOnlyList<Variant>
 
     public void Add(Variant item) => _items.Add(item);
 
-    public void AddRange(IEnumerable<Variant> collection) => _items.AddRange(collection);
-
     public void Insert(int index, Variant item) => _items.Insert(index, item);
 
     public bool Remove(Variant item) => _items.Remove(item);
@@ -41,24 +39,7 @@ public sealed partial class Array : IList<Variant>, IReadOnlyList<Variant>
 
     public void CopyTo(Variant[] array, int arrayIndex) => _items.CopyTo(array, arrayIndex);
 
-    public void Resize(int newSize)
-    {
-        if (newSize < _items.Count)
-            _items.RemoveRange(newSize, _items.Count - newSize);
-        while (_items.Count < newSize)
-            _items.Add(default);
-    }
-
     public Array Duplicate(bool deep = false) => new(_items);
-
-    public void Shuffle()
-    {
-        for (int i = _items.Count - 1; i > 0; i--)
-        {
-            int j = (int)(GD.Randi() % (uint)(i + 1));
-            (_items[i], _items[j]) = (_items[j], _items[i]);
-        }
-    }
 
     public IEnumerator<Variant> GetEnumerator() => _items.GetEnumerator();
 
@@ -110,15 +91,11 @@ public sealed partial class Array<[MustBeVariant] T> : IList<T>, IReadOnlyList<T
 
     public void CopyTo(T[] array, int arrayIndex) => _items.CopyTo(array, arrayIndex);
 
-    public Array<T> Duplicate(bool deep = false) => new(_items);
-
     public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
     public static explicit operator Array(Array<T> from) => new(from._items.Select(i => Variant.CreateFrom(i)));
-
-    public static implicit operator Variant(Array<T> from) => (Array)from;
 
     public override string ToString() => "[" + string.Join(", ", _items) + "]";
 }
@@ -238,6 +215,4 @@ public sealed partial class Dictionary<[MustBeVariant] TKey, [MustBeVariant] TVa
             result[Variant.CreateFrom(key)] = Variant.CreateFrom(value);
         return result;
     }
-
-    public static implicit operator Variant(Dictionary<TKey, TValue> from) => (Dictionary)from;
 }

@@ -18,9 +18,6 @@ public partial class Container : Control
         };
     }
 
-    public event Action PreSortChildren { add => AddSignalHandler(SignalName.PreSortChildren, value); remove => RemoveSignalHandler(SignalName.PreSortChildren, value); }
-    public event Action SortChildren { add => AddSignalHandler(SignalName.SortChildren, value); remove => RemoveSignalHandler(SignalName.SortChildren, value); }
-
     /// <summary>Asks for the children to be placed; as in Godot, it happens with the frame's deferred calls.</summary>
     public void QueueSort()
     {
@@ -103,7 +100,6 @@ public partial class BoxContainer : Container
 {
     public enum AlignmentMode : long
     {
-        Begin = 0,
         Center = 1,
         End = 2,
     }
@@ -196,24 +192,11 @@ public partial class BoxContainer : Container
             offset = to;
         }
     }
-
-    public Control AddSpacer(bool begin)
-    {
-        var spacer = new Control { SizeFlagsHorizontal = SizeFlags.ExpandFill, SizeFlagsVertical = SizeFlags.ExpandFill };
-        AddChild(spacer);
-        if (begin)
-            MoveChild(spacer, 0);
-        return spacer;
-    }
 }
 
 public partial class VBoxContainer : BoxContainer
 {
     public VBoxContainer() => Vertical = true;
-}
-
-public partial class HBoxContainer : BoxContainer
-{
 }
 
 /// <summary>Places its children in rows of Columns cells; expanding columns and rows share the space left.</summary>
@@ -313,93 +296,19 @@ public partial class GridContainer : Container
     }
 }
 
-/// <summary>Insets its children by the theme's margin_left/top/right/bottom constants.</summary>
-public partial class MarginContainer : Container
-{
-    private (int Left, int Top, int Right, int Bottom) Margins =>
-        (ThemeConstant("margin_left", 0), ThemeConstant("margin_top", 0), ThemeConstant("margin_right", 0), ThemeConstant("margin_bottom", 0));
-
-    private protected override Vector2 OwnMinimumSize()
-    {
-        var (left, top, right, bottom) = Margins;
-        return LargestChildMinimum() + new Vector2(left + right, top + bottom);
-    }
-
-    private protected override void Sort()
-    {
-        var (left, top, right, bottom) = Margins;
-        foreach (Control child in SortableChildren())
-            FitChildInRect(child, new Rect2(left, top, Size.X - left - right, Size.Y - top - bottom));
-    }
-}
-
-/// <summary>Keeps its children at their minimum size in its centre.</summary>
-public partial class CenterContainer : Container
-{
-    public bool UseTopLeft { get; set; }
-
-    private protected override Vector2 OwnMinimumSize() => UseTopLeft ? Vector2.Zero : LargestChildMinimum();
-
-    private protected override void Sort()
-    {
-        foreach (Control child in SortableChildren())
-        {
-            Vector2 minimum = child.GetCombinedMinimumSize();
-            Vector2 offset = UseTopLeft ? -minimum * 0.5f : (Size - minimum) / 2f;
-            offset = new Vector2(MathF.Floor(offset.X), MathF.Floor(offset.Y));
-            FitChildInRect(child, new Rect2(offset, minimum));
-        }
-    }
-}
-
-/// <summary>Places its children inside its panel style box's content margins.</summary>
-public partial class PanelContainer : Container
-{
-    public PanelContainer()
-    {
-        MouseFilter = MouseFilterEnum.Stop;
-    }
-
-    private protected override Vector2 OwnMinimumSize() => LargestChildMinimum() + GetThemeStylebox("panel").GetMinimumSize();
-
-    private protected override void Sort()
-    {
-        StyleBox style = GetThemeStylebox("panel");
-        var offset = new Vector2(style.GetMargin(Side.Left), style.GetMargin(Side.Top));
-        Vector2 size = Size - style.GetMinimumSize();
-        foreach (Control child in SortableChildren())
-            FitChildInRect(child, new Rect2(offset, size));
-    }
-}
-
 public partial class FlowContainer : Container
 {
     public enum AlignmentMode : long
     {
-        Begin = 0,
-        Center = 1,
-        End = 2,
     }
 
     public enum LastWrapAlignmentMode : long
     {
-        Inherit = 0,
-        Begin = 1,
-        Center = 2,
-        End = 3,
     }
-
-    public AlignmentMode Alignment { get; set; }
-
-    public LastWrapAlignmentMode LastWrapAlignment { get; set; }
 
     public bool Vertical { get; set; }
 
-    public bool ReverseFill { get; set; }
-
     private int _lineCount;
-
-    public int GetLineCount() => _lineCount;
 
     private protected override Vector2 OwnMinimumSize()
     {
@@ -435,15 +344,6 @@ public partial class FlowContainer : Container
     }
 }
 
-public partial class HFlowContainer : FlowContainer
-{
-}
-
-public partial class VFlowContainer : FlowContainer
-{
-    public VFlowContainer() => Vertical = true;
-}
-
 public partial class SplitContainer : Container
 {
     public int SplitOffset { get; set; }
@@ -451,10 +351,6 @@ public partial class SplitContainer : Container
     public bool Collapsed { get; set; }
 
     public bool Vertical { get; set; }
-
-    public void ClampSplitOffset()
-    {
-    }
 
     private protected override Vector2 OwnMinimumSize()
     {
@@ -494,15 +390,6 @@ public partial class SplitContainer : Container
     }
 }
 
-public partial class HSplitContainer : SplitContainer
-{
-}
-
-public partial class VSplitContainer : SplitContainer
-{
-    public VSplitContainer() => Vertical = true;
-}
-
 /// <summary>Scrolls its child: the scroll values are kept and clamped to what the child's size allows.</summary>
 public partial class ScrollContainer : Container
 {
@@ -510,9 +397,6 @@ public partial class ScrollContainer : Container
     {
         Disabled = 0,
         Auto = 1,
-        ShowAlways = 2,
-        ShowNever = 3,
-        Reserve = 4,
     }
 
     private readonly HScrollBar _hScrollBar = new() { Name = "_h_scroll" };
@@ -525,22 +409,11 @@ public partial class ScrollContainer : Container
         _vScrollBar.Step = 0;
     }
 
-    public event Action ScrollStarted { add => AddSignalHandler(SignalName.ScrollStarted, value); remove => RemoveSignalHandler(SignalName.ScrollStarted, value); }
-    public event Action ScrollEnded { add => AddSignalHandler(SignalName.ScrollEnded, value); remove => RemoveSignalHandler(SignalName.ScrollEnded, value); }
-
     public bool FollowFocus { get; set; }
 
     public ScrollMode HorizontalScrollMode { get; set; } = ScrollMode.Auto;
 
     public ScrollMode VerticalScrollMode { get; set; } = ScrollMode.Auto;
-
-    public int ScrollDeadzone { get; set; }
-
-    public float ScrollHorizontalCustomStep { get; set; } = -1f;
-
-    public float ScrollVerticalCustomStep { get; set; } = -1f;
-
-    public bool DrawFocusBorder { get; set; }
 
     public int ScrollHorizontal
     {
@@ -577,12 +450,6 @@ public partial class ScrollContainer : Container
 
     public void SetVScroll(int value) => ScrollVertical = value;
 
-    public int GetVScroll() => ScrollVertical;
-
-    public void SetHScroll(int value) => ScrollHorizontal = value;
-
-    public int GetHScroll() => ScrollHorizontal;
-
     private protected override Vector2 OwnMinimumSize()
     {
         Vector2 largest = LargestChildMinimum();
@@ -605,25 +472,9 @@ public partial class ScrollContainer : Container
         }
     }
 
-    public HScrollBar GetHScrollBar() => _hScrollBar;
-
-    public VScrollBar GetVScrollBar() => _vScrollBar;
-
-    public void EnsureControlVisible(Control control)
-    {
-        if (!IsAncestorOf(control))
-            return;
-        Vector2 offset = control.GlobalPosition - GlobalPosition;
-        if (offset.Y < 0)
-            ScrollVertical += (int)offset.Y;
-        else if (offset.Y + control.Size.Y > Size.Y)
-            ScrollVertical += (int)(offset.Y + control.Size.Y - Size.Y);
-    }
-
     public new partial class PropertyName : Container.PropertyName
     {
         public static readonly StringName ScrollVertical = "scroll_vertical";
-        public static readonly StringName ScrollHorizontal = "scroll_horizontal";
     }
 
     public new partial class SignalName : Container.SignalName
@@ -650,23 +501,8 @@ public partial class TabContainer : Container
     }
 
     public event Action<long> TabChanged { add => AddSignalHandler(SignalName.TabChanged, value); remove => RemoveSignalHandler(SignalName.TabChanged, value); }
-    public event Action<long> TabSelected { add => AddSignalHandler(SignalName.TabSelected, value); remove => RemoveSignalHandler(SignalName.TabSelected, value); }
-    public event Action<long> TabClicked { add => AddSignalHandler(SignalName.TabClicked, value); remove => RemoveSignalHandler(SignalName.TabClicked, value); }
-    public event Action<long> TabButtonPressed { add => AddSignalHandler(SignalName.TabButtonPressed, value); remove => RemoveSignalHandler(SignalName.TabButtonPressed, value); }
 
     public bool TabsVisible { get; set; } = true;
-
-    public bool AllTabsInFront { get; set; }
-
-    public bool DragToRearrangeEnabled { get; set; }
-
-    public bool UseHiddenTabsForMinSize { get; set; }
-
-    public bool DeselectEnabled { get; set; }
-
-    public TabBar.AlignmentMode TabAlignment { get; set; }
-
-    public FocusModeEnum TabFocusMode { get; set; } = FocusModeEnum.All;
 
     private List<Control> Tabs => Children.OfType<Control>().Where(c => c != _tabBar).ToList();
 
@@ -688,8 +524,6 @@ public partial class TabContainer : Container
                 EmitSignal(SignalName.TabChanged, (long)value);
         }
     }
-
-    public int PreviousTab { get; private set; } = -1;
 
     private void Refresh()
     {
@@ -720,14 +554,6 @@ public partial class TabContainer : Container
 
     public int GetTabCount() => Tabs.Count;
 
-    public Control GetCurrentTabControl() => _current >= 0 && _current < Tabs.Count ? Tabs[_current] : null!;
-
-    public Control GetTabControl(int tabIdx) => Tabs[tabIdx];
-
-    public int GetTabIdxFromControl(Control control) => Tabs.IndexOf(control);
-
-    public TabBar GetTabBar() => _tabBar;
-
     public void SetTabTitle(int tabIdx, string title)
     {
         _titles[Tabs[tabIdx]] = title;
@@ -738,67 +564,14 @@ public partial class TabContainer : Container
 
     public void SetTabIcon(int tabIdx, Texture2D icon) => _icons[Tabs[tabIdx]] = icon;
 
-    public Texture2D? GetTabIcon(int tabIdx) => _icons.TryGetValue(Tabs[tabIdx], out Texture2D? icon) ? icon : null;
-
-    public void SetTabHidden(int tabIdx, bool hidden)
-    {
-        if (hidden)
-            _hidden.Add(Tabs[tabIdx]);
-        else
-            _hidden.Remove(Tabs[tabIdx]);
-    }
-
     public bool IsTabHidden(int tabIdx) => _hidden.Contains(Tabs[tabIdx]);
-
-    public void SetTabDisabled(int tabIdx, bool disabled)
-    {
-        if (disabled)
-            _disabled.Add(Tabs[tabIdx]);
-        else
-            _disabled.Remove(Tabs[tabIdx]);
-    }
 
     public bool IsTabDisabled(int tabIdx) => _disabled.Contains(Tabs[tabIdx]);
 
-    public void SetTabMetadata(int tabIdx, Variant metadata) => _tabBar.SetTabMetadata(tabIdx, metadata);
-
-    public Variant GetTabMetadata(int tabIdx) => _tabBar.GetTabMetadata(tabIdx);
-
     private bool Selectable(int idx) => !IsTabHidden(idx) && !IsTabDisabled(idx);
-
-    public bool SelectNextAvailable()
-    {
-        int count = GetTabCount();
-        for (int i = 1; i < count; i++)
-        {
-            int idx = (_current + i) % count;
-            if (Selectable(idx))
-            {
-                CurrentTab = idx;
-                return true;
-            }
-        }
-        return false;
-    }
-
-    public bool SelectPreviousAvailable()
-    {
-        int count = GetTabCount();
-        for (int i = 1; i < count; i++)
-        {
-            int idx = (_current - i + count) % count;
-            if (Selectable(idx))
-            {
-                CurrentTab = idx;
-                return true;
-            }
-        }
-        return false;
-    }
 
     public new partial class PropertyName : Container.PropertyName
     {
-        public static readonly StringName CurrentTab = "current_tab";
     }
 
     public new partial class SignalName : Container.SignalName
@@ -814,9 +587,6 @@ public partial class TabBar : Control
 {
     public enum AlignmentMode : long
     {
-        Left = 0,
-        Center = 1,
-        Right = 2,
     }
 
     private sealed class Tab
@@ -835,10 +605,6 @@ public partial class TabBar : Control
         FocusMode = FocusModeEnum.All;
     }
 
-    public event Action<long> TabChanged { add => AddSignalHandler(SignalName.TabChanged, value); remove => RemoveSignalHandler(SignalName.TabChanged, value); }
-    public event Action<long> TabSelected { add => AddSignalHandler(SignalName.TabSelected, value); remove => RemoveSignalHandler(SignalName.TabSelected, value); }
-    public event Action<long> TabClicked { add => AddSignalHandler(SignalName.TabClicked, value); remove => RemoveSignalHandler(SignalName.TabClicked, value); }
-
     public int TabCount
     {
         get => _tabs.Count;
@@ -853,50 +619,9 @@ public partial class TabBar : Control
         }
     }
 
-    public int CurrentTab
-    {
-        get => _current;
-        set
-        {
-            if (value < -1 || value >= _tabs.Count)
-                return;
-            bool changed = value != _current;
-            _current = value;
-            EmitSignal(SignalName.TabSelected, (long)value);
-            if (changed)
-                EmitSignal(SignalName.TabChanged, (long)value);
-        }
-    }
-
     internal void SetCurrentNoSignal(int value) => _current = value;
 
-    public AlignmentMode TabAlignment { get; set; }
-
-    public bool ClipTabs { get; set; } = true;
-
-    public void AddTab(string title = "", Texture2D? icon = null) => _tabs.Add(new Tab { Title = title });
-
-    public void RemoveTab(int tabIdx) => _tabs.RemoveAt(tabIdx);
-
-    public void ClearTabs()
-    {
-        _tabs.Clear();
-        _current = -1;
-    }
-
-    public int GetTabCount() => _tabs.Count;
-
     public void SetTabTitle(int tabIdx, string title) => _tabs[tabIdx].Title = title;
-
-    public string GetTabTitle(int tabIdx) => _tabs[tabIdx].Title;
-
-    public void SetTabDisabled(int tabIdx, bool disabled) => _tabs[tabIdx].Disabled = disabled;
-
-    public bool IsTabDisabled(int tabIdx) => _tabs[tabIdx].Disabled;
-
-    public void SetTabHidden(int tabIdx, bool hidden) => _tabs[tabIdx].Hidden = hidden;
-
-    public bool IsTabHidden(int tabIdx) => _tabs[tabIdx].Hidden;
 
     public void SetTabMetadata(int tabIdx, Variant metadata) => _tabs[tabIdx].Metadata = metadata;
 

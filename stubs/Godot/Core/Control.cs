@@ -6,7 +6,6 @@ public partial class Control : CanvasItem
     public enum FocusModeEnum : long
     {
         None = 0,
-        Click = 1,
         All = 2,
     }
 
@@ -20,7 +19,6 @@ public partial class Control : CanvasItem
     [Flags]
     public enum SizeFlags : long
     {
-        ShrinkBegin = 0,
         Fill = 1,
         Expand = 2,
         ExpandFill = 3,
@@ -60,53 +58,25 @@ public partial class Control : CanvasItem
         Minsize = 0,
         KeepWidth = 1,
         KeepHeight = 2,
-        KeepSize = 3,
     }
 
     public enum LayoutDirectionEnum : long
     {
-        Inherited = 0,
-        ApplicationLocale = 1,
-        Ltr = 2,
-        Rtl = 3,
-        SystemLocale = 4,
     }
 
     public enum CursorShape : long
     {
-        Arrow = 0,
         Ibeam = 1,
-        PointingHand = 2,
-        Cross = 3,
-        Wait = 4,
-        Busy = 5,
-        Drag = 6,
-        CanDrop = 7,
-        Forbidden = 8,
-        Vsize = 9,
-        Hsize = 10,
-        Bdiagsize = 11,
-        Fdiagsize = 12,
-        Move = 13,
-        Vsplit = 14,
-        Hsplit = 15,
-        Help = 16,
     }
 
     public enum TextDirection : long
     {
         Auto = 0,
-        Ltr = 1,
-        Rtl = 2,
-        Inherited = 3,
     }
 
     public const long NotificationResized = 40;
-    public const long NotificationMouseEnter = 41;
-    public const long NotificationMouseExit = 42;
     public const long NotificationFocusEnter = 43;
     public const long NotificationFocusExit = 44;
-    public const long NotificationThemeChanged = 45;
 
     private Vector2 _size;
     private Vector2 _customMinimumSize;
@@ -122,10 +92,6 @@ public partial class Control : CanvasItem
     public event Action MouseEntered { add => AddSignalHandler(SignalName.MouseEntered, value); remove => RemoveSignalHandler(SignalName.MouseEntered, value); }
     public event Action MouseExited { add => AddSignalHandler(SignalName.MouseExited, value); remove => RemoveSignalHandler(SignalName.MouseExited, value); }
     public event Action Resized { add => AddSignalHandler(SignalName.Resized, value); remove => RemoveSignalHandler(SignalName.Resized, value); }
-    public event Action MinimumSizeChanged { add => AddSignalHandler(SignalName.MinimumSizeChanged, value); remove => RemoveSignalHandler(SignalName.MinimumSizeChanged, value); }
-    public event Action SizeFlagsChanged { add => AddSignalHandler(SignalName.SizeFlagsChanged, value); remove => RemoveSignalHandler(SignalName.SizeFlagsChanged, value); }
-    public event Action ThemeChanged { add => AddSignalHandler(SignalName.ThemeChanged, value); remove => RemoveSignalHandler(SignalName.ThemeChanged, value); }
-    public event Action<InputEvent> GuiInput { add => AddSignalHandler(SignalName.GuiInput, value); remove => RemoveSignalHandler(SignalName.GuiInput, value); }
 
     public FocusModeEnum FocusMode { get; set; }
 
@@ -133,17 +99,11 @@ public partial class Control : CanvasItem
 
     public CursorShape MouseDefaultCursorShape { get; set; }
 
-    public bool MouseForcePassScrollEvents { get; set; } = true;
-
     public string TooltipText { get; set; } = "";
 
     public bool ClipContents { get; set; }
 
     public Theme? Theme { get; set; }
-
-    public StringName ThemeTypeVariation { get; set; } = "";
-
-    public LayoutDirectionEnum LayoutDirection { get; set; }
 
     public NodePath FocusNeighborLeft { get; set; } = new();
 
@@ -197,12 +157,6 @@ public partial class Control : CanvasItem
     public Vector2 Scale { get; set; } = Vector2.One;
 
     public float Rotation { get; set; }
-
-    public float RotationDegrees
-    {
-        get => Mathf.RadToDeg(Rotation);
-        set => Rotation = Mathf.DegToRad(value);
-    }
 
     public Vector2 PivotOffset { get; set; }
 
@@ -324,19 +278,9 @@ public partial class Control : CanvasItem
         }
     }
 
-    public void SetSize(Vector2 size, bool keepOffsets = false) => Size = size;
-
     public Vector2 GetSize() => Size;
 
-    public Vector2 GetPosition() => Position;
-
-    public Vector2 GetGlobalPosition() => GlobalPosition;
-
-    public void SetPosition(Vector2 position, bool keepOffsets = false) => Position = position;
-
     public void SetGlobalPosition(Vector2 position, bool keepOffsets = false) => GlobalPosition = position;
-
-    public void ResetSize() => Size = Vector2.Zero;
 
     public Rect2 GetRect() => new(Position, Size);
 
@@ -347,12 +291,6 @@ public partial class Control : CanvasItem
     }
 
     public Rect2 GetGlobalRect() => new(GlobalPosition, Size);
-
-    public Vector2 GetScreenPosition() => GlobalPosition;
-
-    public Control? GetParentControl() => GetParent() as Control;
-
-    public Vector2 GetParentAreaSize() => ParentAnchorableRect().Size;
 
     public virtual Vector2 _GetMinimumSize() => Vector2.Zero;
 
@@ -404,12 +342,6 @@ public partial class Control : CanvasItem
         SetAnchor(Side.Bottom, bottom, keepOffsets, false);
     }
 
-    public void SetAnchorsAndOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
-    {
-        SetAnchorsPreset(preset);
-        SetOffsetsPreset(preset, resizeMode, margin);
-    }
-
     /// <summary>Offsets that place the control as the preset says (Godot's set_offsets_preset).</summary>
     public void SetOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
     {
@@ -442,8 +374,6 @@ public partial class Control : CanvasItem
         UpdateRect();
     }
 
-    public float GetAnchor(Side side) => _anchors[(int)side];
-
     /// <summary>Sets an anchor; unless keepOffset, the offsets change so that the rect stays where it is.</summary>
     public void SetAnchor(Side side, float anchor, bool keepOffset = false, bool pushOppositeAnchor = true)
     {
@@ -466,8 +396,6 @@ public partial class Control : CanvasItem
             UpdateRect();
     }
 
-    public float GetOffset(Side offset) => _offsets[(int)offset];
-
     public void SetOffset(Side side, float offset)
     {
         _offsets[(int)side] = offset;
@@ -488,9 +416,6 @@ public partial class Control : CanvasItem
         if (IsInsideTree() && FocusMode != FocusModeEnum.None)
             GetViewport().SetFocusOwner(this);
     }
-
-    /// <summary>Focuses the control once the frame's deferred calls run.</summary>
-    public void GrabFocusDeferred() => CallDeferred(MethodName.GrabFocus);
 
     public bool HasFocus() => IsInsideTree() && GetViewport().GuiGetFocusOwner() == this;
 
@@ -610,8 +535,6 @@ public partial class Control : CanvasItem
 
     public virtual GodotObject? _MakeCustomTooltip(string forText) => null;
 
-    public string GetTooltip(Vector2 atPosition = default) => _GetTooltip(atPosition);
-
     public void AcceptEvent()
     {
         if (IsInsideTree())
@@ -629,35 +552,7 @@ public partial class Control : CanvasItem
 
     public void AddThemeFontSizeOverride(StringName name, int fontSize) => _fontSizeOverrides[name] = fontSize;
 
-    public void AddThemeFontOverride(StringName name, Font font) => _fontOverrides[name] = font;
-
     public void AddThemeStyleboxOverride(StringName name, StyleBox stylebox) => _styleboxOverrides[name] = stylebox;
-
-    public void AddThemeIconOverride(StringName name, Texture2D texture) => _iconOverrides[name] = texture;
-
-    public void RemoveThemeColorOverride(StringName name) => _colorOverrides.Remove(name);
-
-    public void RemoveThemeConstantOverride(StringName name) => _constantOverrides.Remove(name);
-
-    public void RemoveThemeFontSizeOverride(StringName name) => _fontSizeOverrides.Remove(name);
-
-    public void RemoveThemeFontOverride(StringName name) => _fontOverrides.Remove(name);
-
-    public void RemoveThemeStyleboxOverride(StringName name) => _styleboxOverrides.Remove(name);
-
-    public void RemoveThemeIconOverride(StringName name) => _iconOverrides.Remove(name);
-
-    public bool HasThemeColorOverride(StringName name) => _colorOverrides.ContainsKey(name);
-
-    public bool HasThemeConstantOverride(StringName name) => _constantOverrides.ContainsKey(name);
-
-    public bool HasThemeFontSizeOverride(StringName name) => _fontSizeOverrides.ContainsKey(name);
-
-    public bool HasThemeFontOverride(StringName name) => _fontOverrides.ContainsKey(name);
-
-    public bool HasThemeStyleboxOverride(StringName name) => _styleboxOverrides.ContainsKey(name);
-
-    public bool HasThemeIconOverride(StringName name) => _iconOverrides.ContainsKey(name);
 
     /// <summary>The override, else the nearest theme above that has the item, else the default.</summary>
     private T ThemeItem<T>(Func<Control, (bool, T)> own, Func<Theme, (bool, T)> fromTheme, T fallback)
@@ -682,11 +577,6 @@ public partial class Control : CanvasItem
         t => (t.HasColor(name, ThemeType(themeType ?? "")), t.GetColor(name, ThemeType(themeType ?? ""))),
         new Color(1, 1, 1, 1));
 
-    public int GetThemeConstant(StringName name, StringName? themeType = null) => ThemeItem(
-        c => (c._constantOverrides.TryGetValue(name, out int v), v),
-        t => (t.HasConstant(name, ThemeType(themeType ?? "")), t.GetConstant(name, ThemeType(themeType ?? ""))),
-        0);
-
     public int GetThemeFontSize(StringName name, StringName? themeType = null) => ThemeItem(
         c => (c._fontSizeOverrides.TryGetValue(name, out int v), v),
         t => (t.HasFontSize(name, ThemeType(themeType ?? "")), t.GetFontSize(name, ThemeType(themeType ?? ""))),
@@ -708,38 +598,15 @@ public partial class Control : CanvasItem
         t => (t.HasConstant(name, GetClass()), t.GetConstant(name, GetClass())),
         fallback);
 
-    public bool HasThemeColor(StringName name, StringName? themeType = null) =>
-        _colorOverrides.ContainsKey(name) || (Theme?.HasColor(name, ThemeType(themeType ?? "")) ?? false);
-
-    public bool HasThemeConstant(StringName name, StringName? themeType = null) =>
-        _constantOverrides.ContainsKey(name) || (Theme?.HasConstant(name, ThemeType(themeType ?? "")) ?? false);
-
-    public void BeginBulkThemeOverride()
-    {
-    }
-
-    public void EndBulkThemeOverride()
-    {
-    }
-
     public new partial class MethodName : CanvasItem.MethodName
     {
         public static readonly StringName GrabFocus = "grab_focus";
-        public static readonly StringName ReleaseFocus = "release_focus";
     }
 
     public new partial class PropertyName : CanvasItem.PropertyName
     {
-        public static readonly StringName Position = "position";
         public static readonly StringName Size = "size";
         public static readonly StringName GlobalPosition = "global_position";
-        public static readonly StringName Scale = "scale";
-        public static readonly StringName Rotation = "rotation";
-        public static readonly StringName Modulate = "modulate";
-        public static readonly StringName SelfModulate = "self_modulate";
-        public static readonly StringName Visible = "visible";
-        public static readonly StringName CustomMinimumSize = "custom_minimum_size";
-        public static readonly StringName PivotOffset = "pivot_offset";
     }
 
     public new partial class SignalName : CanvasItem.SignalName

@@ -6,66 +6,6 @@ namespace Godot;
 public enum PropertyHint : long
 {
     None = 0,
-    Range = 1,
-    Enum = 2,
-    EnumSuggestion = 3,
-    ExpEasing = 4,
-    Link = 5,
-    Flags = 6,
-    Layers2DRender = 7,
-    Layers2DPhysics = 8,
-    Layers2DNavigation = 9,
-    Layers3DRender = 10,
-    Layers3DPhysics = 11,
-    Layers3DNavigation = 12,
-    File = 13,
-    Dir = 14,
-    GlobalFile = 15,
-    GlobalDir = 16,
-    ResourceType = 17,
-    MultilineText = 18,
-    Expression = 19,
-    PlaceholderText = 20,
-    ColorNoAlpha = 21,
-    ObjectId = 22,
-    TypeString = 23,
-    NodePathToEditedNode = 24,
-    ObjectTooBig = 25,
-    NodePathValidTypes = 26,
-    SaveFile = 27,
-    GlobalSaveFile = 28,
-    IntIsObjectid = 29,
-    IntIsPointer = 30,
-    ArrayType = 31,
-    LocaleId = 32,
-    LocalizableString = 33,
-    NodeType = 34,
-    HideQuaternionEdit = 35,
-    Password = 36,
-    ToolButton = 39,
-}
-
-[Flags]
-public enum PropertyUsageFlags : long
-{
-    None = 0,
-    Storage = 2,
-    Editor = 4,
-    Internal = 8,
-    Checkable = 16,
-    Checked = 32,
-    Group = 64,
-    Category = 128,
-    Subgroup = 256,
-    ClassIsBitfield = 512,
-    NoInstanceState = 1024,
-    RestartIfChanged = 2048,
-    ScriptVariable = 4096,
-    StoreIfNull = 8192,
-    UpdateAllIfModified = 16384,
-    ReadOnly = 268435456,
-    Default = 6,
-    NoEditor = 2,
 }
 
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
@@ -82,57 +22,8 @@ public sealed class ExportAttribute : Attribute
     public string HintString { get; }
 }
 
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
-public sealed class ExportCategoryAttribute : Attribute
-{
-    public ExportCategoryAttribute(string name) { }
-}
-
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
-public sealed class ExportGroupAttribute : Attribute
-{
-    public ExportGroupAttribute(string name, string prefix = "") { }
-}
-
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
-public sealed class ExportSubgroupAttribute : Attribute
-{
-    public ExportSubgroupAttribute(string name, string prefix = "") { }
-}
-
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-public sealed class ExportRangeAttribute : Attribute
-{
-    public ExportRangeAttribute(double min, double max, double step = 1.0, bool orGreater = false, bool orLess = false,
-        bool exp = false, bool radiansAsDegrees = false, bool degrees = false, bool hideSlider = false, string suffix = "") { }
-}
-
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-public sealed class ExportToolButtonAttribute : Attribute
-{
-    public ExportToolButtonAttribute(string text) { }
-
-    public string Icon { get; init; } = "";
-}
-
-[AttributeUsage(AttributeTargets.Class)]
-public sealed class ToolAttribute : Attribute
-{
-}
-
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class GlobalClassAttribute : Attribute
-{
-}
-
-[AttributeUsage(AttributeTargets.Class)]
-public sealed class IconAttribute : Attribute
-{
-    public IconAttribute(string path) { }
-}
-
-[AttributeUsage(AttributeTargets.Delegate)]
-public sealed class SignalAttribute : Attribute
 {
 }
 

@@ -152,25 +152,19 @@ public enum KeyModifierMask : long
 {
     CodeMask = 8388607,
     ModifierMask = 2130706432,
-    MaskCmdOrCtrl = 16777216,
     MaskShift = 33554432,
     MaskAlt = 67108864,
     MaskMeta = 134217728,
     MaskCtrl = 268435456,
-    MaskKpad = 536870912,
-    MaskGroupSwitch = 1073741824,
 }
 
 public enum KeyLocation : long
 {
     Unspecified = 0,
-    Left = 1,
-    Right = 2,
 }
 
 public enum MouseButton : long
 {
-    None = 0,
     Left = 1,
     Right = 2,
     Middle = 3,
@@ -186,15 +180,10 @@ public enum MouseButton : long
 public enum MouseButtonMask : long
 {
     Left = 1,
-    Right = 2,
-    Middle = 4,
-    MbXbutton1 = 128,
-    MbXbutton2 = 256,
 }
 
 public enum JoyButton : long
 {
-    Invalid = -1,
     A = 0,
     B = 1,
     X = 2,
@@ -211,26 +200,16 @@ public enum JoyButton : long
     DpadLeft = 13,
     DpadRight = 14,
     Misc1 = 15,
-    Paddle1 = 16,
-    Paddle2 = 17,
-    Paddle3 = 18,
-    Paddle4 = 19,
-    Touchpad = 20,
-    SdlMax = 21,
-    Max = 128,
 }
 
 public enum JoyAxis : long
 {
-    Invalid = -1,
     LeftX = 0,
     LeftY = 1,
     RightX = 2,
     RightY = 3,
     TriggerLeft = 4,
     TriggerRight = 5,
-    SdlMax = 6,
-    Max = 10,
 }
 
 public enum HorizontalAlignment : long
@@ -238,30 +217,17 @@ public enum HorizontalAlignment : long
     Left = 0,
     Center = 1,
     Right = 2,
-    Fill = 3,
 }
 
 public enum VerticalAlignment : long
 {
-    Top = 0,
     Center = 1,
-    Bottom = 2,
-    Fill = 3,
 }
 
 public enum InlineAlignment : long
 {
-    TopTo = 0,
-    CenterTo = 1,
-    BaselineTo = 3,
-    BottomTo = 2,
-    ToTop = 0,
-    ToCenter = 4,
-    ToBaseline = 8,
-    ToBottom = 12,
     Top = 0,
     Center = 5,
-    Bottom = 14,
 }
 
 public enum Side : long
@@ -277,17 +243,4 @@ public enum Corner : long
     TopLeft = 0,
     TopRight = 1,
     BottomRight = 2,
-    BottomLeft = 3,
-}
-
-public enum Orientation : long
-{
-    Vertical = 1,
-    Horizontal = 0,
-}
-
-public enum ClockDirection : long
-{
-    Clockwise = 0,
-    Counterclockwise = 1,
 }

@@ -9,12 +9,10 @@ public partial class GodotObject : IDisposable
     public enum ConnectFlags : long
     {
         Deferred = 1,
-        Persist = 2,
         OneShot = 4,
         ReferenceCounted = 8,
     }
 
-    public const long NotificationPostinitialize = 0;
     public const long NotificationPredelete = 1;
 
     private static readonly Dictionary<ulong, WeakReference<GodotObject>> _instances = new();
@@ -37,12 +35,6 @@ public partial class GodotObject : IDisposable
     public ulong GetInstanceId() => _instanceId;
 
     public static bool IsInstanceValid(GodotObject? instance) => instance != null && !instance._freed;
-
-    public static GodotObject? InstanceFromId(ulong instanceId)
-    {
-        lock (_instances)
-            return _instances.TryGetValue(instanceId, out var weak) && weak.TryGetTarget(out var obj) && !obj._freed ? obj : null;
-    }
 
     /// <summary>Frees the object now: it is no longer valid.</summary>
     public void Free()
@@ -75,8 +67,6 @@ public partial class GodotObject : IDisposable
     {
     }
 
-    public void Notification(int what, bool reversed = false) => _Notification(what);
-
     /// <summary>The name of the engine class this object is, or derives from.</summary>
     public string GetClass()
     {
@@ -100,15 +90,6 @@ public partial class GodotObject : IDisposable
 
     // Signals: each signal is a list of handlers; the C# events of the stand-in's classes add and remove here.
 
-    public Error Connect(StringName signal, Callable callable, uint flags = 0)
-    {
-        if (IsConnected(signal, callable) && (flags & (uint)ConnectFlags.ReferenceCounted) == 0)
-            return Error.InvalidParameter;
-        ConnectHandler(signal, new SignalHandler(callable, (flags & (uint)ConnectFlags.OneShot) != 0,
-            (flags & (uint)ConnectFlags.Deferred) != 0));
-        return Error.Ok;
-    }
-
     public void Disconnect(StringName signal, Callable callable)
     {
         if (_signals != null && _signals.TryGetValue(signal, out var handlers))
@@ -121,16 +102,6 @@ public partial class GodotObject : IDisposable
 
     public bool IsConnected(StringName signal, Callable callable) =>
         _signals != null && _signals.TryGetValue(signal, out var handlers) && handlers.Exists(h => h.Callable.Equals(callable));
-
-    public bool HasSignal(StringName signal) =>
-        GetType().GetEvent(signal, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null
-        || (_signals != null && _signals.ContainsKey(signal));
-
-    public void AddUserSignal(string signal, Collections.Array? arguments = null)
-    {
-        _signals ??= new Dictionary<StringName, List<SignalHandler>>();
-        _signals.TryAdd(signal, new List<SignalHandler>());
-    }
 
     internal void ConnectHandler(StringName signal, SignalHandler handler)
     {
@@ -203,10 +174,6 @@ public partial class GodotObject : IDisposable
         return string.Concat(parts.Select((p, i) => p.Length == 0 ? (i == 0 ? "_" : "") : char.ToUpperInvariant(p[0]) + p[1..]));
     }
 
-    public bool HasMethod(StringName method) => FindMethod(method, 0) != null
-        || GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-            .Any(m => m.Name == method || m.Name == ToPascalCase(method));
-
     public Variant Call(StringName method, params Variant[] args)
     {
         MethodInfo? info = FindMethod(method, args.Length);
@@ -247,8 +214,6 @@ public partial class GodotObject : IDisposable
             throw;
         }
     }
-
-    public Variant Callv(StringName method, Collections.Array argArray) => Call(method, argArray.ToArray());
 
     public void CallDeferred(StringName method, params Variant[] args)
     {
@@ -308,13 +273,6 @@ public partial class GodotObject : IDisposable
         return null;
     }
 
-    public Variant Get(StringName property) => FindProperty(property) switch
-    {
-        PropertyInfo p => Variant.CreateFrom(p.GetValue(this)),
-        FieldInfo f => Variant.CreateFrom(f.GetValue(this)),
-        _ => default,
-    };
-
     public void Set(StringName property, Variant value)
     {
         switch (FindProperty(property))
@@ -335,26 +293,8 @@ public partial class GodotObject : IDisposable
                 Set(property, value);
         });
 
-    // Metadata.
-
-    public void SetMeta(StringName name, Variant value)
-    {
-        _meta ??= new Dictionary<StringName, Variant>();
-        _meta[name] = value;
-    }
-
-    public Variant GetMeta(StringName name, Variant @default = default) =>
-        _meta != null && _meta.TryGetValue(name, out Variant value) ? value : @default;
-
-    public bool HasMeta(StringName name) => _meta != null && _meta.ContainsKey(name);
-
-    public void RemoveMeta(StringName name) => _meta?.Remove(name);
-
     public partial class MethodName
     {
-        public static readonly StringName Free = "free";
-        public static readonly StringName Call = "call";
-        public static readonly StringName EmitSignal = "emit_signal";
     }
 
     public partial class PropertyName
@@ -363,7 +303,6 @@ public partial class GodotObject : IDisposable
 
     public partial class SignalName
     {
-        public static readonly StringName ScriptChanged = "script_changed";
     }
 }
 

@@ -6,31 +6,12 @@ public static partial class Input
     public enum MouseModeEnum : long
     {
         Visible = 0,
-        Hidden = 1,
         Captured = 2,
-        Confined = 3,
-        ConfinedHidden = 4,
     }
 
     public enum CursorShape : long
     {
         Arrow = 0,
-        Ibeam = 1,
-        PointingHand = 2,
-        Cross = 3,
-        Wait = 4,
-        Busy = 5,
-        Drag = 6,
-        CanDrop = 7,
-        Forbidden = 8,
-        Vsize = 9,
-        Hsize = 10,
-        Bdiagsize = 11,
-        Fdiagsize = 12,
-        Move = 13,
-        Vsplit = 14,
-        Hsplit = 15,
-        Help = 16,
     }
 
     private sealed class ActionState
@@ -62,12 +43,6 @@ public static partial class Input
         get => _mouseMode;
         set => _mouseMode = value;
     }
-
-    public static bool UseAccumulatedInput { get; set; } = true;
-
-    public static bool EmulateMouseFromTouch { get; set; }
-
-    public static bool EmulateTouchFromMouse { get; set; }
 
     private static ulong Frame => Engine.ProcessFrames;
 
@@ -155,8 +130,6 @@ public static partial class Input
         state.RawStrength = strength;
     }
 
-    public static void ActionPress(StringName action, float strength = 1f) => SetAction(action, true, strength);
-
     public static void ActionRelease(StringName action) => SetAction(action, false, 0f);
 
     public static bool IsActionPressed(StringName action, bool exactMatch = false) =>
@@ -165,73 +138,13 @@ public static partial class Input
     public static bool IsActionJustPressed(StringName action, bool exactMatch = false) =>
         _actions.TryGetValue(action, out ActionState? state) && state.PressedProcessFrame == Frame;
 
-    public static bool IsActionJustReleased(StringName action, bool exactMatch = false) =>
-        _actions.TryGetValue(action, out ActionState? state) && state.ReleasedProcessFrame == Frame;
-
     public static float GetActionStrength(StringName action, bool exactMatch = false) =>
         _actions.TryGetValue(action, out ActionState? state) ? state.Strength : 0f;
-
-    public static float GetActionRawStrength(StringName action, bool exactMatch = false) =>
-        _actions.TryGetValue(action, out ActionState? state) ? state.RawStrength : 0f;
 
     public static float GetAxis(StringName negativeAction, StringName positiveAction) =>
         GetActionStrength(positiveAction) - GetActionStrength(negativeAction);
 
-    public static Vector2 GetVector(StringName negativeX, StringName positiveX, StringName negativeY, StringName positiveY, float deadzone = -1f)
-    {
-        var vector = new Vector2(GetAxis(negativeX, positiveX), GetAxis(negativeY, positiveY));
-        float length = vector.Length();
-        return length > 1f ? vector / length : vector;
-    }
-
-    public static bool IsAnythingPressed() =>
-        _keys.Count > 0 || _mouseButtons.Count > 0 || _joyButtons.ContainsValue(true) || _actions.Values.Any(a => a.Pressed);
-
-    public static bool IsKeyPressed(Key keycode) => _keys.Contains(keycode);
-
-    public static bool IsPhysicalKeyPressed(Key keycode) => _physicalKeys.Contains(keycode);
-
-    public static bool IsKeyLabelPressed(Key keycode) => _keys.Contains(keycode);
-
-    public static bool IsMouseButtonPressed(MouseButton button) => _mouseButtons.Contains(button);
-
-    public static MouseButtonMask GetMouseButtonMask() =>
-        _mouseButtons.Aggregate((MouseButtonMask)0, (mask, b) => mask | (MouseButtonMask)(1L << ((int)b - 1)));
-
-    public static bool IsJoyButtonPressed(int device, JoyButton button) =>
-        _joyButtons.TryGetValue((device, button), out bool pressed) && pressed;
-
-    public static float GetJoyAxis(int device, JoyAxis axis) => _joyAxes.TryGetValue((device, axis), out float value) ? value : 0f;
-
-    public static Collections.Array<int> GetConnectedJoypads() => new(_joypads.Keys.OrderBy(k => k));
-
     public static string GetJoyName(int device) => _joypads.TryGetValue(device, out string? name) ? name : "";
-
-    public static string GetJoyGuid(int device) => _joypads.ContainsKey(device) ? $"stand-in-joypad-{device}" : "";
-
-    public static bool IsJoyKnown(int device) => _joypads.ContainsKey(device);
-
-    /// <summary>The stand-in's way to plug or unplug a joypad (raises JoyConnectionChanged).</summary>
-    public static void SetJoypadConnected(int device, bool connected, string name = "Standard Gamepad")
-    {
-        if (connected)
-            _joypads[device] = name;
-        else
-            _joypads.Remove(device);
-        JoyConnectionChanged?.Invoke(device, connected);
-    }
-
-    public static void StartJoyVibration(int device, float weakMagnitude, float strongMagnitude, float duration = 0f)
-    {
-    }
-
-    public static void StopJoyVibration(int device)
-    {
-    }
-
-    public static void VibrateHandheld(int durationMs = 500, float amplitude = -1f)
-    {
-    }
 
     public static Vector2 GetLastMouseVelocity() => _lastMouseVelocity;
 
@@ -240,31 +153,4 @@ public static partial class Input
     internal static Vector2 MousePosition => _mousePosition;
 
     public static void WarpMouse(Vector2 position) => _mousePosition = position;
-
-    public static void FlushBufferedEvents()
-    {
-    }
-
-    public static void SetDefaultCursorShape(CursorShape shape = CursorShape.Arrow)
-    {
-    }
-
-    public static void SetCustomMouseCursor(Resource image, CursorShape shape = CursorShape.Arrow, Vector2 hotspot = default)
-    {
-    }
-
-    /// <summary>Forgets every pressed state (the stand-in's reset between runs).</summary>
-    public static void ReleaseAll()
-    {
-        foreach (StringName action in _actions.Keys.ToArray())
-        {
-            if (_actions[action].Pressed)
-                ActionRelease(action);
-        }
-        _keys.Clear();
-        _physicalKeys.Clear();
-        _mouseButtons.Clear();
-        _joyButtons.Clear();
-        _joyAxes.Clear();
-    }
 }

@@ -3,13 +3,9 @@ namespace Godot;
 
 public partial class InputEvent : Resource
 {
-    public const int DeviceIdEmulation = -1;
-
     public int Device { get; set; }
 
     public virtual bool IsPressed() => false;
-
-    public bool IsReleased() => !IsPressed() && IsPressable;
 
     public virtual bool IsEcho() => false;
 
@@ -33,22 +29,14 @@ public partial class InputEvent : Resource
 
     /// <summary>Whether the two events are the same input (same key, button or axis), ignoring pressed state.</summary>
     public virtual bool IsMatch(InputEvent @event, bool exactMatch = true) => false;
-
-    public bool IsActionType() => this is InputEventKey or InputEventMouseButton or InputEventJoypadButton
-        or InputEventJoypadMotion or InputEventAction;
-
-    public bool Accumulate(InputEvent withEvent) => false;
 }
 
 public partial class InputEventFromWindow : InputEvent
 {
-    public long WindowId { get; set; }
 }
 
 public partial class InputEventWithModifiers : InputEventFromWindow
 {
-    public bool CommandOrControlAutoremap { get; set; }
-
     public bool ShiftPressed { get; set; }
 
     public bool AltPressed { get; set; }
@@ -56,8 +44,6 @@ public partial class InputEventWithModifiers : InputEventFromWindow
     public bool CtrlPressed { get; set; }
 
     public bool MetaPressed { get; set; }
-
-    public bool IsCommandOrControlPressed() => CtrlPressed || MetaPressed;
 
     public KeyModifierMask GetModifiersMask() =>
         (ShiftPressed ? KeyModifierMask.MaskShift : 0) | (AltPressed ? KeyModifierMask.MaskAlt : 0)
@@ -98,25 +84,11 @@ public partial class InputEventKey : InputEventWithModifiers
 
     private protected override bool IsPressable => true;
 
-    public Key GetKeycodeWithModifiers() => Keycode | (Key)GetModifiersMask();
-
-    public Key GetPhysicalKeycodeWithModifiers() => PhysicalKeycode | (Key)GetModifiersMask();
-
-    public Key GetKeyLabelWithModifiers() => KeyLabel | (Key)GetModifiersMask();
-
     /// <summary>The key this event means: its keycode, else its physical keycode, else its label.</summary>
     internal Key EffectiveKey => Keycode != Key.None ? Keycode : PhysicalKeycode != Key.None ? PhysicalKeycode : KeyLabel;
 
     public override bool IsMatch(InputEvent @event, bool exactMatch = true) =>
         @event is InputEventKey key && key.EffectiveKey == EffectiveKey && ModifiersMatch(key, exactMatch);
-
-    public string AsTextKeycode() => ModifiersText() + OS.GetKeycodeString(Keycode);
-
-    public string AsTextPhysicalKeycode() => ModifiersText() + OS.GetKeycodeString(PhysicalKeycode);
-
-    public string AsTextKeyLabel() => ModifiersText() + OS.GetKeycodeString(KeyLabel);
-
-    public string AsTextLocation() => Location == KeyLocation.Unspecified ? "" : Location.ToString();
 
     public override string AsText()
     {
@@ -129,20 +101,12 @@ public partial class InputEventKey : InputEventWithModifiers
 
 public partial class InputEventMouse : InputEventWithModifiers
 {
-    public MouseButtonMask ButtonMask { get; set; }
-
     public Vector2 Position { get; set; }
-
-    public Vector2 GlobalPosition { get; set; }
 }
 
 public partial class InputEventMouseButton : InputEventMouse
 {
-    public float Factor { get; set; } = 1f;
-
     public MouseButton ButtonIndex { get; set; }
-
-    public bool CanceledFlag { get; set; }
 
     public bool Pressed { get; set; }
 
@@ -172,15 +136,7 @@ public partial class InputEventMouseButton : InputEventMouse
 
 public partial class InputEventMouseMotion : InputEventMouse
 {
-    public Vector2 Tilt { get; set; }
-
-    public float Pressure { get; set; }
-
-    public bool PenInverted { get; set; }
-
     public Vector2 Relative { get; set; }
-
-    public Vector2 ScreenRelative { get; set; }
 
     public Vector2 Velocity { get; set; }
 
@@ -192,8 +148,6 @@ public partial class InputEventMouseMotion : InputEventMouse
 public partial class InputEventJoypadButton : InputEvent
 {
     public JoyButton ButtonIndex { get; set; }
-
-    public float Pressure { get; set; }
 
     public bool Pressed { get; set; }
 
@@ -233,8 +187,6 @@ public partial class InputEventAction : InputEvent
 
     public float Strength { get; set; } = 1f;
 
-    public int EventIndex { get; set; } = -1;
-
     public override bool IsPressed() => Pressed;
 
     private protected override bool IsPressable => true;
@@ -245,28 +197,4 @@ public partial class InputEventAction : InputEvent
         @event is InputEventAction action && action.Action == Action;
 
     public override string AsText() => $"InputEventAction : action={Action}, pressed=({Pressed})";
-}
-
-public partial class InputEventScreenTouch : InputEventFromWindow
-{
-    public int Index { get; set; }
-
-    public Vector2 Position { get; set; }
-
-    public bool Pressed { get; set; }
-
-    public bool DoubleTap { get; set; }
-
-    public override bool IsPressed() => Pressed;
-}
-
-public partial class InputEventScreenDrag : InputEventFromWindow
-{
-    public int Index { get; set; }
-
-    public Vector2 Position { get; set; }
-
-    public Vector2 Relative { get; set; }
-
-    public Vector2 Velocity { get; set; }
 }

@@ -62,14 +62,6 @@ public static partial class InputMap
             _actions[action] = new ActionEntry { Deadzone = deadzone };
     }
 
-    public static void EraseAction(StringName action) => _actions.Remove(action);
-
-    public static void ActionSetDeadzone(StringName action, float deadzone)
-    {
-        if (_actions.TryGetValue(action, out ActionEntry? entry))
-            entry.Deadzone = deadzone;
-    }
-
     public static float ActionGetDeadzone(StringName action) => _actions.TryGetValue(action, out ActionEntry? entry) ? entry.Deadzone : 0.5f;
 
     public static void ActionAddEvent(StringName action, InputEvent @event)
@@ -83,20 +75,11 @@ public static partial class InputMap
             entry.Events.Add(@event);
     }
 
-    public static void ActionEraseEvent(StringName action, InputEvent @event)
-    {
-        if (_actions.TryGetValue(action, out ActionEntry? entry))
-            entry.Events.RemoveAll(e => e.IsMatch(@event));
-    }
-
     public static void ActionEraseEvents(StringName action)
     {
         if (_actions.TryGetValue(action, out ActionEntry? entry))
             entry.Events.Clear();
     }
-
-    public static bool ActionHasEvent(StringName action, InputEvent @event) =>
-        _actions.TryGetValue(action, out ActionEntry? entry) && entry.Events.Any(e => e.IsMatch(@event));
 
     public static Collections.Array<InputEvent> ActionGetEvents(StringName action) =>
         _actions.TryGetValue(action, out ActionEntry? entry) ? new(entry.Events) : new();

@@ -25,12 +25,7 @@ public partial class Label : Control
 
     public HorizontalAlignment HorizontalAlignment { get; set; }
 
-    public VerticalAlignment VerticalAlignment { get; set; }
-
     public TextServer.AutowrapMode AutowrapMode { get; set; }
-
-    public TextServer.JustificationFlag JustificationFlags { get; set; } =
-        TextServer.JustificationFlag.Kashida | TextServer.JustificationFlag.WordBound | TextServer.JustificationFlag.SkipLastLine;
 
     public bool ClipText { get; set; }
 
@@ -38,29 +33,11 @@ public partial class Label : Control
 
     public bool Uppercase { get; set; }
 
-    public int LinesSkipped { get; set; }
-
     public int MaxLinesVisible { get; set; } = -1;
-
-    public int VisibleCharacters { get; set; } = -1;
-
-    public float VisibleRatio { get; set; } = 1f;
-
-    public TextServer.VisibleCharactersBehavior VisibleCharactersBehavior { get; set; }
 
     public LabelSettings? LabelSettings { get; set; }
 
-    public string Language { get; set; } = "";
-
-    public TextDirection TextDirection { get; set; }
-
     public int GetLineCount() => Math.Max(1, _text.Split('\n').Length);
-
-    public int GetVisibleLineCount() => MaxLinesVisible < 0 ? GetLineCount() : Math.Min(MaxLinesVisible, GetLineCount());
-
-    public int GetLineHeight(int line = -1) => LabelSettings?.FontSize ?? GetThemeFontSize("font_size");
-
-    public int GetTotalCharacterCount() => _text.Length;
 
     private protected override Vector2 OwnMinimumSize()
     {
@@ -73,9 +50,6 @@ public partial class Label : Control
 
     public new partial class PropertyName : Control.PropertyName
     {
-        public static readonly StringName Text = "text";
-        public static readonly StringName VisibleRatio = "visible_ratio";
-        public static readonly StringName VisibleCharacters = "visible_characters";
     }
 }
 
@@ -86,37 +60,11 @@ public partial class RichTextLabel : Control
 {
     public enum ListType : long
     {
-        Numbers = 0,
-        Letters = 1,
-        Roman = 2,
-        Dots = 3,
-    }
-
-    public enum MenuItems : long
-    {
-        Copy = 0,
-        SelectAll = 1,
-        Max = 2,
     }
 
     public enum MetaUnderline : long
     {
-        Never = 0,
         Always = 1,
-        OnHover = 2,
-    }
-
-    [Flags]
-    public enum ImageUpdateMask : long
-    {
-        Texture = 1,
-        Size = 2,
-        Color = 4,
-        Alignment = 8,
-        Region = 16,
-        Pad = 32,
-        Tooltip = 64,
-        WidthInPercent = 128,
     }
 
     private static readonly Regex _tags = new(@"\[(/?)([a-z_]+)([^\]]*)\]", RegexOptions.Compiled);
@@ -131,9 +79,6 @@ public partial class RichTextLabel : Control
     }
 
     public event Action<Variant> MetaClicked { add => AddSignalHandler(SignalName.MetaClicked, value); remove => RemoveSignalHandler(SignalName.MetaClicked, value); }
-    public event Action<Variant> MetaHoverStarted { add => AddSignalHandler(SignalName.MetaHoverStarted, value); remove => RemoveSignalHandler(SignalName.MetaHoverStarted, value); }
-    public event Action<Variant> MetaHoverEnded { add => AddSignalHandler(SignalName.MetaHoverEnded, value); remove => RemoveSignalHandler(SignalName.MetaHoverEnded, value); }
-    public event Action Finished { add => AddSignalHandler(SignalName.Finished, value); remove => RemoveSignalHandler(SignalName.Finished, value); }
 
     public string Text
     {
@@ -159,39 +104,7 @@ public partial class RichTextLabel : Control
 
     public HorizontalAlignment HorizontalAlignment { get; set; }
 
-    public VerticalAlignment VerticalAlignment { get; set; }
-
-    public TextServer.JustificationFlag JustificationFlags { get; set; }
-
-    public int TabSize { get; set; } = 4;
-
-    public bool ContextMenuEnabled { get; set; }
-
-    public bool ShortcutKeysEnabled { get; set; } = true;
-
-    public bool SelectionEnabled { get; set; }
-
-    public bool DeselectOnFocusLossEnabled { get; set; } = true;
-
-    public bool DragAndDropSelectionEnabled { get; set; } = true;
-
-    public bool MetaUnderlined { get; set; } = true;
-
-    public bool HintUnderlined { get; set; } = true;
-
-    public bool Threaded { get; set; }
-
-    public int VisibleCharacters { get; set; } = -1;
-
-    public float VisibleRatio { get; set; } = 1f;
-
-    public TextServer.VisibleCharactersBehavior VisibleCharactersBehavior { get; set; }
-
     public Collections.Array CustomEffects { get; set; } = new();
-
-    public string Language { get; set; } = "";
-
-    public TextDirection TextDirection { get; set; }
 
     /// <summary>Everything shown, as BBCode: the text, then what was appended since it was set.</summary>
     internal string Content => (BbcodeEnabled ? _text : EscapeBbcode(_text)) + _content;
@@ -239,54 +152,11 @@ public partial class RichTextLabel : Control
 
     public void PushFontSize(int fontSize) => Push("font_size", "=" + fontSize);
 
-    public void PushFont(Font font, int fontSize = 0) => Push("font");
-
-    public void PushNormal() => Push("font");
-
-    public void PushBold() => Push("b");
-
-    public void PushItalics() => Push("i");
-
-    public void PushBoldItalics() => Push("b");
-
-    public void PushMono() => Push("code");
-
-    public void PushUnderline() => Push("u");
-
-    public void PushStrikethrough() => Push("s");
-
-    public void PushMeta(Variant data, MetaUnderline underlineMode = MetaUnderline.Always, string tooltip = "") => Push("url", "=" + data);
-
-    public void PushHint(string description) => Push("hint", "=" + description);
-
-    public void PushParagraph(HorizontalAlignment alignment, TextDirection baseDirection = TextDirection.Auto, string language = "") =>
-        Push(alignment switch { HorizontalAlignment.Center => "center", HorizontalAlignment.Right => "right", _ => "left" });
-
-    public void PushIndent(int level) => Push("indent");
-
-    public void PushList(int level, ListType type, bool capitalize, string bullet = "•") => Push("ul");
-
-    public void PushTable(int columns, InlineAlignment inlineAlign = InlineAlignment.Top, int alignToRow = -1) => Push("table", "=" + columns);
-
-    public void PushCell() => Push("cell");
-
-    public void PushBgcolor(Color bgcolor) => Push("bgcolor", "=#" + bgcolor.ToHtml());
-
-    public void PushFgcolor(Color fgcolor) => Push("fgcolor", "=#" + fgcolor.ToHtml());
-
     public void Pop()
     {
         if (_open.Count > 0)
             _content.Append("[/").Append(_open.Pop()).Append(']');
     }
-
-    public void PopAll()
-    {
-        while (_open.Count > 0)
-            Pop();
-    }
-
-    public void InstallEffect(Variant effect) => CustomEffects.Add(effect);
 
     /// <summary>The text without its BBCode tags.</summary>
     public string GetParsedText()
@@ -301,13 +171,7 @@ public partial class RichTextLabel : Control
         return parsed.Replace("\u0001", "[");
     }
 
-    public int GetTotalCharacterCount() => GetParsedText().Length;
-
     public int GetLineCount() => GetParsedText().Split('\n').Length;
-
-    public int GetVisibleLineCount() => GetLineCount();
-
-    public int GetParagraphCount() => GetLineCount();
 
     public int GetContentHeight() => GetLineCount() * GetThemeFontSize("normal_font_size");
 
@@ -317,31 +181,9 @@ public partial class RichTextLabel : Control
     {
     }
 
-    public void ScrollToParagraph(int paragraph)
-    {
-    }
-
-    public void ScrollToSelection()
-    {
-    }
-
     public VScrollBar GetVScrollBar() => _vScrollBar ??= new VScrollBar();
 
     private VScrollBar? _vScrollBar;
-
-    public string GetSelectedText() => "";
-
-    public void SelectAll()
-    {
-    }
-
-    public void Deselect()
-    {
-    }
-
-    public bool IsReady() => true;
-
-    public bool IsFinished() => true;
 
     private protected override Vector2 OwnMinimumSize()
     {
@@ -352,9 +194,6 @@ public partial class RichTextLabel : Control
 
     public new partial class PropertyName : Control.PropertyName
     {
-        public static readonly StringName Text = "text";
-        public static readonly StringName VisibleRatio = "visible_ratio";
-        public static readonly StringName VisibleCharacters = "visible_characters";
     }
 
     public new partial class SignalName : Control.SignalName

@@ -3,15 +3,6 @@ namespace Godot;
 
 public partial class PacketPeer : RefCounted
 {
-    public int EncodeBufferMaxSize { get; set; } = 8 * 1024 * 1024;
-
-    public virtual int GetAvailablePacketCount() => 0;
-
-    public virtual byte[] GetPacket() => System.Array.Empty<byte>();
-
-    public virtual Error PutPacket(byte[] buffer) => Error.Unavailable;
-
-    public virtual Error GetPacketError() => Error.Ok;
 }
 
 /// <summary>
@@ -30,13 +21,9 @@ public partial class MultiplayerPeer : PacketPeer
 
     public enum TransferModeEnum : long
     {
-        Unreliable = 0,
         UnreliableOrdered = 1,
         Reliable = 2,
     }
-
-    public const int TargetPeerBroadcast = 0;
-    public const int TargetPeerServer = 1;
 
     private static readonly Dictionary<string, MultiplayerPeer> _listening = new();
     private static readonly Random _ids = new();
@@ -48,14 +35,9 @@ public partial class MultiplayerPeer : PacketPeer
     private int _uniqueId;
     private ConnectionStatus _status = ConnectionStatus.Disconnected;
 
-    public event Action<long> PeerConnected { add => AddSignalHandler(SignalName.PeerConnected, value); remove => RemoveSignalHandler(SignalName.PeerConnected, value); }
-    public event Action<long> PeerDisconnected { add => AddSignalHandler(SignalName.PeerDisconnected, value); remove => RemoveSignalHandler(SignalName.PeerDisconnected, value); }
-
     public bool RefuseNewConnections { get; set; }
 
     public TransferModeEnum TransferMode { get; set; } = TransferModeEnum.Reliable;
-
-    public int TransferChannel { get; set; }
 
     public virtual ConnectionStatus GetConnectionStatus() => _status;
 
@@ -66,16 +48,6 @@ public partial class MultiplayerPeer : PacketPeer
     public virtual bool IsServerRelaySupported() => true;
 
     public uint GenerateUniqueId() => (uint)_ids.Next(2, int.MaxValue);
-
-    public void SetTargetPeer(int id)
-    {
-    }
-
-    public int GetPacketPeer() => 0;
-
-    public TransferModeEnum GetPacketMode() => TransferMode;
-
-    public int GetPacketChannel() => 0;
 
     // The in-process link.
 
@@ -108,23 +80,6 @@ public partial class MultiplayerPeer : PacketPeer
         _uniqueId = (int)GenerateUniqueId();
         _status = ConnectionStatus.Connecting;
         return Error.Ok;
-    }
-
-    /// <summary>Whether a server listens on the key in this process.</summary>
-    protected static bool IsListening(string key)
-    {
-        lock (_listening)
-            return _listening.TryGetValue(key, out MultiplayerPeer? server) && server._status == ConnectionStatus.Connected;
-    }
-
-    /// <summary>The peer object at the other end of the link for a peer id (the server, or a client of this server).</summary>
-    protected MultiplayerPeer? GetLinkedPeer(int peerId)
-    {
-        if (_uniqueId == 1)
-            return _clients.GetValueOrDefault(peerId);
-        if (_server == null)
-            return null;
-        return peerId == 1 ? _server : _server._clients.GetValueOrDefault(peerId);
     }
 
     /// <summary>Called when a peer joins the link (on the server for each client, on a client for the server).</summary>
@@ -307,12 +262,6 @@ public partial class ENetMultiplayerPeer : MultiplayerPeer
         Error error = ConnectTo($"enet:{port}");
         return error == Error.Ok ? Error.Ok : Error.CantCreate;
     }
-
-    public Error CreateMesh(int uniqueId) => Error.Unavailable;
-
-    public void SetBindIP(string ip)
-    {
-    }
 }
 
 /// <summary>
@@ -335,7 +284,6 @@ public partial class MultiplayerApi : RefCounted
 
     public event Action<long> PeerConnected { add => AddSignalHandler(SignalName.PeerConnected, value); remove => RemoveSignalHandler(SignalName.PeerConnected, value); }
     public event Action<long> PeerDisconnected { add => AddSignalHandler(SignalName.PeerDisconnected, value); remove => RemoveSignalHandler(SignalName.PeerDisconnected, value); }
-    public event Action ConnectedToServer { add => AddSignalHandler(SignalName.ConnectedToServer, value); remove => RemoveSignalHandler(SignalName.ConnectedToServer, value); }
     public event Action ConnectionFailed { add => AddSignalHandler(SignalName.ConnectionFailed, value); remove => RemoveSignalHandler(SignalName.ConnectionFailed, value); }
     public event Action ServerDisconnected { add => AddSignalHandler(SignalName.ServerDisconnected, value); remove => RemoveSignalHandler(SignalName.ServerDisconnected, value); }
 
@@ -374,8 +322,6 @@ public partial class MultiplayerApi : RefCounted
         }
         return _peer.GetUniqueId();
     }
-
-    public bool IsServer() => _peer != null && _peer.GetConnectionStatus() == MultiplayerPeer.ConnectionStatus.Connected && _peer.IsServer();
 
     public int GetRemoteSenderId() => _remoteSender;
 
@@ -520,11 +466,6 @@ public partial class MultiplayerApi : RefCounted
 
 public partial class SceneMultiplayer : MultiplayerApi
 {
-    public bool ServerRelay { get; set; } = true;
-
-    public bool AllowObjectDecoding { get; set; }
-
-    public NodePath RootPath { get; set; } = new();
 }
 
 [AttributeUsage(AttributeTargets.Method)]
@@ -537,6 +478,4 @@ public sealed class RpcAttribute : Attribute
     public bool CallLocal { get; init; }
 
     public MultiplayerPeer.TransferModeEnum TransferMode { get; init; } = MultiplayerPeer.TransferModeEnum.Reliable;
-
-    public int TransferChannel { get; init; }
 }

@@ -29,10 +29,6 @@ public partial class Node
     public Error RpcId(long peerId, StringName method, params Variant[] args) =>
         IsInsideTree() ? Multiplayer.SendRpc(this, (int)peerId, method, args) : Error.Unconfigured;
 
-    public void RpcConfig(StringName method, Variant config)
-    {
-    }
-
     /// <summary>The [Rpc] method of that name (C# name, or snake_case turned into PascalCase).</summary>
     internal (MethodInfo? Info, RpcAttribute? Config) FindRpc(string method, int argCount)
     {

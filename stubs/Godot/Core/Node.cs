@@ -8,7 +8,6 @@ public partial class Node : GodotObject
     public enum ProcessModeEnum : long
     {
         Inherit = 0,
-        Pausable = 1,
         WhenPaused = 2,
         Always = 3,
         Disabled = 4,
@@ -17,44 +16,30 @@ public partial class Node : GodotObject
     public enum InternalMode : long
     {
         Disabled = 0,
-        Front = 1,
-        Back = 2,
     }
 
     public enum PhysicsInterpolationModeEnum : long
     {
-        Inherit = 0,
-        On = 1,
         Off = 2,
     }
 
     public enum AutoTranslateModeEnum : long
     {
-        Inherit = 0,
-        Always = 1,
-        Disabled = 2,
     }
 
     public enum DuplicateFlags : long
     {
-        Signals = 1,
         Groups = 2,
-        Scripts = 4,
-        UseInstantiation = 8,
     }
 
     public const long NotificationEnterTree = 10;
     public const long NotificationExitTree = 11;
     public const long NotificationReady = 13;
-    public const long NotificationPaused = 14;
-    public const long NotificationUnpaused = 15;
     public const long NotificationPhysicsProcess = 16;
     public const long NotificationProcess = 17;
     public const long NotificationParented = 18;
     public const long NotificationUnparented = 19;
     public const long NotificationWMCloseRequest = 1006;
-    public const long NotificationWMSizeChanged = 1008;
-    public const long NotificationTranslationChanged = 2010;
 
     private static readonly Dictionary<(System.Type, string), bool> _overrides = new();
 
@@ -79,13 +64,6 @@ public partial class Node : GodotObject
 
     private bool _exportsFilled;
 
-    public event Action Ready { add => AddSignalHandler(SignalName.Ready, value); remove => RemoveSignalHandler(SignalName.Ready, value); }
-    public event Action Renamed { add => AddSignalHandler(SignalName.Renamed, value); remove => RemoveSignalHandler(SignalName.Renamed, value); }
-    public event Action TreeEntered { add => AddSignalHandler(SignalName.TreeEntered, value); remove => RemoveSignalHandler(SignalName.TreeEntered, value); }
-    public event Action TreeExiting { add => AddSignalHandler(SignalName.TreeExiting, value); remove => RemoveSignalHandler(SignalName.TreeExiting, value); }
-    public event Action TreeExited { add => AddSignalHandler(SignalName.TreeExited, value); remove => RemoveSignalHandler(SignalName.TreeExited, value); }
-    public event Action<Node> ChildEnteredTree { add => AddSignalHandler(SignalName.ChildEnteredTree, value); remove => RemoveSignalHandler(SignalName.ChildEnteredTree, value); }
-    public event Action<Node> ChildExitingTree { add => AddSignalHandler(SignalName.ChildExitingTree, value); remove => RemoveSignalHandler(SignalName.ChildExitingTree, value); }
     public event Action ChildOrderChanged { add => AddSignalHandler(SignalName.ChildOrderChanged, value); remove => RemoveSignalHandler(SignalName.ChildOrderChanged, value); }
 
     public StringName Name
@@ -111,19 +89,9 @@ public partial class Node : GodotObject
 
     public int ProcessPhysicsPriority { get; set; }
 
-    public bool UniqueNameInOwner { get; set; }
-
     public PhysicsInterpolationModeEnum PhysicsInterpolationMode { get; set; }
 
-    public AutoTranslateModeEnum AutoTranslateMode { get; set; }
-
-    public void ResetPhysicsInterpolation()
-    {
-    }
-
     public string SceneFilePath { get; set; } = "";
-
-    public string EditorDescription { get; set; } = "";
 
     // Virtuals of the lifecycle.
 
@@ -155,15 +123,9 @@ public partial class Node : GodotObject
 
     public T GetParent<T>() where T : class => _parent as T;
 
-    public T? GetParentOrNull<T>() where T : class => _parent as T;
-
-    public int GetChildCount(bool includeInternal = false) => _children.Count;
-
     public Collections.Array<Node> GetChildren(bool includeInternal = false) => new(_children);
 
     public Node GetChild(int idx, bool includeInternal = false) => _children[idx < 0 ? _children.Count + idx : idx];
-
-    public T GetChild<T>(int idx, bool includeInternal = false) where T : class => (T)(object)GetChild(idx, includeInternal);
 
     /// <summary>The stand-in's own view of the children (no copy).</summary>
     internal IReadOnlyList<Node> Children => _children;
@@ -189,14 +151,6 @@ public partial class Node : GodotObject
                 node.PropagateReady();
         }
         EmitSignal(SignalName.ChildOrderChanged);
-    }
-
-    public void AddSibling(Node sibling, bool forceReadableName = false)
-    {
-        if (_parent == null)
-            return;
-        _parent.AddChild(sibling, forceReadableName);
-        _parent.MoveChild(sibling, GetIndex() + 1);
     }
 
     public void RemoveChild(Node node)
@@ -229,29 +183,6 @@ public partial class Node : GodotObject
         EmitSignal(SignalName.ChildOrderChanged);
     }
 
-    public void Reparent(Node newParent, bool keepGlobalTransform = true)
-    {
-        _parent?.RemoveChild(this);
-        newParent.AddChild(this);
-    }
-
-    public void ReplaceBy(Node node, bool keepGroups = false)
-    {
-        Node? parent = _parent;
-        int index = GetIndex();
-        parent?.RemoveChild(this);
-        foreach (Node child in _children.ToArray())
-        {
-            RemoveChild(child);
-            node.AddChild(child);
-        }
-        if (parent != null)
-        {
-            parent.AddChild(node);
-            parent.MoveChild(node, index);
-        }
-    }
-
     public bool IsAncestorOf(Node node)
     {
         for (Node? n = node._parent; n != null; n = n._parent)
@@ -263,10 +194,6 @@ public partial class Node : GodotObject
     }
 
     public bool IsInsideTree() => _tree != null;
-
-    public bool IsNodeReady() => _readyDone;
-
-    public void RequestReady() => _readyRequested = true;
 
     public SceneTree GetTree() => _tree!;
 
@@ -479,14 +406,6 @@ public partial class Node : GodotObject
         return node;
     }
 
-    public Node GetNode(NodePath path)
-    {
-        Node? node = ResolvePath(path, true, typeof(Node));
-        if (node == null)
-            GD.PushError($"Node not found: \"{path}\" (relative to \"{GetPath()}\").");
-        return node!;
-    }
-
     /// <summary>
     /// The node at the path. A child that the missing scene would have held is made, of type T (and plain Nodes on
     /// the way), when T is a node class that can be made; else a missing node is an error and null.
@@ -507,49 +426,13 @@ public partial class Node : GodotObject
 
     public T? GetNodeOrNull<T>(NodePath path) where T : class => ResolvePath(path, false, null) as T;
 
-    public bool HasNode(NodePath path) => ResolvePath(path, false, null) != null;
-
     // Groups.
-
-    public void AddToGroup(StringName group, bool persistent = false)
-    {
-        if (_groups.Add(group))
-            _tree?.AddToGroup(group, this);
-    }
-
-    public void RemoveFromGroup(StringName group)
-    {
-        if (_groups.Remove(group))
-            _tree?.RemoveFromGroup(group, this);
-    }
-
-    public bool IsInGroup(StringName group) => _groups.Contains(group);
-
-    public Collections.Array<StringName> GetGroups() => new(_groups);
 
     // Processing.
 
     public void SetProcess(bool enable) => _process = enable;
 
-    public bool IsProcessing() => _process;
-
     public void SetPhysicsProcess(bool enable) => _physicsProcess = enable;
-
-    public bool IsPhysicsProcessing() => _physicsProcess;
-
-    public void SetProcessInput(bool enable) => _processInput = enable;
-
-    public bool IsProcessingInput() => _processInput;
-
-    public void SetProcessUnhandledInput(bool enable) => _processUnhandledInput = enable;
-
-    public bool IsProcessingUnhandledInput() => _processUnhandledInput;
-
-    public void SetProcessUnhandledKeyInput(bool enable) => _processUnhandledKeyInput = enable;
-
-    public bool IsProcessingUnhandledKeyInput() => _processUnhandledKeyInput;
-
-    public void SetProcessShortcutInput(bool enable) => _processShortcutInput = enable;
 
     internal bool ProcessEnabled => _process;
     internal bool PhysicsProcessEnabled => _physicsProcess;
@@ -573,8 +456,6 @@ public partial class Node : GodotObject
             _ => !_tree.Paused,
         };
     }
-
-    public double GetProcessDeltaTime() => _tree?.LastProcessDelta ?? 0;
 
     public double GetPhysicsProcessDeltaTime() => _tree?.LastPhysicsDelta ?? 0;
 
@@ -759,31 +640,19 @@ public partial class Node : GodotObject
         }
     }
 
-    public void PrintTreePretty() => GD.Print(TreeString(""));
-
     private string TreeString(string indent) =>
         indent + _name + "\n" + string.Concat(_children.Select(c => c.TreeString(indent + "  ")));
 
     public override string ToString() => $"{_name}:<{GetClass()}#{GetInstanceId()}>";
 
-    public static implicit operator NodePath(Node node) => node.GetPath();
-
     public new partial class MethodName : GodotObject.MethodName
     {
         public static readonly StringName AddChild = "add_child";
-        public static readonly StringName RemoveChild = "remove_child";
-        public static readonly StringName QueueFree = "queue_free";
-        public static readonly StringName Reparent = "reparent";
-        public static readonly StringName SetProcess = "set_process";
-        public static readonly StringName _Ready = "_ready";
-        public static readonly StringName _Process = "_process";
     }
 
     public new partial class PropertyName : GodotObject.PropertyName
     {
         public static readonly StringName Name = "name";
-        public static readonly StringName Owner = "owner";
-        public static readonly StringName ProcessMode = "process_mode";
     }
 
     public new partial class SignalName : GodotObject.SignalName

@@ -11,8 +11,6 @@ public sealed partial class NodePath : IEquatable<NodePath>
 
     public bool IsEmpty => _path.Length == 0;
 
-    public bool IsAbsolute() => _path.StartsWith('/');
-
     /// <summary>The node names of the path, without its property part (after ':').</summary>
     internal string[] Names
     {
@@ -23,12 +21,6 @@ public sealed partial class NodePath : IEquatable<NodePath>
             return nodes.Split('/', StringSplitOptions.RemoveEmptyEntries);
         }
     }
-
-    public int GetNameCount() => Names.Length;
-
-    public StringName GetName(int idx) => Names[idx];
-
-    public string GetConcatenatedNames() => string.Join("/", Names);
 
     public static implicit operator NodePath(string from) => new(from);
 

@@ -12,10 +12,6 @@ public static partial class OS
     public static string GetName() =>
         OperatingSystem.IsWindows() ? "Windows" : OperatingSystem.IsMacOS() ? "macOS" : "Linux";
 
-    public static string GetDistributionName() => OperatingSystem.IsLinux() ? "Linux" : GetName();
-
-    public static string GetVersion() => System.Environment.OSVersion.Version.ToString();
-
     public static string GetModelName() => "GenericDevice";
 
     public static string[] GetCmdlineArgs()
@@ -33,55 +29,7 @@ public static partial class OS
         return separator >= 0 ? args[(separator + 1)..] : Array.Empty<string>();
     }
 
-    public static string GetExecutablePath() => System.Environment.ProcessPath ?? "";
-
-    public static int GetProcessId() => System.Environment.ProcessId;
-
-    public static int GetProcessorCount() => System.Environment.ProcessorCount;
-
-    public static string GetProcessorName() => "Stand-in CPU";
-
-    public static bool IsDebugBuild() => true;
-
-    public static bool HasFeature(string tagName) => tagName switch
-    {
-        "pc" or "64" or "debug" or "template" => true,
-        "windows" => OperatingSystem.IsWindows(),
-        "macos" => OperatingSystem.IsMacOS(),
-        "linux" or "linuxbsd" => OperatingSystem.IsLinux(),
-        "editor" => false,
-        _ => false,
-    };
-
     public static string GetLocale() => System.Globalization.CultureInfo.CurrentCulture.Name.Replace('-', '_') is { Length: > 0 } name ? name : "en";
-
-    public static string GetLocaleLanguage() => GetLocale().Split('_')[0];
-
-    public static string GetUniqueId() => System.Environment.MachineName;
-
-    public static string GetDataDir() => System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-
-    public static string GetConfigDir() => System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-
-    public static string GetCacheDir() => Path.GetTempPath();
-
-    public static string GetEnvironment(string variable) => System.Environment.GetEnvironmentVariable(variable) ?? "";
-
-    public static void SetEnvironment(string variable, string value) => System.Environment.SetEnvironmentVariable(variable, value);
-
-    public static bool HasEnvironment(string variable) => System.Environment.GetEnvironmentVariable(variable) != null;
-
-    public static void UnsetEnvironment(string variable) => System.Environment.SetEnvironmentVariable(variable, null);
-
-    public static ulong GetStaticMemoryUsage() => (ulong)GC.GetTotalMemory(false);
-
-    public static ulong GetStaticMemoryPeakUsage() => (ulong)Process.GetCurrentProcess().PeakWorkingSet64;
-
-    public static void DelayMsec(int msec) => Thread.Sleep(msec);
-
-    public static void DelayUsec(int usec) => Thread.Sleep(usec / 1000);
-
-    public static bool LowProcessorUsageMode { get; set; }
 
     /// <summary>Nothing leaves the machine: the request is printed and kept, and no program is started.</summary>
     public static Error ShellOpen(string uri)
@@ -96,47 +44,6 @@ public static partial class OS
         _shellRequests.Add(fileOrDirPath);
         Console.WriteLine($"[OS] show in file manager: {fileOrDirPath}");
         return Error.Ok;
-    }
-
-    /// <summary>What ShellOpen and ShellShowInFileManager were asked to open, in order.</summary>
-    public static IReadOnlyList<string> ShellRequests => _shellRequests;
-
-    public static void Alert(string text, string title = "Alert!") => Console.Error.WriteLine($"[{title}] {text}");
-
-    public static Error MoveToTrash(string path)
-    {
-        if (File.Exists(path))
-            File.Delete(path);
-        else if (Directory.Exists(path))
-            Directory.Delete(path, true);
-        else
-            return Error.FileNotFound;
-        return Error.Ok;
-    }
-
-    public static Error Kill(int pid)
-    {
-        try
-        {
-            Process.GetProcessById(pid).Kill();
-            return Error.Ok;
-        }
-        catch (ArgumentException)
-        {
-            return Error.Failed;
-        }
-    }
-
-    public static bool IsProcessRunning(int pid)
-    {
-        try
-        {
-            return !Process.GetProcessById(pid).HasExited;
-        }
-        catch (ArgumentException)
-        {
-            return false;
-        }
     }
 
     public static string GetKeycodeString(Key code)

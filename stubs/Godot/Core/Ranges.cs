@@ -10,7 +10,6 @@ public partial class Range : Control
     private double _value;
 
     public event Action<double> ValueChanged { add => AddSignalHandler(SignalName.ValueChanged, value); remove => RemoveSignalHandler(SignalName.ValueChanged, value); }
-    public event Action Changed { add => AddSignalHandler(SignalName.Changed, value); remove => RemoveSignalHandler(SignalName.Changed, value); }
 
     public double MinValue
     {
@@ -55,8 +54,6 @@ public partial class Range : Control
         }
     }
 
-    public bool ExpEdit { get; set; }
-
     public bool Rounded { get; set; }
 
     public bool AllowGreater { get; set; }
@@ -79,15 +76,7 @@ public partial class Range : Control
         }
     }
 
-    public double Ratio
-    {
-        get => _max - _page <= _min ? 0 : Math.Clamp((_value - _min) / (_max - _page - _min), 0, 1);
-        set => Value = _min + value * (_max - _page - _min);
-    }
-
     public void SetValue(double value) => Value = value;
-
-    public double GetValue() => Value;
 
     public void SetValueNoSignal(double value)
     {
@@ -106,21 +95,6 @@ public partial class Range : Control
     {
     }
 
-    public void Share(Node with)
-    {
-    }
-
-    public void Unshare()
-    {
-    }
-
-    public new partial class PropertyName : Control.PropertyName
-    {
-        public static readonly StringName Value = "value";
-        public static readonly StringName MinValue = "min_value";
-        public static readonly StringName MaxValue = "max_value";
-    }
-
     public new partial class SignalName : Control.SignalName
     {
         public static readonly StringName ValueChanged = "value_changed";
@@ -132,10 +106,6 @@ public partial class Slider : Range
 {
     public enum TickPosition : long
     {
-        Bottom = 0,
-        Top = 1,
-        Both = 2,
-        Center = 3,
     }
 
     public Slider()
@@ -143,18 +113,7 @@ public partial class Slider : Range
         FocusMode = FocusModeEnum.All;
     }
 
-    public event Action DragStarted { add => AddSignalHandler(SignalName.DragStarted, value); remove => RemoveSignalHandler(SignalName.DragStarted, value); }
-    public event Action<bool> DragEnded { add => AddSignalHandler(SignalName.DragEnded, value); remove => RemoveSignalHandler(SignalName.DragEnded, value); }
-
     public bool Editable { get; set; } = true;
-
-    public bool Scrollable { get; set; } = true;
-
-    public int TickCount { get; set; }
-
-    public bool TicksOnBorders { get; set; }
-
-    public TickPosition TicksPosition { get; set; }
 
     /// <summary>ui_left/ui_down lower and ui_right/ui_up raise the value by a step, as Godot's sliders do.</summary>
     internal override bool BuiltInGuiInput(InputEvent @event)
@@ -193,10 +152,6 @@ public partial class VSlider : Slider
 
 public partial class ScrollBar : Range
 {
-    public event Action Scrolling { add => AddSignalHandler(SignalName.Scrolling, value); remove => RemoveSignalHandler(SignalName.Scrolling, value); }
-
-    public float CustomStep { get; set; } = -1f;
-
     public new partial class SignalName : Range.SignalName
     {
         public static readonly StringName Scrolling = "scrolling";
@@ -215,19 +170,7 @@ public partial class ProgressBar : Range
 {
     public enum FillModeEnum : long
     {
-        BeginToEnd = 0,
-        EndToBegin = 1,
-        TopToBottom = 2,
-        BottomToTop = 3,
     }
-
-    public FillModeEnum FillMode { get; set; }
-
-    public bool ShowPercentage { get; set; } = true;
-
-    public bool Indeterminate { get; set; }
-
-    public bool EditorPreviewIndeterminate { get; set; }
 }
 
 public partial class SpinBox : Range
@@ -236,26 +179,6 @@ public partial class SpinBox : Range
     {
         FocusMode = FocusModeEnum.All;
     }
-
-    public string Prefix { get; set; } = "";
-
-    public string Suffix { get; set; } = "";
-
-    public bool Editable { get; set; } = true;
-
-    public bool UpdateOnTextChanged { get; set; }
-
-    public HorizontalAlignment Alignment { get; set; }
-
-    public double CustomArrowStep { get; set; }
-
-    public bool SelectAllOnFocus { get; set; }
-
-    public void Apply()
-    {
-    }
-
-    public LineEdit GetLineEdit() => _lineEdit ??= new LineEdit { Text = Value.ToString(System.Globalization.CultureInfo.InvariantCulture) };
 
     private LineEdit? _lineEdit;
 }

@@ -4,16 +4,4 @@ namespace Godot;
 public partial class RefCounted : GodotObject
 {
     private int _refCount = 1;
-
-    public bool InitRef() => true;
-
-    public bool Reference()
-    {
-        _refCount++;
-        return true;
-    }
-
-    public bool Unreference() => --_refCount <= 0;
-
-    public int GetReferenceCount() => _refCount;
 }

@@ -15,12 +15,6 @@ public partial class SceneTree
         return _multiplayer;
     }
 
-    public void SetMultiplayer(MultiplayerApi multiplayer, NodePath? rootPath = null)
-    {
-        _multiplayer = multiplayer;
-        multiplayer.Tree = this;
-    }
-
     public bool MultiplayerPoll { get; set; } = true;
 
     private void PollMultiplayer()

@@ -5,8 +5,6 @@ namespace Godot;
 
 public partial class MainLoop : GodotObject
 {
-    public const long NotificationApplicationFocusIn = 2016;
-    public const long NotificationApplicationFocusOut = 2017;
 }
 
 public partial class SceneTree : MainLoop
@@ -49,15 +47,7 @@ public partial class SceneTree : MainLoop
         Root.EnterAsRoot(this);
     }
 
-    public event Action ProcessFrame { add => AddSignalHandler(SignalName.ProcessFrame, value); remove => RemoveSignalHandler(SignalName.ProcessFrame, value); }
-    public event Action PhysicsFrame { add => AddSignalHandler(SignalName.PhysicsFrame, value); remove => RemoveSignalHandler(SignalName.PhysicsFrame, value); }
-    public event Action TreeChanged { add => AddSignalHandler(SignalName.TreeChanged, value); remove => RemoveSignalHandler(SignalName.TreeChanged, value); }
-    public event Action<Node> NodeAdded { add => AddSignalHandler(SignalName.NodeAdded, value); remove => RemoveSignalHandler(SignalName.NodeAdded, value); }
-    public event Action<Node> NodeRemoved { add => AddSignalHandler(SignalName.NodeRemoved, value); remove => RemoveSignalHandler(SignalName.NodeRemoved, value); }
-
     public Window Root { get; }
-
-    public Node? CurrentScene { get; set; }
 
     public bool Paused { get; set; }
 
@@ -65,26 +55,15 @@ public partial class SceneTree : MainLoop
 
     public bool DebugCollisionsHint { get; set; }
 
-    public bool DebugNavigationHint { get; set; }
-
-    public bool DebugPathsHint { get; set; }
-
-    public bool QuitOnGoBack { get; set; } = true;
-
 
     /// <summary>The code given to Quit.</summary>
     public int ExitCode { get; private set; }
-
-    public bool HasQuit => _quit;
 
     internal double LastProcessDelta { get; private set; }
 
     internal double LastPhysicsDelta { get; private set; }
 
     internal long FrameCount { get; private set; }
-
-    /// <summary>The tree whose Step is running on this thread, if any.</summary>
-    internal static SceneTree? Stepping => _stepping;
 
     public void Quit(int exitCode = 0)
     {
@@ -268,23 +247,6 @@ public partial class SceneTree : MainLoop
     public Collections.Array<Node> GetNodesInGroup(StringName group) =>
         _groups.TryGetValue(group, out var nodes) ? new Collections.Array<Node>(nodes) : new Collections.Array<Node>();
 
-    public Node? GetFirstNodeInGroup(StringName group) =>
-        _groups.TryGetValue(group, out var nodes) && nodes.Count > 0 ? nodes[0] : null;
-
-    public int GetNodeCountInGroup(StringName group) => _groups.TryGetValue(group, out var nodes) ? nodes.Count : 0;
-
-    public bool HasGroup(StringName name) => _groups.TryGetValue(name, out var nodes) && nodes.Count > 0;
-
-    public void CallGroup(StringName group, StringName method, params Variant[] args)
-    {
-        foreach (Node node in GetNodesInGroup(group))
-            node.Call(method, args);
-    }
-
-    public int GetNodeCount() => AllNodes().Count;
-
-    public long GetFrame() => FrameCount;
-
     internal void OnNodeEntered(Node node) => EmitSignal(SignalName.NodeAdded, node);
 
     internal void OnNodeExited(Node node) => EmitSignal(SignalName.NodeRemoved, node);
@@ -312,11 +274,6 @@ public partial class SceneTree : MainLoop
                 timer.EmitSignal(SceneTreeTimer.SignalName.Timeout);
             }
         }
-    }
-
-    public new partial class MethodName : MainLoop.MethodName
-    {
-        public static readonly StringName Quit = "quit";
     }
 
     public new partial class SignalName : MainLoop.SignalName

@@ -14,10 +14,6 @@ public readonly partial struct Signal
     public GodotObject Owner { get; }
 
     public StringName Name { get; }
-
-    public Error Emit(params Variant[] args) => Owner.EmitSignal(Name, args);
-
-    public SignalAwaiter GetAwaiter() => new(Owner, Name, Owner);
 }
 
 /// <summary>Completes when the source emits the signal once; the continuation runs inside that emission.</summary>

@@ -10,8 +10,6 @@ public static partial class StringExtensions
         Regex.IsMatch(instance, "^" + Regex.Escape(expr).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
             caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
 
-    public static bool MatchN(this string instance, string expr) => instance.Match(expr, false);
-
     /// <summary>Godot's string hash (djb2 over the code points).</summary>
     public static uint Hash(this string instance)
     {

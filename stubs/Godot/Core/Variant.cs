@@ -10,9 +10,7 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
         Nil, Bool, Int, Float, String, Vector2, Vector2I, Rect2, Rect2I, Vector3, Vector3I, Transform2D, Vector4,
         Vector4I, Plane, Quaternion, Aabb, Basis, Transform3D, Projection, Color, StringName, NodePath, Rid, Object,
         Callable, Signal, Dictionary, Array, PackedByteArray, PackedInt32Array, PackedInt64Array, PackedFloat32Array,
-        PackedFloat64Array, PackedStringArray, PackedVector2Array, PackedVector3Array, PackedColorArray,
-        PackedVector4Array, Max,
-    }
+        PackedFloat64Array, PackedStringArray,     }
 
     private readonly object? _obj;
 
@@ -21,11 +19,7 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
     /// <summary>The boxed value: integers as long, reals as double, everything else as given.</summary>
     public object? Obj => _obj;
 
-    public Type VariantType => TypeOf(_obj);
-
     public static Variant CreateFrom(object? value) => value is Variant v ? v : new Variant(value);
-
-    public static Variant From<[MustBeVariant] T>(T from) => CreateFrom(from);
 
     public T As<[MustBeVariant] T>() => (T)ConvertTo(_obj, typeof(T))!;
 
@@ -158,17 +152,10 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
     public Collections.Array AsGodotArray() => As<Collections.Array>();
     public Collections.Array<T> AsGodotArray<[MustBeVariant] T>() => As<Collections.Array<T>>();
     public Collections.Dictionary AsGodotDictionary() => As<Collections.Dictionary>();
-    public Collections.Dictionary<TKey, TValue> AsGodotDictionary<[MustBeVariant] TKey, [MustBeVariant] TValue>() =>
-        As<Collections.Dictionary<TKey, TValue>>();
 
     public static implicit operator Variant(bool from) => new(from);
-    public static implicit operator Variant(char from) => new((long)from);
-    public static implicit operator Variant(sbyte from) => new(from);
-    public static implicit operator Variant(short from) => new(from);
     public static implicit operator Variant(int from) => new(from);
     public static implicit operator Variant(long from) => new(from);
-    public static implicit operator Variant(byte from) => new(from);
-    public static implicit operator Variant(ushort from) => new(from);
     public static implicit operator Variant(uint from) => new(from);
     public static implicit operator Variant(ulong from) => new(from);
     public static implicit operator Variant(float from) => new(from);
@@ -177,46 +164,9 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
     public static implicit operator Variant(StringName from) => new(from);
     public static implicit operator Variant(NodePath from) => new(from);
     public static implicit operator Variant(GodotObject from) => new(from);
-    public static implicit operator Variant(Callable from) => new(from);
-    public static implicit operator Variant(Signal from) => new(from);
     public static implicit operator Variant(byte[] from) => new(from);
-    public static implicit operator Variant(int[] from) => new(from);
-    public static implicit operator Variant(long[] from) => new(from);
-    public static implicit operator Variant(float[] from) => new(from);
-    public static implicit operator Variant(double[] from) => new(from);
-    public static implicit operator Variant(string[] from) => new(from);
     public static implicit operator Variant(Collections.Array from) => new(from);
     public static implicit operator Variant(Collections.Dictionary from) => new(from);
-
-    public static explicit operator bool(Variant from) => from.AsBool();
-    public static explicit operator char(Variant from) => (char)from.AsInt64();
-    public static explicit operator sbyte(Variant from) => from.AsSByte();
-    public static explicit operator short(Variant from) => from.AsInt16();
-    public static explicit operator int(Variant from) => from.AsInt32();
-    public static explicit operator long(Variant from) => from.AsInt64();
-    public static explicit operator byte(Variant from) => from.AsByte();
-    public static explicit operator ushort(Variant from) => from.AsUInt16();
-    public static explicit operator uint(Variant from) => from.AsUInt32();
-    public static explicit operator ulong(Variant from) => from.AsUInt64();
-    public static explicit operator float(Variant from) => from.AsSingle();
-    public static explicit operator double(Variant from) => from.AsDouble();
-    public static explicit operator string(Variant from) => from.AsString();
-    public static explicit operator StringName(Variant from) => from.AsStringName();
-    public static explicit operator NodePath(Variant from) => from.AsNodePath();
-    public static explicit operator GodotObject(Variant from) => from.AsGodotObject();
-    public static explicit operator Callable(Variant from) => from.AsCallable();
-    public static explicit operator byte[](Variant from) => from.AsByteArray();
-    public static explicit operator int[](Variant from) => from.AsInt32Array();
-    public static explicit operator long[](Variant from) => from.AsInt64Array();
-    public static explicit operator float[](Variant from) => from.AsFloat32Array();
-    public static explicit operator double[](Variant from) => from.AsFloat64Array();
-    public static explicit operator string[](Variant from) => from.AsStringArray();
-    public static explicit operator Collections.Array(Variant from) => from.AsGodotArray();
-    public static explicit operator Collections.Dictionary(Variant from) => from.AsGodotDictionary();
-
-    public static bool operator ==(Variant left, Variant right) => left.Equals(right);
-
-    public static bool operator !=(Variant left, Variant right) => !left.Equals(right);
 
     public bool Equals(Variant other) => Equals(_obj, other._obj);
 
