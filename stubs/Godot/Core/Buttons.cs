@@ -3,18 +3,6 @@ namespace Godot;
 
 public partial class BaseButton : Control
 {
-    public enum DrawMode : long
-    {
-        Normal = 0,
-        Pressed = 1,
-        Disabled = 3,
-    }
-
-    public enum ActionModeEnum : long
-    {
-        Release = 1,
-    }
-
     private bool _buttonPressed;
     private ButtonGroup? _buttonGroup;
 
@@ -145,11 +133,6 @@ public partial class ButtonGroup : Resource
     }
 }
 
-public partial class Shortcut : Resource
-{
-    public Collections.Array Events { get; set; } = new();
-}
-
 public partial class Button : BaseButton
 {
     private string _text = "";
@@ -202,9 +185,6 @@ public partial class OptionButton : Button
         public int Id;
         public bool Disabled;
         public bool Separator;
-        public Variant Metadata;
-        public string Tooltip = "";
-        public Texture2D? Icon;
     }
 
     private readonly List<Item> _items = new();
@@ -283,6 +263,5 @@ public partial class OptionButton : Button
     public new partial class SignalName : Button.SignalName
     {
         public static readonly StringName ItemSelected = "item_selected";
-        public static readonly StringName ItemFocused = "item_focused";
     }
 }

@@ -23,18 +23,6 @@ public partial class CanvasItem : Node
         }
     }
 
-    public enum TextureFilterEnum : long
-    {
-    }
-
-    public enum TextureRepeatEnum : long
-    {
-    }
-
-    public enum ClipChildrenMode : long
-    {
-    }
-
     public Color Modulate { get; set; } = new(1, 1, 1, 1);
 
     public Color SelfModulate { get; set; } = new(1, 1, 1, 1);
@@ -126,7 +114,6 @@ public partial class CanvasItem : Node
     {
         public static readonly StringName VisibilityChanged = "visibility_changed";
         public static readonly StringName Hidden = "hidden";
-        public static readonly StringName Draw = "draw";
     }
 }
 

@@ -95,8 +95,6 @@ public sealed partial class Array<[MustBeVariant] T> : IList<T>, IReadOnlyList<T
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-    public static explicit operator Array(Array<T> from) => new(from._items.Select(i => Variant.CreateFrom(i)));
-
     public override string ToString() => "[" + string.Join(", ", _items) + "]";
 }
 

@@ -3,28 +3,13 @@ namespace Godot;
 
 public partial class ColorPicker : VBoxContainer
 {
-    public enum ColorModeType : long
-    {
-    }
-
-    public enum PickerShapeType : long
-    {
-    }
-
-    private readonly List<Color> _presets = new();
-    private readonly List<Color> _recentPresets = new();
-
     public event Action<Color> ColorChanged { add => AddSignalHandler(SignalName.ColorChanged, value); remove => RemoveSignalHandler(SignalName.ColorChanged, value); }
 
     /// <summary>The colour; setting it in code emits nothing, as in Godot.</summary>
     public Color Color { get; set; } = new(1, 1, 1, 1);
 
-    public bool EditAlpha { get; set; } = true;
-
     public new partial class SignalName : VBoxContainer.SignalName
     {
         public static readonly StringName ColorChanged = "color_changed";
-        public static readonly StringName PresetAdded = "preset_added";
-        public static readonly StringName PresetRemoved = "preset_removed";
     }
 }

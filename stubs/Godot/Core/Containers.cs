@@ -296,100 +296,6 @@ public partial class GridContainer : Container
     }
 }
 
-public partial class FlowContainer : Container
-{
-    public enum AlignmentMode : long
-    {
-    }
-
-    public enum LastWrapAlignmentMode : long
-    {
-    }
-
-    public bool Vertical { get; set; }
-
-    private int _lineCount;
-
-    private protected override Vector2 OwnMinimumSize()
-    {
-        Vector2 largest = LargestChildMinimum();
-        return Vertical ? new Vector2(0, largest.Y) : new Vector2(largest.X, 0);
-    }
-
-    /// <summary>Lines of children at their minimum sizes, wrapping when the next one would pass the edge.</summary>
-    private protected override void Sort()
-    {
-        int hSeparation = ThemeConstant("h_separation", 4), vSeparation = ThemeConstant("v_separation", 4);
-        float limit = Vertical ? Size.Y : Size.X;
-        float along = 0, across = 0, lineThickness = 0;
-        _lineCount = 0;
-        foreach (Control child in SortableChildren())
-        {
-            Vector2 minimum = child.GetCombinedMinimumSize();
-            float length = Vertical ? minimum.Y : minimum.X;
-            float thickness = Vertical ? minimum.X : minimum.Y;
-            if (_lineCount == 0)
-                _lineCount = 1;
-            else if (along + length > limit)
-            {
-                along = 0;
-                across += lineThickness + (Vertical ? hSeparation : vSeparation);
-                lineThickness = 0;
-                _lineCount++;
-            }
-            FitChildInRect(child, Vertical ? new Rect2(across, along, minimum.X, minimum.Y) : new Rect2(along, across, minimum.X, minimum.Y));
-            along += length + (Vertical ? vSeparation : hSeparation);
-            lineThickness = Math.Max(lineThickness, thickness);
-        }
-    }
-}
-
-public partial class SplitContainer : Container
-{
-    public int SplitOffset { get; set; }
-
-    public bool Collapsed { get; set; }
-
-    public bool Vertical { get; set; }
-
-    private protected override Vector2 OwnMinimumSize()
-    {
-        var minimum = Vector2.Zero;
-        foreach (Control child in SortableChildren().Take(2))
-        {
-            Vector2 size = child.GetCombinedMinimumSize();
-            minimum = Vertical ? new Vector2(Math.Max(minimum.X, size.X), minimum.Y + size.Y) : new Vector2(minimum.X + size.X, Math.Max(minimum.Y, size.Y));
-        }
-        return minimum;
-    }
-
-    /// <summary>Two children side by side: the first gets its minimum size plus SplitOffset, the second the rest.</summary>
-    private protected override void Sort()
-    {
-        List<Control> children = SortableChildren().Take(2).ToList();
-        if (children.Count == 1 || Collapsed && children.Count > 0)
-        {
-            FitChildInRect(children[0], new Rect2(Vector2.Zero, Size));
-            return;
-        }
-        if (children.Count < 2)
-            return;
-        Vector2 firstMinimum = children[0].GetCombinedMinimumSize();
-        float length = Vertical ? Size.Y : Size.X;
-        float first = Math.Clamp((Vertical ? firstMinimum.Y : firstMinimum.X) + SplitOffset, 0, length);
-        if (Vertical)
-        {
-            FitChildInRect(children[0], new Rect2(0, 0, Size.X, first));
-            FitChildInRect(children[1], new Rect2(0, first, Size.X, length - first));
-        }
-        else
-        {
-            FitChildInRect(children[0], new Rect2(0, 0, first, Size.Y));
-            FitChildInRect(children[1], new Rect2(first, 0, length - first, Size.Y));
-        }
-    }
-}
-
 /// <summary>Scrolls its child: the scroll values are kept and clamped to what the child's size allows.</summary>
 public partial class ScrollContainer : Container
 {
@@ -476,12 +382,6 @@ public partial class ScrollContainer : Container
     {
         public static readonly StringName ScrollVertical = "scroll_vertical";
     }
-
-    public new partial class SignalName : Container.SignalName
-    {
-        public static readonly StringName ScrollStarted = "scroll_started";
-        public static readonly StringName ScrollEnded = "scroll_ended";
-    }
 }
 
 /// <summary>Shows one child control at a time; the tab titles are the children's names unless set.</summary>
@@ -552,8 +452,6 @@ public partial class TabContainer : Container
             FitChildInRect(child, new Rect2(0, TabBarHeight, Size.X, Size.Y - TabBarHeight));
     }
 
-    public int GetTabCount() => Tabs.Count;
-
     public void SetTabTitle(int tabIdx, string title)
     {
         _titles[Tabs[tabIdx]] = title;
@@ -568,8 +466,6 @@ public partial class TabContainer : Container
 
     public bool IsTabDisabled(int tabIdx) => _disabled.Contains(Tabs[tabIdx]);
 
-    private bool Selectable(int idx) => !IsTabHidden(idx) && !IsTabDisabled(idx);
-
     public new partial class PropertyName : Container.PropertyName
     {
     }
@@ -578,22 +474,14 @@ public partial class TabContainer : Container
     {
         public static readonly StringName TabChanged = "tab_changed";
         public static readonly StringName TabSelected = "tab_selected";
-        public static readonly StringName TabClicked = "tab_clicked";
-        public static readonly StringName TabButtonPressed = "tab_button_pressed";
     }
 }
 
 public partial class TabBar : Control
 {
-    public enum AlignmentMode : long
-    {
-    }
-
     private sealed class Tab
     {
         public string Title = "";
-        public bool Disabled;
-        public bool Hidden;
         public Variant Metadata;
     }
 
@@ -622,15 +510,4 @@ public partial class TabBar : Control
     internal void SetCurrentNoSignal(int value) => _current = value;
 
     public void SetTabTitle(int tabIdx, string title) => _tabs[tabIdx].Title = title;
-
-    public void SetTabMetadata(int tabIdx, Variant metadata) => _tabs[tabIdx].Metadata = metadata;
-
-    public Variant GetTabMetadata(int tabIdx) => _tabs[tabIdx].Metadata;
-
-    public new partial class SignalName : Control.SignalName
-    {
-        public static readonly StringName TabChanged = "tab_changed";
-        public static readonly StringName TabSelected = "tab_selected";
-        public static readonly StringName TabClicked = "tab_clicked";
-    }
 }

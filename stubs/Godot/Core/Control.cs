@@ -60,18 +60,9 @@ public partial class Control : CanvasItem
         KeepHeight = 2,
     }
 
-    public enum LayoutDirectionEnum : long
-    {
-    }
-
     public enum CursorShape : long
     {
         Ibeam = 1,
-    }
-
-    public enum TextDirection : long
-    {
-        Auto = 0,
     }
 
     public const long NotificationResized = 40;
@@ -85,7 +76,6 @@ public partial class Control : CanvasItem
     private readonly Dictionary<StringName, int> _fontSizeOverrides = new();
     private readonly Dictionary<StringName, Font> _fontOverrides = new();
     private readonly Dictionary<StringName, StyleBox> _styleboxOverrides = new();
-    private readonly Dictionary<StringName, Texture2D> _iconOverrides = new();
 
     public event Action FocusEntered { add => AddSignalHandler(SignalName.FocusEntered, value); remove => RemoveSignalHandler(SignalName.FocusEntered, value); }
     public event Action FocusExited { add => AddSignalHandler(SignalName.FocusExited, value); remove => RemoveSignalHandler(SignalName.FocusExited, value); }
@@ -315,65 +305,6 @@ public partial class Control : CanvasItem
             UpdateRect();
     }
 
-    public void SetAnchorsPreset(LayoutPreset preset, bool keepOffsets = false)
-    {
-        var (left, top, right, bottom) = preset switch
-        {
-            LayoutPreset.TopLeft => (0f, 0f, 0f, 0f),
-            LayoutPreset.TopRight => (1f, 0f, 1f, 0f),
-            LayoutPreset.BottomLeft => (0f, 1f, 0f, 1f),
-            LayoutPreset.BottomRight => (1f, 1f, 1f, 1f),
-            LayoutPreset.CenterLeft => (0f, 0.5f, 0f, 0.5f),
-            LayoutPreset.CenterTop => (0.5f, 0f, 0.5f, 0f),
-            LayoutPreset.CenterRight => (1f, 0.5f, 1f, 0.5f),
-            LayoutPreset.CenterBottom => (0.5f, 1f, 0.5f, 1f),
-            LayoutPreset.Center => (0.5f, 0.5f, 0.5f, 0.5f),
-            LayoutPreset.LeftWide => (0f, 0f, 0f, 1f),
-            LayoutPreset.TopWide => (0f, 0f, 1f, 0f),
-            LayoutPreset.RightWide => (1f, 0f, 1f, 1f),
-            LayoutPreset.BottomWide => (0f, 1f, 1f, 1f),
-            LayoutPreset.VcenterWide => (0.5f, 0f, 0.5f, 1f),
-            LayoutPreset.HcenterWide => (0f, 0.5f, 1f, 0.5f),
-            _ => (0f, 0f, 1f, 1f),
-        };
-        SetAnchor(Side.Left, left, keepOffsets, false);
-        SetAnchor(Side.Top, top, keepOffsets, false);
-        SetAnchor(Side.Right, right, keepOffsets, false);
-        SetAnchor(Side.Bottom, bottom, keepOffsets, false);
-    }
-
-    /// <summary>Offsets that place the control as the preset says (Godot's set_offsets_preset).</summary>
-    public void SetOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
-    {
-        Vector2 size = _size;
-        Vector2 minimum = GetMinimumSize();
-        if (resizeMode is LayoutPresetMode.Minsize or LayoutPresetMode.KeepHeight)
-            size.X = minimum.X;
-        if (resizeMode is LayoutPresetMode.Minsize or LayoutPresetMode.KeepWidth)
-            size.Y = minimum.Y;
-        Vector2 parent = ParentAnchorableRect().Size;
-        bool leftEdge = preset is LayoutPreset.TopLeft or LayoutPreset.BottomLeft or LayoutPreset.CenterLeft or LayoutPreset.LeftWide;
-        bool rightEdge = preset is LayoutPreset.TopRight or LayoutPreset.BottomRight or LayoutPreset.CenterRight or LayoutPreset.RightWide;
-        bool hWide = preset is LayoutPreset.TopWide or LayoutPreset.BottomWide or LayoutPreset.HcenterWide or LayoutPreset.FullRect;
-        bool topEdge = preset is LayoutPreset.TopLeft or LayoutPreset.TopRight or LayoutPreset.CenterTop or LayoutPreset.TopWide;
-        bool bottomEdge = preset is LayoutPreset.BottomLeft or LayoutPreset.BottomRight or LayoutPreset.CenterBottom or LayoutPreset.BottomWide;
-        bool vWide = preset is LayoutPreset.LeftWide or LayoutPreset.RightWide or LayoutPreset.VcenterWide or LayoutPreset.FullRect;
-
-        _offsets[0] = leftEdge || hWide ? parent.X * (0f - _anchors[0]) + margin
-            : rightEdge ? parent.X * (1f - _anchors[0]) - size.X - margin
-            : parent.X * (0.5f - _anchors[0]) - size.X / 2;
-        _offsets[1] = topEdge || vWide ? parent.Y * (0f - _anchors[1]) + margin
-            : bottomEdge ? parent.Y * (1f - _anchors[1]) - size.Y - margin
-            : parent.Y * (0.5f - _anchors[1]) - size.Y / 2;
-        _offsets[2] = leftEdge ? parent.X * (0f - _anchors[2]) + size.X + margin
-            : rightEdge || hWide ? parent.X * (1f - _anchors[2]) - margin
-            : parent.X * (0.5f - _anchors[2]) + size.X / 2;
-        _offsets[3] = topEdge ? parent.Y * (0f - _anchors[3]) + size.Y + margin
-            : bottomEdge || vWide ? parent.Y * (1f - _anchors[3]) - margin
-            : parent.Y * (0.5f - _anchors[3]) + size.Y / 2;
-        UpdateRect();
-    }
-
     /// <summary>Sets an anchor; unless keepOffset, the offsets change so that the rect stays where it is.</summary>
     public void SetAnchor(Side side, float anchor, bool keepOffset = false, bool pushOppositeAnchor = true)
     {
@@ -587,11 +518,6 @@ public partial class Control : CanvasItem
         t => (t.HasFont(name, ThemeType(themeType ?? "")), t.GetFont(name, ThemeType(themeType ?? ""))),
         ThemeDB.FallbackFont);
 
-    public StyleBox GetThemeStylebox(StringName name, StringName? themeType = null) => ThemeItem(
-        c => (c._styleboxOverrides.TryGetValue(name, out StyleBox? v), v!),
-        t => (t.HasStylebox(name, ThemeType(themeType ?? "")), t.GetStylebox(name, ThemeType(themeType ?? ""))),
-        ThemeDB.FallbackStylebox);
-
     /// <summary>A theme constant, with the default theme's value when no theme sets it.</summary>
     internal int ThemeConstant(StringName name, int fallback) => ThemeItem(
         c => (c._constantOverrides.TryGetValue(name, out int v), v),
@@ -618,7 +544,6 @@ public partial class Control : CanvasItem
         public static readonly StringName Resized = "resized";
         public static readonly StringName MinimumSizeChanged = "minimum_size_changed";
         public static readonly StringName SizeFlagsChanged = "size_flags_changed";
-        public static readonly StringName ThemeChanged = "theme_changed";
         public static readonly StringName GuiInput = "gui_input";
     }
 }

@@ -3,8 +3,6 @@ namespace Godot;
 
 public static partial class Engine
 {
-    private static readonly Dictionary<StringName, GodotObject> _singletons = new();
-
     public static double TimeScale { get; set; } = 1.0;
 
     internal static ulong FramesDrawn { get; set; }

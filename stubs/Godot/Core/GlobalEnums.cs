@@ -160,7 +160,6 @@ public enum KeyModifierMask : long
 
 public enum KeyLocation : long
 {
-    Unspecified = 0,
 }
 
 public enum MouseButton : long
@@ -174,12 +173,6 @@ public enum MouseButton : long
     WheelRight = 7,
     Xbutton1 = 8,
     Xbutton2 = 9,
-}
-
-[Flags]
-public enum MouseButtonMask : long
-{
-    Left = 1,
 }
 
 public enum JoyButton : long
@@ -216,17 +209,10 @@ public enum HorizontalAlignment : long
 {
     Left = 0,
     Center = 1,
-    Right = 2,
-}
-
-public enum VerticalAlignment : long
-{
-    Center = 1,
 }
 
 public enum InlineAlignment : long
 {
-    Top = 0,
     Center = 5,
 }
 
@@ -236,11 +222,4 @@ public enum Side : long
     Top = 1,
     Right = 2,
     Bottom = 3,
-}
-
-public enum Corner : long
-{
-    TopLeft = 0,
-    TopRight = 1,
-    BottomRight = 2,
 }

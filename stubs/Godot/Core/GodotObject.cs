@@ -5,14 +5,6 @@ namespace Godot;
 
 public partial class GodotObject : IDisposable
 {
-    [Flags]
-    public enum ConnectFlags : long
-    {
-        Deferred = 1,
-        OneShot = 4,
-        ReferenceCounted = 8,
-    }
-
     public const long NotificationPredelete = 1;
 
     private static readonly Dictionary<ulong, WeakReference<GodotObject>> _instances = new();
@@ -20,7 +12,6 @@ public partial class GodotObject : IDisposable
 
     private readonly ulong _instanceId;
     private Dictionary<StringName, List<SignalHandler>>? _signals;
-    private Dictionary<StringName, Variant>? _meta;
     private bool _freed;
 
     public GodotObject()
@@ -99,9 +90,6 @@ public partial class GodotObject : IDisposable
                 handlers.RemoveAt(index);
         }
     }
-
-    public bool IsConnected(StringName signal, Callable callable) =>
-        _signals != null && _signals.TryGetValue(signal, out var handlers) && handlers.Exists(h => h.Callable.Equals(callable));
 
     internal void ConnectHandler(StringName signal, SignalHandler handler)
     {

@@ -9,11 +9,6 @@ public static partial class Input
         Captured = 2,
     }
 
-    public enum CursorShape : long
-    {
-        Arrow = 0,
-    }
-
     private sealed class ActionState
     {
         public bool Pressed;
@@ -35,8 +30,6 @@ public static partial class Input
     private static Vector2 _lastMouseScreenVelocity;
     private static Vector2 _mousePosition;
     private static MouseModeEnum _mouseMode;
-
-    public static event Action<long, bool>? JoyConnectionChanged;
 
     public static MouseModeEnum MouseMode
     {
@@ -130,8 +123,6 @@ public static partial class Input
         state.RawStrength = strength;
     }
 
-    public static void ActionRelease(StringName action) => SetAction(action, false, 0f);
-
     public static bool IsActionPressed(StringName action, bool exactMatch = false) =>
         _actions.TryGetValue(action, out ActionState? state) && state.Pressed;
 
@@ -141,9 +132,6 @@ public static partial class Input
     public static float GetActionStrength(StringName action, bool exactMatch = false) =>
         _actions.TryGetValue(action, out ActionState? state) ? state.Strength : 0f;
 
-    public static float GetAxis(StringName negativeAction, StringName positiveAction) =>
-        GetActionStrength(positiveAction) - GetActionStrength(negativeAction);
-
     public static string GetJoyName(int device) => _joypads.TryGetValue(device, out string? name) ? name : "";
 
     public static Vector2 GetLastMouseVelocity() => _lastMouseVelocity;
@@ -151,6 +139,4 @@ public static partial class Input
     public static Vector2 GetLastMouseScreenVelocity() => _lastMouseScreenVelocity;
 
     internal static Vector2 MousePosition => _mousePosition;
-
-    public static void WarpMouse(Vector2 position) => _mousePosition = position;
 }

@@ -74,8 +74,6 @@ public partial class InputEventKey : InputEventWithModifiers
 
     public long Unicode { get; set; }
 
-    public KeyLocation Location { get; set; }
-
     public bool Echo { get; set; }
 
     public override bool IsPressed() => Pressed;

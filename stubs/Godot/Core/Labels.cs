@@ -33,11 +33,7 @@ public partial class Label : Control
 
     public bool Uppercase { get; set; }
 
-    public int MaxLinesVisible { get; set; } = -1;
-
     public LabelSettings? LabelSettings { get; set; }
-
-    public int GetLineCount() => Math.Max(1, _text.Split('\n').Length);
 
     private protected override Vector2 OwnMinimumSize()
     {
@@ -58,15 +54,6 @@ public partial class Label : Control
 /// </summary>
 public partial class RichTextLabel : Control
 {
-    public enum ListType : long
-    {
-    }
-
-    public enum MetaUnderline : long
-    {
-        Always = 1,
-    }
-
     private static readonly Regex _tags = new(@"\[(/?)([a-z_]+)([^\]]*)\]", RegexOptions.Compiled);
 
     private string _text = "";
@@ -103,8 +90,6 @@ public partial class RichTextLabel : Control
     public TextServer.AutowrapMode AutowrapMode { get; set; } = TextServer.AutowrapMode.WordSmart;
 
     public HorizontalAlignment HorizontalAlignment { get; set; }
-
-    public Collections.Array CustomEffects { get; set; } = new();
 
     /// <summary>Everything shown, as BBCode: the text, then what was appended since it was set.</summary>
     internal string Content => (BbcodeEnabled ? _text : EscapeBbcode(_text)) + _content;
@@ -199,8 +184,5 @@ public partial class RichTextLabel : Control
     public new partial class SignalName : Control.SignalName
     {
         public static readonly StringName MetaClicked = "meta_clicked";
-        public static readonly StringName MetaHoverStarted = "meta_hover_started";
-        public static readonly StringName MetaHoverEnded = "meta_hover_ended";
-        public static readonly StringName Finished = "finished";
     }
 }

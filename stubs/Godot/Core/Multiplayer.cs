@@ -37,8 +37,6 @@ public partial class MultiplayerPeer : PacketPeer
 
     public bool RefuseNewConnections { get; set; }
 
-    public TransferModeEnum TransferMode { get; set; } = TransferModeEnum.Reliable;
-
     public virtual ConnectionStatus GetConnectionStatus() => _status;
 
     public virtual int GetUniqueId() => _uniqueId;

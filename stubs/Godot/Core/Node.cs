@@ -23,10 +23,6 @@ public partial class Node : GodotObject
         Off = 2,
     }
 
-    public enum AutoTranslateModeEnum : long
-    {
-    }
-
     public enum DuplicateFlags : long
     {
         Groups = 2,
@@ -124,8 +120,6 @@ public partial class Node : GodotObject
     public T GetParent<T>() where T : class => _parent as T;
 
     public Collections.Array<Node> GetChildren(bool includeInternal = false) => new(_children);
-
-    public Node GetChild(int idx, bool includeInternal = false) => _children[idx < 0 ? _children.Count + idx : idx];
 
     /// <summary>The stand-in's own view of the children (no copy).</summary>
     internal IReadOnlyList<Node> Children => _children;

@@ -104,10 +104,6 @@ public partial class Range : Control
 
 public partial class Slider : Range
 {
-    public enum TickPosition : long
-    {
-    }
-
     public Slider()
     {
         FocusMode = FocusModeEnum.All;
@@ -134,12 +130,6 @@ public partial class Slider : Range
         }
         return base.BuiltInGuiInput(@event);
     }
-
-    public new partial class SignalName : Range.SignalName
-    {
-        public static readonly StringName DragStarted = "drag_started";
-        public static readonly StringName DragEnded = "drag_ended";
-    }
 }
 
 public partial class HSlider : Slider
@@ -152,10 +142,6 @@ public partial class VSlider : Slider
 
 public partial class ScrollBar : Range
 {
-    public new partial class SignalName : Range.SignalName
-    {
-        public static readonly StringName Scrolling = "scrolling";
-    }
 }
 
 public partial class HScrollBar : ScrollBar
@@ -168,9 +154,6 @@ public partial class VScrollBar : ScrollBar
 
 public partial class ProgressBar : Range
 {
-    public enum FillModeEnum : long
-    {
-    }
 }
 
 public partial class SpinBox : Range
@@ -179,6 +162,4 @@ public partial class SpinBox : Range
     {
         FocusMode = FocusModeEnum.All;
     }
-
-    private LineEdit? _lineEdit;
 }

@@ -3,5 +3,4 @@ namespace Godot;
 
 public partial class RefCounted : GodotObject
 {
-    private int _refCount = 1;
 }

@@ -148,14 +148,6 @@ public partial class SceneTree : MainLoop
             Collect(child, list, enabled);
     }
 
-    /// <summary>All nodes of the tree, parents before children.</summary>
-    internal List<Node> AllNodes()
-    {
-        var list = new List<Node>();
-        Collect(Root, list, _ => true);
-        return list;
-    }
-
     // Deferred calls and queued frees.
 
     internal static void EnqueueDeferred(Action action)
@@ -244,9 +236,6 @@ public partial class SceneTree : MainLoop
             nodes.Remove(node);
     }
 
-    public Collections.Array<Node> GetNodesInGroup(StringName group) =>
-        _groups.TryGetValue(group, out var nodes) ? new Collections.Array<Node>(nodes) : new Collections.Array<Node>();
-
     internal void OnNodeEntered(Node node) => EmitSignal(SignalName.NodeAdded, node);
 
     internal void OnNodeExited(Node node) => EmitSignal(SignalName.NodeRemoved, node);
@@ -280,7 +269,6 @@ public partial class SceneTree : MainLoop
     {
         public static readonly StringName ProcessFrame = "process_frame";
         public static readonly StringName PhysicsFrame = "physics_frame";
-        public static readonly StringName TreeChanged = "tree_changed";
         public static readonly StringName NodeAdded = "node_added";
         public static readonly StringName NodeRemoved = "node_removed";
     }

@@ -3,27 +3,6 @@ namespace Godot;
 
 public partial class Viewport
 {
-    public enum Msaa : long
-    {
-    }
-
-    public enum ScreenSpaceAAEnum : long
-    {
-    }
-
-    public enum Scaling3DModeEnum : long
-    {
-    }
-
-    public enum DefaultCanvasItemTextureFilter : long
-    {
-        Linear = 1,
-    }
-
-    public enum DebugDrawEnum : long
-    {
-    }
-
     /// <summary>The visible area: the window's size for a Window, the set size for a SubViewport.</summary>
     public Rect2 GetVisibleRect() => new(Vector2.Zero, this switch
     {
@@ -37,15 +16,6 @@ public partial class Viewport
 
 public partial class SubViewport : Viewport
 {
-    public enum ClearMode : long
-    {
-    }
-
-    public enum UpdateMode : long
-    {
-        WhenVisible = 2,
-    }
-
     private Vector2I _size = new(512, 512);
 
     public Vector2I Size

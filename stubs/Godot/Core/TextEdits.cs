@@ -3,10 +3,6 @@ namespace Godot;
 
 public partial class LineEdit : Control
 {
-    public enum VirtualKeyboardTypeEnum : long
-    {
-    }
-
     private string _text = "";
     private int _caret;
     private bool _editing;

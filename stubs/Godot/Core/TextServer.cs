@@ -20,7 +20,6 @@ public partial class TextServer : RefCounted
     {
         Kashida = 1,
         WordBound = 2,
-        SkipLastLine = 32,
     }
 
     public enum Direction : long
@@ -31,9 +30,5 @@ public partial class TextServer : RefCounted
     public enum Orientation : long
     {
         Horizontal = 0,
-    }
-
-    public enum VisibleCharactersBehavior : long
-    {
     }
 }

@@ -47,26 +47,9 @@ public partial class TextureRect : Control
 
 public partial class NinePatchRect : Control
 {
-    public enum AxisStretchMode : long
-    {
-    }
-
     public NinePatchRect()
     {
         MouseFilter = MouseFilterEnum.Ignore;
-    }
-
-    public int PatchMarginLeft { get; set; }
-
-    public int PatchMarginTop { get; set; }
-
-    public int PatchMarginRight { get; set; }
-
-    public int PatchMarginBottom { get; set; }
-
-    public new partial class SignalName : Control.SignalName
-    {
-        public static readonly StringName TextureChanged = "texture_changed";
     }
 }
 
@@ -85,8 +68,4 @@ public partial class Panel : Control
     {
         MouseFilter = MouseFilterEnum.Stop;
     }
-}
-
-public partial class Separator : Control
-{
 }

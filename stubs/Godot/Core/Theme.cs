@@ -44,8 +44,6 @@ public static partial class ThemeDB
     public static Font FallbackFont { get; set; } = new SystemFont();
 
     public static StyleBox FallbackStylebox { get; set; } = new StyleBoxEmpty();
-
-    private static readonly Theme _default = new();
 }
 
 /// <summary>A font: text is measured as if each character were half the font size wide and one size high.</summary>
@@ -94,8 +92,6 @@ public partial class StyleBox : Resource
     };
 
     public float GetMargin(Side margin) => Math.Max(0f, GetContentMargin(margin));
-
-    public Vector2 GetMinimumSize() => new(GetMargin(Side.Left) + GetMargin(Side.Right), GetMargin(Side.Top) + GetMargin(Side.Bottom));
 }
 
 public partial class StyleBoxEmpty : StyleBox
@@ -108,14 +104,6 @@ public partial class StyleBoxFlat : StyleBox
 
     public bool DrawCenter { get; set; } = true;
 
-    public int BorderWidthLeft { get; set; }
-
-    public int BorderWidthTop { get; set; }
-
-    public int BorderWidthRight { get; set; }
-
-    public int BorderWidthBottom { get; set; }
-
     public int CornerRadiusTopLeft { get; set; }
 
     public int CornerRadiusTopRight { get; set; }
@@ -123,12 +111,4 @@ public partial class StyleBoxFlat : StyleBox
     public int CornerRadiusBottomRight { get; set; }
 
     public int CornerRadiusBottomLeft { get; set; }
-
-    public float ExpandMarginLeft { get; set; }
-
-    public float ExpandMarginTop { get; set; }
-
-    public float ExpandMarginRight { get; set; }
-
-    public float ExpandMarginBottom { get; set; }
 }

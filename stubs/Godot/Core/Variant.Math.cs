@@ -10,7 +10,5 @@ public partial struct Variant
     public static implicit operator Variant(Vector3 from) => new(from);
     public Vector3 AsVector3() => As<Vector3>();
 
-    public static implicit operator Variant(Color from) => new(from);
-
     public static implicit operator Variant(Basis from) => new(from);
 }

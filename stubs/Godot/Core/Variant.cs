@@ -35,31 +35,6 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
         _ => obj,
     };
 
-    private static Type TypeOf(object? obj) => obj switch
-    {
-        null => Type.Nil,
-        bool => Type.Bool,
-        long => Type.Int,
-        double => Type.Float,
-        string => Type.String,
-        StringName => Type.StringName,
-        NodePath => Type.NodePath,
-        GodotObject => Type.Object,
-        Callable => Type.Callable,
-        Signal => Type.Signal,
-        Collections.Dictionary => Type.Dictionary,
-        Collections.Array => Type.Array,
-        byte[] => Type.PackedByteArray,
-        int[] => Type.PackedInt32Array,
-        long[] => Type.PackedInt64Array,
-        float[] => Type.PackedFloat32Array,
-        double[] => Type.PackedFloat64Array,
-        string[] => Type.PackedStringArray,
-        _ => System.Enum.TryParse(obj.GetType().Name, out Type t) ? t
-            : obj.GetType().IsArray && System.Enum.TryParse("Packed" + obj.GetType().GetElementType()!.Name + "Array", out t) ? t
-            : Type.Object,
-    };
-
     /// <summary>Converts a boxed value to the type asked for, as the engine's marshalling would.</summary>
     internal static object? ConvertTo(object? value, System.Type type)
     {
@@ -128,30 +103,16 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
             && m.GetParameters() is { Length: 1 } p && p[0].ParameterType == from);
 
     public bool AsBool() => As<bool>();
-    public byte AsByte() => As<byte>();
-    public sbyte AsSByte() => As<sbyte>();
-    public short AsInt16() => As<short>();
-    public ushort AsUInt16() => As<ushort>();
     public int AsInt32() => As<int>();
     public uint AsUInt32() => As<uint>();
-    public long AsInt64() => As<long>();
     public ulong AsUInt64() => As<ulong>();
-    public float AsSingle() => As<float>();
     public double AsDouble() => As<double>();
     public string AsString() => As<string>() ?? "";
     public StringName AsStringName() => As<StringName>();
     public NodePath AsNodePath() => As<NodePath>();
     public GodotObject AsGodotObject() => As<GodotObject>();
-    public Callable AsCallable() => As<Callable>();
     public byte[] AsByteArray() => As<byte[]>();
-    public int[] AsInt32Array() => As<int[]>();
-    public long[] AsInt64Array() => As<long[]>();
-    public float[] AsFloat32Array() => As<float[]>();
-    public double[] AsFloat64Array() => As<double[]>();
-    public string[] AsStringArray() => As<string[]>();
-    public Collections.Array AsGodotArray() => As<Collections.Array>();
     public Collections.Array<T> AsGodotArray<[MustBeVariant] T>() => As<Collections.Array<T>>();
-    public Collections.Dictionary AsGodotDictionary() => As<Collections.Dictionary>();
 
     public static implicit operator Variant(bool from) => new(from);
     public static implicit operator Variant(int from) => new(from);

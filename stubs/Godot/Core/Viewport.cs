@@ -164,26 +164,6 @@ public partial class Viewport : Node
 
 public partial class Window : Viewport
 {
-    public enum ModeEnum : long
-    {
-    }
-
-    public enum ContentScaleModeEnum : long
-    {
-    }
-
-    public enum ContentScaleAspectEnum : long
-    {
-    }
-
-    public enum ContentScaleStretchEnum : long
-    {
-    }
-
-    public enum WindowInitialPosition : long
-    {
-    }
-
     private bool _visible = true;
 
     public bool Visible
@@ -224,22 +204,10 @@ public partial class Window : Viewport
 
     internal void EnterAsRoot(SceneTree tree) => EnterTreeAsRoot(tree);
 
-    public void Hide() => Visible = false;
-
-    public void Popup(Rect2I rect = default)
-    {
-        EmitSignal(SignalName.AboutToPopup);
-        Visible = true;
-    }
-
     public new partial class SignalName : Viewport.SignalName
     {
-        public static readonly StringName CloseRequested = "close_requested";
-        public static readonly StringName FocusEntered = "focus_entered";
-        public static readonly StringName FocusExited = "focus_exited";
         public static readonly StringName VisibilityChanged = "visibility_changed";
         public static readonly StringName AboutToPopup = "about_to_popup";
-        public static readonly StringName WindowInput = "window_input";
     }
 }
 
@@ -251,8 +219,6 @@ public partial class Popup : Window
         Visible = false;
     }
 
-    public event Action PopupHide { add => AddSignalHandler(SignalName.PopupHide, value); remove => RemoveSignalHandler(SignalName.PopupHide, value); }
-
     private protected override void OnWindowVisibilityChanged(bool visible)
     {
         if (!visible)
@@ -262,23 +228,5 @@ public partial class Popup : Window
     public new partial class SignalName : Window.SignalName
     {
         public static readonly StringName PopupHide = "popup_hide";
-    }
-}
-
-public partial class PopupPanel : Popup
-{
-}
-
-public partial class AcceptDialog : Window
-{
-    public AcceptDialog()
-    {
-        Visible = false;
-    }
-
-    public new partial class SignalName : Window.SignalName
-    {
-        public static readonly StringName Confirmed = "confirmed";
-        public static readonly StringName Canceled = "canceled";
     }
 }
