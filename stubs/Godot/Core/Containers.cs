@@ -462,10 +462,6 @@ public partial class TabContainer : Container
 
     public void SetTabIcon(int tabIdx, Texture2D icon) => _icons[Tabs[tabIdx]] = icon;
 
-    public bool IsTabHidden(int tabIdx) => _hidden.Contains(Tabs[tabIdx]);
-
-    public bool IsTabDisabled(int tabIdx) => _disabled.Contains(Tabs[tabIdx]);
-
     public new partial class PropertyName : Container.PropertyName
     {
     }
@@ -482,7 +478,6 @@ public partial class TabBar : Control
     private sealed class Tab
     {
         public string Title = "";
-        public Variant Metadata;
     }
 
     private readonly List<Tab> _tabs = new();

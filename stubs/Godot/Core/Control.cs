@@ -33,33 +33,6 @@ public partial class Control : CanvasItem
         Both = 2,
     }
 
-    public enum LayoutPreset : long
-    {
-        TopLeft = 0,
-        TopRight = 1,
-        BottomLeft = 2,
-        BottomRight = 3,
-        CenterLeft = 4,
-        CenterTop = 5,
-        CenterRight = 6,
-        CenterBottom = 7,
-        Center = 8,
-        LeftWide = 9,
-        TopWide = 10,
-        RightWide = 11,
-        BottomWide = 12,
-        VcenterWide = 13,
-        HcenterWide = 14,
-        FullRect = 15,
-    }
-
-    public enum LayoutPresetMode : long
-    {
-        Minsize = 0,
-        KeepWidth = 1,
-        KeepHeight = 2,
-    }
-
     public enum CursorShape : long
     {
         Ibeam = 1,

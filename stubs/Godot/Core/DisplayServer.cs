@@ -3,20 +3,6 @@ namespace Godot;
 
 public static partial class DisplayServer
 {
-    public enum WindowMode : long
-    {
-        Windowed = 0,
-    }
-
-    public enum VSyncMode : long
-    {
-        Enabled = 1,
-    }
-
-    public enum WindowFlags : long
-    {
-    }
-
     public const int MainWindowId = 0;
 
     private static Vector2I _windowSize = new(1152, 648);

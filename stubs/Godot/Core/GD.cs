@@ -5,7 +5,5 @@ namespace Godot;
 
 public static partial class GD
 {
-    private static Random _random = new();
-
     public static void PushError(string message) => Console.Error.WriteLine("ERROR: " + message);
 }

@@ -158,10 +158,6 @@ public enum KeyModifierMask : long
     MaskCtrl = 268435456,
 }
 
-public enum KeyLocation : long
-{
-}
-
 public enum MouseButton : long
 {
     Left = 1,

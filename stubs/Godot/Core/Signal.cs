@@ -3,19 +3,6 @@ using System.Runtime.CompilerServices;
 
 namespace Godot;
 
-public readonly partial struct Signal
-{
-    public Signal(GodotObject owner, StringName name)
-    {
-        Owner = owner;
-        Name = name;
-    }
-
-    public GodotObject Owner { get; }
-
-    public StringName Name { get; }
-}
-
 /// <summary>Completes when the source emits the signal once; the continuation runs inside that emission.</summary>
 public partial class SignalAwaiter : INotifyCompletion
 {

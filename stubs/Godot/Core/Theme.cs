@@ -30,11 +30,6 @@ public partial class Theme : Resource
         _fonts.TryGetValue((name, themeType), out Font? v) ? v : DefaultFont ?? ThemeDB.FallbackFont;
 
     public bool HasFont(StringName name, StringName themeType) => _fonts.ContainsKey((name, themeType)) || DefaultFont != null;
-
-    public StyleBox GetStylebox(StringName name, StringName themeType) =>
-        _styleboxes.TryGetValue((name, themeType), out StyleBox? v) ? v : ThemeDB.FallbackStylebox;
-
-    public bool HasStylebox(StringName name, StringName themeType) => _styleboxes.ContainsKey((name, themeType));
 }
 
 public static partial class ThemeDB
@@ -90,8 +85,6 @@ public partial class StyleBox : Resource
         Side.Right => ContentMarginRight,
         _ => ContentMarginBottom,
     };
-
-    public float GetMargin(Side margin) => Math.Max(0f, GetContentMargin(margin));
 }
 
 public partial class StyleBoxEmpty : StyleBox

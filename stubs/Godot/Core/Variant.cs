@@ -9,8 +9,8 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
     {
         Nil, Bool, Int, Float, String, Vector2, Vector2I, Rect2, Rect2I, Vector3, Vector3I, Transform2D, Vector4,
         Vector4I, Plane, Quaternion, Aabb, Basis, Transform3D, Projection, Color, StringName, NodePath, Rid, Object,
-        Callable, Signal, Dictionary, Array, PackedByteArray, PackedInt32Array, PackedInt64Array, PackedFloat32Array,
-        PackedFloat64Array, PackedStringArray,     }
+        Callable, Signal, Dictionary, Array, PackedByteArray,
+    }
 
     private readonly object? _obj;
 

@@ -207,26 +207,5 @@ public partial class Window : Viewport
     public new partial class SignalName : Viewport.SignalName
     {
         public static readonly StringName VisibilityChanged = "visibility_changed";
-        public static readonly StringName AboutToPopup = "about_to_popup";
-    }
-}
-
-/// <summary>A window that hides when it loses focus; it starts hidden.</summary>
-public partial class Popup : Window
-{
-    public Popup()
-    {
-        Visible = false;
-    }
-
-    private protected override void OnWindowVisibilityChanged(bool visible)
-    {
-        if (!visible)
-            EmitSignal(SignalName.PopupHide);
-    }
-
-    public new partial class SignalName : Window.SignalName
-    {
-        public static readonly StringName PopupHide = "popup_hide";
     }
 }
