@@ -389,8 +389,6 @@ public partial class TabContainer : Container
 {
     private readonly TabBar _tabBar = new() { Name = "_tab_bar" };
     private readonly Dictionary<Control, string> _titles = new();
-    private readonly HashSet<Control> _hidden = new();
-    private readonly HashSet<Control> _disabled = new();
     private readonly Dictionary<Control, Texture2D> _icons = new();
     private int _current = -1;
 

@@ -7,7 +7,6 @@ public partial class Theme : Resource
     private readonly Dictionary<(StringName, StringName), int> _constants = new();
     private readonly Dictionary<(StringName, StringName), int> _fontSizes = new();
     private readonly Dictionary<(StringName, StringName), Font> _fonts = new();
-    private readonly Dictionary<(StringName, StringName), StyleBox> _styleboxes = new();
 
     public Font? DefaultFont { get; set; }
 
@@ -37,8 +36,6 @@ public static partial class ThemeDB
     public static int FallbackFontSize { get; set; } = 16;
 
     public static Font FallbackFont { get; set; } = new SystemFont();
-
-    public static StyleBox FallbackStylebox { get; set; } = new StyleBoxEmpty();
 }
 
 /// <summary>A font: text is measured as if each character were half the font size wide and one size high.</summary>
@@ -69,25 +66,6 @@ public partial class LabelSettings : Resource
 }
 
 public partial class StyleBox : Resource
-{
-    public float ContentMarginLeft { get; set; } = -1f;
-
-    public float ContentMarginTop { get; set; } = -1f;
-
-    public float ContentMarginRight { get; set; } = -1f;
-
-    public float ContentMarginBottom { get; set; } = -1f;
-
-    public float GetContentMargin(Side margin) => margin switch
-    {
-        Side.Left => ContentMarginLeft,
-        Side.Top => ContentMarginTop,
-        Side.Right => ContentMarginRight,
-        _ => ContentMarginBottom,
-    };
-}
-
-public partial class StyleBoxEmpty : StyleBox
 {
 }
 
