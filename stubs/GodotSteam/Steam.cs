@@ -139,16 +139,6 @@ public partial class Steam : GodotObject
         return true;
     }
 
-    /// <summary>Whether the user has the achievement: "ret" (false if not signed in) and "achieved".</summary>
-    public static Godot.Collections.Dictionary GetAchievement(string name)
-    {
-        return new Godot.Collections.Dictionary
-        {
-            ["ret"] = _isInitialized,
-            ["achieved"] = _achievements.Contains(name),
-        };
-    }
-
     public static bool ClearAchievement(string name)
     {
         if (!_isInitialized || string.IsNullOrEmpty(name))

@@ -122,9 +122,6 @@ public partial class ConfigServer
         return _byUid.GetValueOrDefault(uid) as T;
     }
 
-    /// <summary>The same, for a generated config enum value (its value is the uid).</summary>
-    public T? GetInstance<T>(Enum uid) where T : class => GetInstance<T>(Convert.ToUInt32(uid));
-
     public Config? GetInstanceUntyped(uint uid) => _byUid.GetValueOrDefault(uid);
 
     /// <summary>The config with this uid, or a new default T whose uid is 0 when there is none.</summary>

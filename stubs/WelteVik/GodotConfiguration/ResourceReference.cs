@@ -56,8 +56,6 @@ public partial class PackedSceneReferenceTyped<T> : IResourcePathReference where
 
     public CachedPackedScene<T> CachedPackedScene { get; }
 
-    public bool HasValue() => !string.IsNullOrEmpty(Path);
-
     /// <summary>A new instance of the scene as a TAs, or null when it is not one (the instance is then freed).</summary>
     public TAs? LoadAndInstantiateAs<TAs>() where TAs : class
     {

@@ -33,24 +33,6 @@ public partial class CachedNode<T> where T : class
         return node;
     }
 
-    /// <summary>The same node, or null when the owner has no node of type T at Path.</summary>
-    public T? GetOrNull(Node owner)
-    {
-        if (IsCachedFor(owner))
-        {
-            return _cached;
-        }
-
-        var node = owner.GetNodeOrNull<T>(Path);
-        if (node != null)
-        {
-            _owner = owner;
-            _cached = node;
-        }
-
-        return node;
-    }
-
     private bool IsCachedFor(Node owner) =>
         _cached != null && ReferenceEquals(_owner, owner) && (_cached is not GodotObject o || GodotObject.IsInstanceValid(o));
 }

@@ -82,9 +82,7 @@ public partial struct Color : IEquatable<Color>
         Mathf.Lerp(B, to.B, weight),
         Mathf.Lerp(A, to.A, weight));
 
-    public static Color operator *(Color a, Color b) => new(a.R * b.R, a.G * b.G, a.B * b.B, a.A * b.A);
     public static Color operator *(Color c, float s) => new(c.R * s, c.G * s, c.B * s, c.A * s);
-    public static Color operator *(float s, Color c) => c * s;
 
     public readonly bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
     public override readonly bool Equals(object obj) => obj is Color other && Equals(other);

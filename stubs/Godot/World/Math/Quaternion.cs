@@ -98,15 +98,7 @@ public partial struct Quaternion : IEquatable<Quaternion>
         a.W * b.Z + a.Z * b.W + a.X * b.Y - a.Y * b.X,
         a.W * b.W - a.X * b.X - a.Y * b.Y - a.Z * b.Z);
 
-    public static Vector3 operator *(Quaternion q, Vector3 v)
-    {
-        var u = new Vector3(q.X, q.Y, q.Z);
-        Vector3 uv = u.Cross(v);
-        return v + (uv * q.W + u.Cross(uv)) * 2f;
-    }
-
     public static Quaternion operator -(Quaternion q) => new(-q.X, -q.Y, -q.Z, -q.W);
-    public static Quaternion operator *(Quaternion q, float s) => new(q.X * s, q.Y * s, q.Z * s, q.W * s);
     public static Quaternion operator /(Quaternion q, float s) => new(q.X / s, q.Y / s, q.Z / s, q.W / s);
 
     public readonly bool Equals(Quaternion other) => X == other.X && Y == other.Y && Z == other.Z && W == other.W;

@@ -35,8 +35,6 @@ public partial struct Transform3D : IEquatable<Transform3D>
 
     public static Transform3D operator *(Transform3D a, Transform3D b) => new(a.Basis * b.Basis, a * b.Origin);
     public static Vector3 operator *(Transform3D t, Vector3 v) => t.Basis * v + t.Origin;
-    /// <summary>The inverse transform of a vector (exact for transforms without scale).</summary>
-    public static Vector3 operator *(Vector3 v, Transform3D t) => (v - t.Origin) * t.Basis;
 
     public readonly bool Equals(Transform3D other) => Basis == other.Basis && Origin == other.Origin;
     public override readonly bool Equals(object obj) => obj is Transform3D other && Equals(other);

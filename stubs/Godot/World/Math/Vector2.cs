@@ -43,10 +43,8 @@ public partial struct Vector2 : IEquatable<Vector2>
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.X + b.X, a.Y + b.Y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);
     public static Vector2 operator -(Vector2 v) => new(-v.X, -v.Y);
-    public static Vector2 operator *(Vector2 a, Vector2 b) => new(a.X * b.X, a.Y * b.Y);
     public static Vector2 operator *(Vector2 v, float s) => new(v.X * s, v.Y * s);
     public static Vector2 operator *(float s, Vector2 v) => new(v.X * s, v.Y * s);
-    public static Vector2 operator /(Vector2 a, Vector2 b) => new(a.X / b.X, a.Y / b.Y);
     public static Vector2 operator /(Vector2 v, float s) => new(v.X / s, v.Y / s);
     public static bool operator ==(Vector2 a, Vector2 b) => a.Equals(b);
     public static bool operator !=(Vector2 a, Vector2 b) => !a.Equals(b);
