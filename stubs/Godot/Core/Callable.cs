@@ -58,6 +58,12 @@ public readonly partial struct Callable : IEquatable<Callable>
         }
     }
 
+    public void CallDeferred(params Variant[] args)
+    {
+        Callable self = this;
+        SceneTree.EnqueueDeferred(() => self.Call(args));
+    }
+
     public bool Equals(Callable other) =>
         _delegate != null ? Equals(_delegate, other._delegate) : other._delegate == null && Target == other.Target && Method == other.Method;
 

@@ -5,6 +5,8 @@ public static partial class Engine
 {
     public static double TimeScale { get; set; } = 1.0;
 
+    public static int MaxFps { get; set; }
+
     internal static ulong FramesDrawn { get; set; }
 
     internal static ulong ProcessFrames { get; set; }

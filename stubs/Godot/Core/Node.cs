@@ -119,6 +119,8 @@ public partial class Node : GodotObject
 
     public T GetParent<T>() where T : class => _parent as T;
 
+    public int GetChildCount(bool includeInternal = false) => _children.Count;
+
     public Collections.Array<Node> GetChildren(bool includeInternal = false) => new(_children);
 
     /// <summary>The stand-in's own view of the children (no copy).</summary>
@@ -388,16 +390,24 @@ public partial class Node : GodotObject
         node.Owner = Owner;
         Node parent = _parent!;
         int index = GetIndex();
+        // The children move over without leaving the tree, as if the node had had this type all along.
+        node._children.AddRange(_children);
+        foreach (Node child in _children)
+            child._parent = node;
+        _children.Clear();
         parent.RemoveChild(this);
-        foreach (Node child in _children.ToArray())
-        {
-            RemoveChild(child);
-            node.AddChild(child, true);
-        }
         parent.AddChild(node, true);
         parent.MoveChild(node, index);
         Free();
         return node;
+    }
+
+    public Node GetNode(NodePath path)
+    {
+        Node? node = ResolvePath(path, true, typeof(Node));
+        if (node == null)
+            GD.PushError($"Node not found: \"{path}\" (relative to \"{GetPath()}\").");
+        return node!;
     }
 
     /// <summary>

@@ -46,6 +46,9 @@ public static partial class OS
         return Error.Ok;
     }
 
+    /// <summary>What ShellOpen and ShellShowInFileManager were asked to open, in order.</summary>
+    public static IReadOnlyList<string> ShellRequests => _shellRequests;
+
     public static string GetKeycodeString(Key code)
     {
         var names = new List<string>();

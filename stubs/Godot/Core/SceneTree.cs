@@ -59,6 +59,8 @@ public partial class SceneTree : MainLoop
     /// <summary>The code given to Quit.</summary>
     public int ExitCode { get; private set; }
 
+    public bool HasQuit => _quit;
+
     internal double LastProcessDelta { get; private set; }
 
     internal double LastPhysicsDelta { get; private set; }

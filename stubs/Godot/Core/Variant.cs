@@ -21,6 +21,8 @@ public partial struct Variant : IDisposable, IEquatable<Variant>
 
     public static Variant CreateFrom(object? value) => value is Variant v ? v : new Variant(value);
 
+    public static Variant From<[MustBeVariant] T>(T from) => CreateFrom(from);
+
     public T As<[MustBeVariant] T>() => (T)ConvertTo(_obj, typeof(T))!;
 
     public void Dispose() { }
