@@ -47,6 +47,8 @@ public partial class SceneTree : MainLoop
         Root.EnterAsRoot(this);
     }
 
+    public event Action ProcessFrame { add => AddSignalHandler(SignalName.ProcessFrame, value); remove => RemoveSignalHandler(SignalName.ProcessFrame, value); }
+
     public Window Root { get; }
 
     public bool Paused { get; set; }
