@@ -26,6 +26,7 @@ public readonly partial struct Callable : IEquatable<Callable>
     public StringName? Method { get; }
 
     public static Callable From(Action action) => new(action);
+    public static Callable From<TResult>(Func<TResult> func) => new(func);
 
     /// <summary>Wraps any delegate (the stand-in uses it for C# events).</summary>
     internal static Callable FromDelegate(Delegate @delegate) => new(@delegate);
