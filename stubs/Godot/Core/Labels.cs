@@ -54,41 +54,6 @@ public partial class Label : Control
 /// </summary>
 public partial class RichTextLabel : Control
 {
-    public enum ListType : long
-    {
-        Numbers = 0,
-        Letters = 1,
-        Roman = 2,
-        Dots = 3,
-    }
-
-    public enum MenuItems : long
-    {
-        Copy = 0,
-        SelectAll = 1,
-        Max = 2,
-    }
-
-    public enum MetaUnderline : long
-    {
-        Never = 0,
-        Always = 1,
-        OnHover = 2,
-    }
-
-    [Flags]
-    public enum ImageUpdateMask : long
-    {
-        Texture = 1,
-        Size = 2,
-        Color = 4,
-        Alignment = 8,
-        Region = 16,
-        Pad = 32,
-        Tooltip = 64,
-        WidthInPercent = 128,
-    }
-
     // Godot's own tags; any other bracketed text is shown as it is.
     private static readonly Regex _tags = new(
         @"\[(/?)(b|i|u|s|code|char|lang|p|center|fill|left|right|indent|url|hint|dropcap|table|cell|ul|ol|lb|rb|img|color|outline_color|outline_size|font|font_size|opentype_features|otf|fade|shake|wave|tornado|rainbow|pulse|bgcolor|fgcolor|br)(?=[\]= ])([^\]]*)\]",

@@ -159,8 +159,6 @@ public partial struct Basis : IEquatable<Basis>
 
     public static Basis operator *(Basis a, Basis b) => new(a * b.X, a * b.Y, a * b.Z);
     public static Vector3 operator *(Basis b, Vector3 v) => b.X * v.X + b.Y * v.Y + b.Z * v.Z;
-    /// <summary>The transposed product (the inverse for a pure rotation).</summary>
-    public static Vector3 operator *(Vector3 v, Basis b) => new(b.X.Dot(v), b.Y.Dot(v), b.Z.Dot(v));
     public static bool operator ==(Basis a, Basis b) => a.Equals(b);
     public static bool operator !=(Basis a, Basis b) => !a.Equals(b);
 

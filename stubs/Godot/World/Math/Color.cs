@@ -82,8 +82,6 @@ public partial struct Color : IEquatable<Color>
         Mathf.Lerp(B, to.B, weight),
         Mathf.Lerp(A, to.A, weight));
 
-    public static Color operator *(Color c, float s) => new(c.R * s, c.G * s, c.B * s, c.A * s);
-
     public readonly bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
     public override readonly bool Equals(object obj) => obj is Color other && Equals(other);
     public override readonly int GetHashCode() => HashCode.Combine(R, G, B, A);
