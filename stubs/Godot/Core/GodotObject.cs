@@ -67,16 +67,6 @@ public partial class GodotObject : IDisposable
         return type.Name == nameof(GodotObject) ? "Object" : type.Name;
     }
 
-    public bool IsClass(string @class)
-    {
-        for (System.Type? type = GetType(); type != null; type = type.BaseType)
-        {
-            if (type.Name == @class || (@class == "Object" && type == typeof(GodotObject)))
-                return true;
-        }
-        return false;
-    }
-
     public override string ToString() => $"<{GetClass()}#{_instanceId}>";
 
     // Signals: each signal is a list of handlers; the C# events of the stand-in's classes add and remove here.

@@ -213,34 +213,6 @@ public partial class Node : GodotObject
         return _tree?.Root!;
     }
 
-    public Node FindChild(string pattern, bool recursive = true, bool owned = true)
-    {
-        foreach (Node child in _children)
-        {
-            if (child.Name.ToString().Match(pattern))
-                return child;
-            if (recursive && child.FindChild(pattern, true, owned) is { } found)
-                return found;
-        }
-        return null!;
-    }
-
-    public Collections.Array<Node> FindChildren(string pattern, string type = "", bool recursive = true, bool owned = true)
-    {
-        var result = new Collections.Array<Node>();
-        foreach (Node child in _children)
-        {
-            if (child.Name.ToString().Match(pattern) && (type.Length == 0 || child.IsClass(type)))
-                result.Add(child);
-            if (recursive)
-            {
-                foreach (Node found in child.FindChildren(pattern, type, true, owned))
-                    result.Add(found);
-            }
-        }
-        return result;
-    }
-
     private string DefaultName() => "@" + GetClass() + "@" + GetInstanceId();
 
     private static string ValidateName(string name)
@@ -643,9 +615,6 @@ public partial class Node : GodotObject
             }
         }
     }
-
-    private string TreeString(string indent) =>
-        indent + _name + "\n" + string.Concat(_children.Select(c => c.TreeString(indent + "  ")));
 
     public override string ToString() => $"{_name}:<{GetClass()}#{GetInstanceId()}>";
 

@@ -5,11 +5,6 @@ namespace Godot;
 
 public static partial class StringExtensions
 {
-    /// <summary>Simple expression match: '*' any characters, '?' one character.</summary>
-    public static bool Match(this string instance, string expr, bool caseSensitive = true) =>
-        Regex.IsMatch(instance, "^" + Regex.Escape(expr).Replace(@"\*", ".*").Replace(@"\?", ".") + "$",
-            caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
-
     /// <summary>Godot's string hash (djb2 over the code points).</summary>
     public static uint Hash(this string instance)
     {
