@@ -6,7 +6,6 @@ public partial class Control : CanvasItem
     public enum FocusModeEnum : long
     {
         None = 0,
-        Click = 1,
         All = 2,
     }
 
@@ -20,7 +19,6 @@ public partial class Control : CanvasItem
     [Flags]
     public enum SizeFlags : long
     {
-        ShrinkBegin = 0,
         Fill = 1,
         Expand = 2,
         ExpandFill = 3,
@@ -35,78 +33,14 @@ public partial class Control : CanvasItem
         Both = 2,
     }
 
-    public enum LayoutPreset : long
-    {
-        TopLeft = 0,
-        TopRight = 1,
-        BottomLeft = 2,
-        BottomRight = 3,
-        CenterLeft = 4,
-        CenterTop = 5,
-        CenterRight = 6,
-        CenterBottom = 7,
-        Center = 8,
-        LeftWide = 9,
-        TopWide = 10,
-        RightWide = 11,
-        BottomWide = 12,
-        VcenterWide = 13,
-        HcenterWide = 14,
-        FullRect = 15,
-    }
-
-    public enum LayoutPresetMode : long
-    {
-        Minsize = 0,
-        KeepWidth = 1,
-        KeepHeight = 2,
-        KeepSize = 3,
-    }
-
-    public enum LayoutDirectionEnum : long
-    {
-        Inherited = 0,
-        ApplicationLocale = 1,
-        Ltr = 2,
-        Rtl = 3,
-        SystemLocale = 4,
-    }
-
     public enum CursorShape : long
     {
-        Arrow = 0,
         Ibeam = 1,
-        PointingHand = 2,
-        Cross = 3,
-        Wait = 4,
-        Busy = 5,
-        Drag = 6,
-        CanDrop = 7,
-        Forbidden = 8,
-        Vsize = 9,
-        Hsize = 10,
-        Bdiagsize = 11,
-        Fdiagsize = 12,
-        Move = 13,
-        Vsplit = 14,
-        Hsplit = 15,
-        Help = 16,
-    }
-
-    public enum TextDirection : long
-    {
-        Auto = 0,
-        Ltr = 1,
-        Rtl = 2,
-        Inherited = 3,
     }
 
     public const long NotificationResized = 40;
-    public const long NotificationMouseEnter = 41;
-    public const long NotificationMouseExit = 42;
     public const long NotificationFocusEnter = 43;
     public const long NotificationFocusExit = 44;
-    public const long NotificationThemeChanged = 45;
 
     private Vector2 _size;
     private Vector2 _customMinimumSize;
@@ -115,17 +49,12 @@ public partial class Control : CanvasItem
     private readonly Dictionary<StringName, int> _fontSizeOverrides = new();
     private readonly Dictionary<StringName, Font> _fontOverrides = new();
     private readonly Dictionary<StringName, StyleBox> _styleboxOverrides = new();
-    private readonly Dictionary<StringName, Texture2D> _iconOverrides = new();
 
     public event Action FocusEntered { add => AddSignalHandler(SignalName.FocusEntered, value); remove => RemoveSignalHandler(SignalName.FocusEntered, value); }
     public event Action FocusExited { add => AddSignalHandler(SignalName.FocusExited, value); remove => RemoveSignalHandler(SignalName.FocusExited, value); }
     public event Action MouseEntered { add => AddSignalHandler(SignalName.MouseEntered, value); remove => RemoveSignalHandler(SignalName.MouseEntered, value); }
     public event Action MouseExited { add => AddSignalHandler(SignalName.MouseExited, value); remove => RemoveSignalHandler(SignalName.MouseExited, value); }
     public event Action Resized { add => AddSignalHandler(SignalName.Resized, value); remove => RemoveSignalHandler(SignalName.Resized, value); }
-    public event Action MinimumSizeChanged { add => AddSignalHandler(SignalName.MinimumSizeChanged, value); remove => RemoveSignalHandler(SignalName.MinimumSizeChanged, value); }
-    public event Action SizeFlagsChanged { add => AddSignalHandler(SignalName.SizeFlagsChanged, value); remove => RemoveSignalHandler(SignalName.SizeFlagsChanged, value); }
-    public event Action ThemeChanged { add => AddSignalHandler(SignalName.ThemeChanged, value); remove => RemoveSignalHandler(SignalName.ThemeChanged, value); }
-    public event Action<InputEvent> GuiInput { add => AddSignalHandler(SignalName.GuiInput, value); remove => RemoveSignalHandler(SignalName.GuiInput, value); }
 
     public FocusModeEnum FocusMode { get; set; }
 
@@ -133,17 +62,11 @@ public partial class Control : CanvasItem
 
     public CursorShape MouseDefaultCursorShape { get; set; }
 
-    public bool MouseForcePassScrollEvents { get; set; } = true;
-
     public string TooltipText { get; set; } = "";
 
     public bool ClipContents { get; set; }
 
     public Theme? Theme { get; set; }
-
-    public StringName ThemeTypeVariation { get; set; } = "";
-
-    public LayoutDirectionEnum LayoutDirection { get; set; }
 
     public NodePath FocusNeighborLeft { get; set; } = new();
 
@@ -197,12 +120,6 @@ public partial class Control : CanvasItem
     public Vector2 Scale { get; set; } = Vector2.One;
 
     public float Rotation { get; set; }
-
-    public float RotationDegrees
-    {
-        get => Mathf.RadToDeg(Rotation);
-        set => Rotation = Mathf.DegToRad(value);
-    }
 
     public Vector2 PivotOffset { get; set; }
 
@@ -324,19 +241,9 @@ public partial class Control : CanvasItem
         }
     }
 
-    public void SetSize(Vector2 size, bool keepOffsets = false) => Size = size;
-
     public Vector2 GetSize() => Size;
 
-    public Vector2 GetPosition() => Position;
-
-    public Vector2 GetGlobalPosition() => GlobalPosition;
-
-    public void SetPosition(Vector2 position, bool keepOffsets = false) => Position = position;
-
     public void SetGlobalPosition(Vector2 position, bool keepOffsets = false) => GlobalPosition = position;
-
-    public void ResetSize() => Size = Vector2.Zero;
 
     public Rect2 GetRect() => new(Position, Size);
 
@@ -347,12 +254,6 @@ public partial class Control : CanvasItem
     }
 
     public Rect2 GetGlobalRect() => new(GlobalPosition, Size);
-
-    public Vector2 GetScreenPosition() => GlobalPosition;
-
-    public Control? GetParentControl() => GetParent() as Control;
-
-    public Vector2 GetParentAreaSize() => ParentAnchorableRect().Size;
 
     public virtual Vector2 _GetMinimumSize() => Vector2.Zero;
 
@@ -377,73 +278,6 @@ public partial class Control : CanvasItem
             UpdateRect();
     }
 
-    public void SetAnchorsPreset(LayoutPreset preset, bool keepOffsets = false)
-    {
-        var (left, top, right, bottom) = preset switch
-        {
-            LayoutPreset.TopLeft => (0f, 0f, 0f, 0f),
-            LayoutPreset.TopRight => (1f, 0f, 1f, 0f),
-            LayoutPreset.BottomLeft => (0f, 1f, 0f, 1f),
-            LayoutPreset.BottomRight => (1f, 1f, 1f, 1f),
-            LayoutPreset.CenterLeft => (0f, 0.5f, 0f, 0.5f),
-            LayoutPreset.CenterTop => (0.5f, 0f, 0.5f, 0f),
-            LayoutPreset.CenterRight => (1f, 0.5f, 1f, 0.5f),
-            LayoutPreset.CenterBottom => (0.5f, 1f, 0.5f, 1f),
-            LayoutPreset.Center => (0.5f, 0.5f, 0.5f, 0.5f),
-            LayoutPreset.LeftWide => (0f, 0f, 0f, 1f),
-            LayoutPreset.TopWide => (0f, 0f, 1f, 0f),
-            LayoutPreset.RightWide => (1f, 0f, 1f, 1f),
-            LayoutPreset.BottomWide => (0f, 1f, 1f, 1f),
-            LayoutPreset.VcenterWide => (0.5f, 0f, 0.5f, 1f),
-            LayoutPreset.HcenterWide => (0f, 0.5f, 1f, 0.5f),
-            _ => (0f, 0f, 1f, 1f),
-        };
-        SetAnchor(Side.Left, left, keepOffsets, false);
-        SetAnchor(Side.Top, top, keepOffsets, false);
-        SetAnchor(Side.Right, right, keepOffsets, false);
-        SetAnchor(Side.Bottom, bottom, keepOffsets, false);
-    }
-
-    public void SetAnchorsAndOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
-    {
-        SetAnchorsPreset(preset);
-        SetOffsetsPreset(preset, resizeMode, margin);
-    }
-
-    /// <summary>Offsets that place the control as the preset says (Godot's set_offsets_preset).</summary>
-    public void SetOffsetsPreset(LayoutPreset preset, LayoutPresetMode resizeMode = LayoutPresetMode.Minsize, int margin = 0)
-    {
-        Vector2 size = _size;
-        Vector2 minimum = GetMinimumSize();
-        if (resizeMode is LayoutPresetMode.Minsize or LayoutPresetMode.KeepHeight)
-            size.X = minimum.X;
-        if (resizeMode is LayoutPresetMode.Minsize or LayoutPresetMode.KeepWidth)
-            size.Y = minimum.Y;
-        Vector2 parent = ParentAnchorableRect().Size;
-        bool leftEdge = preset is LayoutPreset.TopLeft or LayoutPreset.BottomLeft or LayoutPreset.CenterLeft or LayoutPreset.LeftWide;
-        bool rightEdge = preset is LayoutPreset.TopRight or LayoutPreset.BottomRight or LayoutPreset.CenterRight or LayoutPreset.RightWide;
-        bool hWide = preset is LayoutPreset.TopWide or LayoutPreset.BottomWide or LayoutPreset.HcenterWide or LayoutPreset.FullRect;
-        bool topEdge = preset is LayoutPreset.TopLeft or LayoutPreset.TopRight or LayoutPreset.CenterTop or LayoutPreset.TopWide;
-        bool bottomEdge = preset is LayoutPreset.BottomLeft or LayoutPreset.BottomRight or LayoutPreset.CenterBottom or LayoutPreset.BottomWide;
-        bool vWide = preset is LayoutPreset.LeftWide or LayoutPreset.RightWide or LayoutPreset.VcenterWide or LayoutPreset.FullRect;
-
-        _offsets[0] = leftEdge || hWide ? parent.X * (0f - _anchors[0]) + margin
-            : rightEdge ? parent.X * (1f - _anchors[0]) - size.X - margin
-            : parent.X * (0.5f - _anchors[0]) - size.X / 2;
-        _offsets[1] = topEdge || vWide ? parent.Y * (0f - _anchors[1]) + margin
-            : bottomEdge ? parent.Y * (1f - _anchors[1]) - size.Y - margin
-            : parent.Y * (0.5f - _anchors[1]) - size.Y / 2;
-        _offsets[2] = leftEdge ? parent.X * (0f - _anchors[2]) + size.X + margin
-            : rightEdge || hWide ? parent.X * (1f - _anchors[2]) - margin
-            : parent.X * (0.5f - _anchors[2]) + size.X / 2;
-        _offsets[3] = topEdge ? parent.Y * (0f - _anchors[3]) + size.Y + margin
-            : bottomEdge || vWide ? parent.Y * (1f - _anchors[3]) - margin
-            : parent.Y * (0.5f - _anchors[3]) + size.Y / 2;
-        UpdateRect();
-    }
-
-    public float GetAnchor(Side side) => _anchors[(int)side];
-
     /// <summary>Sets an anchor; unless keepOffset, the offsets change so that the rect stays where it is.</summary>
     public void SetAnchor(Side side, float anchor, bool keepOffset = false, bool pushOppositeAnchor = true)
     {
@@ -466,8 +300,6 @@ public partial class Control : CanvasItem
             UpdateRect();
     }
 
-    public float GetOffset(Side offset) => _offsets[(int)offset];
-
     public void SetOffset(Side side, float offset)
     {
         _offsets[(int)side] = offset;
@@ -488,9 +320,6 @@ public partial class Control : CanvasItem
         if (IsInsideTree() && FocusMode != FocusModeEnum.None)
             GetViewport().SetFocusOwner(this);
     }
-
-    /// <summary>Focuses the control once the frame's deferred calls run.</summary>
-    public void GrabFocusDeferred() => CallDeferred(MethodName.GrabFocus);
 
     public bool HasFocus() => IsInsideTree() && GetViewport().GuiGetFocusOwner() == this;
 
@@ -610,8 +439,6 @@ public partial class Control : CanvasItem
 
     public virtual GodotObject? _MakeCustomTooltip(string forText) => null;
 
-    public string GetTooltip(Vector2 atPosition = default) => _GetTooltip(atPosition);
-
     public void AcceptEvent()
     {
         if (IsInsideTree())
@@ -629,35 +456,7 @@ public partial class Control : CanvasItem
 
     public void AddThemeFontSizeOverride(StringName name, int fontSize) => _fontSizeOverrides[name] = fontSize;
 
-    public void AddThemeFontOverride(StringName name, Font font) => _fontOverrides[name] = font;
-
     public void AddThemeStyleboxOverride(StringName name, StyleBox stylebox) => _styleboxOverrides[name] = stylebox;
-
-    public void AddThemeIconOverride(StringName name, Texture2D texture) => _iconOverrides[name] = texture;
-
-    public void RemoveThemeColorOverride(StringName name) => _colorOverrides.Remove(name);
-
-    public void RemoveThemeConstantOverride(StringName name) => _constantOverrides.Remove(name);
-
-    public void RemoveThemeFontSizeOverride(StringName name) => _fontSizeOverrides.Remove(name);
-
-    public void RemoveThemeFontOverride(StringName name) => _fontOverrides.Remove(name);
-
-    public void RemoveThemeStyleboxOverride(StringName name) => _styleboxOverrides.Remove(name);
-
-    public void RemoveThemeIconOverride(StringName name) => _iconOverrides.Remove(name);
-
-    public bool HasThemeColorOverride(StringName name) => _colorOverrides.ContainsKey(name);
-
-    public bool HasThemeConstantOverride(StringName name) => _constantOverrides.ContainsKey(name);
-
-    public bool HasThemeFontSizeOverride(StringName name) => _fontSizeOverrides.ContainsKey(name);
-
-    public bool HasThemeFontOverride(StringName name) => _fontOverrides.ContainsKey(name);
-
-    public bool HasThemeStyleboxOverride(StringName name) => _styleboxOverrides.ContainsKey(name);
-
-    public bool HasThemeIconOverride(StringName name) => _iconOverrides.ContainsKey(name);
 
     /// <summary>The override, else the nearest theme above that has the item, else the default.</summary>
     private T ThemeItem<T>(Func<Control, (bool, T)> own, Func<Theme, (bool, T)> fromTheme, T fallback)
@@ -682,11 +481,6 @@ public partial class Control : CanvasItem
         t => (t.HasColor(name, ThemeType(themeType ?? "")), t.GetColor(name, ThemeType(themeType ?? ""))),
         new Color(1, 1, 1, 1));
 
-    public int GetThemeConstant(StringName name, StringName? themeType = null) => ThemeItem(
-        c => (c._constantOverrides.TryGetValue(name, out int v), v),
-        t => (t.HasConstant(name, ThemeType(themeType ?? "")), t.GetConstant(name, ThemeType(themeType ?? ""))),
-        0);
-
     public int GetThemeFontSize(StringName name, StringName? themeType = null) => ThemeItem(
         c => (c._fontSizeOverrides.TryGetValue(name, out int v), v),
         t => (t.HasFontSize(name, ThemeType(themeType ?? "")), t.GetFontSize(name, ThemeType(themeType ?? ""))),
@@ -697,49 +491,21 @@ public partial class Control : CanvasItem
         t => (t.HasFont(name, ThemeType(themeType ?? "")), t.GetFont(name, ThemeType(themeType ?? ""))),
         ThemeDB.FallbackFont);
 
-    public StyleBox GetThemeStylebox(StringName name, StringName? themeType = null) => ThemeItem(
-        c => (c._styleboxOverrides.TryGetValue(name, out StyleBox? v), v!),
-        t => (t.HasStylebox(name, ThemeType(themeType ?? "")), t.GetStylebox(name, ThemeType(themeType ?? ""))),
-        ThemeDB.FallbackStylebox);
-
     /// <summary>A theme constant, with the default theme's value when no theme sets it.</summary>
     internal int ThemeConstant(StringName name, int fallback) => ThemeItem(
         c => (c._constantOverrides.TryGetValue(name, out int v), v),
         t => (t.HasConstant(name, GetClass()), t.GetConstant(name, GetClass())),
         fallback);
 
-    public bool HasThemeColor(StringName name, StringName? themeType = null) =>
-        _colorOverrides.ContainsKey(name) || (Theme?.HasColor(name, ThemeType(themeType ?? "")) ?? false);
-
-    public bool HasThemeConstant(StringName name, StringName? themeType = null) =>
-        _constantOverrides.ContainsKey(name) || (Theme?.HasConstant(name, ThemeType(themeType ?? "")) ?? false);
-
-    public void BeginBulkThemeOverride()
-    {
-    }
-
-    public void EndBulkThemeOverride()
-    {
-    }
-
     public new partial class MethodName : CanvasItem.MethodName
     {
         public static readonly StringName GrabFocus = "grab_focus";
-        public static readonly StringName ReleaseFocus = "release_focus";
     }
 
     public new partial class PropertyName : CanvasItem.PropertyName
     {
-        public static readonly StringName Position = "position";
         public static readonly StringName Size = "size";
         public static readonly StringName GlobalPosition = "global_position";
-        public static readonly StringName Scale = "scale";
-        public static readonly StringName Rotation = "rotation";
-        public static readonly StringName Modulate = "modulate";
-        public static readonly StringName SelfModulate = "self_modulate";
-        public static readonly StringName Visible = "visible";
-        public static readonly StringName CustomMinimumSize = "custom_minimum_size";
-        public static readonly StringName PivotOffset = "pivot_offset";
     }
 
     public new partial class SignalName : CanvasItem.SignalName
@@ -751,7 +517,6 @@ public partial class Control : CanvasItem
         public static readonly StringName Resized = "resized";
         public static readonly StringName MinimumSizeChanged = "minimum_size_changed";
         public static readonly StringName SizeFlagsChanged = "size_flags_changed";
-        public static readonly StringName ThemeChanged = "theme_changed";
         public static readonly StringName GuiInput = "gui_input";
     }
 }
