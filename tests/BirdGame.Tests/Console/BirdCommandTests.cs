@@ -32,8 +32,10 @@ public class BirdCommandTests
 
         run.RunCommand($"move {ids[0]} 3,0.5,4");
         Assert.True(run.StepUntil(() => Bird(0).GlobalPosition.DistanceTo(new Vector3(3, 0.5f, 4)) < 0.01f));
+        run.RunCommand("aispeed 0");
         run.RunCommand($"pose {ids[1]} 1.5 0.25 10");
         Assert.Equal(new BirdDirection(1.5f, 0.25f, 10), Bird(1).Visuals.CurrentDirection);
+        run.RunCommand("aispeed 1");
         Assert.Contains("move: argument 2 should be a vector x,y,z", run.RunCommand($"move {ids[0]} 3,4"));
         Assert.Contains("pose: missing argument 4", run.RunCommand($"pose {ids[1]} 1 2"));
 
