@@ -46,4 +46,24 @@ public class HudTests
         Assert.True(prompt.Visible);
         Assert.Contains("shop.name", prompt.GetParsedText());
     }
+
+    [Fact]
+    public void TheMouseIsCapturedInGameAndFreeWhileAPopupOrTheLoadingScreenIsUp()
+    {
+        using var run = new GameRun();
+        run.HostGameAfterConsent();
+        Assert.Equal(Input.MouseModeEnum.Captured, Input.MouseMode);
+
+        run.Press("pause");
+        Assert.NotNull(run.TopPopup);
+        Assert.Equal(Input.MouseModeEnum.Visible, Input.MouseMode);
+        run.Press("ui_cancel");
+        Assert.Null(run.TopPopup);
+        Assert.Equal(Input.MouseModeEnum.Captured, Input.MouseMode);
+
+        run.State.LoadingStatus.AddLoadingScrimFlag("test");
+        Assert.Equal(Input.MouseModeEnum.Visible, Input.MouseMode);
+        run.State.LoadingStatus.RemoveLoadingScrimFlag("test");
+        Assert.Equal(Input.MouseModeEnum.Captured, Input.MouseMode);
+    }
 }
