@@ -77,7 +77,7 @@ namespace BirdGame.Core
         /// The caller owns the state through ref. Hold overwrites it on every call, so it must be
         /// called every frame. Toggle flips it only on the frame the action is first pressed.
         /// </summary>
-        public static void CalculateToggleOrHoldInput(HoldOrToggle mode, SecretInput input, StringName actionName, ref bool userWantsToDoAction)
+        public static void CalculateToggleOrHoldInput(this HoldOrToggle mode, SecretInput input, StringName actionName, ref bool userWantsToDoAction)
         {
             if (mode == HoldOrToggle.Hold)
             {

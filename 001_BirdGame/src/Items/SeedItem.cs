@@ -17,7 +17,7 @@ namespace BirdGame.Items
         public SeedItem(AnyConfigEnum seedType)
             : base(null, new ItemId(ItemTypeEnum.seedSpreader, seedType))
         {
-            _seedType = seedType.ReadOrDefault<SeedType>();
+            _seedType = ((SeedTypeEnum)seedType).ReadOrDefault();
         }
 
         public override void Process(float dt, SecretInput input, Settings settings, Inventory inventory,

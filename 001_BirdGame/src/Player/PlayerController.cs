@@ -472,8 +472,8 @@ public partial class PlayerController : CharacterBody3D
 		}
 
 		// User Inputs
-		GameConstants.CalculateToggleOrHoldInput(settings.CrouchMode, actualInput, StringNameCache.Crouch, ref this._userWantsToCrouch);
-		GameConstants.CalculateToggleOrHoldInput(settings.SprintMode, actualInput, StringNameCache.Sprint, ref this._userWantsToSprint);
+		settings.CrouchMode.CalculateToggleOrHoldInput(actualInput, StringNameCache.Crouch, ref this._userWantsToCrouch);
+		settings.SprintMode.CalculateToggleOrHoldInput(actualInput, StringNameCache.Sprint, ref this._userWantsToSprint);
 
 		if (actualInput.IsActionJustPressed(StringNameCache.Jump))
 		{

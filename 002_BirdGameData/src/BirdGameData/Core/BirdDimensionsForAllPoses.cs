@@ -62,7 +62,7 @@ public record struct BirdDimensionsForAllPoses(
             defaultOffset = FlyingSide.GetOffset(birdEnd);
         }
         
-        // Left mirrors X, except for Nose and Center. Side offset (3,-2) becomes (-3,-2).
+        // Left mirrors X, except for Center. Side offset (3,-2) becomes (-3,-2).
         if (bodyDirection == BirdPoseType.Left && birdEnd is not BirdEnd.Center)
         {
             defaultOffset.X = -defaultOffset.X;

@@ -22,24 +22,6 @@ public static class AnyConfigEnumExtensions
 	}	
 
 	/// <summary>
-	/// Reads the config as T. On a miss, or when the uid belongs to another type, returns a fresh T
-	/// with InstanceId 0 rather than null.
-	/// </summary>
-	public static T ReadOrDefault<T>(this AnyConfigEnum self) where T : Config
-	{
-		var uid = (uint)self;
-		var config = ConfigServer.Instance.GetInstance<T>(uid);
-		if (config is null)
-		{
-			config = Activator.CreateInstance<T>();
-			ConfigInstanceInfo instanceInfo = config.InstanceInfo;
-			instanceInfo.InstanceId = 0;
-			config.InstanceInfo = instanceInfo;
-		}
-		return config;
-	}
-
-	/// <summary>
 	/// Any config's uid can be turned into AnyConfigEnum.
 	/// </summary>
 	public static AnyConfigEnum UidAsEnum(this Config self)
