@@ -300,14 +300,14 @@ public partial class BirdDimensionsEditor : FieldEditor
             visibilityLookup[BirdAnimation.Flying] = _ => isFlyingSide;
             visibilityLookup[BirdAnimation.Sideways] = _ => isSideways;
             visibilityLookup[BirdAnimation.Soaring] = _ => isSoaring;
-            // For idle poses, Up and Down body directions show the PerchedSide controls, and Right
-            // and Left show the PerchedFrontBack controls. Any other direction hides both.
+            // For idle poses, Left and Right body directions show the PerchedSide controls, and
+            // Towards and Away show the PerchedFrontBack controls. Any other direction hides both.
             visibilityLookup[BirdAnimation.Idle] = pose => pose switch
             {
-                BirdPoseType.Up => isSide,
-                BirdPoseType.Down => isSide,
-                BirdPoseType.Right => isFrontBack,
-                BirdPoseType.Left => isFrontBack,
+                BirdPoseType.Left => isSide,
+                BirdPoseType.Right => isSide,
+                BirdPoseType.Towards => isFrontBack,
+                BirdPoseType.Away => isFrontBack,
                 _ => false
             };
         }
@@ -327,7 +327,7 @@ public partial class BirdDimensionsEditor : FieldEditor
                 return false;
             }
 
-            var visible = visibleAction(BirdVisuals?.Pose.BodyDirection ?? BirdPoseType.Up);
+            var visible = visibleAction(BirdVisuals?.Pose.BodyDirection ?? BirdPoseType.Towards);
             return visible;
         };
     }

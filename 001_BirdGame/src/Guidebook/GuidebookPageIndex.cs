@@ -175,7 +175,7 @@ namespace BirdGame.Guidebook
 			};
 			button.Pressed += () =>
 			{
-				CoreState.CurrentGuidebookUiState.GoToBirdPage(bird, startAfterCurrent: false);
+				CoreState.CurrentGuidebookUiState.GoToBirdPage(bird, startAfterCurrent: true);
 			};
 			// The first button added stays the default focus node until it stops being a valid
 			// instance.

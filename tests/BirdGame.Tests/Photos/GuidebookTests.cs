@@ -32,6 +32,17 @@ public class GuidebookTests
         // Home, character, one per biome and the scrapbook; points of interest stay hidden without a photo of one.
         var tabs = book.GetNode("RootAspect/VStack/Spacer/HBoxContainer/TabsWrapper/Tabs").GetChildren().OfType<GuidebookTabButton>().ToList();
         Assert.Equal(3 + run.State.WorldState.CurrentLevel.ReadOrDefault().Biomes.Length, tabs.Count);
+        // A bird listed in two biomes opens the page of the section whose index was clicked.
+        var biomes = run.State.WorldState.CurrentLevel.ReadOrDefault().Biomes.Select(biome => biome.ReadOrDefault()).ToList();
+        var (bird, second) = GameConstants.AllBirdData.AllBirdSpeciesInEntireGameSorted()
+            .SelectMany(species => biomes.Skip(1).Select(biome => (species, biome)))
+            .First(pair => pair.species.PreferredBiomes.Contains(biomes[0].UidAsEnum()) && pair.species.PreferredBiomes.Contains(pair.biome.UidAsEnum()));
+        run.Click(tabs[2 + biomes.IndexOf(second)].GetPath());
+        var button = pages.GetNode("RightWithPageNumber/Right/BiomeIndex/VBoxContainer/ScrollContainer/Grid").GetChildren()
+            .OfType<Button>().Single(cell => cell.Text == run.State.Translated(bird.BirdNameLocalized).Content);
+        run.Click(button.GetPath());
+        var birdPage = Assert.IsType<GuidebookSpreadBird>(run.State.CurrentGuidebookUiState.CurrentPage);
+        Assert.Equal((bird, second), (birdPage.BirdSpecies, birdPage.OwningBiome));
         run.Click(tabs[^1].GetPath());
         Assert.Equal("Scrapbook", Shown()[0]);
         run.Press("guidebook");

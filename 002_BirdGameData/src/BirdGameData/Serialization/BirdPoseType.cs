@@ -19,7 +19,5 @@ public enum BirdPoseType
     /// </summary>
     BackwardsLookingUp = Towards,
     BackwardsLookingDown = Away,
-    Sideways = Above,
-    Up = Towards,
-    Down = Away
+    Sideways = Above
 }

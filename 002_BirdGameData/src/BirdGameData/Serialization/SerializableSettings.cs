@@ -138,31 +138,6 @@ public record SerializableSettings : SettingsBlob
     [SettingsRange(Min = 0f, Max = 1f, Step = 0.05f)]
     public float MasterVolume { get; set; } = 1f;
 
-    [JsonProperty("music_volume")]
-    [DynamicSetting(SettingsCategoryType.Audio, LocalizationTableIds.settings__sound__music_volume, LocalizationTableIds.None)]
-    [SettingsRange(Min = 0f, Max = 1f, Step = 0.05f)]
-    public float MusicVolume { get; set; } = 1f;
-
-    [JsonProperty("sfx_volume")]
-    [DynamicSetting(SettingsCategoryType.Audio, LocalizationTableIds.settings__sound__sfx_volume, LocalizationTableIds.None)]
-    [SettingsRange(Min = 0f, Max = 1f, Step = 0.05f)]
-    public float SfxVolume { get; set; } = 1f;
-
-    [JsonProperty("bird_volume")]
-    [DynamicSetting(SettingsCategoryType.Audio, LocalizationTableIds.settings__sound__bird_volume, LocalizationTableIds.None)]
-    [SettingsRange(Min = 0f, Max = 1f, Step = 0.05f)]
-    public float BirdVolume { get; set; } = 1f;
-
-    [JsonProperty("shiny_volume")]
-    [DynamicSetting(SettingsCategoryType.Audio, LocalizationTableIds.settings__sound__shiny_volume, LocalizationTableIds.None)]
-    [SettingsRange(Min = 0f, Max = 1f, Step = 0.05f)]
-    public float ShinyVolume { get; set; } = 1f;
-
-    [JsonProperty("voice_volume")]
-    [DynamicSetting(SettingsCategoryType.Audio, LocalizationTableIds.settings__sound__voice_volume, LocalizationTableIds.None)]
-    [SettingsRange(Min = 0f, Max = 1f, Step = 0.05f)]
-    public float VoiceVolume { get; set; } = 1f;
-
     // Gamepad
 
     [JsonProperty("thumbstick_sensitivity")]
