@@ -12,10 +12,10 @@ public sealed partial class GameRun
 
     public PopupController? TopPopup => State.PopupManager.TopPopup;
 
-    /// <summary>Answers the first start's telemetry question, then hosts a game and lets the player load in.</summary>
+    /// <summary>Consents to telemetry at the first start's question, then hosts a game and lets the player load in.</summary>
     public GameScreen HostGameAfterConsent()
     {
-        Press("ui_cancel");
+        Click(Lobby.TelemetryTests.ConsentButtons + "Consent");
         var screen = HostGame();
         Step(15);
         return screen;

@@ -33,7 +33,7 @@ public sealed partial class GameRun : IDisposable
     }
 
     /// <summary>Points user:// at a new empty folder.</summary>
-    public static string NewUserDirectory()
+    private static string NewUserDirectory()
     {
         var path = Path.Combine(Path.GetTempPath(), "birdgame-run-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(path);
@@ -71,6 +71,8 @@ public sealed partial class GameRun : IDisposable
             throw new InvalidOperationException($"{path} can't be clicked");
         }
 
+        button.EmitSignal(BaseButton.SignalName.ButtonDown);
+        button.EmitSignal(BaseButton.SignalName.ButtonUp);
         button.EmitSignal(BaseButton.SignalName.Pressed);
         Step();
     }

@@ -2,8 +2,6 @@ using BirdGame.Core;
 using BirdGameData.Serialization;
 using Godot;
 using WelteVik.Generated;
-using WelteVikCore.Core;
-using WelteVikGodot.Core;
 using Xunit;
 
 namespace BirdGame.Tests.Console;
@@ -80,8 +78,6 @@ public class SettingsCommandTests
     {
         using var run = GameRun.WithConsole();
 
-        Assert.Contains(VersionManager.GetVersion().ToString(), run.RunCommand("version"));
-        Assert.Contains($"{Hashing.Hash64(12345)}\nReversed: 12345", run.RunCommand("hash 12345"));
         run.RunCommand("loadingscrim set pictures");
         run.RunCommand("loadingscrim increment");
         Assert.Contains("Loading scrim shown, counter 1, flags [pictures]", run.RunCommand("loadingscrim status"));

@@ -63,6 +63,7 @@ public class LeaveTests
         // The engine's main loop ends: the game leaves the tree.
         run.Dispose();
 
+        Assert.True(File.Exists(Path.Combine(run.UserDirectory, "settings.json")));
         Assert.Contains("\"currency\": 42", File.ReadAllText(Path.Combine(run.UserDirectory, "save.json")));
     }
 

@@ -15,7 +15,7 @@ public class LogsTests
         File.WriteAllText(Path.Combine(run.UserDirectory, "logs_1.zip"), "an earlier report");
         run.Press("ui_cancel");
         run.Press("console");
-        run.Type("echo hello from the console");
+        run.Type("echo \"hello from the console\"");
 
         run.Type("getlogs");
 
@@ -28,7 +28,8 @@ public class LogsTests
             Assert.DoesNotContain("Photos/photo.json", names);
             Assert.DoesNotContain("logs_1.zip", names);
             using var history = new StreamReader(zip.GetEntry("logs/MESSAGE_HISTORY.log")!.Open());
-            Assert.Contains("hello from the console", history.ReadToEnd());
+            // Echo's output line, not the typed command line.
+            Assert.Contains("hello from the console", history.ReadToEnd().Split('\n'));
         }
 
         Assert.Equal(zipPath, OS.ShellRequests[^1]);

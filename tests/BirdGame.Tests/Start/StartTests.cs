@@ -36,16 +36,4 @@ public class StartTests
         Assert.True(run.State.WorldState.IsHost);
         Assert.Equal(LevelEnum.TestArea1, run.State.WorldState.CurrentLevel);
     }
-
-    [Fact]
-    public void QuittingWritesTheSettingsAndTheSaveFile()
-    {
-        var run = new GameRun();
-        run.State.SerializedState.SaveFile.Wallet.Currency = 42;
-
-        run.Dispose();
-
-        Assert.True(File.Exists(Path.Combine(run.UserDirectory, "settings.json")));
-        Assert.Contains("42", File.ReadAllText(Path.Combine(run.UserDirectory, "save.json")));
-    }
 }

@@ -63,7 +63,7 @@ public class PlayerTests
         run.Press("emote_wave");
         Assert.Equal("wave", arms.GetNode<AnimationPlayer>("RightArmAnimationPlayer").CurrentAnimation);
 
-        Assert.Equal("root", player.PlayerName);
+        Assert.Equal(GodotSteam.Steam.GetPersonaName(), player.PlayerName);
         run.State.SerializedState.SaveFile.Cosmetics.SetValue(c => c.BodyColor = "3366cc");
         // As the character creator does when it closes.
         state.LocalPlayerState.InvokeCosmeticsChanged();
