@@ -1,5 +1,6 @@
 // Replaces the studio framework: turns unmanaged structs into their raw bytes and back (network packets).
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace WelteVikCore.Core;
@@ -15,7 +16,7 @@ public static partial class ByteMarshaller
     /// <summary>Rebuilds a struct from bytes made by ToBytes; throws when there are too few bytes.</summary>
     public static T FromBytes<T>(this byte[] bytes) where T : unmanaged
     {
-        int size = Marshal.SizeOf<T>();
+        int size = Unsafe.SizeOf<T>();
         if (bytes.Length < size)
         {
             throw new ArgumentException($"{bytes.Length} bytes is too few for {typeof(T).Name} ({size} bytes)");

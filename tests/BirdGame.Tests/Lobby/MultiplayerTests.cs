@@ -1,3 +1,6 @@
+using System.Reflection;
+using BirdGame.Player;
+using Godot;
 using WelteVik.Generated;
 using Xunit;
 
@@ -40,5 +43,24 @@ public class MultiplayerTests
         host.Step();
 
         Assert.Contains(BiomeEnum.Blossom, host.State.WorldState.Progression.BiomesUnlockedInThisWorld());
+    }
+
+    [Fact]
+    public void TheHostsSprintingReachesItsPlayerInTheJoinersWorld()
+    {
+        using var host = new GameRun();
+        host.PlayHostedGame();
+        using var joiner = host.JoinAsSecondPlayer();
+        // The world scene's spawner would bring the host's player into the joiner's world.
+        var hostsPlayer = new PlayerController { Name = "1" };
+        joiner.Node<Node>(GameRun.WorldPath).AddChild(hostsPlayer);
+        var movementState = typeof(PlayerController).GetField("_actualMovementState", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        bool IsSprinting() => ((MovementState)movementState.GetValue(hostsPlayer)!).IsSprinting;
+
+        // Sprint is held (the settings' default).
+        Input.ParseInputEvent(new InputEventAction { Action = "sprint", Pressed = true, Strength = 1 });
+        Assert.True(host.StepUntil(joiner, IsSprinting));
+        Input.ParseInputEvent(new InputEventAction { Action = "sprint", Pressed = false });
+        Assert.True(host.StepUntil(joiner, () => !IsSprinting()));
     }
 }
