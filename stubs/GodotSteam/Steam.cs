@@ -94,9 +94,10 @@ public partial class Steam : GodotObject
     {
     }
 
-    /// <summary>The overlay is disabled in this client, so nothing opens.</summary>
+    /// <summary>The overlay can't show here, so the store page it was asked for is printed.</summary>
     public static void ActivateGameOverlayToStore(uint appId)
     {
+        Console.WriteLine($"[Steam] overlay: store page of app {appId}");
     }
 
     public static bool InitFilterText(uint filterOptions = 0) => _isInitialized;
