@@ -164,7 +164,11 @@ public partial class Steam : GodotObject
     /// <summary>Achievements are kept in the process, so storing them always succeeds once signed in.</summary>
     public static bool StoreStats() => _isInitialized;
 
-    /// <summary>Takes an RGB image (3 bytes a pixel) into the screenshot library and returns its handle, or 0 if it is malformed.</summary>
+    /// <summary>
+    /// Steam takes an RGB image (3 bytes a pixel) into the user's screenshot library and returns its handle, or 0 if
+    /// it is malformed. That library is not here: the image is checked and given a handle, which is printed with its
+    /// size; the pixels are not kept.
+    /// </summary>
     public static uint WriteScreenshot(byte[] rgb, int width, int height)
     {
         if (!_isInitialized || width <= 0 || height <= 0 || rgb.Length != width * height * 3)
@@ -172,6 +176,7 @@ public partial class Steam : GodotObject
             return 0;
         }
 
-        return ++_lastScreenshotHandle;
+        Console.WriteLine($"[Steam] screenshot library: screenshot {++_lastScreenshotHandle} taken ({width}x{height} RGB)");
+        return _lastScreenshotHandle;
     }
 }
