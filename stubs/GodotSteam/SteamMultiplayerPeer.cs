@@ -9,14 +9,10 @@ namespace GodotSteam;
 /// </summary>
 public partial class SteamMultiplayerPeer : MultiplayerPeer
 {
-    private bool _serverRelay;
-
+    /// <summary>The in-process link always relays between clients through the server, so there is nothing to set.</summary>
     public void SetServerRelay(bool serverRelay)
     {
-        _serverRelay = serverRelay;
     }
-
-    public override bool IsServerRelaySupported() => _serverRelay;
 
     public Error CreateHost(int virtualPort)
     {

@@ -60,9 +60,6 @@ public partial class CanvasItem : Node
 
     public Vector2 GetGlobalMousePosition() => Input.MousePosition;
 
-    /// <summary>Where the item sits on its canvas (the stand-in's sum of the positions above it).</summary>
-    private protected virtual Vector2 CanvasGlobalPosition => Vector2.Zero;
-
     // Drawing gives no output.
 
     public void DrawRect(Rect2 rect, Color color, bool filled = true, float width = -1f, bool antialiased = false)

@@ -85,10 +85,6 @@ public partial class Container : Control
 
     private protected override void OnResized() => QueueSort();
 
-    public virtual int[] _GetAllowedSizeFlagsHorizontal() => System.Array.Empty<int>();
-
-    public virtual int[] _GetAllowedSizeFlagsVertical() => System.Array.Empty<int>();
-
     public new partial class SignalName : Control.SignalName
     {
         public static readonly StringName PreSortChildren = "pre_sort_children";

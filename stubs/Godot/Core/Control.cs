@@ -62,8 +62,6 @@ public partial class Control : CanvasItem
 
     public CursorShape MouseDefaultCursorShape { get; set; }
 
-    public string TooltipText { get; set; } = "";
-
     public bool ClipContents { get; set; }
 
     public Theme? Theme { get; set; }
@@ -114,7 +112,8 @@ public partial class Control : CanvasItem
         set => Position = value - (CanvasGlobalPosition - _position);
     }
 
-    private protected override Vector2 CanvasGlobalPosition =>
+    /// <summary>Where the control sits on its canvas (the stand-in's sum of the positions above it).</summary>
+    private Vector2 CanvasGlobalPosition =>
         (GetParent() is Control parent && !TopLevel ? parent.GlobalPosition : Vector2.Zero) + _position;
 
     public Vector2 Scale { get; set; } = Vector2.One;
@@ -165,21 +164,7 @@ public partial class Control : CanvasItem
 
     public float SizeFlagsStretchRatio { get; set; } = 1f;
 
-    public float AnchorLeft { get => _anchors[0]; set => SetAnchor(Side.Left, value); }
-
-    public float AnchorTop { get => _anchors[1]; set => SetAnchor(Side.Top, value); }
-
-    public float AnchorRight { get => _anchors[2]; set => SetAnchor(Side.Right, value); }
-
-    public float AnchorBottom { get => _anchors[3]; set => SetAnchor(Side.Bottom, value); }
-
-    public float OffsetLeft { get => _offsets[0]; set => SetOffset(Side.Left, value); }
-
-    public float OffsetTop { get => _offsets[1]; set => SetOffset(Side.Top, value); }
-
     public float OffsetRight { get => _offsets[2]; set => SetOffset(Side.Right, value); }
-
-    public float OffsetBottom { get => _offsets[3]; set => SetOffset(Side.Bottom, value); }
 
     public GrowDirection GrowHorizontal { get; set; } = GrowDirection.End;
 
@@ -275,28 +260,6 @@ public partial class Control : CanvasItem
             container.QueueSort();
         }
         else if (IsInsideTree())
-            UpdateRect();
-    }
-
-    /// <summary>Sets an anchor; unless keepOffset, the offsets change so that the rect stays where it is.</summary>
-    public void SetAnchor(Side side, float anchor, bool keepOffset = false, bool pushOppositeAnchor = true)
-    {
-        Vector2 parent = ParentAnchorableRect().Size;
-        int i = (int)side;
-        int opposite = (i + 2) % 4;
-        float range = side is Side.Left or Side.Right ? parent.X : parent.Y;
-        float previous = _offsets[i] + _anchors[i] * range;
-        float previousOpposite = _offsets[opposite] + _anchors[opposite] * range;
-        _anchors[i] = anchor;
-        if (pushOppositeAnchor && ((i < 2 && _anchors[opposite] < anchor) || (i >= 2 && _anchors[opposite] > anchor)))
-            _anchors[opposite] = anchor;
-        if (!keepOffset)
-        {
-            _offsets[i] = previous - _anchors[i] * range;
-            if (pushOppositeAnchor)
-                _offsets[opposite] = previousOpposite - _anchors[opposite] * range;
-        }
-        if (IsInsideTree())
             UpdateRect();
     }
 
@@ -432,12 +395,6 @@ public partial class Control : CanvasItem
     public virtual void _GuiInput(InputEvent @event)
     {
     }
-
-    public virtual bool _HasPoint(Vector2 point) => new Rect2(Vector2.Zero, Size).HasPoint(point);
-
-    public virtual string _GetTooltip(Vector2 atPosition) => TooltipText;
-
-    public virtual GodotObject? _MakeCustomTooltip(string forText) => null;
 
     public void AcceptEvent()
     {

@@ -41,10 +41,6 @@ public partial class MultiplayerPeer : PacketPeer
 
     public virtual int GetUniqueId() => _uniqueId;
 
-    public virtual bool IsServer() => _uniqueId == 1;
-
-    public virtual bool IsServerRelaySupported() => true;
-
     public uint GenerateUniqueId() => (uint)_ids.Next(2, int.MaxValue);
 
     // The in-process link.
@@ -242,8 +238,6 @@ public partial class OfflineMultiplayerPeer : MultiplayerPeer
     public override ConnectionStatus GetConnectionStatus() => ConnectionStatus.Connected;
 
     public override int GetUniqueId() => 1;
-
-    public override bool IsServer() => true;
 }
 
 /// <summary>ENet's peer: CreateServer/CreateClient use the in-process link under the key "enet:&lt;port&gt;".</summary>
