@@ -76,9 +76,8 @@ public class LobbyTests
         var lobbyId = run.State.CurrentSteamLobbyId!.Value;
         Assert.DoesNotContain(lobbyId, PublicLobbies(run));
 
-        run.Press("console");
-        run.Type("lobbycode");
-        run.Type("openlobby");
+        run.RunCommand("lobbycode");
+        run.RunCommand("openlobby");
 
         Assert.Equal(lobbyId, SteamWrapper.Instance.DecodeLobbyCode(DisplayServer.ClipboardGet()));
         Assert.True(run.State.WorldState.Host.IsLobbyPublic);

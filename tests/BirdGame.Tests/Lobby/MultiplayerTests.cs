@@ -11,10 +11,9 @@ public class MultiplayerTests
     [Fact]
     public void ALateJoinerIsCaughtUpOnTheGatesTheHostOpened()
     {
-        using var host = new GameRun("""{"allow_console": true}""");
+        using var host = GameRun.WithConsole();
         host.HostGame();
-        host.Press("console");
-        host.Type("unlock Blossom");
+        host.RunCommand("unlock Blossom");
 
         using var joiner = host.JoinAsSecondPlayer();
         joiner.StepUntil(host, () => false, 5);
@@ -38,8 +37,7 @@ public class MultiplayerTests
         var birdId = SharedBird()!.Value;
         Assert.Equal(hostBirds.GetBirdMarionette(birdId).RealBird!.Resource, joinerBirds.GetBirdMarionette(birdId).RealBird!.Resource);
 
-        joiner.Press("console");
-        joiner.Type("unlock Blossom");
+        joiner.RunCommand("unlock Blossom");
         host.Step();
 
         Assert.Contains(BiomeEnum.Blossom, host.State.WorldState.Progression.BiomesUnlockedInThisWorld());

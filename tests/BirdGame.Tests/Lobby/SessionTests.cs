@@ -12,7 +12,7 @@ public class SessionTests
     [Fact]
     public void TheHostBansAPlayerFromTheSessionTabAndCanUnbanThem()
     {
-        using var host = new GameRun("""{"allow_console": true}""");
+        using var host = GameRun.WithConsole();
         host.Click(TelemetryTests.ConsentButtons + "Consent");
         host.HostGame();
         using var joiner = host.JoinAsSecondPlayer();
@@ -28,9 +28,8 @@ public class SessionTests
         Assert.Contains("player_banned", host.SentTelemetry());
         var printed = GameRun.Printed(() =>
         {
-            host.Press("console");
-            host.Type("banlist");
-            host.Type($"unban {JoinerSteamId}");
+            host.RunCommand("banlist");
+            host.RunCommand($"unban {JoinerSteamId}");
         });
         Assert.Contains($"{JoinerSteamId} [unknown]", printed);
         host.Step();
@@ -40,14 +39,13 @@ public class SessionTests
     [Fact]
     public void TheConsoleKicksThePlayerWhoseNameStartsWithTheQueryInAnyCase()
     {
-        using var host = new GameRun("""{"allow_console": true}""");
+        using var host = GameRun.WithConsole();
         host.HostGame();
         using var joiner = host.JoinAsSecondPlayer();
         // The joiner's game announces its player's name.
         host.State.WorldState.PlayerList.GetPlayerById(joiner.State.WorldState.LocalPlayerState.PlayerId).RpcAnnounceUsername("Robin");
 
-        host.Press("console");
-        host.Type("kick rOB");
+        host.RunCommand("kick rOB");
 
         Assert.True(host.StepUntil(joiner, () => !joiner.State.IsInGame()));
         Assert.Single(host.State.WorldState.PlayerList.AllPlayers());
@@ -89,10 +87,9 @@ public class SessionTests
     [Fact]
     public void PlayingWithSomeoneEarnsTheAchievementOncePerSessionUntilItIsForgotten()
     {
-        using var host = new GameRun("""{"allow_console": true}""");
+        using var host = GameRun.WithConsole();
         host.HostGame();
-        host.Press("console");
-        host.Type("forget achievements");
+        host.RunCommand("forget achievements");
         using var joiner = host.JoinAsSecondPlayer();
         var joinersPlayer = host.State.WorldState.PlayerList.GetPlayerById(joiner.State.WorldState.LocalPlayerState.PlayerId);
 

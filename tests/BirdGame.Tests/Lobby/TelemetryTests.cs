@@ -36,10 +36,9 @@ public class TelemetryTests
     [Fact]
     public void EventsGoOutInBatchesAndTheLastSessionWithTheNextLaunch()
     {
-        var first = new GameRun("""{"allow_console": true}""");
+        var first = GameRun.WithConsole();
         first.Click(ConsentButtons + "Consent");
-        first.Press("console");
-        first.Type("givemoney 5");
+        first.RunCommand("givemoney 5");
         first.Step(360);
         first.Dispose();
         Assert.Equal(["auto_locale_chosen", "app_started", "cheat_used"], first.SentTelemetry().Distinct());

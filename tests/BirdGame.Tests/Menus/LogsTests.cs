@@ -9,13 +9,12 @@ public class LogsTests
     [Fact]
     public void GetLogsZipsTheUserFolderWithTheConsoleHistoryAndShowsIt()
     {
-        using var run = new GameRun("""{"allow_console": true}""");
+        using var run = GameRun.WithConsole();
         Directory.CreateDirectory(Path.Combine(run.UserDirectory, "Photos"));
         File.WriteAllText(Path.Combine(run.UserDirectory, "Photos", "photo.json"), "{}");
         File.WriteAllText(Path.Combine(run.UserDirectory, "logs_1.zip"), "an earlier report");
         run.Press("ui_cancel");
-        run.Press("console");
-        run.Type("echo \"hello from the console\"");
+        run.RunCommand("echo \"hello from the console\"");
 
         run.Type("getlogs");
 
