@@ -176,7 +176,8 @@ public partial class Steam : GodotObject
             return 0;
         }
 
-        Console.WriteLine($"[Steam] screenshot library: screenshot {++_lastScreenshotHandle} taken ({width}x{height} RGB)");
-        return _lastScreenshotHandle;
+        uint handle = ++_lastScreenshotHandle;
+        Console.WriteLine($"[Steam] screenshot library: screenshot {handle} taken ({width}x{height} RGB)");
+        return handle;
     }
 }
