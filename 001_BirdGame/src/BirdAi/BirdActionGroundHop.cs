@@ -161,12 +161,13 @@ public class BirdActionGroundHop : BirdAction
         float dancingTime = Bird.Resource.StatWanderStallTime.Calculate(_random);
 
         
-        // The first stop always queues a dance. If the roll below also dances, two dances run back
-        // to back.
+        // The first stop always queues a dance. The roll below waits until that dance has
+        // finished.
         if (!_hasRunOnce)
         {
             DoIdleDance(dancingTime);
             _hasRunOnce = true;
+            return;
         }
 
         if (_random.NextFloat() < 0.6f)
