@@ -212,7 +212,7 @@ public partial class Bird : Node3D, IBird
    {
       if (CurrentAction == null)
       {
-         // The timer is never reset, so a bird that briefly lacks an action several times adds up
+         // The timer resets whenever the bird has an action, so only one continuous gap counts
          // towards the limits below.
          _missingActionTimer += (float)delta;
          if (_missingActionTimer > 1.0f)
@@ -235,6 +235,10 @@ public partial class Bird : Node3D, IBird
                }
             }
          }
+      }
+      else
+      {
+         _missingActionTimer = 0f;
       }
 
       // A debug BirdAiSpeed of 2 runs the action at double time; the flap fade below still uses
