@@ -55,7 +55,7 @@ public class BirdSpawnBag
 
 	private BiomeEnum ChooseNextBiome()
 	{
-		if (!HasLevel)
+		if (!HasLevel || _allBiomes.Length == 0)
 		{
 			return BiomeEnum.NotSet;
 		}
@@ -182,6 +182,7 @@ public class BirdSpawnBag
 	public void SetLevel(LevelEnum level)
 	{
 		_level = level;
+		_shiniesToSpawn.Clear();
 		var unsortedBirdsInLevel = GameConstants.AllBirdData.AllBirdSpeciesSortedForLevel(level).ToList();
 		_allBirdsInLevel = [..unsortedBirdsInLevel.Select(a => a.UidAsEnum())];
 
