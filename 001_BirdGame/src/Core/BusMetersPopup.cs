@@ -20,6 +20,7 @@ namespace BirdGame.Core
 
         void BuildBusMeters()
         {
+            this.QueueFreeAllChildren();
             for (int i = 0; i < AudioServer.BusCount; i++)
             {
                 var meter = _busMeter.LoadAndInstantiate();
