@@ -336,8 +336,7 @@ public class GuidebookState
     public void GoToBirdPage(BirdSpecies birdSpecies, bool startAfterCurrent)
     {
         // With startAfterCurrent, matches at or before the current page are skipped, so repeated
-        // calls step through one species' pages in each biome. Because the current page itself is
-        // checked, it can match too.
+        // calls step through one species' pages in each biome.
         var shouldSearch = !startAfterCurrent;
 
         foreach (var page in AllPages())
@@ -345,6 +344,10 @@ public class GuidebookState
             if (page == CurrentPage)
             {
                 shouldSearch = true;
+                if (startAfterCurrent)
+                {
+                    continue;
+                }
             }
 
             if (shouldSearch)
