@@ -54,6 +54,9 @@ public partial class Steam
     /// <summary>success (1 or 0), lobby id, member id (the lobby's own id when the lobby's data changed).</summary>
     public static event Action<uint, ulong, ulong> LobbyDataUpdate;
 
+    /// <summary>lobby id, changed user, user making the change, ChatMemberStateChange. Only the local user is online, so no other member enters or leaves and nothing raises it.</summary>
+    public static event Action<ulong, long, long, long> LobbyChatUpdate;
+
     private partial class Lobby
     {
         public ulong Id;

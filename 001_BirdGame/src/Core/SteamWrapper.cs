@@ -130,6 +130,7 @@ public class SteamWrapper
         Steam.P2PSessionConnectFail += OnOutgoingSessionConnectFail;
         Steam.LobbyMatchList += OnLobbyListResponse;
         Steam.LobbyDataUpdate += OnLobbyDataUpdate;
+        Steam.LobbyChatUpdate += OnLobbyChatUpdate;
     }
 
     private readonly List<ulong> _mostRecentLobbyResponse = [];
