@@ -34,17 +34,19 @@ public partial class TableColumn : VBoxContainer
 
     public void SetButtonContentFunction(string buttonText, Action<SessionPlayerData> onPress, Func<SessionPlayerData, bool> shouldOmit)
     {
+        var spacerCells = new HashSet<TableCell>();
         _applyContent = (tableCell, playerData) =>
         {
             if (shouldOmit(playerData))
             {
+                spacerCells.Add(tableCell);
                 tableCell.DisplaySpacerInSubstituteForElement(TableCell.SpacerElement.Button);
                 return;
             }
 
             // Skips rebuilding when this cell already holds this player, so a slider is not reset
             // or a button rewired on every refresh.
-            if (tableCell.AppliedSteamId == playerData.SteamId)
+            if (!spacerCells.Remove(tableCell) && playerData.SteamId != 0 && tableCell.AppliedSteamId == playerData.SteamId)
                 return; 
             
             tableCell.DisplayButton(
@@ -55,15 +57,17 @@ public partial class TableColumn : VBoxContainer
 
     public void SetSliderContentFunction(Func<SessionPlayerData, Variant> getContent, Action<SessionPlayerData, float> onSet, SliderValues initialSliderValues, Func<SessionPlayerData, bool> shouldOmit)
     {
+        var spacerCells = new HashSet<TableCell>();
         _applyContent = (tableCell, playerData) =>
         {
             if (shouldOmit(playerData))
             {
+                spacerCells.Add(tableCell);
                 tableCell.DisplaySpacerInSubstituteForElement(TableCell.SpacerElement.Slider);
                 return;
             }
             
-            if (tableCell.AppliedSteamId == playerData.SteamId)
+            if (!spacerCells.Remove(tableCell) && playerData.SteamId != 0 && tableCell.AppliedSteamId == playerData.SteamId)
                 return; 
             
             var value = getContent(playerData);
@@ -101,9 +105,9 @@ public partial class TableColumn : VBoxContainer
         if (_applyContent == null)
             return;
 
-        // Counts Content's children, not _cells, so children freed in _Ready but not yet removed
-        // also count toward the total.
-        var currentChildCount = Content.GetChildren().Count;
+        // Counts _cells, not Content's children, so children freed in _Ready but not yet removed
+        // do not count toward the total.
+        var currentChildCount = _cells.Count;
         if (currentChildCount < dataList.Length)
         {
             for (var i = currentChildCount; i < dataList.Length; i++)
