@@ -83,6 +83,7 @@ public partial class ApparelAttachPoint : Node3D
 		var controller = ApparelController.CreateInstance(apparel);
 		// Old children are only queued for freeing. New ones are added deferred, so the returned
 		// instance may not be in the tree yet when GetSpawnedInstance is called.
+		if (IsInstanceValid(_spawnedInstance)) _spawnedInstance?.QueueFree();
 		this.QueueFreeAllChildren();
 		_spawnedInstance = controller;
 		CallDeferred(Node.MethodName.AddChild, controller);
