@@ -58,7 +58,7 @@ public partial class ColorFieldSlider : Control
         // Shown with two decimals to match the 0.01 step, but the unrounded value is stored: 0.456
         // displays "0.46" while _value stays 0.456.
         LineEdit.Text = newValue.ToString("F2");
-        Slider.SetValue(newValue);
+        Slider.SetValueNoSignal(newValue);
         _value = newValue;
     }
 
