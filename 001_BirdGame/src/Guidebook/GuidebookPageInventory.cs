@@ -17,6 +17,7 @@ public partial class GuidebookPageInventory : GuidebookPage
     {
         // Previous buttons are queued for freeing before the unlocked items are added again.
         _container.Get(this).QueueFreeAllChildren();
+        _firstButton = null;
         foreach (var item in CoreState.SerializedState.SaveFile.Inventory.AllUnlockedItemsSorted())
         {
             var button = _shopButtonPrefab.LoadAndInstantiate();
@@ -24,7 +25,7 @@ public partial class GuidebookPageInventory : GuidebookPage
             // The button is added to the container before it is initialized.
             button.Initialize(item, false);
             // Only the first created button is kept; it becomes the default focus target, and with
-            // no unlocked items the field stays as it was.
+            // no unlocked items the field stays null.
             if (_firstButton == null)
             {
                 _firstButton = button;
