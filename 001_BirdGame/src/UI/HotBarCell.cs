@@ -116,6 +116,7 @@ public partial class HotBarCell : Control
         }
         else
         {
+            _pendingImage = null;
             ShowImageAsItemIcon(img);
         }
 
