@@ -35,7 +35,7 @@ public partial class KeybindBoundButton : SoundEffectButton
 
     void OnFocusEntered()
     {
-        ShowDeleteUx(true);
+        ShowDeleteUx(false);
     }
 
     void OnFocusLeave()

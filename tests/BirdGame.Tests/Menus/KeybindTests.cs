@@ -43,6 +43,8 @@ public sealed class KeybindTests : IDisposable
         panel = run.OpenSettingsTab(SettingsCategoryType.Keybinds);
         row = GameRun.Find<SettingsMenuItemKeybind>(panel, r => GameRun.Find<Label>(r).Text == "action.jump");
         var kButton = GameRun.FindAll<KeybindBoundButton>(row).Last();
+        // Reaching the button by keyboard or pad focuses it; that alone does not arm the removal.
+        kButton.GrabFocus();
         run.Click(kButton);
         Assert.True(IsBound("jump", Key.K));
         run.Click(kButton);
