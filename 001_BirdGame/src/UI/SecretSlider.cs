@@ -66,7 +66,9 @@ public partial class SecretSlider : Control
             {
                 // Text that does not parse is ignored and leaves the box showing what the player
                 // typed.
-                if (float.TryParse(text, out float parsedValue))
+                if (float.TryParse(text,
+                        System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+                        System.Globalization.CultureInfo.InvariantCulture, out float parsedValue))
                 {
                     float clampedValue = ClampedToBounds(parsedValue);
                     ValueAssigned?.Invoke(clampedValue);

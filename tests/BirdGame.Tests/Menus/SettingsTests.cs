@@ -1,3 +1,4 @@
+using System.Globalization;
 using BirdGame.UI;
 using BirdGameData.Serialization;
 using Godot;
@@ -24,6 +25,15 @@ public class SettingsTests
         Assert.False(run.State.SerializedState.Settings.ShowNameplates);
         Assert.Equal(2f, run.State.SerializedState.Settings.MouseSensitivity);
         Assert.DoesNotContain("\"show_nameplates\": false", File.ReadAllText(settingsFile));
+        // The box beside a slider shows "0.50"; a value typed the same way reads alike where the system writes decimal commas.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        var box = GameRun.Find<LineEdit>(Item(panel, "settings.general.scoped_sensitivity").Slider);
+        box.Clear();
+        box.GrabFocus();
+        run.Type("0.75");
+        CultureInfo.CurrentCulture = culture;
+        Assert.Equal(0.75f, run.State.SerializedState.Settings.ScopedSensitivity);
         run.Press("pause");
         Assert.Null(run.TopPopup);
         Assert.Contains("\"show_nameplates\": false", File.ReadAllText(settingsFile));
