@@ -312,7 +312,7 @@ namespace BirdGame.UI
             // buttons count as active.
             if (ButtonHasFocusOrIsHovered(SecondaryButton))
             {
-                var rectProvider = new Rect2Provider(() => SecondaryButton.GetGlobalRect());
+                var rectProvider = new Rect2Provider(() => this.IsValid() ? SecondaryButton.GetGlobalRect() : default);
                 if (_itemId.IsConsumable())
                 {
                     if (tooltip != null)
