@@ -37,6 +37,8 @@ public class DataTests
             Row(new TelemetryEventLobbyJoined { PlayerCount = 1, LobbyId = 0, IsOwner = true, LobbySettings = new LobbySettings() }, "s2", 60),
             Row(new TelemetryEventStarsGained { GainedStars = 2, GuidebookPhotoInfo = new GuidebookPhotoInfo { BirdSpecies = BirdSpeciesEnum.Robin, Pose = GuidebookPose.Side } }, "s2", 70),
             Row(new TelemetryEventCheatUsed("givemoney"), "s2", 80),
+            Row(new TelemetryEventPhotosDeveloped { CountPhotosDeveloped = 3, GuidebookQualifyingPhotos = 2 }, "s1", 10),
+            Row(new TelemetryEventPhotosDeveloped { CountPhotosDeveloped = 4, GuidebookQualifyingPhotos = 3 }, "s2", 75),
         };
 
         // The columns of a row are its [DatabaseColumn] members, as the database layer reads them.
@@ -60,6 +62,7 @@ public class DataTests
         Assert.Equal(2, player["number_of_lobbies_joined"]);
         Assert.Equal(2, player["stars_gained"]);
         Assert.Equal(1, player["cheats_used"]);
+        Assert.Equal(5, player["number_of_guidebook_qualified_photos"]);
         Assert.Equal(new[] { "s1 First", "s2 Last" }, tables["sessions"].Select(s => $"{s["session_id"]} {s["player_session_kind"]}").Order());
         Assert.Equal(new[] { "SinglePlayer:p1_0", "SinglePlayer:p1_1" }, tables["lobbies"].Select(l => (string)l["lobby_id"]!).Order());
         Assert.All(tables["lobbies"], l => Assert.Equal("p1", l["player_id"]));

@@ -130,9 +130,8 @@ public class PlayerAnalytics : BaseAnalytics
         if (payload is TelemetryEventPhotosDeveloped photosDeveloped)
         {
             _totalPhotosDeveloped += photosDeveloped.CountPhotosDeveloped;
-            // This overwrites the value rather than adding to it, so only the most recent develop
-            // event's count remains.
-            NumberOfGuidebookQualifiedPhotos = photosDeveloped.GuidebookQualifyingPhotos;
+            // This adds to the value, so every develop event's count is kept.
+            NumberOfGuidebookQualifiedPhotos += photosDeveloped.GuidebookQualifyingPhotos;
             _moneyGainedPerDevelop.Add(photosDeveloped.GainedMoney);
         }
 
