@@ -25,10 +25,9 @@ public record struct RandomizedBirdStat(float Base, float Variance)
     /// <returns>A calculated value centered around the Base value with the Variance to accommodate.</returns>
     public float Calculate(NoiseBasedRng random)
     {
-        // Variance is the full spread, not a per-side amount: Base 10 with Variance 4 yields
-        // values between 8 and 12.
-        var halfVariance = Variance / 2.0f;
-        return Base + random.NextFloat(-halfVariance, halfVariance);
+        // Variance is a per-side amount: Base 10 with Variance 4 yields
+        // values between 6 and 14.
+        return Base + random.NextFloat(-Variance, Variance);
     }
 
     public override string ToString()
