@@ -8,8 +8,8 @@ namespace BirdGameData.Serialization;
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 public class SettingsRangeAttribute : Attribute
 {
-    public float Max { get; set; } = 0;
-    public float Min { get; set; } = 1.0f;
+    public float Max { get; set; } = 1.0f;
+    public float Min { get; set; } = 0;
     public float Step { get; set; } = 0.01f;
     public bool RoundToWholeNumbers { get; set; } = false;
 
