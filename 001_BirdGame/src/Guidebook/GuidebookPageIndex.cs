@@ -152,6 +152,7 @@ namespace BirdGame.Guidebook
 		private void ClearAndAddHeader()
 		{
 			Grid.QueueFreeAllChildren();
+			_firstButton = null;
 			foreach (var (addHeader, _) in _columns)
 			{
 				addHeader(this);

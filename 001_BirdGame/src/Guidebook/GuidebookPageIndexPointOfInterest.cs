@@ -130,6 +130,7 @@ public partial class GuidebookPageIndexPointOfInterest : GuidebookPage
         // Old children are freed at frame end, so they remain in the grid briefly alongside the
         // new header and rows.
         Grid.QueueFreeAllChildren();
+        _firstButton = null;
         foreach (var (addHeader, _) in _columns)
         {
             addHeader(this);
