@@ -33,20 +33,19 @@ public partial class AnimatedStarsRow : Control
 		}
 	}
 	
-	public void AnimateStarVisible(MultiplexTween tween, int oneIndexedStar)
+	public void AnimateStarVisible(MultiplexTween tween, int starIndex)
 	{
-		int starInd = oneIndexedStar;
 		// The value is used directly as the list index. An out-of-range value adds nothing to the
 		// tween.
-		if (!_stars.IsValidIndex(starInd)) return;
+		if (!_stars.IsValidIndex(starIndex)) return;
 
 		SequenceTween starTween = new();
 		
 		// The delay grows with the index: index 2 waits 0.3s.
-		starTween.Add(new WaitSecondsTween(0.15f * starInd));
+		starTween.Add(new WaitSecondsTween(0.15f * starIndex));
 		tween.Add(starTween);
 		
-		_stars[starInd].AnimateOn(starTween);
+		_stars[starIndex].AnimateOn(starTween);
 	}
 
 	public void HideAll()
