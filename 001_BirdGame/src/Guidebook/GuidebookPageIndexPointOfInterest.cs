@@ -99,9 +99,9 @@ public partial class GuidebookPageIndexPointOfInterest : GuidebookPage
         _scrollContainer.Get(this).FollowFocus = false;
         var uiState = CoreState.CurrentGuidebookUiState;
         ClearAndAddHeader();
-        foreach (var bird in uiState.GetPointsOfInterestsForAllBiomes())
+        foreach (var pointOfInterest in uiState.GetPointsOfInterestsForAllBiomes())
         {
-            AddRow(bird);
+            AddRow(pointOfInterest);
         }
     }
 
@@ -137,11 +137,11 @@ public partial class GuidebookPageIndexPointOfInterest : GuidebookPage
         }
     }
 
-    private void AddRow(PointOfInterestConfig bird)
+    private void AddRow(PointOfInterestConfig pointOfInterest)
     {
         foreach (var (_, addCell) in _columns)
         {
-            addCell(this, bird);
+            addCell(this, pointOfInterest);
         }
     }
 

@@ -52,11 +52,11 @@ public partial class GuidebookTabButton : Button {
 		// Shrinks the box by 3 units at top and bottom so adjacent tabs keep a gap.
 		globalRect = globalRect.GrowIndividual(0f, -3f, 0f, -3f);
 		StyleBoxFlat styleBoxFlat = _styleBoxFlat;
-		Rect2 rect2 = globalRect;
+		Rect2 localRect = globalRect;
 		// DrawStyleBox works in this button's local space, so the global rect is shifted by the
 		// expandable root's global position.
-		rect2.Position = globalRect.Position - ExpandableRoot.GetGlobalRect().Position;
-		DrawStyleBox(styleBoxFlat, rect2);
+		localRect.Position = globalRect.Position - ExpandableRoot.GetGlobalRect().Position;
+		DrawStyleBox(styleBoxFlat, localRect);
 	}
 
 	public override void _Process(double delta) {

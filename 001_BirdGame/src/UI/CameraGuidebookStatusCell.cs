@@ -8,7 +8,7 @@ using WelteVikGodot.Core;
 
 public partial class CameraGuidebookStatusCell : Control
 {
-    private readonly CachedNode<TextureRect> _checkBox = new(
+    private readonly CachedNode<TextureRect> _stars = new(
         //Path
         "VBoxContainer/Stars"
         );
@@ -28,7 +28,7 @@ public partial class CameraGuidebookStatusCell : Control
     public void Display(GuidebookPose pose, int starCount, LocaleEnum locale)
     {
         _label.Get(this).Text = SerializationConstants.GetPoseName(pose, locale);
-        _checkBox.Get(this).Texture = GetTextureForStarCount(starCount);
+        _stars.Get(this).Texture = GetTextureForStarCount(starCount);
     }
 
     /// <summary>

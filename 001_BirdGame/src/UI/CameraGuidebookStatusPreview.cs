@@ -44,18 +44,18 @@ public partial class CameraGuidebookStatusPreview : Control
                 return;
             }
 
-            CameraGuidebookStatusCell thing = cells[index];
+            CameraGuidebookStatusCell cell = cells[index];
             int starCount = starCounts.IsValidIndex(index) ? starCounts[index] : 0;
-            thing.Display(pose, starCount, CoreState.SerializedState.Settings.Locale);
+            cell.Display(pose, starCount, CoreState.SerializedState.Settings.Locale);
             // Three stars is the top count, so those cells are tinted gold; others are reset to
             // white because cells are reused.
             if (starCount == 3)
             {
-                thing.SelfModulate = Colors.Gold;
+                cell.SelfModulate = Colors.Gold;
             }
             else
             {
-                thing.SelfModulate = Colors.White;
+                cell.SelfModulate = Colors.White;
             }
 
             index++;

@@ -167,12 +167,12 @@ public partial class CameraUi : ItemOverlay
         // already been checked.
         if (!aspectRatioRect.HasArea()) return;
 
-        var image2 = image.GetRegion(aspectRatioRect);
+        var croppedImage = image.GetRegion(aspectRatioRect);
         // Every stored photo is 512 by 512 whatever the screen size.
-        image2.Resize(512, 512, Image.Interpolation.Cubic);
+        croppedImage.Resize(512, 512, Image.Interpolation.Cubic);
 
         Photograph photograph = new(
-            image2,
+            croppedImage,
             new PhotoData(System.DateTime.Now, camera.GlobalPosition, camera.GlobalRotation, camera.Fov)
         );
         LocalClient.Print("Taking photo " + photograph.DesiredFileName);

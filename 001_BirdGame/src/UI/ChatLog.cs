@@ -74,12 +74,12 @@ public partial class ChatLog : RichTextLabel {
 
     private void OnChatMessage(int senderPeer, string messageContent) {
         var playerName = State.PlayerList.GetNameOfPeer(senderPeer);
-        var chatHat = State.PlayerList.GetPlayerById(senderPeer);
+        var senderPlayer = State.PlayerList.GetPlayerById(senderPeer);
         var cosmeticsColor = Colors.White;
         var contrastingColor = Colors.Black;
-        if (chatHat != null) {
-            var steamId = chatHat.SteamId;
-            cosmeticsColor = chatHat.CurrentVisibleCosmetics.BodyColor;
+        if (senderPlayer != null) {
+            var steamId = senderPlayer.SteamId;
+            cosmeticsColor = senderPlayer.CurrentVisibleCosmetics.BodyColor;
             // The outline contrasts with the body colour: black when luminance is above 0.5, white
             // otherwise.
             contrastingColor = cosmeticsColor.Luminance > 0.5f ? Colors.Black : Colors.White;

@@ -10,8 +10,8 @@ public partial class ClickableHyperlinkParent : Node {
     /// Hooks link clicks on the nearest RichTextLabel ancestor. Without one, nothing is hooked.
     /// </summary>
     public override void _Ready() {
-        var obj = _richTextLabel.GetOrNull(this);
-        if (obj != null) obj.MetaClicked += OnLinkClicked;
+        var richTextLabel = _richTextLabel.GetOrNull(this);
+        if (richTextLabel != null) richTextLabel.MetaClicked += OnLinkClicked;
     }
 
     private void OnLinkClicked(Variant meta) {

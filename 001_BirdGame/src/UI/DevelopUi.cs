@@ -482,11 +482,11 @@ public partial class DevelopUi : PopupController
         _tickSound.Get(this).Play();
     }
 
-    private void PlayStarSound(int starIndex)
+    private void PlayStarSound(int starCount)
     {
         // Star sounds are looked up by count, for example Sounds/Star3. A missing node plays
         // nothing.
-        var sound = GetNodeOrNull<AudioStreamPlayer>($"Sounds/Star{starIndex}");
+        var sound = GetNodeOrNull<AudioStreamPlayer>($"Sounds/Star{starCount}");
         sound?.Play();
     }
 

@@ -77,9 +77,9 @@ public partial class HotBarCell : Control
         ItemIcon.Texture = texture;
     }
 
-    public void SetBoundAction(string guidebook)
+    public void SetBoundAction(string actionName)
     {
-        _boundAction = guidebook;
+        _boundAction = actionName;
 
         SetLabelToBoundAction();
     }

@@ -99,12 +99,12 @@ public partial class SecretSlider : Control
 
     private string Stringified(float givenValue)
     {
-        string decimalCount = "F2";
+        string format = "F2";
         // Rounded sliders show whole numbers, otherwise two decimals; invariant culture keeps a
         // dot separator, so 2.5 shows as "2.50".
-        if (GodotSlider.Rounded) decimalCount = "F0";
+        if (GodotSlider.Rounded) format = "F0";
         
-        return givenValue.ToString(decimalCount, System.Globalization.CultureInfo.InvariantCulture);
+        return givenValue.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public bool IsHovered() => _isSliderHovered || _isLineEditHovered;

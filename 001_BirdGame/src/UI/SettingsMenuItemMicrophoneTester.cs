@@ -80,7 +80,7 @@ public partial class SettingsMenuItemMicrophoneTester : Control
         var peak = CaptureBus.PeakVolume;
         // Pattern combinators bind tighter than &&, so this is true only in push-to-talk or
         // push-to-mute mode while no manual recording is active.
-        bool isInstantalNotRecording = CoreState.SerializedState.Settings.VoiceMode is VoiceMode.PushToTalk or VoiceMode.PushToMute && !CoreState.Voice.IsManuallyRecording;
+        bool isPushModeNotRecording = CoreState.SerializedState.Settings.VoiceMode is VoiceMode.PushToTalk or VoiceMode.PushToMute && !CoreState.Voice.IsManuallyRecording;
         // This check comes before the peak test, so when voice is off that message wins even if
         // the level is zero.
         if (CoreState.SerializedState.Settings.VoiceMode == VoiceMode.NotRecording)
@@ -90,7 +90,7 @@ public partial class SettingsMenuItemMicrophoneTester : Control
         // Only an exact zero counts as silence; any nonzero peak clears the label.
         if (peak == 0)
         {
-            if (isInstantalNotRecording)
+            if (isPushModeNotRecording)
             {
                 return CoreState.Translated("settings.audio.voice_test.press_push_to_talk");
             }
