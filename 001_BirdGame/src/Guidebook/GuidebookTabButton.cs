@@ -51,12 +51,11 @@ public partial class GuidebookTabButton : Button {
 		}
 		// Shrinks the box by 3 units at top and bottom so adjacent tabs keep a gap.
 		globalRect = globalRect.GrowIndividual(0f, -3f, 0f, -3f);
-		StyleBoxFlat styleBoxFlat = _styleBoxFlat;
 		Rect2 localRect = globalRect;
 		// DrawStyleBox works in this button's local space, so the global rect is shifted by the
 		// expandable root's global position.
 		localRect.Position = globalRect.Position - ExpandableRoot.GetGlobalRect().Position;
-		DrawStyleBox(styleBoxFlat, localRect);
+		DrawStyleBox(_styleBoxFlat, localRect);
 	}
 
 	public override void _Process(double delta) {

@@ -78,7 +78,6 @@ public partial class ChatLog : RichTextLabel {
         var cosmeticsColor = Colors.White;
         var contrastingColor = Colors.Black;
         if (senderPlayer != null) {
-            var steamId = senderPlayer.SteamId;
             cosmeticsColor = senderPlayer.CurrentVisibleCosmetics.BodyColor;
             // The outline contrasts with the body colour: black when luminance is above 0.5, white
             // otherwise.
