@@ -89,7 +89,7 @@ public partial class GuidebookPageBirdInfo : GuidebookPage
         // The whistle item shares the bird's numeric uid, cast into the config enum.
         return _bird == null ?
             ItemId.Empty :
-            new(ItemTypeEnum.Whistle, (AnyConfigEnum)(int)_bird.Uid());
+            new(ItemTypeEnum.Whistle, (AnyConfigEnum)_bird.Uid());
     }
 
     private ItemId CurrentBirdPreferredSeed()

@@ -64,7 +64,7 @@ public partial class PhotoDetailPopup : PopupController
 
         // The suffix is appended to the score before translation, so the score and the labels fill
         // one placeholder.
-        _valueLabel.Get(this).Text = (string)CoreState.Translated("photo_detail.photo_value", totalScore + suffix);
+        _valueLabel.Get(this).Text = CoreState.Translated("photo_detail.photo_value", totalScore + suffix);
     }
 
     protected override void OnPopupOpened()

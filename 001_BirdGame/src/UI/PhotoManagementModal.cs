@@ -33,8 +33,8 @@ public partial class PhotoManagementModal : PopupController
         // Extra count assumes every used name matches a file on disk; used names without a file
         // lower the count.
         var extraCount = allPhotoCount - usedCount;
-        _deleteExtraPhotos.Get(this).Text = (string)CoreState.TranslatedFromId(LocalizationTableIds.photo_management_modal__delete_extra_photos, extraCount);
-        _exportAllPhotos.Get(this).Text = (string)CoreState.TranslatedFromId(LocalizationTableIds.photo_management_modal__export_all_photos, allPhotoCount);
+        _deleteExtraPhotos.Get(this).Text = CoreState.TranslatedFromId(LocalizationTableIds.photo_management_modal__delete_extra_photos, extraCount);
+        _exportAllPhotos.Get(this).Text = CoreState.TranslatedFromId(LocalizationTableIds.photo_management_modal__export_all_photos, allPhotoCount);
     }
 
     private void DeleteExtraPhotos()

@@ -91,7 +91,7 @@ public partial class SecretTooltip : Control
     private void KeepInFrame()
     {
         // Bounds are the nearest clipping ancestor, or the whole window when none clips.
-        var root = this.ClimbAncestorsUntil<Control>(node => node.ClipContents)?.GetGlobalRect() ?? new (Vector2.Zero, (Vector2)DisplayServer.WindowGetSize());
+        var root = this.ClimbAncestorsUntil<Control>(node => node.ClipContents)?.GetGlobalRect() ?? new (Vector2.Zero, DisplayServer.WindowGetSize());
         GlobalPosition = _targetRect.Value.End;
         var rect = _panel.Get(this).GetGlobalRect();
         var diff = root.End - rect.End;

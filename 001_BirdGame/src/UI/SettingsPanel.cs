@@ -95,7 +95,7 @@ public partial class SettingsPanel : Control, INavigationOwner
     private SettingsMenuItemKeybind AddKeybindItem(string actionName)
     {
         var item = _keybindItemPrefab.LoadAndInstantiate();
-        item.SetLabel((string)CoreState.Translated("action." + actionName));
+        item.SetLabel(CoreState.Translated("action." + actionName));
         ItemsRoot.AddChild(item);
         return item;
     }
@@ -162,11 +162,11 @@ public partial class SettingsPanel : Control, INavigationOwner
 
                         if (descriptionKey != null)
                         {
-                            description = (string)coreState.Translated(descriptionKey);
+                            description = coreState.Translated(descriptionKey);
                         }
 
                         return new NameAndOptionalDescription(
-                            (string)coreState.Translated(nameAndDescription.Name),
+                            coreState.Translated(nameAndDescription.Name),
                             description
                         );
                     }
