@@ -83,9 +83,9 @@ namespace BirdGame.Core
 
 			for (int i = 0; i < bufferSize; i++)
 			{
-				var signalRight = buffer[i].Abs();
+				var absFrame = buffer[i].Abs();
 				// Each window slot keeps the louder channel's absolute sample.
-				_window[_windowPosition] = Math.Max(signalRight.X, signalRight.Y);
+				_window[_windowPosition] = Math.Max(absFrame.X, absFrame.Y);
 				_windowPosition += 1;
 				_windowPosition %= _window.Length;
 			}

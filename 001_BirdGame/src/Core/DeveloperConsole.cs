@@ -970,10 +970,10 @@ public partial class DeveloperConsole : Node, INavigationOwnerExtended
         yield return new ConsoleCommand("prunephotos", args =>
         {
             CoreState.Telemetry.Send(new TelemetryEventCheatUsed("prunephotos", args));
-            string muteOption = args[0].ParseAsSpecificString("real", "dry");
+            string pruneMode = args[0].ParseAsSpecificString("real", "dry");
             // Only "real" deletes photos. "dry" passes false, so the call can run without
             // deleting.
-            PhotographDb.DeleteExcessPhotos(muteOption == "real", save);
+            PhotographDb.DeleteExcessPhotos(pruneMode == "real", save);
         });
         yield return new ConsoleCommand("spectate", args =>
         {

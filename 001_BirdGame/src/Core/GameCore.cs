@@ -231,7 +231,7 @@ public partial class GameCore : Node
     private void SendStartupTelemetry()
     {
         State.Telemetry.SendDataFromLastSession();
-        State.Telemetry.SendUnsetFiles();
+        State.Telemetry.SendUnsentFiles();
         State.Telemetry.Send(new TelemetryEventAppStarted
         {
             GameLocale = State.SerializedState.Settings.Locale,

@@ -284,10 +284,10 @@ public class GuidebookState
     {
         // Index 1 is the section right after home (the character section), so the book opens
         // there.
-        var pages = AllSectionsExcludingHidden().ToArray();
-        if (pages.IsValidIndex(1))
+        var sections = AllSectionsExcludingHidden().ToArray();
+        if (sections.IsValidIndex(1))
         {
-            GoToPage(pages[1].PrimaryPage!);
+            GoToPage(sections[1].PrimaryPage!);
         }
     }
 
@@ -365,8 +365,8 @@ public class GuidebookState
     {
         foreach (var page in AllPages())
         {
-            if (page is GuidebookSpreadPointOfInterest killPage &&
-                killPage.PointOfInterest == pointOfInterestConfig)
+            if (page is GuidebookSpreadPointOfInterest pointOfInterestPage &&
+                pointOfInterestPage.PointOfInterest == pointOfInterestConfig)
             {
                 GoToPage(page);
                 return;

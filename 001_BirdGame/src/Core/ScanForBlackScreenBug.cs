@@ -51,7 +51,7 @@ public partial class ScanForBlackScreenBug : Node
 		_hasScanned = true;
 		var img = GetViewport().GetTexture().GetImage();
 		var total = 0;
-		var number = 0;
+		var blackSampleCount = 0;
 		var width = img.GetWidth();
 		var height = img.GetHeight();
 		// Samples roughly a 100x100 grid; e.g. 1920x1080 steps by 19 and 10.
@@ -65,13 +65,13 @@ public partial class ScanForBlackScreenBug : Node
 				var pixel = img.GetPixel(i, j);
 				if (pixel.R == 0 && pixel.G == 0 && pixel.B == 0)
 				{
-					number++;
+					blackSampleCount++;
 				}
 			}
 		}
 
 		// Over a quarter of samples being exactly black counts as a black screen.
-		if (number > total / 4)
+		if (blackSampleCount > total / 4)
 		{
 			// Shrinks the screenshot in place before encoding.
 			img.Resize(160, 90);

@@ -25,11 +25,11 @@ public class SteamLobbySnapshot
 	/// </summary>
 	private IEnumerable<(string key, Func<object?> get, Action<object?> set, Type type)> LobbyFields()
 	{
-		foreach (var kvp in Reflection.GetAllMembersInTypeWithAttribute<SteamLobbyField>(typeof(SteamLobbySnapshot)))
+		foreach (var member in Reflection.GetAllMembersInTypeWithAttribute<SteamLobbyField>(typeof(SteamLobbySnapshot)))
 		{
-			var info = new FieldOrPropertyInfo(kvp);
+			var info = new FieldOrPropertyInfo(member);
 
-			if (kvp.GetCustomAttributes(false).FirstOrDefault(a => a is SteamLobbyField) is not SteamLobbyField steamLobbyField)
+			if (member.GetCustomAttributes(false).FirstOrDefault(a => a is SteamLobbyField) is not SteamLobbyField steamLobbyField)
 			{
 				LocalClient.Error($"Could not get lobby field attribute from {info.MemberInfo.Name}, this shouldn't have been possible");
 				continue;
@@ -45,11 +45,11 @@ public class SteamLobbySnapshot
 
 		// The getters and setters read the LobbySettings field when they are called, not when they
 		// are built. Replacing LobbySettings before HostUpload publishes the new settings.
-		foreach (var kvp in Reflection.GetAllMembersInTypeWithAttribute<SteamLobbyField>(typeof(LobbySettings)))
+		foreach (var member in Reflection.GetAllMembersInTypeWithAttribute<SteamLobbyField>(typeof(LobbySettings)))
 		{
-			var info = new FieldOrPropertyInfo(kvp);
+			var info = new FieldOrPropertyInfo(member);
 
-			if (kvp.GetCustomAttributes(false).FirstOrDefault(a => a is SteamLobbyField) is not SteamLobbyField steamLobbyField)
+			if (member.GetCustomAttributes(false).FirstOrDefault(a => a is SteamLobbyField) is not SteamLobbyField steamLobbyField)
 			{
 				LocalClient.Error($"Could not get lobby field attribute from {info.MemberInfo.Name}, this shouldn't have been possible");
 				continue;

@@ -651,11 +651,11 @@ public class SteamWrapper
     public UncompressedVoipResponse? DecompressBytes(byte[] bytes, uint sampleRate)
     {
         // 20480 is the size of the output buffer requested for decompressed PCM.
-        var den = Steam.DecompressVoice(bytes, sampleRate, 20480);
+        var decompressed = Steam.DecompressVoice(bytes, sampleRate, 20480);
 
-        var size = den["size"].AsInt32();
-        var uncompressed = den["uncompressed"].As<byte[]>();
-        var result = den["result"].As<Steam.VoiceResult>();
+        var size = decompressed["size"].AsInt32();
+        var uncompressed = decompressed["uncompressed"].As<byte[]>();
+        var result = decompressed["result"].As<Steam.VoiceResult>();
         // Any result other than Ok, or an empty output, gives null. Callers cannot tell a failure
         // from silence.
         if (result != Steam.VoiceResult.Ok || size <= 0)

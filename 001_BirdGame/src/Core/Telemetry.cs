@@ -117,7 +117,7 @@ public class Telemetry
         }
     }
     
-    public void SendUnsetFiles()
+    public void SendUnsentFiles()
     {
         // The list is a snapshot taken before the loop, because files are deleted while it runs.
         foreach (string fileName in SerializationConstants.UnsentTelemetryDirectory.GetFilesAt(".", "json", true).ToList())

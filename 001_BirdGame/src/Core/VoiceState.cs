@@ -21,22 +21,22 @@ public class VoiceState
     
     public void ClearDebugInformation() => _debugSampleLengths.Clear();
     
-    public IEnumerable<(string steamUserId, float pendingSamples)> GetDebugInformation()
+    public IEnumerable<(string channel, float pendingSamples)> GetDebugInformation()
     {
-        foreach (var (steamUserId, sampleLength) in _debugSampleLengths)
+        foreach (var (channel, sampleLength) in _debugSampleLengths)
         {
             // The int count is widened to float for display.
-            yield return (steamUserId, sampleLength);
+            yield return (channel, sampleLength);
         }
     }
 
     public void DecrementPendingSamples()
     {
-        foreach (var (steamUserId, _) in _debugSampleLengths)
+        foreach (var (channel, _) in _debugSampleLengths)
         {
             // Gradually decrement the number of pending samples to visualize the user
             // is no longer talking.
-            _debugSampleLengths[steamUserId] /= 2;
+            _debugSampleLengths[channel] /= 2;
         }
     }
 

@@ -655,8 +655,8 @@ namespace BirdGame.Core
 			}
 
 			LocalClient.Print("AI Client Biomes (preferred biomes):");
-			var levelEnum1 = CurrentLevel.ReadOrDefault().Biomes;
-			foreach (BiomeEnum biome in levelEnum1)
+			var levelBiomes = CurrentLevel.ReadOrDefault().Biomes;
+			foreach (BiomeEnum biome in levelBiomes)
 			{
 				var bs = all.Where(a => a.Resource.PreferredBiomes.Contains(biome)).ToList();
 				LocalClient.Print(biome.ReadOrDefault().BiomeNameLocalized.TranslatedWithFallbackLocale(), ": ",
@@ -672,16 +672,16 @@ namespace BirdGame.Core
 				if (bird.SpawnStatus == Bird.SpawnStatusEnum.Normal)
 				{
 					var groupsForPoint = BirdAiClient.GetBiomesOfPoint(bird.GlobalPosition);
-					var toList = groupsForPoint.Distinct().ToList();
-					if (toList.Count == 0)
+					var biomesAtPoint = groupsForPoint.Distinct().ToList();
+					if (biomesAtPoint.Count == 0)
 					{
 						s = "*Wildcard";
 					}
 					else
 					{
-						toList.Sort();
+						biomesAtPoint.Sort();
 						s = string.Join(", ",
-							toList.Select(a => a.ReadOrDefault().BiomeNameLocalized.TranslatedWithFallbackLocale()));
+							biomesAtPoint.Select(a => a.ReadOrDefault().BiomeNameLocalized.TranslatedWithFallbackLocale()));
 					}
 				}
 				else if (bird.SpawnStatus == Bird.SpawnStatusEnum.IsRunningFirstCommand)

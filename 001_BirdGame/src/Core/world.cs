@@ -1287,10 +1287,10 @@ public partial class World : Node3D
         player.Name = joiningPeerId.ToString();
         
         var fallbackSpawn = new Vector3(0, 10, 0);
-        var spawnLocalAsMaybe = GetNextSpawnPoint();
+        var spawnPoint = GetNextSpawnPoint();
         LocalClient.Print($"HOST: Deferred Adding Player To Scene: {player.Name}");
         CallDeferred(MethodName.AddChild, player);
-        player.CallDeferred(PlayerController.MethodName.OwnerSetPosition, spawnLocalAsMaybe?.GlobalPosition ?? fallbackSpawn, spawnLocalAsMaybe?.FacingRotation ?? 0);
+        player.CallDeferred(PlayerController.MethodName.OwnerSetPosition, spawnPoint?.GlobalPosition ?? fallbackSpawn, spawnPoint?.FacingRotation ?? 0);
 
         CallDeferred(MethodName.HostInitializeNewPeer, joiningPeerId);
     }
@@ -1456,13 +1456,13 @@ public partial class World : Node3D
         
         var loadingHandle = packedScene.LoadAndInstantiateAsync(mapInstance =>
         {
-            if (mapInstance is not LevelFunctional levelResource)
+            if (mapInstance is not LevelFunctional levelRoot)
             {
                 throw new Exception("Level is not a LevelFunctional, cannot instantiate!");
             }
-            AddChild(levelResource);
-            _levelInstanceRoot = levelResource;
-            SetupCullList(levelResource);
+            AddChild(levelRoot);
+            _levelInstanceRoot = levelRoot;
+            SetupCullList(levelRoot);
         });
         await ToSignal(GetTree(), SceneTree.SignalName.ProcessFrame);
         
