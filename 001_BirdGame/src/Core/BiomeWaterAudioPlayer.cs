@@ -17,7 +17,7 @@ namespace BirdGame.Core
                 .GetBiomesOfPoint(GlobalPosition)
                 .FirstOrDefault();
 
-            Stream = (AudioStream)biome.ReadOrDefault().WaterEnvironmentalSound;
+            Stream = biome.ReadOrDefault().WaterEnvironmentalSound;
 
             if (Stream is not null)
             {

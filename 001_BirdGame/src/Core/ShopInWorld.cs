@@ -24,7 +24,7 @@ public partial class ShopInWorld : Node3D, IPlayerInteractable
 
     public void AppendDisplayName(RichTextLabel label)
     {
-        label.AppendText((string)CoreState.Translated("shop.name"));
+        label.AppendText(CoreState.Translated("shop.name"));
     }
 
     public void OnInteract()

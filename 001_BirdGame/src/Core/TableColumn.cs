@@ -92,8 +92,7 @@ public partial class TableColumn : VBoxContainer
     /// </summary>
     public override void _Ready()
     {
-        var content = Content;
-        var children = content.GetChildren();
+        var children = Content.GetChildren();
         foreach (var child in children)
         {
             child?.QueueFree();

@@ -17,7 +17,7 @@ namespace BirdGame.Core
         /// Built on first access and then reused; the path is read at that moment, so it reflects
         /// where the node sits in the tree then.
         /// </summary>
-        public WorldState State => _state ?? (_state = new WorldState(_core.State(this), (string)GetPath()));
+        public WorldState State => _state ?? (_state = new WorldState(_core.State(this), GetPath()));
 
         readonly ParentCore _core = new ParentCore();
     }

@@ -11,6 +11,6 @@ namespace BirdGame.Core
         /// </summary>
         public override void _Ready2() => State.SetWorldViewport(this, _world.Get(this).GetWorld3D());
         #endregion
-        readonly CachedNode<World> _world = new CachedNode<World>((NodePath)"World");
+        readonly CachedNode<World> _world = new CachedNode<World>("World");
     }
 }

@@ -285,7 +285,7 @@ public partial class World : Node3D
         }
 
         _biomeUnlockedSound.Get(this).Play();
-        State.TextChat.AnnounceLocally((string)CoreState.TranslatedFromId(LocalizationTableIds.ANNOUNCE_UNLOCKED_BIOME_1,
+        State.TextChat.AnnounceLocally(CoreState.TranslatedFromId(LocalizationTableIds.ANNOUNCE_UNLOCKED_BIOME_1,
             CoreState.Translated(biome.ReadOrDefault().BiomeNameLocalized)));
 
         if (State.IsHost)
@@ -1241,7 +1241,7 @@ public partial class World : Node3D
         birdInstance.IsShiny = isShiny;
         if (isShiny)
         {
-            State.TextChat.AnnounceLocally((string)CoreState.TranslatedFromId(LocalizationTableIds.NEW_SHINY_ANNOUNCE_1,
+            State.TextChat.AnnounceLocally(CoreState.TranslatedFromId(LocalizationTableIds.NEW_SHINY_ANNOUNCE_1,
                 CoreState.Translated(birdInstance.Resource.Rarity.ReadOrDefault().RarityNameLocalized)));
             _shinyAlertSound.Get(this).Play();
         }
@@ -1411,7 +1411,7 @@ public partial class World : Node3D
     private void RpcAnnounceNewPlayer(string playerName)
     {
         _playerLoginSound.Get(this).Play();
-        State.TextChat.AnnounceLocally((string)CoreState.TranslatedFromId(LocalizationTableIds.CHAT_ANNOUNCE_1, playerName));
+        State.TextChat.AnnounceLocally(CoreState.TranslatedFromId(LocalizationTableIds.CHAT_ANNOUNCE_1, playerName));
     }
 
     [Rpc(MultiplayerApi.RpcMode.Authority, TransferMode = MultiplayerPeer.TransferModeEnum.Reliable, CallLocal = true)]
