@@ -52,8 +52,8 @@ public class SteamWrapper
     {
         var peer = CreatePeer();
         LocalClient.Print("PEER: Creating Host");
-        // Channel 0 is passed to create_host, and create_client uses the same channel.
-        error = peer.Call(new StringName("create_host"), 0).As<Error>();
+        // The virtual port passed to create_host is the one create_client uses.
+        error = peer.Call(new StringName("create_host"), GameConstants.SteamVirtualPort).As<Error>();
         if (error != Error.Ok)
         {
             LocalClient.Print($"Failed to create steam peer as host, error: {error}");
@@ -67,7 +67,7 @@ public class SteamWrapper
     {
         var peer = CreatePeer();
         LocalClient.Print("PEER: Creating Client");
-        var error = peer.Call(new StringName("create_client"), ownerSteamId, 0).As<Error>();
+        var error = peer.Call(new StringName("create_client"), ownerSteamId, GameConstants.SteamVirtualPort).As<Error>();
         if (error != Error.Ok)
         {
             LocalClient.Print($"Failed to connect to steam id: {ownerSteamId} - {error}");
@@ -218,7 +218,7 @@ public class SteamWrapper
         };
 
         // Every lobby is created with room for 10 members. SetMemberLimit can change this later.
-        Steam.CreateLobby(steamLobbyMode, 10);
+        Steam.CreateLobby(steamLobbyMode, GameConstants.MaxPlayersInLobby);
     }
 
     private void OnLobbyJoined(ulong lobbyId, long permissions, bool locked, ChatRoomEnterResponse response)
@@ -650,8 +650,8 @@ public class SteamWrapper
 
     public UncompressedVoipResponse? DecompressBytes(byte[] bytes, uint sampleRate)
     {
-        // 20480 is the size of the output buffer requested for decompressed PCM.
-        var decompressed = Steam.DecompressVoice(bytes, sampleRate, 20480);
+        // The size of the output buffer requested for decompressed PCM.
+        var decompressed = Steam.DecompressVoice(bytes, sampleRate, VoipPlayback.BufferSize);
 
         var size = decompressed["size"].AsInt32();
         var uncompressed = decompressed["uncompressed"].As<byte[]>();

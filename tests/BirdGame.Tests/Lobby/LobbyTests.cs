@@ -123,7 +123,7 @@ public class LobbyTests
     /// <summary>A lobby made by another player of this version, as Steam would list it.</summary>
     private static SteamLobbySnapshot SteamLobby(GameRun run)
     {
-        Steam.CreateLobby(Steam.LobbyType.Public, 10);
+        Steam.CreateLobby(Steam.LobbyType.Public, GameConstants.MaxPlayersInLobby);
         SteamLobbySnapshot lobby = null!;
         void OnCreated(SteamLobbySnapshot created) => lobby = created;
         SteamWrapper.Instance.CreatedLobby += OnCreated;
