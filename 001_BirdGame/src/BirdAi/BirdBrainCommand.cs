@@ -80,8 +80,8 @@ public struct BirdTravelThenPeckCommand : IBirdCommand
     public void Execute(WorldState state)
     {
         var birdMarionette = state.BirdAiClient.GetBirdMarionette(Id);
-        var wanderZone = state.BirdAiClient.GetHangout<TrunkHangout>(TrunkId);
-        if (wanderZone == null)
+        var trunk = state.BirdAiClient.GetHangout<TrunkHangout>(TrunkId);
+        if (trunk == null)
         {
             LocalClient.Error($"Attempted to send bird {Id} to trunk {TrunkId} but couldn't find trunk");
             return;
@@ -90,12 +90,12 @@ public struct BirdTravelThenPeckCommand : IBirdCommand
         var random = Random();
         birdMarionette.PendingAction = (bird) =>
         {
-            var peckAction = new BirdActionPeck(bird, wanderZone, random);
+            var peckAction = new BirdActionPeck(bird, trunk, random);
 
             // This draw uses the same rng that the peck action holds, so it comes before the
             // peck's own draws inside the action, and each client replays the same sequence from
             // the shared seed.
-            var jumpAction = new BirdActionJump(bird, wanderZone.GetRandomPoint(random).Value, isMigrating: false, peckAction);
+            var jumpAction = new BirdActionJump(bird, trunk.GetRandomPoint(random).Value, isMigrating: false, peckAction);
             return jumpAction;
         };
     }

@@ -502,10 +502,9 @@ public class BirdBrainHost
         return maxAvailableLingerTime;
     }
 
-    private Hangout? GetRandomHangoutFromList(IList<Hangout> sortedHangouts)
+    private Hangout? GetRandomHangoutFromList(IList<Hangout> hangouts)
     {
-        var selectedHangout = Global.CleanRandom.GetRandomElementOrDefault(sortedHangouts);
-        return selectedHangout;
+        return Global.CleanRandom.GetRandomElementOrDefault(hangouts);
     }
 
     private void SortHangoutsByDistance(List<Hangout> sortedHangouts)

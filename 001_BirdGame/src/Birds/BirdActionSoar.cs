@@ -39,12 +39,12 @@ public class BirdActionSoar : BirdAction
     {
         Bird.Visuals.AnimateSoar();
         var closestDistance = float.MaxValue;
-        var closestPoint = Bird.GlobalPosition;
+        var birdPosition = Bird.GlobalPosition;
         // The closest-point search samples every 1 unit of baked length, so the start spot is
         // accurate only to about one unit.
         for (var i = 0f; i < _curveLength; i++)
         {
-            var distance = closestPoint.DistanceSquaredTo(_curve.SampleBaked(i));
+            var distance = birdPosition.DistanceSquaredTo(_curve.SampleBaked(i));
             if (distance < closestDistance)
             {
                 closestDistance = distance;

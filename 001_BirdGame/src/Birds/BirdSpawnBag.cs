@@ -183,13 +183,13 @@ public class BirdSpawnBag
 	{
 		_level = level;
 		_shiniesToSpawn.Clear();
-		var unsortedBirdsInLevel = GameConstants.AllBirdData.AllBirdSpeciesSortedForLevel(level).ToList();
-		_allBirdsInLevel = [..unsortedBirdsInLevel.Select(a => a.UidAsEnum())];
+		var birdsInLevel = GameConstants.AllBirdData.AllBirdSpeciesSortedForLevel(level).ToList();
+		_allBirdsInLevel = [..birdsInLevel.Select(a => a.UidAsEnum())];
 
 		var newBiomes = level.ReadOrDefault().Biomes;
 		_allBiomes = [..newBiomes];
 
-		var newRarities = unsortedBirdsInLevel.Select(a => a.Rarity).Distinct();
+		var newRarities = birdsInLevel.Select(a => a.Rarity).Distinct();
 		_allRarities = [..newRarities];
 		// Sort by ascending value
 		System.Array.Sort(_allRarities, (a, b) => a.ReadOrDefault().ScoreValue.CompareTo(b.ReadOrDefault().ScoreValue));

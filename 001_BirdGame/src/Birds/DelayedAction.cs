@@ -8,13 +8,13 @@ namespace BirdGame.Birds;
 /// </summary>
 public class DelayedAction
 {
-    private readonly Action _doThing;
+    private readonly Action _action;
     private float _delayDuration;
 
-    public DelayedAction(float delayDuration, Action doThing)
+    public DelayedAction(float delayDuration, Action action)
     {
         _delayDuration = delayDuration;
-        _doThing = doThing;
+        _action = action;
     }
 
     public bool IsDone()
@@ -30,6 +30,6 @@ public class DelayedAction
 
     public void Execute()
     {
-        _doThing.Invoke();
+        _action.Invoke();
     }
 }

@@ -340,11 +340,11 @@ public partial class BirdDimensionsEditor : FieldEditor
         }
 
         var size = new Vector2(1f, 1f);
-        var birdScreenBottom = WorldState.StaticWorldToScreenPosition(
+        var birdScreenCenter = WorldState.StaticWorldToScreenPosition(
             BirdVisuals.CenterLocatorGlobalPosition,
             Camera,
             size);
-        if (birdScreenBottom.HasValue)
+        if (birdScreenCenter.HasValue)
         {
             var currentFov = Camera.Fov;
             var finalSizeRating = WorldState.RateBirdsStatic(
@@ -362,10 +362,9 @@ public partial class BirdDimensionsEditor : FieldEditor
             // This scales the tangent of the half-angle by the size rating. For example, a 60° FOV
             // gives tan 30° ≈ 0.577. With a rating of 0.5 that becomes ≈ 0.289, and 2·atan(0.289)
             // ≈ 32.2°, which narrows the view so the bird appears larger.
-            var tanFunc = Mathf.Tan(Mathf.DegToRad(currentFov * 0.5f));
-            var difFunc = finalSizeRating / 1f;
-            var relatedFunc = tanFunc * difFunc;
-            var finalFov = Mathf.RadToDeg(2f * Mathf.Atan(relatedFunc));
+            var tanHalfFov = Mathf.Tan(Mathf.DegToRad(currentFov * 0.5f));
+            var scaledTanHalfFov = tanHalfFov * finalSizeRating;
+            var finalFov = Mathf.RadToDeg(2f * Mathf.Atan(scaledTanHalfFov));
 
             // This keeps the FOV strictly between 1° and 179°. NaN fails both comparisons, so it
             // also falls to the error branch and the old FOV is kept.

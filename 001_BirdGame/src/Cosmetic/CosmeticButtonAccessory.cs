@@ -20,7 +20,7 @@ public partial class CosmeticButtonAccessory : CosmeticButtonBase, ICosmeticButt
             return;
         }
 
-        _textureRect.Get(this).Texture = (Texture2D)resource.Texture;
+        _textureRect.Get(this).Texture = resource.Texture;
         _uid = resource.UidAsEnum();
     }
 

@@ -205,24 +205,24 @@ public abstract partial class CosmeticButtonBase : Button
 
 		if (config is CosmeticApparel apparel)
 		{
-			CosmeticApparelEnum enumm = apparel.UidAsEnum();
+			CosmeticApparelEnum apparelUid = apparel.UidAsEnum();
 			switch (apparel.Slot)
 			{
 				case ApparelSlot.Hat:
-					SetHat(enumm);
+					SetHat(apparelUid);
 					break;
 				case ApparelSlot.Shirt:
-					SetShirt(enumm);
+					SetShirt(apparelUid);
 					break;
 				case ApparelSlot.Accessory:
-					SetAccessory(enumm);
+					SetAccessory(apparelUid);
 					break;
 				// The Back slot is stored in the Camera field. Slots not listed here are ignored.
 				case ApparelSlot.Back:
-					SetCamera(enumm);
+					SetCamera(apparelUid);
 					break;
 				case ApparelSlot.Binoculars:
-					SetBinoculars(enumm);
+					SetBinoculars(apparelUid);
 					break;
 			}
 		}

@@ -97,9 +97,9 @@ public partial class CosmeticPlayerDummy : Node3D
 	{
 		_cameraAttachPoint.Get(this).Visible = tab == CosmeticTab.Camera;
 		_binocularAttachPoint.Get(this).Visible = tab == CosmeticTab.Binoculars;
-		var position = _cosmeticCameras.GetValueOrDefault(tab);
+		var cameraInfo = _cosmeticCameras.GetValueOrDefault(tab);
 		// A tab with no CosmeticCamera marker leaves the camera where it is.
-		if (!position.IsValid)
+		if (!cameraInfo.IsValid)
 		{
 			return;
 		}
@@ -108,9 +108,9 @@ public partial class CosmeticPlayerDummy : Node3D
 		// the scene.
 		if (!_isCameraSetup)
 		{
-			RealCamera.Fov = position.Fov;
-			RealCamera.GlobalPosition = position.Position;
-			RealCamera.Quaternion = position.Rotation;
+			RealCamera.Fov = cameraInfo.Fov;
+			RealCamera.GlobalPosition = cameraInfo.Position;
+			RealCamera.Quaternion = cameraInfo.Rotation;
 			_isCameraSetup = true;
 		}
 		else
@@ -118,9 +118,9 @@ public partial class CosmeticPlayerDummy : Node3D
 			// Clearing first makes a new tab interrupt the running glide instead of fighting it.
 			_tween.Clear();
 			var time = 0.15f;
-			_tween.Add(_fov.TweenTo(position.Fov, time, Ease.QuadFastSlow));
-			_tween.Add(_position.TweenTo(position.Position, time, Ease.QuadFastSlow));
-			_tween.Add(_rotation.TweenTo(position.Rotation, time, Ease.QuadFastSlow));
+			_tween.Add(_fov.TweenTo(cameraInfo.Fov, time, Ease.QuadFastSlow));
+			_tween.Add(_position.TweenTo(cameraInfo.Position, time, Ease.QuadFastSlow));
+			_tween.Add(_rotation.TweenTo(cameraInfo.Rotation, time, Ease.QuadFastSlow));
 		}
 	}
 

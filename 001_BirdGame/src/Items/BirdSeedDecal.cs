@@ -104,7 +104,7 @@ public partial class BirdSeedDecal : Node3D
         DecalId = decalId;
         ReverseNormal = reverseNormal;
         // Seconds before the outro starts.
-        _lifetime = 60;
+        _lifetime = GameConstants.SeedLifetime;
         _seedType = seedType;
         // The particle emitter and sprite are optional children; a missing sprite is skipped.
         var particles = this.FindInDescendants<GpuParticles3D>();

@@ -90,13 +90,13 @@ namespace BirdGame.Items
         /// </summary>
         private Node3D GenerateThumbnail(Action<Vector3> setSwivelRotation)
         {
-            var instantiate = ItemId.InstantiateModel();
+            var model = ItemId.InstantiateModel();
             var itemType = ItemId.ItemType.ReadOrDefault();
             
-            instantiate.Position = itemType.ThumbnailPositionOffset.ToVector3() * itemType.ThumbnailScale;
-            instantiate.Scale = new Vector3(itemType.ThumbnailScale, itemType.ThumbnailScale, itemType.ThumbnailScale);
+            model.Position = itemType.ThumbnailPositionOffset.ToVector3() * itemType.ThumbnailScale;
+            model.Scale = new Vector3(itemType.ThumbnailScale, itemType.ThumbnailScale, itemType.ThumbnailScale);
             setSwivelRotation(itemType.ThumbnailSwivelAnglesDegrees.ToVector3());
-            return instantiate;
+            return model;
         }
 
         public abstract Texture2D SecondaryButtonTexture();

@@ -111,10 +111,10 @@ public partial class BiomeBlocker : StaticBody3D
 			{
 				_meshInstance3D = CreateMeshInstance(collisionShape3D);
 
-				var boxShape = new BoxMesh();
-				boxShape.Size = boxShape3D.Size;
+				var boxMesh = new BoxMesh();
+				boxMesh.Size = boxShape3D.Size;
 
-				_meshInstance3D.Mesh = boxShape;
+				_meshInstance3D.Mesh = boxMesh;
 			}
 
 			if (child is CollisionShape3D collisionShape3D)

@@ -160,8 +160,7 @@ public partial class PlayerArms : Node3D
         _leftHandTweenable.Position.Value = floatPoint;
         _leftHandTweenable.Rotation.Value = floatRotation;
 
-        var itemFloatPoint = floatPoint;
-        _itemAttachPointTweenable.Position.Value = itemFloatPoint;
+        _itemAttachPointTweenable.Position.Value = floatPoint;
         // The current starting-pose Euler angles are kept, with only Z set to pi. The item starts
         // flipped about Z and keeps its other axes.
         var euler = _itemAttachPointTweenable.StartingPose.Rotation.GetEuler();

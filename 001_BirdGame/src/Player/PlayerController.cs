@@ -557,16 +557,16 @@ public partial class PlayerController : CharacterBody3D
 
 	private void UpdateThirdPersonCameraPosition()
 	{
-		var (thirdPersonRaycastResult, shouldBeInFrontOfPlayer) = this.GetThirdPersonLocator();
+		var (thirdPersonLocator, shouldBeInFrontOfPlayer) = this.GetThirdPersonLocator();
 
-		if (this.ShouldBeThirdPerson && thirdPersonRaycastResult is not null)
+		if (this.ShouldBeThirdPerson && thirdPersonLocator is not null)
 		{
 			if (shouldBeInFrontOfPlayer)
 			{
-				this.Camera3D.Rotation = thirdPersonRaycastResult.Rotation;
+				this.Camera3D.Rotation = thirdPersonLocator.Rotation;
 
 				var from = this.CameraSwivel.ToGlobal(Vector3.Zero);
-				var to = thirdPersonRaycastResult.GlobalPosition;
+				var to = thirdPersonLocator.GlobalPosition;
 				var direction = to - from;
 				var raycastResult = this.State.RaycastWithWorldPlayerBlockers(from, direction);
 				if (raycastResult != null)
@@ -575,7 +575,7 @@ public partial class PlayerController : CharacterBody3D
 				}
 				else
 				{
-					this.Camera3D.Position = thirdPersonRaycastResult.Position;
+					this.Camera3D.Position = thirdPersonLocator.Position;
 				}
 			}
 			else
@@ -583,7 +583,7 @@ public partial class PlayerController : CharacterBody3D
 				this.Camera3D.Rotation = new Vector3(0, Mathf.Pi, 0);
 
 				Vector3 from = this.CameraSwivel.ToGlobal(Vector3.Zero);
-				Vector3 to = thirdPersonRaycastResult.GlobalPosition;
+				Vector3 to = thirdPersonLocator.GlobalPosition;
 				var diff = to - from;
 
 				this.Camera3D.GlobalPosition = from + diff;
@@ -596,7 +596,7 @@ public partial class PlayerController : CharacterBody3D
 		}
 	}
 
-	private (Node3D thirdPersonRaycastResult, bool shouldBeInFrontOfPlayer) GetThirdPersonLocator()
+	private (Node3D thirdPersonLocator, bool shouldBeInFrontOfPlayer) GetThirdPersonLocator()
 	{
 		if (this.IsScopedIntoSelfieStick)
 		{
@@ -709,9 +709,9 @@ public partial class PlayerController : CharacterBody3D
 			this.AnimateFirstPersonMovementState(previous, current, firstPersonTween);
 		}
 
-		var thirdPersonVisual = new SequenceTween();
-		tween.Add(thirdPersonVisual);
-		this.AnimateThirdPersonMovementState(previous, current, thirdPersonVisual);
+		var thirdPersonTween = new SequenceTween();
+		tween.Add(thirdPersonTween);
+		this.AnimateThirdPersonMovementState(previous, current, thirdPersonTween);
 	}
 
 	private void AnimateThirdPersonMovementState(MovementState previous, MovementState current, SequenceTween tween)
@@ -800,10 +800,10 @@ public partial class PlayerController : CharacterBody3D
 			mouseDelta = mouseDelta with { Y = -mouseDelta.Y };
 		}
 
-		var uselessVar = this.State.Hotbar.CurrentItem as ClientItemWithScope;
-		if (uselessVar is { IsScoped: true, TargetZoomNotchIndex: > 0 })
+		var itemWithScope = this.State.Hotbar.CurrentItem as ClientItemWithScope;
+		if (itemWithScope is { IsScoped: true, TargetZoomNotchIndex: > 0 })
 		{
-			mouseDelta /= uselessVar.TargetZoomLevel;
+			mouseDelta /= itemWithScope.TargetZoomLevel;
 		}
 
 		this.Pivot.RotateY(-mouseDelta.X);
@@ -993,9 +993,9 @@ public partial class PlayerController : CharacterBody3D
 	private FootstepSounds GetGroundFootstepMaterialOfFloor()
 	{
 		var raycastResult = this.State.RaycastWithWorldPlayerBlockers(this.GlobalPosition, Vector3.Down * 2);
-		if (raycastResult is { FoundBody: StaticBody3D mass })
+		if (raycastResult is { FoundBody: StaticBody3D floorBody })
 		{
-			if (mass.PhysicsMaterialOverride is FootstepPhysicsMaterial footstepPhysicsMaterial)
+			if (floorBody.PhysicsMaterialOverride is FootstepPhysicsMaterial footstepPhysicsMaterial)
 			{
 				return footstepPhysicsMaterial.FootstepSounds;
 			}

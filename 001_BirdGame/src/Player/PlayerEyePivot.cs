@@ -44,11 +44,11 @@ public partial class PlayerEyePivot : Node3D
 		var self = _selfPlayer.GetOrNull(this);
 		// Distances are measured from the owning player when there is one, otherwise from this
 		// pivot.
-		var closestPosition = GlobalPosition;
+		var originPosition = GlobalPosition;
 
 		if (self != null)
 		{
-			closestPosition = self.GlobalPosition;
+			originPosition = self.GlobalPosition;
 		}
 
 		(Vector3 position, float distance, PlayerController player)? other = null;
@@ -61,7 +61,7 @@ public partial class PlayerEyePivot : Node3D
 			}
 
 			var otherPosition = otherPlayer.GlobalPosition;
-			var diff = otherPosition - closestPosition;
+			var diff = otherPosition - originPosition;
 			var distance = diff.Length();
 
 			if (other == null || distance < other.Value.distance)

@@ -6,8 +6,8 @@ namespace BirdGame.Player;
 
 public partial class PlayerFace : Node3D
 {
-	private CachedNode<PlayerFaceEye> _rightEye = new("LeftEye");
-	private CachedNode<PlayerFaceEye> _leftEye = new("RightEye");
+	private CachedNode<PlayerFaceEye> _leftEye = new("LeftEye");
+	private CachedNode<PlayerFaceEye> _rightEye = new("RightEye");
 	private readonly CachedNode<PlayerFaceMouth> _mouth = new("Mouth");
 
 	private float _elapsedTime;
