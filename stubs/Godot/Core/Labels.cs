@@ -149,8 +149,7 @@ public partial class RichTextLabel : Control
     /// <summary>The text without its BBCode tags.</summary>
     public string GetParsedText()
     {
-        string content = Content;
-        string parsed = _tags.Replace(content, m => m.Groups[2].Value switch
+        string parsed = _tags.Replace(Content, m => m.Groups[2].Value switch
         {
             "lb" when m.Groups[1].Value.Length == 0 => "\u0001",
             "rb" when m.Groups[1].Value.Length == 0 => "]",

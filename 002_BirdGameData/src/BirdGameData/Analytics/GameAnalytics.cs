@@ -36,7 +36,7 @@ public class GameAnalytics
 
         // Uids of cosmetics that belong to a pack needing DLC; each cosmetic is flagged with this
         // when created below.
-        var ignoreCosmetics = new HashSet<uint>();
+        var dlcCosmeticIds = new HashSet<uint>();
 
         foreach (var pack in ConfigServer.Instance.GetAllInstancesOfType<CosmeticPack>())
         {
@@ -45,7 +45,7 @@ public class GameAnalytics
 
             foreach (var cosmeticId in pack.AllCosmeticIds())
             {
-                ignoreCosmetics.Add(cosmeticId);
+                dlcCosmeticIds.Add(cosmeticId);
             }
         }
 
@@ -55,7 +55,7 @@ public class GameAnalytics
             // Only cosmetics that are also Config instances get a row here; others appear only if
             // an event names them.
             if (cosmetic is not Config config) continue;
-            Cosmetics[config.UidAsEnum()] = new CosmeticAnalytics(config, ignoreCosmetics.Contains(config.Uid()));
+            Cosmetics[config.UidAsEnum()] = new CosmeticAnalytics(config, dlcCosmeticIds.Contains(config.Uid()));
         }
         
         // Still gotta create all the upgrades too so we can report on unused upgrades

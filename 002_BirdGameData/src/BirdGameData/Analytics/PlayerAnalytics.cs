@@ -163,9 +163,8 @@ public class PlayerAnalytics : BaseAnalytics
 
     public string ShortSummary()
     {
-        string operatingSystems = OperatingSystems;
         return
-            $"Player {PlayerId} has played {_sessions.Count} times from {operatingSystems}, has developed {_totalPhotosDeveloped} photos, for a total playtime of {TotalPlaytime} (avg playtime: {AveragePlaytime}) with locale {_locale}";
+            $"Player {PlayerId} has played {_sessions.Count} times from {OperatingSystems}, has developed {_totalPhotosDeveloped} photos, for a total playtime of {TotalPlaytime} (avg playtime: {AveragePlaytime}) with locale {_locale}";
     }
 
     public string LongSummary()
@@ -181,9 +180,8 @@ public class PlayerAnalytics : BaseAnalytics
             sb.AppendLine($"- {stars} stars {guidebookKey.Species} {guidebookKey.Pose}");
         }
 
-        int totalMoneyGained = TotalMoneyGained;
         sb.AppendLine(
-            $"Gained ${totalMoneyGained} from photos. min: {_moneyGainedPerDevelop.DefaultIfEmpty().Min()} max: {_moneyGainedPerDevelop.DefaultIfEmpty().Max()}");
+            $"Gained ${TotalMoneyGained} from photos. min: {_moneyGainedPerDevelop.DefaultIfEmpty().Min()} max: {_moneyGainedPerDevelop.DefaultIfEmpty().Max()}");
 
         // This guard avoids dividing by zero. For example, 5 qualified photos out of 20 prints
         // 25.0%.

@@ -251,10 +251,9 @@ namespace BirdGameData.Serialization
 
 		public float TotalSizeAndCenterRating()
 		{
-			var distanceToCenterPercent = CalculateCenterRating();
+			var centerRating = CalculateCenterRating();
 			var s = CalculateSizeRating();
-			var total = distanceToCenterPercent + s;
-			return total;
+			return centerRating + s;
 		}
 
 		public readonly void Deconstruct(out FormatVersion Version, out BirdSpeciesEnum Species,

@@ -23,7 +23,7 @@ public readonly record struct BirdDirection(
         var birdPos2d = new Vector2(myPosition3d.X, myPosition3d.Z);
         // This vector points from the camera to the bird on the XZ plane, ignoring height. If both
         // share X and Z it is zero, every dot is 0, and both poses come out Left.
-        var birdToClient = (birdPos2d - clientPos2d).Normalized();
+        var clientToBird = (birdPos2d - clientPos2d).Normalized();
         var tiltOffset = 0f;
 
         var bBodyDir = BodyDirection;
@@ -59,8 +59,8 @@ public readonly record struct BirdDirection(
 
         // a is the body pose and b is the head pose. The head is limited to left or right only
         // when movement-facing also holds.
-        var a = GetPoseFromDirection(bBodyDir, birdToClient, specialPoseState == SpecialPoseState.LeftAndRightOnly);
-        var b = GetPoseFromDirection(bBodyDir + bHeadRel, birdToClient,
+        var a = GetPoseFromDirection(bBodyDir, clientToBird, specialPoseState == SpecialPoseState.LeftAndRightOnly);
+        var b = GetPoseFromDirection(bBodyDir + bHeadRel, clientToBird,
             specialPoseState == SpecialPoseState.LeftAndRightOnly && shouldFaceMovementDirection);
 
         return new BirdPose(a, b, tilt, bodyTilt + tiltOffset);

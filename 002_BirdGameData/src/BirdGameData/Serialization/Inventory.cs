@@ -120,9 +120,9 @@ namespace BirdGameData.Serialization
 
         public void DebugPrint()
         {
-            foreach (var id in _itemRecords)
+            foreach (var record in _itemRecords)
             {
-                LocalClient.Print(id);
+                LocalClient.Print(record);
             }
         }
 
@@ -181,14 +181,14 @@ namespace BirdGameData.Serialization
                 return null;
             }
 
-            var maybeIndex = _hotbar[slotIndex];
+            var itemId = _hotbar[slotIndex];
             // Empty slots hold ItemId.Empty and are reported as null.
-            if (maybeIndex.IsEmpty)
+            if (itemId.IsEmpty)
             {
                 return null;
             }
 
-            return maybeIndex;
+            return itemId;
         }
 
         private void ClearHotbarSlot(int slotIndex)
@@ -442,14 +442,12 @@ namespace BirdGameData.Serialization
 
             foreach (var seed in ConfigServer.Instance.GetAllInstancesOfType<SeedType>())
             {
-                var seedItem = new ItemId(ItemTypeEnum.Seeds, (AnyConfigEnum)seed.Uid());
-                yield return seedItem;
+                yield return new ItemId(ItemTypeEnum.Seeds, (AnyConfigEnum)seed.Uid());
             }
 
             foreach (var bird in ConfigServer.Instance.GetAllInstancesOfType<BirdSpecies>())
             {
-                var birdItemId = new ItemId(ItemTypeEnum.Whistle, (AnyConfigEnum)bird.Uid());
-                yield return birdItemId;
+                yield return new ItemId(ItemTypeEnum.Whistle, (AnyConfigEnum)bird.Uid());
             }
 
             foreach (var biome in ConfigServer.Instance.GetAllInstancesOfType<Biome>())

@@ -110,10 +110,10 @@ public class Photograph
 			else
 			{
 				string fileName = ProjectSettings.GlobalizePath(savePath);
-				var x =
+				var script =
 					"set the clipboard to (read (POSIX file \"" + fileName + "\") as «class PNGf»)\n";
-				LocalClient.Print("Running AppleScript: " + x);
-				AppleScript.RunEscaped(x);
+				LocalClient.Print("Running AppleScript: " + script);
+				AppleScript.RunEscaped(script);
 			}
 		}
 		else if (OS.GetName() == "Windows")

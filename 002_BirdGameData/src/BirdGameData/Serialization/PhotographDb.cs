@@ -69,8 +69,7 @@ public static class PhotographDb
 		{
 			LocalClient.Print("Serializing image " + fileName);
 			var serialized = photograph.ToSerialized();
-			var finalReadyJson = JsonConvert.SerializeObject(serialized, Formatting.Indented);
-			return finalReadyJson;
+			return JsonConvert.SerializeObject(serialized, Formatting.Indented);
 		});
 
 		try

@@ -81,9 +81,9 @@ public class SaveFile
 		{
 			yield return inCameraRoll;
 		}
-		foreach (var inHold in Film.Content)
+		foreach (var inFilm in Film.Content)
 		{
-			yield return inHold;
+			yield return inFilm;
 		}
 		
 		foreach (var inGuidebook in Guidebook.SerializedTable.Values)

@@ -158,8 +158,7 @@ namespace BirdGameData.Serialization
 
         public GuidebookEntry? GetEntry(BirdSpeciesEnum bird, GuidebookPose pose)
         {
-            var result = GetValueOrDefault(new GuidebookKey(bird, pose));
-            return result;
+            return GetValueOrDefault(new GuidebookKey(bird, pose));
         }
 
         public int CountObtainedStarsForBird(BirdSpeciesEnum bird)
