@@ -34,19 +34,17 @@ public partial class TableColumn : VBoxContainer
 
     public void SetButtonContentFunction(string buttonText, Action<SessionPlayerData> onPress, Func<SessionPlayerData, bool> shouldOmit)
     {
-        var spacerCells = new HashSet<TableCell>();
         _applyContent = (tableCell, playerData) =>
         {
             if (shouldOmit(playerData))
             {
-                spacerCells.Add(tableCell);
                 tableCell.DisplaySpacerInSubstituteForElement(TableCell.SpacerElement.Button);
                 return;
             }
 
-            // Skips rebuilding when this cell already holds this player, so a slider is not reset
-            // or a button rewired on every refresh.
-            if (!spacerCells.Remove(tableCell) && playerData.SteamId != 0 && tableCell.AppliedSteamId == playerData.SteamId)
+            // Skips rebuilding when this cell already holds this player's control rather than a
+            // spacer, so a slider is not reset or a button rewired on every refresh.
+            if (!tableCell.Spacer.Visible && playerData.SteamId != 0 && tableCell.AppliedSteamId == playerData.SteamId)
                 return; 
             
             tableCell.DisplayButton(
@@ -57,17 +55,15 @@ public partial class TableColumn : VBoxContainer
 
     public void SetSliderContentFunction(Func<SessionPlayerData, Variant> getContent, Action<SessionPlayerData, float> onSet, SliderValues initialSliderValues, Func<SessionPlayerData, bool> shouldOmit)
     {
-        var spacerCells = new HashSet<TableCell>();
         _applyContent = (tableCell, playerData) =>
         {
             if (shouldOmit(playerData))
             {
-                spacerCells.Add(tableCell);
                 tableCell.DisplaySpacerInSubstituteForElement(TableCell.SpacerElement.Slider);
                 return;
             }
             
-            if (!spacerCells.Remove(tableCell) && playerData.SteamId != 0 && tableCell.AppliedSteamId == playerData.SteamId)
+            if (!tableCell.Spacer.Visible && playerData.SteamId != 0 && tableCell.AppliedSteamId == playerData.SteamId)
                 return; 
             
             var value = getContent(playerData);
