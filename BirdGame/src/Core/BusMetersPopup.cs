@@ -10,7 +10,6 @@ namespace BirdGame.Core
 
         protected override void OnPopupOpened()
         {
-            this.QueueFreeAllChildren();
             BuildBusMeters();
 
             // The handler is removed again in OnPopupClosed so a closed popup stops rebuilding
