@@ -306,9 +306,8 @@ public partial class JoinGamePopup : PopupController
     private void UpdateErrorState()
     {
         bool isAnyLobbyDone = false;
-        // Starts from whether the public list has arrived, then any lobby that has not heard back
-        // also counts as pending.
-        bool isStillPendingLobbies = SteamWrapper.Instance.HasLobbiesResponse;
+        // Pending while the public list has not arrived, or while any lobby has not heard back.
+        bool isStillPendingLobbies = !SteamWrapper.Instance.HasLobbiesResponse;
         foreach (KnownLobby lobby in _knownLobbies)
         {
             if (!lobby.HasHeardBackOnce)
@@ -325,11 +324,11 @@ public partial class JoinGamePopup : PopupController
         {
             if (isStillPendingLobbies)
             {
-                ShowErrorMessage(CoreState.Translated("error.no_lobbies_found"));
+                ShowErrorMessage(CoreState.Translated("loading"));
             }
             else
             {
-                ShowErrorMessage(CoreState.Translated("loading"));
+                ShowErrorMessage(CoreState.Translated("error.no_lobbies_found"));
             }
             return;
         }

@@ -20,7 +20,16 @@ public class LobbyTests
         using var joiner = new GameRun();
 
         joiner.Click("/root/GameCore/MainMenuScreen/Buttons/JoinGame");
-        Assert.True(joiner.StepUntil(host, () => joiner.Node<GridContainer>(LobbyGrid).GetChildCount() == 10));
+        var errorMessage = joiner.Node<Label>(JoinGamePopup + "/PanelContainer/VBoxContainer/MainContent/ErrorMessage");
+        var shownMessages = new List<string>();
+        Assert.True(joiner.StepUntil(host, () =>
+        {
+            if (errorMessage.Visible) shownMessages.Add(errorMessage.Text);
+            return joiner.Node<GridContainer>(LobbyGrid).GetChildCount() == 10;
+        }));
+        // Until the listed lobby reports back, the popup says it is loading, not that no lobby was found.
+        Assert.Contains("loading", shownMessages);
+        Assert.DoesNotContain("error.no_lobbies_found", shownMessages);
         var row = joiner.Node<GridContainer>(LobbyGrid).GetChildren().Skip(5).Cast<Control>().ToArray();
         Assert.Equal($"lobby_created_by_x_button ({Steam.GetPersonaName()})", ((Button)row[0]).Text);
         Assert.Equal("1", ((Label)row[2]).Text);
